@@ -1,0 +1,44 @@
+using Cysharp.Threading.Tasks;
+using Public;
+using Utility;
+using Newtonsoft.Json.Linq;
+using Public;
+using Public.Tools;
+using Utility;
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Cysharp.Threading.Tasks;
+
+namespace QUAMEDOR
+{
+    public class UserSelectCardComment :IPacketHandler
+    {
+        public void Process(JObject data)
+        {
+            var UserSelectCard = data.ToObject<UserSelectCard>();
+            // IsOK is not checked. The error event carries no code or text.
+            if (UserSelectCard.e == 0 && UserSelectCard.ErrString == "")
+            {
+                // The payload sits in the fourth positional slot, userSelectCard.
+                GameEvent.Trigger(GameEventType.UserSelectCard, QuitRoomType.Null, null, UserSelectCard);
+            }
+            else
+            {
+                GameEvent.Trigger(GameEventType.UserSelectCardError);
+            }
+        }
+    }
+
+    [Serializable]
+    public class UserSelectCard
+    {
+        public int e;
+        public bool IsOK;
+        public string s = "";
+        public string ErrString = "";
+        public List<int> PosIDs = new List<int>();
+    }
+
+
+}
