@@ -23,7 +23,7 @@ namespace BaseService
         {
             switch (events.Type)
             {
-                case BaseServiceType.DoWork:
+                case BaseServiceEventType.DoWork:
                     // With isHideLoading the canvas is not shown, but the timed progress still
                     // runs.
                     if (!events.isHideLoading) {

@@ -1,0 +1,36 @@
+using System;
+using Firebase;
+using UnityEngine;
+
+namespace Game.AOT
+{
+    /// <summary>
+    /// Firebase 初始化：先 CheckAndFixDependenciesAsync，成功後才設 LogLevel（之前呼叫會拋 "Firebase app not yet initialized"）。
+    /// </summary>
+    public static class FirebaseBootstrap
+    {
+        public static bool IsReady { get; private set; }
+
+        public static async void Initialize()
+        {
+            try
+            {
+                var status = await FirebaseApp.CheckAndFixDependenciesAsync();
+                if (status == DependencyStatus.Available)
+                {
+                    FirebaseApp.LogLevel = LogLevel.Warning;
+                    IsReady = true;
+                    Debug.Log("[FirebaseBootstrap] Firebase 就緒");
+                }
+                else
+                {
+                    Debug.LogError("[FirebaseBootstrap] Firebase 相依性無法使用：" + status);
+                }
+            }
+            catch (Exception e)
+            {
+                Debug.LogWarning("[FirebaseBootstrap] Firebase 初始化失敗：" + e.Message);
+            }
+        }
+    }
+}

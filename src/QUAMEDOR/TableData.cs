@@ -1,0 +1,114 @@
+using System;
+using System.Collections.Generic;
+using Utility;
+
+namespace QUAMEDOR
+{
+    /// <summary>
+    /// 桌上玩家資料（table|init 等封包的 Players）
+    /// </summary>
+    [Serializable]
+    public class Player
+    {
+        public string Account = "";
+        public string NickName = "";
+        public List<PosStateInfo> PosStateInfo;
+    }
+
+    /// <summary>
+    /// 位置狀態：一個位置上的狀態列表
+    /// </summary>
+    [Serializable]
+    public class PosStateInfo
+    {
+        public List<PosStatus> Status;
+    }
+
+    /// <summary>
+    /// TimeArgs：[0] 總時長、[1] 剩餘時間、[2] 結束時間點
+    /// </summary>
+    [Serializable]
+    public class PosStatus
+    {
+        public List<long> TimeArgs;
+    }
+
+    /// <summary>
+    /// 桌子初始化 table|init
+    /// </summary>
+    [Serializable]
+    public class TableInit
+    {
+        public int e;
+        public string ErrString = "";
+        public long RoundID;
+        public List<Player> Players = new List<Player>();
+        public string FriendInviterAccount = "";
+        public string ChapterMainKey = "";
+        public string ChapterCharacterKey = "";
+    }
+
+    [Serializable]
+    public class TablePosState
+    {
+        public List<Player> Players = new List<Player>();
+    }
+
+    [Serializable]
+    public class TableFight
+    {
+        public List<long> OverTimeArgs;
+    }
+
+    /// <summary>
+    /// 公平配組房間 room|normalMatch
+    /// </summary>
+    [Serializable]
+    public class RoomNormalMatch
+    {
+    }
+
+    /// <summary>
+    /// 組隊 / 社團競賽房間 room|groupMatch、room|cRG
+    /// </summary>
+    [Serializable]
+    public class RoomGroupMatch
+    {
+        public List<Player> Players;
+
+        /// <summary>
+        /// 房間玩家套用本場記住的機器人暱稱
+        /// </summary>
+        public void ApplyBotNames()
+        {
+            BotNickNameTool.Apply(Players);
+        }
+    }
+
+    // 以下封包內容目前只被轉交、保存
+    [Serializable] public class TableAnimation { }
+    [Serializable] public class UserCancelSelect { }
+    [Serializable] public class TableCardInfo { }
+    [Serializable] public class TableCardInfoPause { }
+    [Serializable] public class TableBuff { }
+    [Serializable] public class TableSkillProgres { }
+    [Serializable] public class TableSkillRelease { }
+    [Serializable] public class TableSkillBreak { }
+    [Serializable] public class TableCancelSelect { }
+    [Serializable] public class TableSelectCard { }
+    [Serializable] public class TableUnselectCard { }
+    [Serializable] public class TableResult { }
+    [Serializable] public class TableHit { }
+    [Serializable] public class TableFrozen { }
+    [Serializable] public class TableSkillWaittingRelease { }
+    [Serializable] public class FightTip { }
+    [Serializable] public class TableAddPower { }
+    [Serializable] public class BuffClass { }
+    [Serializable] public class AnomalyStateTimeInfo { }
+}
+
+namespace Utility
+{
+    [Serializable] public class TableOverTimeInfo { }
+    [Serializable] public class TableBoardstateInfo { }
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+using Utility.Singleton;
+
+namespace Utility
+{
+    /// <summary>
+    /// BaseService 模組管理器：基礎服務由 BaseServiceInitializer 登記，啟動後載入音效清單與音效設定。
+    /// </summary>
+    public class BaseMGR : MonoBehaviour, IGameService
+    {
+        private void Start()
+        {
+            MonoSingleton<BaseServiceLocator>.Inst.GetService<CanvasSound>().InitializeAddressable();
+            SoundEvent.Trigger(SoundEventType.InitAudio);
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+using Newtonsoft.Json.Linq;
+
+namespace Utility
+{
+    /// <summary>
+    /// self|info 自己的資料：存入 CacheData.SelfInfo
+    /// </summary>
+    public class SelfInfoComment : IPacketHandler
+    {
+        public void Process(JObject data)
+        {
+            CacheData.Inst.SelfInfo = data.ToObject<SelfInfo>();
+        }
+    }
+
+    [Serializable]
+    public class SelfInfo
+    {
+        public string NickName = "";
+    }
+}

@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ProgramTests
+{
+    /// <summary>
+    /// Boots the game once for all tests, as the Player does: the game server stand-in on the port that
+    /// environment.json names, then the engine with the game assembly. Every call into the game runs on
+    /// one engine thread, so the player loop and its continuations stay on the thread that booted it.
+    /// </summary>
+    public sealed class GameFixture : IDisposable
+    {
+        public static readonly Assembly Game = typeof(BaseService.BaseServiceInitializer).Assembly;
+        public readonly string Domain = (string)GameServer.LoadEnvironment()["candidateDomains"][0];
+        readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
+
+        public GameFixture()
+        {
+            var data = Path.Combine(Path.GetTempPath(), "program-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(data);
+            System.Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", data);
+            GameServer.Start(GameServer.EnvironmentPort());
+            new Thread(() => { foreach (var a in work.GetConsumingEnumerable()) a(); }) { IsBackground = true, Name = "engine" }.Start();
+            Do(() => EngineHost.Boot(Game));
+            // The start waits on real HTTP (domain probe, /api/pipes): tick until the last service is registered.
+            Assert.True(RunUntil(() => Utility.Singleton.MonoSingleton<Utility.BaseServiceLocator>.Inst.TryGetService(out Utility.CanvasLoopLoading _), 20), "boot did not finish");
+            Run(0.5f);
+        }
+
+        public void Dispose() => work.CompleteAdding();
+
+        /// <summary>Runs f on the engine thread and returns its result.</summary>
+        public T Do<T>(Func<T> f)
+        {
+            T result = default;
+            ExceptionDispatchInfo error = null;
+            using (var done = new ManualResetEventSlim())
+            {
+                work.Add(() =>
+                {
+                    try { result = f(); }
+                    catch (Exception e) { error = ExceptionDispatchInfo.Capture(e); }
+                    done.Set();
+                });
+                done.Wait();
+            }
+            error?.Throw();
+            return result;
+        }
+
+        public void Do(Action a) => Do<object>(() => { a(); return null; });
+
+        /// <summary>Game time at a fixed step of 1/60 s.</summary>
+        public void Run(float seconds) => Do(() => EngineHost.RunFor(seconds));
+
+        /// <summary>Ticks frames (with a short real pause each, for network replies) until cond holds.</summary>
+        public bool RunUntil(Func<bool> cond, double realSeconds = 10)
+        {
+            var end = DateTime.UtcNow.AddSeconds(realSeconds);
+            while (DateTime.UtcNow < end)
+            {
+                if (Do(cond)) return true;
+                Do(() => EngineHost.Tick(1f / 60f));
+                Thread.Sleep(2);
+            }
+            return Do(cond);
+        }
+
+        public bool Tap(string path) => Do(() => EngineHost.Tap(path));
+
+        /// <summary>The Text of the active node at path, or null.</summary>
+        public string Text(string path) => Do(() => EngineHost.Find(path)?.GetComponent<UnityEngine.UI.Text>()?.text);
+    }
+
+    [CollectionDefinition("Game")]
+    public class GameCollection : ICollectionFixture<GameFixture>
+    {
+    }
+}
