@@ -87,6 +87,8 @@ namespace UnityEngine
         {
             if (type == typeof(Sprite))
                 return new Sprite { name = name, texture = new Texture2D(64, 64) { name = name } };
+            if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract)
+                return ScriptableObject.CreateInstance(type, so => so.name = name);
             if (type.IsAbstract || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) return null;
             var o = (Object)Activator.CreateInstance(type, true);
             o.name = name;
@@ -352,7 +354,7 @@ namespace UnityEngine
                 for (int i = 0; i < a.Length; i++) na.SetValue(CopyValue(a.GetValue(i), map), i);
                 return na;
             }
-            bool cloneable = t.Assembly == s_Stubs || (t.Attributes & TypeAttributes.Serializable) != 0;
+            bool cloneable = t.Assembly == s_Stubs || t.IsDefined(typeof(SerializableAttribute), false);
             if (t.IsGenericType && t.Namespace == "System.Collections.Generic" && t.GetConstructor(Type.EmptyTypes) != null)
             {
                 // List/HashSet/Dictionary...: a new collection of copied values (runtime listeners are not copied)

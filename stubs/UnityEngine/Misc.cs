@@ -16,6 +16,28 @@ namespace UnityEngine
         public override string ToString() => $"RectOffset (l:{left} r:{right} t:{top} b:{bottom})";
     }
 
+    // world space of the stand-in: the screen's centre is the origin, one unit a pixel
+    public static class RectTransformUtility
+    {
+        static Vector3 ScreenToWorld(Vector2 p, Camera cam) => cam != null ? cam.ScreenToWorldPoint(p) : new Vector3(p.x - Screen.width / 2f, p.y - Screen.height / 2f, 0);
+        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) => cam != null ? (Vector2)cam.WorldToScreenPoint(worldPoint) : new Vector2(worldPoint.x + Screen.width / 2f, worldPoint.y + Screen.height / 2f);
+        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
+        {
+            localPoint = rect != null ? (Vector2)rect.InverseTransformPoint(ScreenToWorld(screenPoint, cam)) : Vector2.zero;
+            return rect != null;
+        }
+        public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
+        {
+            worldPoint = ScreenToWorld(screenPoint, cam);
+            return rect != null;
+        }
+        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) => RectangleContainsScreenPoint(rect, screenPoint, null);
+        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam) =>
+            ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out var p) && rect.rect.Contains(p);
+        public static Vector2 PixelAdjustPoint(Vector2 point, Transform elementTransform, Canvas canvas) => point;
+        public static Rect PixelAdjustRect(RectTransform rectTransform, Canvas canvas) => rectTransform.rect;
+    }
+
     #region Android (off-device: every use throws)
     public class AndroidJavaException : Exception
     {

@@ -22,7 +22,7 @@ namespace ProgramTests
         readonly GameFixture G;
         readonly List<CavLoadingEventType> loadings = new List<CavLoadingEventType>();
         public FoundationTests(GameFixture g) => G = g;
-        public void OnEventTrigger(CavLoadingEvent e) => loadings.Add(e.Type);
+        void IEventListener<CavLoadingEvent>.OnEventTrigger(CavLoadingEvent e) => loadings.Add(e.Type);
 
         static T Service<T>() => Utility.Singleton.MonoSingleton<BaseServiceLocator>.Inst.GetService<T>();
 
@@ -219,7 +219,7 @@ namespace ProgramTests
         }
 
         [Fact]
-        public void DomainProbePassesOverACandidateThatDoesNotAnswer()
+        public async System.Threading.Tasks.Task DomainProbePassesOverACandidateThatDoesNotAnswer()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -229,8 +229,8 @@ namespace ProgramTests
             var both = G.Do(() => DomainSelector.PickFastestAsync(new[] { dead, G.Domain }, StaticData.Inst.HttpsProtocol, probe, 1000, CancellationToken.None).AsTask());
             var none = G.Do(() => DomainSelector.PickFastestAsync(new[] { dead }, StaticData.Inst.HttpsProtocol, probe, 1000, CancellationToken.None).AsTask());
             Assert.True(G.RunUntil(() => both.IsCompleted && none.IsCompleted));
-            Assert.Equal(G.Domain, both.Result);
-            Assert.Null(none.Result);
+            Assert.Equal(G.Domain, await both);
+            Assert.Null(await none);
         }
     }
 }

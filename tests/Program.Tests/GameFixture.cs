@@ -27,7 +27,12 @@ namespace ProgramTests
             var data = Path.Combine(Path.GetTempPath(), "program-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(data);
             System.Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", data);
-            GameServer.Start(GameServer.EnvironmentPort());
+            // Another Player or test run on this machine may hold the port for a while: wait for it.
+            for (var end = DateTime.UtcNow.AddMinutes(3); ; Thread.Sleep(500))
+            {
+                try { GameServer.Start(GameServer.EnvironmentPort()); break; }
+                catch (System.Net.HttpListenerException) when (DateTime.UtcNow < end) { }
+            }
             new Thread(() => { foreach (var a in work.GetConsumingEnumerable()) a(); }) { IsBackground = true, Name = "engine" }.Start();
             Do(() => EngineHost.Boot(Game));
             // The start waits on real HTTP (domain probe, /api/pipes): tick until the last service is registered.
