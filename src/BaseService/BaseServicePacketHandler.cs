@@ -138,6 +138,14 @@ namespace BaseService
             // 抽卡活動
             Register(BaseServiceS2CEvent.ActivityList, new Utility.ActivityListComment());
             Register(BaseServiceS2CEvent.GuideRewardGet, new Utility.GuideRewardGetComment());
+
+            // 設定清單（資料表）與主題賽季
+            Register(BaseServiceS2CEvent.SpecList, new Utility.SpecListComment());
+            Register(BaseServiceS2CEvent.SeasonactivityInfo, new Utility.SeasonactivityInfoComment());
+            Register(BaseServiceS2CEvent.SeasonactivityStoryList, new Utility.SeasonactivityStoryListComment());
+            Register(BaseServiceS2CEvent.SeasonactivityMiniGameList, new Utility.SeasonactivityMiniGameListComment());
+            Register(BaseServiceS2CEvent.SelfPrizeType, new Utility.SelfPrizeTypeComment());
+            Register(BaseServiceS2CEvent.PassticketInfo, new Utility.PassticketInfoComment());
         }
     }
 }

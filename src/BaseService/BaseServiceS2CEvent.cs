@@ -15,6 +15,15 @@ namespace BaseService
         public const string MarqueeBroadcast = "marquee|broadcast";
         public const string MarqueeMaintainBroadcast = "marquee|maintainBroadcast";
         public const string SpecList = "spec|list";
+
+        /// <summary>
+        /// 主題賽季：賽季資訊、劇情列表、小遊戲紀錄；玩家持有獎勵；通行證資訊
+        /// </summary>
+        public const string SeasonactivityInfo = "seasonactivity|info";
+        public const string SeasonactivityStoryList = "seasonactivity|storyList";
+        public const string SeasonactivityMiniGameList = "seasonactivity|minigameList";
+        public const string SelfPrizeType = "self|prizeType";
+        public const string PassticketInfo = "passticket|info";
         public const string KickCustomer = "kick|customer";
 
         /// <summary>

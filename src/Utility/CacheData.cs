@@ -69,6 +69,26 @@ namespace Utility
         public CharacterListInfo CharacterListInfo;
         public SkillListInfo SkillListInfo;
         public ActivityListInfo ActivityListInfo;
+        public SkinListInfo SkinListInfo;
+        public InviteInfo InviteInfo;
+        /// <summary>上一次收到的系統條件（新手營是否開放）</summary>
+        public SystemConditionInfo SystemConditionInfo_Before;
+        public bool IsTiroFinish;
+        #endregion
+
+        #region 跳轉後返回
+        public bool ReturnToSocietiesDailyBoss;
+        public bool ReturnToSocietiesWeekBoss;
+        public bool ReturnToSocietiesDispatch;
+        /// <summary>取得外觀後要返回的分頁（None = 不返回）</summary>
+        public LobbyTarget SkinAcquireReturn;
+
+        /// <summary>放棄指定分頁的返回</summary>
+        public void AbandonSkinAcquireReturn(LobbyTarget target)
+        {
+            if (SkinAcquireReturn == target)
+                SkinAcquireReturn = LobbyTarget.None;
+        }
         #endregion
     }
 }
