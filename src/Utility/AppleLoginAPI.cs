@@ -1,10 +1,7 @@
 using Cysharp.Threading.Tasks;
-using Game.Core;
 using Login;
 using Newtonsoft.Json;
-using Utility.Debug;
 using Utility.Event;
-using Utility.Tool;
 
 namespace Utility
 {

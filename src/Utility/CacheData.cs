@@ -17,6 +17,19 @@ namespace Utility
         /// </summary>
         public bool SkillTest;
 
+        #region 登入
+        /// <summary>
+        /// 登入的帳號與長連線憑證（登入回覆帶回）
+        /// </summary>
+        public string Account;
+        public string LoginToken;
+
+        /// <summary>
+        /// 第三方登入（Apple）送出的身分憑證
+        /// </summary>
+        public string PendingModeToken;
+        #endregion
+
         #region 文件網址（/pipes 可覆蓋）
         public string URL_TERMS_PRIVACY = string.Empty;
         public string URL_PRIVACY_POLICY = string.Empty;

@@ -1,16 +1,79 @@
+using Login;
 using UnityEngine;
+using Utility.Event;
+using Utility.Singleton;
 
 namespace Utility
 {
     /// <summary>
-    /// 登入模組管理器：啟動完成，收起啟動載入與轉圈畫面，交給登入流程。
+    /// 登入模組管理器：啟動完成，收起啟動載入與轉圈畫面，登記登入 API 與註冊畫面；
+    /// 任一登入成功後記下帳號與憑證，開啟遊戲長連線。
     /// </summary>
-    public class LoginMGR : MonoBehaviour, IGameService
+    public class LoginMGR : MonoBehaviour, IGameService,
+        IEventListener<AppleLoginResponseEvent>, IEventListener<CbtLoginResponseEvent>, IEventListener<DeviceLoginResponseEvent>,
+        IEventListener<DiscordLoginResponseEvent>, IEventListener<EmailLoginResponseEvent>
     {
         private void Start()
         {
+            var locator = MonoSingleton<BaseServiceLocator>.Inst;
+            locator.Register<AppleLoginAPI>(null);
+            locator.Register<CbtLoginAPI>(null);
+            locator.Register<DeviceLoginAPI>(null);
+            locator.Register<DiscordLoginAPI>(null);
+            locator.Register<DiscordStateAPI>(null);
+            locator.Register<EmailCreateAPI>(null);
+            locator.Register<EmailVerifyAPI>(null);
+            locator.Register<EmailLoginAPI>(null);
+            locator.Register<EmailForgotPasswordAPI>(null);
+            locator.Register<EmailForgotPasswordVerifyAPI>(null);
+            locator.RegisterMono<CanvasRegister>(null);
+
+            EventMGR.Subscribe<AppleLoginResponseEvent>(this);
+            EventMGR.Subscribe<CbtLoginResponseEvent>(this);
+            EventMGR.Subscribe<DeviceLoginResponseEvent>(this);
+            EventMGR.Subscribe<DiscordLoginResponseEvent>(this);
+            EventMGR.Subscribe<EmailLoginResponseEvent>(this);
+
             LaunchLoadingEvent.Trigger(LaunchLoadingEventType.HideCanvas);
             CavLoadingEvent.Trigger(CavLoadingEventType.HideLoop);
+        }
+
+        private void OnDestroy()
+        {
+            EventMGR.UnSubscribe<AppleLoginResponseEvent>(this);
+            EventMGR.UnSubscribe<CbtLoginResponseEvent>(this);
+            EventMGR.UnSubscribe<DeviceLoginResponseEvent>(this);
+            EventMGR.UnSubscribe<DiscordLoginResponseEvent>(this);
+            EventMGR.UnSubscribe<EmailLoginResponseEvent>(this);
+        }
+
+        public void OnEventTrigger(AppleLoginResponseEvent events) => OnLogin(events.AppleLoginResponseData);
+        public void OnEventTrigger(CbtLoginResponseEvent events) => OnLogin(events.CbtLoginResponseData);
+        public void OnEventTrigger(DeviceLoginResponseEvent events) => OnLogin(events.DeviceLoginResponseData);
+        public void OnEventTrigger(DiscordLoginResponseEvent events) => OnLogin(events.DiscordLoginResponseData);
+
+        public void OnEventTrigger(EmailLoginResponseEvent events)
+        {
+            if (events.Type != EmailLoginResponseEventType.DoLogin)
+            {
+                OnLogin(events.EmailLoginResponseData);
+            }
+        }
+
+        /// <summary>
+        /// 回覆 e 為 0 且帶憑證才算登入成功；之後以憑證開啟長連線
+        /// </summary>
+        private void OnLogin(LoginResponseData data)
+        {
+            WaitingEvent.Trigger(WaitingEventType.EndWaiting);
+            if (data == null || data.e != 0 || string.IsNullOrEmpty(data.Token))
+            {
+                return;
+            }
+
+            CacheData.Inst.Account = data.Account;
+            CacheData.Inst.LoginToken = data.Token;
+            MonoSingleton<WebSocketService>.Inst.Connect();
         }
     }
 }

@@ -11,6 +11,7 @@ namespace Utility
         public void Process(JObject data)
         {
             CacheData.Inst.SelfInfo = data.ToObject<SelfInfo>();
+            UnityEngine.Debug.Log($"[SelfInfoComment] {CacheData.Inst.SelfInfo.NickName}");
         }
     }
 

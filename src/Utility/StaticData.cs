@@ -60,5 +60,21 @@ namespace Utility
             if (w <= 0 || h <= 0) return false;
             return Mathf.Min(w, h) / Mathf.Max(w, h) > 0.65f;
         }
+
+        /// <summary>
+        /// 裝置型號（登入時回報）
+        /// </summary>
+        public string OsDevice()
+        {
+            return SystemInfo.deviceModel;
+        }
+
+        /// <summary>
+        /// 作業系統版本（登入時回報）
+        /// </summary>
+        public string OsVersion()
+        {
+            return SystemInfo.operatingSystem;
+        }
     }
 }

@@ -30,7 +30,7 @@ namespace Utility
         public bool IsOpen => _socket != null && _socket.State == WebSocketState.Open;
 
         /// <summary>
-        /// 連到目前線路；須在主執行緒呼叫
+        /// 以登入憑證連到目前線路；須在主執行緒呼叫
         /// </summary>
         public async void Connect()
         {
@@ -42,7 +42,10 @@ namespace Utility
             IsConnectWs = true;
             try
             {
-                await socket.ConnectAsync(new Uri(protocol + StaticData.Inst.Domain + SocketPath), cts.Token);
+                string query = "?token=" + Uri.EscapeDataString(CacheData.Inst.LoginToken ?? string.Empty);
+                await socket.ConnectAsync(new Uri(protocol + StaticData.Inst.Domain + SocketPath + query), cts.Token);
+                Debug.Log($"[WebSocketService] open ({CacheData.Inst.Account})");
+                LogEvent.Trigger(LogEventType.SendLog, new LogRequestData { Account = CacheData.Inst.Account, Message = "socket open" });
                 await ReceiveLoop(socket, cts.Token);
             }
             catch (Exception e)

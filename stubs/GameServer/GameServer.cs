@@ -13,7 +13,7 @@ using Newtonsoft.Json.Linq;
 
 public static partial class GameServer
 {
-    /// <summary>Path of the game socket; any request that asks to upgrade to WebSocket is accepted.</summary>
+    /// <summary>Path of the game socket; a request that upgrades to WebSocket with a login token is accepted.</summary>
     public const string SocketPath = "/ws";
     public const string PipesPath = "/api/pipes";
 
@@ -53,6 +53,7 @@ public static partial class GameServer
     /// <summary>Each issue's file registers its routes in a method called from here.</summary>
     static void RegisterAll()
     {
+        RegisterLogin();
     }
 
     public static void Start(int port)
@@ -144,12 +145,20 @@ public static partial class GameServer
 
     static async Task ServeSocket(HttpListenerContext ctx)
     {
+        var account = SocketAccount(ctx.Request.QueryString["token"]);
+        if (account == null)
+        {
+            ctx.Response.StatusCode = 401;
+            ctx.Response.Close();
+            return;
+        }
         var ws = (await ctx.AcceptWebSocketAsync(null)).WebSocket;
-        var session = new Session(ws);
+        var session = new Session(ws) { Account = account };
         lock (Sessions) Sessions.Add(session);
         try
         {
             await session.Send("spec|list", Spec);
+            await session.Send("self|info", new JObject { ["NickName"] = account });
             var buffer = new byte[64 * 1024];
             var message = new MemoryStream();
             while (ws.State == WebSocketState.Open)
@@ -206,6 +215,8 @@ public static partial class GameServer
     public class Session
     {
         readonly WebSocket ws;
+        /// <summary>The logged-in account whose token opened this socket.</summary>
+        public string Account;
         readonly SemaphoreSlim sending = new SemaphoreSlim(1, 1);
 
         public Session(WebSocket ws)
