@@ -81,6 +81,18 @@ namespace ProgramTests
 
         public bool Tap(string path) => Do(() => EngineHost.Tap(path));
 
+        /// <summary>
+        /// Logs in as a guest (device login) through the game's own API, waits for the game socket to open and
+        /// for the session's first pushes to be handled; returns the account.
+        /// </summary>
+        public string LoginAsGuest(string deviceId = null)
+        {
+            var account = "guest-" + (deviceId ?? Guid.NewGuid().ToString("N"));
+            Do(() => Utility.DeviceLoginRequestEvent.Trigger(Utility.DeviceLoginRequestEventType.SendLogin, new Utility.DeviceLoginRequestData { DeviceID = account.Substring(6) }));
+            Assert.True(RunUntil(() => Utility.WebSocketService.Inst.IsOpen && Utility.CacheData.Inst.SelfInfo?.NickName == account), "guest login did not open the socket");
+            return account;
+        }
+
         /// <summary>The Text of the active node at path, or null.</summary>
         public string Text(string path) => Do(() => EngineHost.Find(path)?.GetComponent<UnityEngine.UI.Text>()?.text);
     }
