@@ -100,6 +100,7 @@ namespace Utility
         public void Process(JObject data)
         {
             ThemeSeasonNet.OnInfo(data);
+            UnityEngine.Debug.Log($"[ThemeSeasonNet] info s:{ThemeSeasonNet.SourceOf(data)} active:{ThemeSeasonNet.IsActive}");
         }
     }
 
