@@ -13,6 +13,8 @@ public static partial class GameServer
     public static readonly HashSet<int> ClaimedMissions = new HashSet<int>();
     /// <summary>Owned prizes by "PrizeType|TargetID".</summary>
     public static readonly Dictionary<string, long> Prizes = new Dictionary<string, long>();
+    /// <summary>The server's clock in epoch ms; null = the machine's clock.</summary>
+    public static long? ClockMs;
 
     static void RegisterThemeSeason()
     {
@@ -81,7 +83,7 @@ public static partial class GameServer
     static JArray Pascal(IEnumerable<JObject> rows) => new JArray(rows.Select(r => new JObject(r.Properties().Select(p =>
         new JProperty(string.Concat(p.Name.Split('_').Select(w => w.Length == 0 ? w : w.Substring(0, 1) + w.Substring(1).ToLowerInvariant())), p.Value)))));
 
-    static long NowMs() => DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+    static long NowMs() => ClockMs ?? DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
 
     static bool InRange(long start, long end) => NowMs() >= start && (end <= 0 || NowMs() < end);
 
