@@ -13,6 +13,10 @@ namespace QUAMEDOR
         public List<long> OverTimeArgs;
         public TableInit TableInitInfo;
         public TableResult TableFinishInfo;
+        public TableResult TableResultInfo;
+        public TableFinishCDBInfo TableFinishCDB;
+        /// <summary>自己（Account 比對 TableResult.Players）</summary>
+        public Player UserPlayerData = new Player();
         public int SceneID;
         public long ClubDayBossID;
         public long ClubWeekBossID;

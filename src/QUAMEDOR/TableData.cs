@@ -13,6 +13,17 @@ namespace QUAMEDOR
         public string Account = "";
         public string NickName = "";
         public List<PosStateInfo> PosStateInfo;
+        public float HP;
+        /// <summary>本局總攻擊傷害（結算）</summary>
+        public long StatisticsTotalDmgAtkValue;
+        /// <summary>社團日王結算（評級 S/A/B/C）；非日王為 null</summary>
+        public ClubDailyBossResult ClubDailyBoss;
+    }
+
+    [Serializable]
+    public class ClubDailyBossResult
+    {
+        public string Grade;
     }
 
     /// <summary>
@@ -97,7 +108,18 @@ namespace QUAMEDOR
     [Serializable] public class TableCancelSelect { }
     [Serializable] public class TableSelectCard { }
     [Serializable] public class TableUnselectCard { }
-    [Serializable] public class TableResult { }
+    [Serializable] public class TableResult
+    {
+        public List<Player> Players;
+    }
+
+    /// <summary>
+    /// 社團週王結算紀錄（本次傷害）
+    /// </summary>
+    [Serializable] public class TableFinishCDBInfo
+    {
+        public long Damage = -1;
+    }
     [Serializable] public class TableHit { }
     [Serializable] public class TableFrozen { }
     [Serializable] public class TableSkillWaittingRelease { }

@@ -69,6 +69,8 @@ namespace Utility
         public CharacterListInfo CharacterListInfo;
         public SkillListInfo SkillListInfo;
         public ActivityListInfo ActivityListInfo;
+        /// <summary>最近一次社團競賽分組結算（club|racegroupresult）</summary>
+        public ClubRaceGroupResult ClubRaceGroupResult { get; set; }
         #endregion
     }
 }

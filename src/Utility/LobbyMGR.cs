@@ -1,4 +1,6 @@
+using Lobby;
 using UnityEngine;
+using Utility.Singleton;
 
 namespace Utility
 {
@@ -7,5 +9,15 @@ namespace Utility
     /// </summary>
     public class LobbyMGR : MonoBehaviour, IGameService
     {
+        private void Start()
+        {
+            // 社團
+            var packets = MonoSingleton<BaseServiceLocator>.Inst.GetService<BaseService.BaseServicePacketHandler>();
+            packets.Register(ClientSend.ClubWeekBossPrizeRecord, new SocietiesWeekBossPrizeRecordComment());
+            packets.Register(ClientSend.ClubWeekBossRank, new SocietiesWeekBossRankComment());
+            packets.Register(ClubRaceGroupResultComment.Target, new ClubRaceGroupResultComment());
+            LobbyServiceLocator.Inst.RegisterMono<CanvasSocietiesMilestone>(null);
+            LobbyServiceLocator.Inst.RegisterMono<CanvasSocietiesTip>(null);
+        }
     }
 }

@@ -1,0 +1,16 @@
+using System;
+
+namespace Utility
+{
+    /// <summary>
+    /// 我的社團資料（伺服器回覆）。
+    /// </summary>
+    [Serializable]
+    public class SocietiesMyInfo
+    {
+        public long ClubID;
+        public string ClubName;
+        /// <summary>加入社團的時間（ms）</summary>
+        public long JoinTime;
+    }
+}
