@@ -1,0 +1,364 @@
+using System.Collections.Generic;
+using System.Linq;
+using Lobby;
+using QUAMEDOR;
+using UnityEngine;
+using UnityEngine.UI;
+using Utility;
+using Utility.DataTable;
+using Utility.Singleton;
+using Xunit;
+
+namespace ProgramTests
+{
+    [Collection("Game")]
+    public class SocietiesTests
+    {
+        readonly GameFixture G;
+        public SocietiesTests(GameFixture g) => G = g;
+
+        static readonly Color32 Orange = new Color32(210, 131, 24, 255);
+
+        /// <summary>Opens the game socket as a login would (until the login issue's helper lands).</summary>
+        void Connect()
+        {
+            if (G.Do(() => MonoSingleton<WebSocketService>.Inst.IsOpen)) return;
+            G.Do(() => MonoSingleton<WebSocketService>.Inst.Connect());
+            Assert.True(G.RunUntil(() => MonoSingleton<WebSocketService>.Inst.IsOpen));
+        }
+
+        /// <summary>A view of assets/Addressables instantiated as its owner would.</summary>
+        GameObject View(string key) => G.Do(() => Object.Instantiate((GameObject)AssetLoader.Load("Addressables", key, typeof(GameObject))));
+
+        static Text Txt(GameObject root, string path) => root.transform.Find(path).GetComponent<Text>();
+
+        void OpenMilestone()
+        {
+            Connect();
+            G.Do(() =>
+            {
+                SocietiesCache.WeekBoss = null;
+                SocietiesCache.WeekBossRank = null;
+                SocietiesMilestoneEvent.Trigger(SocietiesMilestoneEventType.OpenMilestone);
+            });
+            // the server's replies: milestone record and the club's week rank
+            Assert.True(G.RunUntil(() => SocietiesCache.WeekBoss != null && SocietiesCache.WeekBossRank != null));
+            G.Run(0.1f);
+        }
+
+        [Fact]
+        public void G1_MilestoneShowsWeekBossTiersFromServerAndCloses()
+        {
+            OpenMilestone();
+            const string card = "CanvasSocietiesMilestone/img_Card/";
+            // last week (settled, club target cleared → ×1.5, tier 1 received) has tiers to redeem: shown first
+            Assert.Equal("3,200,000", G.Text(card + "img_CardHeader/txt_MilestoneMine"));
+            Assert.Equal("×15", G.Text(card + "LoopVerticalScroll/Content/Tier_0/txt_Reward"));
+            Assert.Equal("已領取", G.Text(card + "LoopVerticalScroll/Content/Tier_0/txt_State"));
+            Assert.Equal("已達成", G.Text(card + "LoopVerticalScroll/Content/Tier_1/txt_State"));
+            Assert.Null(G.Text(card + "txt_MilestoneNext"));
+            Assert.True(G.Tap(card + "txt_MilestoneWeekCur"));
+            Assert.Equal("1,250,000", G.Text(card + "img_CardHeader/txt_MilestoneMine"));
+            Assert.Equal("4,000,000", G.Text(card + "LoopVerticalScroll/Content/Tier_3/txt_Target"));
+            Assert.Equal("×10", G.Text(card + "LoopVerticalScroll/Content/Tier_0/txt_Reward"));
+            Assert.Equal("結算後系統自動發放", G.Text(card + "LoopVerticalScroll/Content/Tier_1/txt_State"));
+            Assert.Equal("下一階：2,000,000", G.Text(card + "txt_MilestoneNext"));
+            Assert.Equal("差 750,000", G.Text(card + "txt_MilestoneGap"));
+            Assert.True(G.Tap(card + "btn_CloseView"));
+            Assert.False(G.Do(() => CanvasSocietiesMilestone.IsOpened));
+            Assert.Null(G.Text(card + "txt_Title"));
+        }
+
+        [Fact]
+        public void G1_ClubTargetClearedInRankSnapshotBoostsThisWeek()
+        {
+            var week = GameServer.Societies["WeekBoss"];
+            week["TargetCleared"] = true;
+            try
+            {
+                OpenMilestone();
+                Assert.True(G.RunUntil(() => EngineHost.Find("CanvasSocietiesMilestone/img_Card/LoopVerticalScroll/Content/Tier_0/txt_Reward").GetComponent<Text>().text == "×15"));
+                Assert.Contains("下列獎勵已含 1.5 倍加成", G.Text("CanvasSocietiesMilestone/img_Card/img_MilestoneBonusTip/txt_MilestoneBonusTip"));
+            }
+            finally
+            {
+                week["TargetCleared"] = false;
+                G.Do(() => SocietiesMilestoneEvent.Trigger(SocietiesMilestoneEventType.CloseMilestone));
+            }
+        }
+
+        [Fact]
+        public void G2_TooltipOpensBelowItsAnchor_ClosesOnBackground()
+        {
+            OpenMilestone();
+            // last week is shown first (redeemable); its bonus tip opens nothing
+            Assert.True(G.Tap("CanvasSocietiesMilestone/img_Card/img_MilestoneBonusTip"));
+            Assert.False(G.Do(() => CanvasSocietiesTip.IsOpened));
+            Assert.True(G.Tap("CanvasSocietiesMilestone/img_Card/txt_MilestoneWeekCur"));
+            Assert.True(G.Tap("CanvasSocietiesMilestone/img_Card/img_MilestoneBonusTip"));
+            G.Run(0.1f);
+            Assert.Equal("社團完成指定討伐目標後，個人里程碑的碎片獎勵提升至1.5倍。".Length, G.Text("CanvasSocietiesTip/Layout/Tooltip/img_Bg/txt_desc").Replace("\n", "").Length);
+            G.Do(() =>
+            {
+                var tip = (RectTransform)EngineHost.Find("CanvasSocietiesTip/Layout/Tooltip").transform;
+                var anchor = (RectTransform)EngineHost.Find("CanvasSocietiesMilestone/img_Card/img_MilestoneBonusTip/txt_MilestoneBonusTip").transform;
+                var corners = new Vector3[4];
+                anchor.GetWorldCorners(corners);
+                // arrow up: the bubble's top (pivot y 1) sits just below the anchor's bottom edge
+                Assert.Equal(1f, tip.pivot.y);
+                Assert.True(tip.position.y < corners[0].y && tip.position.y > corners[0].y - 20f);
+                Assert.Equal("img_TipUpCenter", tip.Find("img_Bg").GetComponent<Image>().sprite.name);
+                Assert.Null(EngineHost.Find("CanvasSocietiesTip/Layout/InfoPopup"));
+            });
+            Assert.True(G.Tap("CanvasSocietiesTip/Layout/BackgroundCloseFullScreenScaler"));
+            Assert.False(G.Do(() => CanvasSocietiesTip.IsOpened));
+            G.Do(() => SocietiesMilestoneEvent.Trigger(SocietiesMilestoneEventType.CloseMilestone));
+        }
+
+        [Fact]
+        public void G3_InfoCardSplitsRowsStripsBulletsAndHidesLowerCloseHint()
+        {
+            OpenMilestone();
+            Assert.True(G.Tap("CanvasSocietiesMilestone/img_Card/txt_MilestoneNote"));
+            const string content = "CanvasSocietiesTip/Layout/InfoPopup/img_InfoCard/InfoScroll/InfoContent/";
+            Assert.Equal("領獎規則", G.Text("CanvasSocietiesTip/Layout/InfoPopup/img_InfoCard/txt_InfoTitle"));
+            Assert.Equal("每個已達成階段均可獲得一份獎勵", G.Text(content + "InfoRowTemplate(Clone)/txt_Line"));
+            Assert.False(G.Do(() => EngineHost.Find("CanvasSocietiesMilestone/txt_CloseHint").GetComponent<Text>().enabled));
+            G.Do(() => CanvasSocietiesTip.ShowInfo("T", "・first/n/n- second\nthird"));
+            G.Do(() =>
+            {
+                var rows = EngineHost.Find(content.TrimEnd('/')).transform;
+                var active = Enumerable.Range(1, rows.childCount - 1).Select(i => rows.GetChild(i)).Where(r => r.gameObject.activeSelf).ToList();
+                Assert.Equal(new[] { "first", "second", "third" }, active.Select(r => r.Find("txt_Line").GetComponent<Text>().text));
+                Assert.Equal(new[] { true, true, false }, active.Select(r => r.Find("txt_Bullet").gameObject.activeSelf));
+                Assert.Equal(new[] { 0, 28, 0 }, active.Select(r => r.GetComponent<HorizontalLayoutGroup>().padding.top));
+            });
+            Assert.True(G.Tap("CanvasSocietiesTip/Layout/InfoPopup/img_InfoMask"));
+            Assert.True(G.Do(() => EngineHost.Find("CanvasSocietiesMilestone/txt_CloseHint").GetComponent<Text>().enabled));
+            G.Do(() => SocietiesMilestoneEvent.Trigger(SocietiesMilestoneEventType.CloseMilestone));
+        }
+
+        static void LoadBossTables()
+        {
+            Singleton<ClubDayBossTable>.Inst.SaveData("[{\"DAY_BOSS_ID\":101,\"GROUP_ID\":1,\"DIFFICULTY\":1,\"MONSTER_ID\":9001,\"MEDAL_REWARD\":[5,10,15,20]}," +
+                "{\"DAY_BOSS_ID\":102,\"GROUP_ID\":1,\"DIFFICULTY\":2,\"MONSTER_ID\":9002,\"MEDAL_REWARD\":[10,20,30,40]}," +
+                "{\"DAY_BOSS_ID\":103,\"GROUP_ID\":1,\"DIFFICULTY\":3,\"MONSTER_ID\":9003,\"MEDAL_REWARD\":[20,40,60,80]}]");
+            Singleton<MonsterTable>.Inst.SaveData("[{\"MONSTER_ID\":9002,\"MONSTER_HP\":1000}]");
+        }
+
+        [Fact]
+        public void G4_GradePopupFillsTableAndHighlightsDifficultyAndRank()
+        {
+            var view = View("SocietiesResultDaily");
+            G.Do(() =>
+            {
+                LoadBossTables();
+                var popup = new SocietiesGradeRewardPopup(new Dictionary<string, GameObject>(), view.transform);
+                Assert.False(popup.IsOpened);
+                popup.Show(102, 3);
+                Assert.True(popup.IsOpened);
+                Assert.False(view.transform.Find("txt_Black").gameObject.activeSelf);
+                var panel = view.transform.Find("GradeRewardPopup/img_GradeRewardPanel");
+                Text Cell(int row, int col) => Txt(panel.gameObject, $"GradeRewardRow_{row}/txt_Col{col}");
+                Assert.Equal(new[] { "評級", "剩餘血量", "普通", "困難", "地獄" }, Enumerable.Range(0, 5).Select(c => Cell(0, c).text));
+                // rows: ranks 4,3,2,1,0
+                Assert.Equal(new[] { "S", "A", "B", "C", "未達成" }, Enumerable.Range(1, 5).Select(r => Cell(r, 0).text));
+                Assert.Equal(new[] { "0%", "≤ 25%", "≤ 50%", "≤ 75%", "> 75%" }, Enumerable.Range(1, 5).Select(r => Cell(r, 1).text));
+                Assert.Equal(new[] { "×40", "×30", "×20", "×10", "—" }, Enumerable.Range(1, 5).Select(r => Cell(r, 3).text));
+                Assert.Equal((Color)Orange, Cell(0, 3).color);
+                Assert.Equal(Color.white, Cell(2, 3).color);
+                Assert.True(Cell(2, 3).GetComponent<BoxOutline>().enabled);
+                Assert.NotEqual(Color.white, Cell(2, 2).color);
+                Assert.False(Cell(1, 3).GetComponent<BoxOutline>().enabled);
+                var column = panel.Find("GradeRewardRow_2/img_RowColumn").GetComponent<RectTransform>();
+                Assert.Equal(197f, column.anchoredPosition.x);
+                // unknown boss: no difficulty → no column, no orange header
+                popup.Show(999, 0);
+                Assert.False(column.gameObject.activeSelf);
+                Assert.NotEqual((Color)Orange, Cell(0, 3).color);
+                EngineHost.Tap("SocietiesResultDaily(Clone)/GradeRewardPopup/img_GradeRewardMask");
+                Assert.False(popup.IsOpened);
+                Assert.True(view.transform.Find("txt_Black").gameObject.activeSelf);
+                Object.Destroy(view);
+            });
+        }
+
+        SocietiesResultDaily DayResult(GameObject view, int cardType, float bossHp, string grade)
+        {
+            return G.Do(() =>
+            {
+                LoadBossTables();
+                CacheData.Inst.SetCardGameType(cardType);
+                GameData.Inst.ClubDayBossID = 102;
+                GameData.Inst.UserPlayerData = new Player { Account = "me" };
+                GameData.Inst.TableResultInfo = new TableResult
+                {
+                    Players = new List<Player>
+                    {
+                        new Player { Account = "me", StatisticsTotalDmgAtkValue = 720, ClubDailyBoss = grade == null ? null : new ClubDailyBossResult { Grade = grade } },
+                        new Player { Account = "boss", HP = bossHp },
+                    },
+                };
+                var result = new SocietiesResultDaily(new Dictionary<string, GameObject>(), view.transform, null, null, null, null, true, null);
+                result.Apply();
+                result.ApplyHeader();
+                return result;
+            });
+        }
+
+        [Fact]
+        public void G5_DayBossPanelShowsRankBadgeAndHpGauge_EntranceRollsHp()
+        {
+            var view = View("SocietiesResultDaily");
+            var result = DayResult(view, 6, 280f, null);
+            G.Do(() =>
+            {
+                Assert.True(result.IsClubBoss);
+                Assert.Equal(2, result.Rank); // 28% ≤ 50%
+                Assert.True(result.HasRankBadge);
+                Assert.Equal("困難 首領討伐結果", Txt(view, "ScaledContentWrapper/FxContainer/img_OverBox/txt_ResultBoxTitle").text);
+                var daily = view.transform.Find("ScaledContentWrapper/FxContainer/img_OverBox/ResultDaily");
+                Assert.Equal("剩餘血量", daily.Find("txt_ChallengeResultDetail").GetComponent<Text>().text);
+                Assert.Equal("28%", daily.Find("txt_ChallengeResultHpValue").GetComponent<Text>().text);
+                var gauge = daily.Find("HpGauge");
+                Assert.True(gauge.gameObject.activeSelf);
+                Assert.Equal(new[] { "C", "B", "A", "S" }, Enumerable.Range(0, 4).Select(i => gauge.Find("txt_HpGrade" + i).GetComponent<Text>().text));
+                Assert.Equal(548f * 0.28f, ((RectTransform)gauge.Find("img_HpFill")).sizeDelta.x, 2);
+                Assert.Equal(new Color32(244, 156, 34, 255), (Color32)gauge.Find("txt_HpGrade1").GetComponent<Text>().color);
+                Assert.Equal("icon_ClubBossRank_B", daily.Find("img_ChallengeRankBox/img_ChallengeRankBadge").GetComponent<Image>().sprite.name);
+                result.PlayEntrance(null, null);
+                result.ShowRewardArea();
+                Assert.Equal("100%", daily.Find("txt_ChallengeResultHpValue").GetComponent<Text>().text);
+            });
+            G.Run(1.3f);
+            Assert.Equal("28%", G.Do(() => Txt(view, "ScaledContentWrapper/FxContainer/img_OverBox/ResultDaily/txt_ChallengeResultHpValue").text));
+            Assert.True(G.Do(() => view.transform.Find("ScaledContentWrapper/fx_ConfettiBack").GetComponent<RewardConfettiGraphic>().IsPlaying));
+            G.Run(0.5f);
+            Assert.Equal("×30", G.Do(() => Txt(view, "ScaledContentWrapper/FxContainer/ResultAward/AwardCard/txt_Amount").text));
+            G.Do(() => Object.Destroy(view));
+        }
+
+        [Fact]
+        public void G5_ServerGradeWins_UnrankedShowsRequirement_WeekBossShowsDamage()
+        {
+            var view = View("SocietiesResultDaily");
+            var result = DayResult(view, 6, 900f, "a");
+            Assert.Equal(3, result.Rank);
+            result = DayResult(view, 6, 900f, null);
+            G.Do(() =>
+            {
+                Assert.Equal(0, result.Rank);
+                Assert.True(result.HideRewardCards);
+                result.ShowRewardArea();
+                Assert.Equal("評級達 C 以上才可獲得獎勵", Txt(view, "ScaledContentWrapper/FxContainer/txt_RewardRequirement").text);
+                Assert.Equal("未達成", Txt(view, "ScaledContentWrapper/FxContainer/img_OverBox/ResultDaily/txt_ChallengeResultUnreached").text);
+                GameData.Inst.TableFinishCDB = new TableFinishCDBInfo { Damage = 1234567 };
+            });
+            result = DayResult(view, 7, 0f, null);
+            G.Do(() =>
+            {
+                Assert.True(result.IsWeekBoss);
+                Assert.False(result.HasRankBadge);
+                Assert.Equal("1,234,567", Txt(view, "ScaledContentWrapper/FxContainer/img_OverBox/ResultDaily/txt_WeekDamageValue").text);
+                Assert.Equal("週王討伐結果", Txt(view, "ScaledContentWrapper/FxContainer/img_OverBox/txt_ResultBoxTitle").text);
+                GameData.Inst.TableFinishCDB = null;
+                Object.Destroy(view);
+            });
+        }
+
+        static ClubRaceGroupResult Race(int outcome) => new ClubRaceGroupResult
+        {
+            Outcome = outcome, Pace = 2, MatchM = 1200, ContribDelta = 1500, RoundNetBefore = 3000, RoundNetAfter = 4200,
+            RoundContribAfter = 9000, ClubRankBefore = 5, ClubRankAfter = 2, IsRankChanged = true, RunsLeft = -1, IsValid = true, RunRefunded = true,
+        };
+
+        [Fact]
+        public void G6_RaceSummaryShowsPaceMetricsNotesAndRankChange()
+        {
+            var view = View("ClubRaceGroupResultSummary");
+            G.Do(() =>
+            {
+                var summary = view.GetComponent<ClubRaceGroupResultSummary>();
+                summary.Setup(view.transform.Find("ResultFraction").gameObject, view.transform.Find("ResultAward").gameObject);
+                CacheData.Inst.ClubRaceGroupResult = Race(5);
+                summary.Show();
+                Assert.Equal(1, ClubRaceGroupResultSummary.ShowingCount);
+                var panel = view.transform.Find("ResultFraction/img_OverBackground1/race_ResultSummary");
+                string T(string n) => panel.Find(n).GetComponent<Text>().text;
+                Assert.Equal("疾驰・胜 +1,200m", T("race_pace"));
+                Assert.Equal(new[] { "+1,200m", "+1,500m", "3,000m → 4,200m", "9,000m" }, Enumerable.Range(0, 4).Select(i => T("race_val_" + i)));
+                Assert.Equal("0 次", T("race_runs_left"));
+                Assert.Equal("第 5 名", T("race_rank"));
+                Assert.False(panel.Find("race_rank_change").gameObject.activeSelf);
+                Assert.True(panel.Find("race_entry/race_entry_check").gameObject.activeSelf);
+                Assert.Equal(new[] { "对手弃赛，本局按胜计", "本局次数已退还", "贡献已按每日保底计算" },
+                    Enumerable.Range(0, 3).Select(i => T("race_note_" + i)));
+                // three one-line notes: 524 + 3 × 31 + 58
+                Assert.Equal(675f, ((RectTransform)panel).sizeDelta.y);
+            });
+            G.Run(0.7f);
+            G.Do(() =>
+            {
+                var panel = view.transform.Find("ResultFraction/img_OverBackground1/race_ResultSummary");
+                Assert.Equal("第 2 名", panel.Find("race_rank").GetComponent<Text>().text);
+                Assert.Equal("▲3", panel.Find("race_rank_change").GetComponent<Text>().text);
+                var summary = view.GetComponent<ClubRaceGroupResultSummary>();
+                ClubRaceGroupResult received = null;
+                summary.ResultReceived += r => received = r;
+                var plain = Race(1);
+                plain.ContribDelta = plain.MatchM;
+                plain.RunRefunded = false;
+                plain.IsRankChanged = false;
+                PacketHandlerEvent.Trigger(ClubRaceGroupResultComment.Target, Newtonsoft.Json.Linq.JObject.FromObject(plain));
+                Assert.Equal(1200, received.MatchM);
+                Assert.Same(received, CacheData.Inst.ClubRaceGroupResult);
+                Assert.Equal(517f, ((RectTransform)panel).sizeDelta.y);
+                Assert.False(panel.Find("race_line_note").gameObject.activeSelf);
+                Assert.False(panel.Find("race_note_0").gameObject.activeSelf);
+                summary.Hide();
+                Assert.Equal(0, ClubRaceGroupResultSummary.ShowingCount);
+                Assert.False(panel.gameObject.activeSelf);
+                Object.Destroy(view);
+            });
+        }
+
+        [Fact]
+        public void G6_OutcomeNotesRankTextAndMedalAward()
+        {
+            G.Do(() =>
+            {
+                Assert.Equal(new[] { null, null, null, "对手缺席，本局按胜计，不消耗次数", "对手弃赛，本局按胜计", "你已弃赛，本局按负计", null },
+                    Enumerable.Range(1, 7).Select(ClubRaceGroupResultSummary.OutcomeNote));
+                Assert.False(ClubRaceGroupResultSummary.ShowRefundedNote(Race(4)));
+                Assert.True(ClubRaceGroupResultSummary.ShowRefundedNote(Race(6)));
+                Assert.Null(ClubRaceGroupResultSummary.PaceLine(Race(4)));
+                Assert.Equal("疾驰・负 +1,200m", ClubRaceGroupResultSummary.PaceLine(Race(6)));
+                Assert.Equal("--", ClubRaceGroupResultSummary.RankText(0));
+                Assert.Equal("第 1 名", ClubRaceGroupResultSummary.RankText(1));
+                var awards = new List<ResultAward>();
+                var race = Race(1);
+                Assert.False(ClubRaceGroupResultSummary.AppendMedalAward(awards, race));
+                race.MedalAdd = 3000000000;
+                Assert.True(ClubRaceGroupResultSummary.AppendMedalAward(awards, race));
+                Assert.False(ClubRaceGroupResultSummary.AppendMedalAward(awards, race));
+                Assert.Equal(int.MaxValue, Assert.Single(awards).Amount);
+            });
+        }
+
+        [Fact]
+        public void G4_GradeThresholdsFollowRemainingHp()
+        {
+            G.Do(() =>
+            {
+                // thresholds 75% / 50% / 25% / 0% → ranks 1..4; hp rounds up so a sliver never counts as 0
+                Assert.Equal(new[] { 0, 1, 1, 2, 3, 3, 4, 0 }, new[] { 7501L, 7500, 5001, 5000, 2500, 1, 0, -1 }.Select(hp => SocietiesBossDefine.GradeOf(hp, 10000, true)));
+                Assert.Equal(4, SocietiesBossDefine.GradeOf(1, 100000, false));
+                Assert.Equal(0, SocietiesBossDefine.GradeOf(10, 0, true));
+                Assert.Equal(new[] { 4, 3, 2, 1, 0, 0 }, new[] { "S", "a", "B", "C", "D", null }.Select(SocietiesBossDefine.RankOf));
+                Assert.Equal(1, SocietiesBossDefine.HpLeftPercent(1, 1000));
+                Assert.Equal(-1, SocietiesBossDefine.HpLeftPercent(1, 0));
+                Assert.Equal("—", SocietiesBossDefine.RewardCellText(SocietiesBossDefine.RewardMatrixOfDayBoss(999), 0, 1));
+            });
+        }
+    }
+}
