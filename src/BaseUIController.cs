@@ -23,6 +23,14 @@ public class BaseUIController : MonoBehaviour
 
     protected virtual void Awake()
     {
+        Initialize();
+    }
+
+    /// <summary>
+    /// 執行一次初始化流程（Awake 已跑過則不再執行）
+    /// </summary>
+    public void Initialize()
+    {
         if (_isInitialized) return;
         _isInitialized = true;
         InitializeUI();

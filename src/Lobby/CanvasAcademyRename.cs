@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using Utility;
 using Utility.Event;
 using Utility.Localization;
-using Utility.MessageBox;
 using Utility.Other;
 using Utility.Singleton;
 using Utility.UI;

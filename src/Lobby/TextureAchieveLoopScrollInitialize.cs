@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using SuperScrollView;
 using UnityEngine;
 using UnityEngine.UI;
 using Utility;

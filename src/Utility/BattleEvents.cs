@@ -55,10 +55,18 @@ namespace Utility
         public bool IsPVE;
         public bool IsTryOut;
         public int SceneID;
+        public bool IsRank;
+        public int MatchType;
+        /// <summary>試打時帶入的牌組</summary>
+        public System.Collections.Generic.List<int> SkillList;
         private static FightMatchCharacterEvent s_event;
 
-        public static void Trigger(FightMatchCharacterEventType type, int characterID = 0, bool isFriendPK = false, bool isPVE = false, bool isTryOut = false, int sceneID = 0)
+        public static void Trigger(FightMatchCharacterEventType type, int characterID = 0, bool isFriendPK = false, bool isPVE = false, bool isTryOut = false, int sceneID = 0,
+            bool isRank = false, int matchType = 0, System.Collections.Generic.List<int> skillList = null)
         {
+            s_event.IsRank = isRank;
+            s_event.MatchType = matchType;
+            s_event.SkillList = skillList;
             s_event.Type = type;
             s_event.CharacterID = characterID;
             s_event.IsFriendPK = isFriendPK;
@@ -73,6 +81,7 @@ namespace Utility
     {
         HideLoading,
         CloseFightMatchCharacter,
+        OpenFightMatchCharacter,
     }
 
     /// <summary>

@@ -69,6 +69,32 @@ namespace Utility
         public CharacterListInfo CharacterListInfo;
         public SkillListInfo SkillListInfo;
         public ActivityListInfo ActivityListInfo;
+        public SkinListInfo SkinListInfo = new SkinListInfo();
+        public InviteInfo InviteInfo;
+        #endregion
+
+        #region 時裝
+        /// <summary>試穿中的時裝（0 表示沒有）</summary>
+        public int TrialSkinID;
+        public bool IsEnterSkinTryFight;
+        public int RecordTryFightCharacter;
+
+        /// <summary>離開時裝頁去獲取時裝，回來時要重新聚焦的角色 / 時裝 / 去處</summary>
+        public int SkinAcquireReturnCharacterID;
+        public int SkinAcquireReturnSkinID;
+        public LobbyTarget SkinAcquireReturnTarget;
+
+        public void RecordSkinAcquireReturn(int characterId, int skinId, LobbyTarget destination)
+        {
+            SkinAcquireReturnCharacterID = characterId;
+            SkinAcquireReturnSkinID = skinId;
+            SkinAcquireReturnTarget = destination;
+        }
+
+        public void ClearSkinAcquireReturn()
+        {
+            RecordSkinAcquireReturn(0, 0, LobbyTarget.None);
+        }
         #endregion
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 using Utility.Singleton;
 
@@ -20,5 +21,51 @@ namespace Utility
         {
             Send(BaseService.BaseServiceS2CEvent.UserQuit, new JObject { ["s"] = s });
         }
+            #region 大廳：時裝、稱號、改名
+        /// <summary>已擁有時裝清單；s 隨回覆帶回</summary>
+        public void GetCharacterSkin(JObject filter, string s)
+        {
+            Send(LobbyS2CEvent.SkinList, new JObject { ["s"] = s });
+        }
+
+        public void SetCharacterSkin(int characterId, int skinId)
+        {
+            Send(LobbyS2CEvent.SkinSet, new JObject { ["CharacterID"] = characterId, ["SkinID"] = skinId });
+        }
+
+        /// <summary>用時裝券買時裝；socket 沒開時回 false</summary>
+        public bool StoreSkinBuy(int storeId, string s)
+        {
+            if (!MonoSingleton<WebSocketService>.Inst.IsOpen) return false;
+            Send(LobbyS2CEvent.SkinBuy, new JObject { ["StoreID"] = storeId, ["s"] = s });
+            return true;
+        }
+
+        /// <summary>查詢自己的道具數量</summary>
+        public void SelfPrizeType(List<PrizesTypeItemInput> items, string s)
+        {
+            Send(LobbyS2CEvent.SelfPrizeType, new JObject { ["Items"] = JArray.FromObject(items), ["s"] = s });
+        }
+
+        public void InviteInfo(string s)
+        {
+            Send(LobbyS2CEvent.InviteInfo, new JObject { ["s"] = s });
+        }
+
+        public void AcademyTitleList()
+        {
+            Send(LobbyS2CEvent.TitleList);
+        }
+
+        public void AcademyTitleEquip(int titleId)
+        {
+            Send(LobbyS2CEvent.TitleEquip, new JObject { ["TitleID"] = titleId });
+        }
+
+        public void Rename(string nickName)
+        {
+            Send(LobbyS2CEvent.Rename, new JObject { ["NickName"] = nickName });
+        }
+        #endregion
     }
 }

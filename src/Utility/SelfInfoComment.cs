@@ -18,5 +18,6 @@ namespace Utility
     public class SelfInfo
     {
         public string NickName = "";
+        public int TitleID;
     }
 }

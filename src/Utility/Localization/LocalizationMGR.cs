@@ -55,6 +55,29 @@ namespace Utility.Localization
             return string.Empty;
         }
 
+        /// <summary>
+        /// 在地化資源（字型等）：先找 key + 圖片字尾，沒有再用 key；都沒有回呼 null
+        /// </summary>
+        public void GetLocalizedAssetAsync<T>(string key, System.Action<T> callback) where T : Object
+        {
+            var handle = Addressables.LoadAssetAsync<T>(key + CurrentImageSuffix);
+            handle.Completed += h =>
+            {
+                if (h.Status == UnityEngine.ResourceManagement.AsyncOperations.AsyncOperationStatus.Succeeded)
+                {
+                    callback?.Invoke(h.Result);
+                    return;
+                }
+                if (CurrentImageSuffix.Length == 0)
+                {
+                    callback?.Invoke(null);
+                    return;
+                }
+                Addressables.LoadAssetAsync<T>(key).Completed += h2 =>
+                    callback?.Invoke(h2.Status == UnityEngine.ResourceManagement.AsyncOperations.AsyncOperationStatus.Succeeded ? h2.Result : null);
+            };
+        }
+
         private void LoadTables()
         {
             if (_tables != null) return;

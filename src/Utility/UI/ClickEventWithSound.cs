@@ -18,8 +18,17 @@ namespace Utility.UI
     {
         public SoundType SoundType = SoundType.ButtonClick;
 
+        /// <summary>兩次點擊的最短間隔（秒，不受 timeScale 影響）；0 不限</summary>
+        public float ClickCooldown;
+        private float _lastClickTime = float.MinValue;
+
         public override void OnPointerClick(PointerEventData eventData)
         {
+            if (ClickCooldown > 0f && UnityEngine.Time.unscaledTime - _lastClickTime < ClickCooldown)
+            {
+                return;
+            }
+            _lastClickTime = UnityEngine.Time.unscaledTime;
             SoundEvent.Trigger(SoundEventType.SetUI, SceneType.System, SoundStateType.PlayOneShot, SoundType.ToString());
             base.OnPointerClick(eventData);
         }

@@ -1,0 +1,44 @@
+using System.Collections.Generic;
+using Newtonsoft.Json.Linq;
+using Utility.Singleton;
+
+namespace Utility
+{
+    /// <summary>
+    /// 角色備註（remark|characterget）中的牌組資料
+    /// </summary>
+    public class CharacterRemarkTool : Singleton<CharacterRemarkTool>
+    {
+        public class CharacterRemarkData
+        {
+            public int CharacterID;
+            public List<SkillData> SkillDatas = new List<SkillData>();
+        }
+
+        public class SkillData
+        {
+            public bool isUsing;
+            public List<int> SkillList = new List<int>();
+        }
+
+        /// <summary>最近一次 remark|characterget 的內容是該角色時才有資料</summary>
+        public CharacterRemarkData GetCharacterRemarkData(int characterID)
+        {
+            var data = RemarkCharacterGetComment.Last?.ToObject<CharacterRemarkData>();
+            return data != null && data.CharacterID == characterID ? data : null;
+        }
+    }
+
+    /// <summary>
+    /// 新角色的預設牌組（角色表沒有牌組欄時為空）
+    /// </summary>
+    public class NewCharacterTool : Singleton<NewCharacterTool>
+    {
+        public readonly Dictionary<int, List<int>> DefaultDecks = new Dictionary<int, List<int>>();
+
+        public List<int> GetDefaultDeckSkills(int characterID)
+        {
+            return DefaultDecks.TryGetValue(characterID, out var deck) ? new List<int>(deck) : new List<int>();
+        }
+    }
+}
