@@ -136,6 +136,7 @@ namespace Lobby
 
         private void Show()
         {
+            ShowCanvas();
             Select("txt_Title").GetComponent<Text>().text = LocalizationMGR.Inst.GetLocalizedString(TITLE_KEY);
             Select("txt_Caption").GetComponent<Text>().text = AcademyText.NickCaption;
             Select("txt_CostHint").GetComponent<Text>().text = NickNameChangeLimit.CostHint;
@@ -145,8 +146,6 @@ namespace Lobby
             CloseHintFlash.AttachIn(Select("ScaledContentWrapper").transform);
 
             CacheData.Inst.SetNowPosition(NowPosition.UserProfileEditorName);
-
-            ShowCanvas();
 
             // Set after ShowCanvas because InputField.ActivateInputField only takes focus on an
             // active, enabled field. This replaces whatever text was left in the field.

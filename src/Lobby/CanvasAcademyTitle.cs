@@ -190,6 +190,7 @@ namespace Lobby
 
         private void Show(AcademyTitleListReply reply)
         {
+            ShowCanvas();
             Select("txt_Title").GetComponent<Text>().text = AcademyText.CollectionName("Title");
             Select("btn_Cancel").GetComponentInChildren<Text>().text = LocalizationMGR.Inst.GetLocalizedString(CANCEL_KEY);
             Select("btn_Confirm").GetComponentInChildren<Text>().text = LocalizationMGR.Inst.GetLocalizedString(CONFIRM_KEY);
@@ -231,8 +232,6 @@ namespace Lobby
             _scroll.verticalNormalizedPosition = 1f;
 
             CacheData.Inst.SetNowPosition(NowPosition.UserProfileIconSet);
-
-            ShowCanvas();
         }
 
         /// <summary>

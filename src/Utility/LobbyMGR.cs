@@ -1,3 +1,5 @@
+using BaseService;
+using Lobby;
 using UnityEngine;
 
 namespace Utility
@@ -7,5 +9,15 @@ namespace Utility
     /// </summary>
     public class LobbyMGR : MonoBehaviour, IGameService
     {
+        private void Start()
+        {
+            // 封包處理器在 BaseServiceInitializer 登記完後才有，所以在 Start 接線
+            var packets = BaseServiceLocator.Inst.GetService<BaseServicePacketHandler>();
+            foreach (var pair in LobbyS2CEvent.Handlers)
+            {
+                packets.Register(pair.Key, pair.Value);
+            }
+            LobbyServiceLocator.Inst.RegisterMono<CanvasSetSkin>(null);
+        }
     }
 }

@@ -1,0 +1,98 @@
+// Stands in for the game server's lobby routes: owned skins and equipping them, buying a skin with fashion
+// tickets, item counts, invite info, academy titles and renaming. State is kept in memory per account.
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+
+public static partial class GameServer
+{
+    /// <summary>The lobby state of one account.</summary>
+    public class LobbyAccount
+    {
+        public string NickName = "Guest";
+        public long SkinTickets;
+        public readonly HashSet<int> Skins = new HashSet<int>();
+        /// <summary>character id → equipped skin id (the characters the account owns)</summary>
+        public readonly Dictionary<int, int> Characters = new Dictionary<int, int>();
+        public readonly HashSet<int> Titles = new HashSet<int>();
+        public int EquippedTitle;
+    }
+
+    /// <summary>The one account the stand-in serves its lobby from; tests may set it up.</summary>
+    public static LobbyAccount Lobby = new LobbyAccount();
+    /// <summary>Every title the library lists.</summary>
+    public static List<int> AllTitles = new List<int> { 1, 2, 3 };
+    /// <summary>Names held by other accounts.</summary>
+    public static readonly HashSet<string> TakenNames = new HashSet<string> { "Taken" };
+
+    /// <summary>Rows of the store table for skin|buy: store id → (skin id, ticket price).</summary>
+    public static readonly Dictionary<int, (int Skin, int Price)> SkinStore = new Dictionary<int, (int, int)>();
+
+    static void RegisterLobby()
+    {
+        Targets["skin|list"] = (s, d) => _ = s.Send("skin|list", new JObject { ["Skins"] = new JArray(Lobby.Skins.OrderBy(x => x)), ["s"] = d["s"] });
+        Targets["skin|set"] = (s, d) =>
+        {
+            int character = (int?)d["CharacterID"] ?? 0, skin = (int?)d["SkinID"] ?? 0;
+            var ok = Lobby.Characters.ContainsKey(character) && (Lobby.Skins.Contains(skin) || IsDefaultSkin(character, skin));
+            if (ok) Lobby.Characters[character] = skin;
+            _ = s.Send("skin|set", new JObject { ["IsOK"] = ok, ["CharacterID"] = character, ["SkinID"] = ok ? skin : 0, ["ErrString"] = ok ? "" : "skin not owned" });
+        };
+        Targets["skin|buy"] = (s, d) =>
+        {
+            var store = (int?)d["StoreID"] ?? 0;
+            var reply = new JObject { ["s"] = d["s"], ["StoreID"] = store };
+            if (!SkinStore.TryGetValue(store, out var row)) reply["ErrString"] = "no such item";
+            else if (Lobby.Skins.Contains(row.Skin)) reply["ErrString"] = "already owned";
+            else if (Lobby.SkinTickets < row.Price) reply["ErrString"] = "not enough tickets";
+            else
+            {
+                Lobby.SkinTickets -= row.Price;
+                Lobby.Skins.Add(row.Skin);
+                reply["IsOK"] = true;
+            }
+            reply["IsOK"] = reply["IsOK"] ?? false;
+            reply["Amount"] = Lobby.SkinTickets;
+            _ = s.Send("skin|buy", reply);
+        };
+        Targets["prize|selftype"] = (s, d) =>
+        {
+            var items = new JArray();
+            foreach (var item in d["Items"] as JArray ?? new JArray())
+            {
+                var type = (string)item["PrizeType"];
+                items.Add(new JObject { ["PrizeType"] = type, ["TargetID"] = item["TargetID"], ["Amount"] = type == "SkinTicket" ? Lobby.SkinTickets : 0 });
+            }
+            _ = s.Send("prize|selftype", new JObject { ["Items"] = items, ["s"] = d["s"] });
+        };
+        Targets["invite|info"] = (s, d) => _ = s.Send("invite|info", new JObject { ["InviteCode"] = "I" + Lobby.NickName.GetHashCode().ToString("X"), ["InviteCount"] = 0 });
+        Targets["title|list"] = (s, d) => _ = s.Send("title|list", new JObject
+        {
+            ["IsSuccess"] = true,
+            ["EquippedTitleID"] = Lobby.EquippedTitle,
+            ["Titles"] = new JArray(AllTitles.Select(t => new JObject { ["TitleID"] = t, ["IsOwned"] = Lobby.Titles.Contains(t) })),
+        });
+        Targets["title|equip"] = (s, d) =>
+        {
+            var title = (int?)d["TitleID"] ?? 0;
+            var ok = title == 0 || Lobby.Titles.Contains(title);
+            if (ok) Lobby.EquippedTitle = title;
+            _ = s.Send("title|equip", new JObject { ["IsSuccess"] = ok, ["e"] = ok ? 0 : 1, ["ErrString"] = ok ? "" : "title not owned", ["EquippedTitleID"] = Lobby.EquippedTitle });
+        };
+        Targets["user|rename"] = (s, d) =>
+        {
+            var name = ((string)d["NickName"] ?? "").Trim();
+            var ok = name.Length > 0 && !TakenNames.Contains(name);
+            if (ok) Lobby.NickName = name;
+            _ = s.Send("user|rename", new JObject { ["IsOK"] = ok, ["NickName"] = Lobby.NickName, ["ErrString"] = ok ? "" : "name taken" });
+        };
+    }
+
+    /// <summary>The first skin in a character's row of the Character table is its default.</summary>
+    static bool IsDefaultSkin(int character, int skin)
+    {
+        var rows = Spec["Character"] as JArray;
+        var row = rows?.FirstOrDefault(r => (int?)r["CHARACTERS_ID"] == character);
+        return row != null && (int?)row["CHARACTERS_SKINS"]?.First == skin;
+    }
+}
