@@ -1,3 +1,4 @@
+using BaseService;
 using UnityEngine;
 using Utility.Singleton;
 
@@ -12,6 +13,12 @@ namespace Utility
         {
             MonoSingleton<BaseServiceLocator>.Inst.GetService<CanvasSound>().InitializeAddressable();
             SoundEvent.Trigger(SoundEventType.InitAudio);
+            // 原生商店與 pending 補單封包
+            var locator = MonoSingleton<BaseServiceLocator>.Inst;
+            locator.Register<IapStoreBridge>(null);
+            var packets = locator.GetService<BaseServicePacketHandler>();
+            packets.Register(StorePendingListComment.Target, new StorePendingListComment());
+            packets.Register(StorePendingCheckoutComment.Target, new StorePendingCheckoutComment());
         }
     }
 }

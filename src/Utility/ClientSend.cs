@@ -20,5 +20,30 @@ namespace Utility
         {
             Send(BaseService.BaseServiceS2CEvent.UserQuit, new JObject { ["s"] = s });
         }
+
+        /// <summary>
+        /// 查詢帳號已下單未入帳的訂單；回覆 store|pendingList 帶回 sourceKey
+        /// </summary>
+        public void StorePendingList(string sourceKey)
+        {
+            Send(StorePendingListComment.Target, new JObject { ["SourceKey"] = sourceKey });
+        }
+
+        /// <summary>
+        /// 以原生收據補單；storeID 為 0 時不指定訂單。回覆 store|pendingCheck 帶回 sourceKey
+        /// </summary>
+        public void StorePendingCheckout(string provider, string productId, string token, string sourceKey, string transactionId, long storeID)
+        {
+            var data = new JObject
+            {
+                ["ProviderType"] = provider,
+                ["ProductCode"] = productId,
+                ["Token"] = token,
+                ["SourceKey"] = sourceKey,
+                ["TransactionID"] = transactionId ?? "",
+            };
+            if (storeID > 0) data["StoreID"] = storeID;
+            Send(StorePendingCheckoutComment.Target, data);
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Utility
 {
@@ -35,6 +36,35 @@ namespace Utility
             _height = Screen.height;
             OnChanged?.Invoke();
             return true;
+        }
+
+        /// <summary>
+        /// 畫布大小（畫布單位）：依 CanvasScaler 的縮放（ScaleWithScreenSize 依寬高比例混合）；無 scaler 時為螢幕像素
+        /// </summary>
+        public static Vector2 GetCanvasSize(CanvasScaler scaler)
+        {
+            return new Vector2(Screen.width, Screen.height) / ScaleFactor(scaler);
+        }
+
+        /// <summary>
+        /// 安全區的左下與右上角（畫布單位，原點在畫布中心），各向內縮 offset
+        /// </summary>
+        public static void GetSafeFrame(CanvasScaler scaler, Vector2 offset, out Vector2 safeBottomLeft, out Vector2 safeTopRight)
+        {
+            float k = 1f / ScaleFactor(scaler);
+            var half = GetCanvasSize(scaler) * 0.5f;
+            var area = Screen.safeArea;
+            safeBottomLeft = new Vector2(area.xMin * k - half.x + offset.x, area.yMin * k - half.y + offset.y);
+            safeTopRight = new Vector2(area.xMax * k - half.x - offset.x, area.yMax * k - half.y - offset.y);
+        }
+
+        static float ScaleFactor(CanvasScaler scaler)
+        {
+            if (scaler == null || Screen.width <= 0 || Screen.height <= 0) return 1f;
+            if (scaler.uiScaleMode != CanvasScaler.ScaleMode.ScaleWithScreenSize) return scaler.scaleFactor;
+            float w = Mathf.Log(Screen.width / scaler.referenceResolution.x, 2f);
+            float h = Mathf.Log(Screen.height / scaler.referenceResolution.y, 2f);
+            return Mathf.Pow(2f, Mathf.Lerp(w, h, scaler.matchWidthOrHeight));
         }
     }
 }

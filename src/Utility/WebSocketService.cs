@@ -43,6 +43,9 @@ namespace Utility
             try
             {
                 await socket.ConnectAsync(new Uri(protocol + StaticData.Inst.Domain + SocketPath), cts.Token);
+                // 登入（含重登）後連上：啟用補單並送出佇列中的補單
+                IapOrphanRecovery.Inst.Enable();
+                IapOrphanRecovery.Inst.Wake();
                 await ReceiveLoop(socket, cts.Token);
             }
             catch (Exception e)
@@ -90,6 +93,8 @@ namespace Utility
 
         public void Close()
         {
+            // 登出：停用補單，在途筆放回佇列待重登
+            IapOrphanRecovery.Inst.Disable();
             IsConnectWs = false;
             _cts?.Cancel();
             _socket?.Dispose();

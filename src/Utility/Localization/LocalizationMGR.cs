@@ -32,6 +32,18 @@ namespace Utility.Localization
         public string CurrentLocaleCode => _localeCode;
 
         /// <summary>
+        /// 目前語系是否為中日韓文
+        /// </summary>
+        public static bool IsCjkLocale
+        {
+            get
+            {
+                string code = Inst.CurrentLocaleCode ?? "";
+                return code.StartsWith("zh") || code.StartsWith("ja") || code.StartsWith("ko");
+            }
+        }
+
+        /// <summary>
         /// 啟動時（其他畫面建立前）依已存的語言設定選擇語系
         /// </summary>
         public void ApplySavedLocaleEarly(int language)

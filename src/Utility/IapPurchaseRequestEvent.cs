@@ -1,0 +1,44 @@
+using Utility.Event;
+
+namespace Utility
+{
+    /// <summary>
+    /// 對原生商店的請求：Purchase 發起購買（結果以 IapPurchaseResultEvent 帶同一 RequestKey 回來），
+    /// Confirm 在後端入帳後消耗該筆交易。
+    /// </summary>
+    public struct IapPurchaseRequestEvent
+    {
+        public IapPurchaseRequestEventType Type;
+        public IapStore Store;
+        public string ProductId;
+        public string TransactionId;
+        public string RequestKey;
+
+        private static IapPurchaseRequestEvent _event;
+
+        public static void Purchase(IapStore store, string productId, string requestKey)
+        {
+            _event.Type = IapPurchaseRequestEventType.Purchase;
+            _event.Store = store;
+            _event.ProductId = productId;
+            _event.TransactionId = "";
+            _event.RequestKey = requestKey;
+            EventMGR.SendNotify(_event);
+        }
+
+        public static void Confirm(string productId, string transactionId)
+        {
+            _event.Type = IapPurchaseRequestEventType.Confirm;
+            _event.ProductId = productId;
+            _event.TransactionId = transactionId;
+            _event.RequestKey = null;
+            EventMGR.SendNotify(_event);
+        }
+    }
+
+    public enum IapPurchaseRequestEventType
+    {
+        Purchase,
+        Confirm,
+    }
+}

@@ -1,0 +1,49 @@
+using Billing;
+using UnityEngine;
+using Utility.Event;
+
+namespace Utility
+{
+    /// <summary>
+    /// 原生商店橋接：IapPurchaseRequestEvent 交給原生商店，結果以 IapPurchaseResultEvent 送出；
+    /// 商店自行回報的未完成交易不帶 RequestKey（交給 IapOrphanRecovery 補單）。
+    /// </summary>
+    public class IapStoreBridge : IGameService, IInitializable, IDestroyable, IEventListener<IapPurchaseRequestEvent>
+    {
+        private readonly IapStore _store = Application.platform == RuntimePlatform.IPhonePlayer ? IapStore.Apple : IapStore.Google;
+
+        public void Initialize(InitializeArgs args)
+        {
+            EventMGR.Subscribe<IapPurchaseRequestEvent>(this);
+            StoreBilling.Unfinished += OnUnfinished;
+        }
+
+        public void OnDestroyEvent()
+        {
+            EventMGR.UnSubscribe<IapPurchaseRequestEvent>(this);
+            StoreBilling.Unfinished -= OnUnfinished;
+        }
+
+        public void OnEventTrigger(IapPurchaseRequestEvent e)
+        {
+            if (e.Type == IapPurchaseRequestEventType.Confirm)
+            {
+                Debug.Log($"[IapStore] confirm productId={e.ProductId} txn={e.TransactionId}");
+                StoreBilling.Consume(e.ProductId, e.TransactionId);
+                return;
+            }
+            IapStore store = e.Store;
+            string key = e.RequestKey;
+            StoreBilling.Purchase(store.ToString(), e.ProductId, r =>
+            {
+                var type = r.Paid ? IapPurchaseResultEventType.Paid : IapPurchaseResultEventType.Unpaid;
+                IapPurchaseResultEvent.Trigger(type, store, r.ProductId, r.Token, r.TransactionId, key, r.Error ?? "");
+            });
+        }
+
+        private void OnUnfinished(BillingResult r)
+        {
+            IapPurchaseResultEvent.Trigger(IapPurchaseResultEventType.Paid, _store, r.ProductId, r.Token, r.TransactionId);
+        }
+    }
+}
