@@ -1,0 +1,64 @@
+// Stands in for the game server's store: the account's pending orders (placed and charged at the
+// native store, not yet credited) and their checkout with the store's receipt token.
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+
+public static partial class GameServer
+{
+    public class PendingOrder
+    {
+        public long StoreID;
+        public string ProviderType;
+        public string ProductCode;
+    }
+
+    /// <summary>The account's pending orders; a new server starts from Data/store.json. Tests may edit it.</summary>
+    public static readonly List<PendingOrder> PendingOrders =
+        (LoadData("store.json")["PendingOrders"] as JArray)?.ToObject<List<PendingOrder>>() ?? new List<PendingOrder>();
+    /// <summary>Receipt tokens already credited; a token credits once.</summary>
+    public static readonly HashSet<string> UsedTokens = new HashSet<string>();
+    /// <summary>Orders credited by a checkout, in order.</summary>
+    public static readonly List<PendingOrder> Delivered = new List<PendingOrder>();
+
+    static void RegisterStore()
+    {
+        Targets["store|pendingList"] = (session, data) =>
+        {
+            JArray orders;
+            lock (PendingOrders) orders = JArray.FromObject(PendingOrders);
+            _ = session.Send("store|pendingList", new JObject
+            {
+                ["e"] = 0, ["ErrString"] = "", ["SourceKey"] = data["SourceKey"], ["Orders"] = orders,
+            });
+        };
+        Targets["store|pendingCheck"] = (session, data) =>
+        {
+            var reply = Checkout((string)data["ProviderType"], (string)data["ProductCode"], (string)data["Token"], (long?)data["StoreID"] ?? 0);
+            reply["SourceKey"] = data["SourceKey"];
+            reply["TransactionID"] = data["TransactionID"];
+            _ = session.Send("store|pendingCheck", reply);
+        };
+    }
+
+    /// <summary>Credits the pending order (the given StoreID, or the first for the product when 0) with the token.</summary>
+    static JObject Checkout(string provider, string product, string token, long storeID)
+    {
+        lock (PendingOrders)
+        {
+            if (string.IsNullOrEmpty(token) || string.IsNullOrEmpty(product))
+                return Error("Param Error");
+            if (UsedTokens.Contains(token))
+                return Error("ThirdPartyToken Already Used");
+            var order = PendingOrders.FirstOrDefault(o => o.ProviderType == provider && o.ProductCode == product && (storeID == 0 || o.StoreID == storeID));
+            if (order == null)
+                return Error("Pending Order Not Found");
+            PendingOrders.Remove(order);
+            UsedTokens.Add(token);
+            Delivered.Add(order);
+            return new JObject { ["e"] = 0, ["ErrString"] = "", ["StoreID"] = order.StoreID, ["ProductCode"] = product };
+        }
+    }
+
+    static JObject Error(string err) => new JObject { ["e"] = 1, ["ErrString"] = err };
+}
