@@ -13,20 +13,35 @@ public static partial class GameServer
         public string ProductCode;
     }
 
-    /// <summary>The account's pending orders; a new server starts from Data/store.json. Tests may edit it.</summary>
-    public static readonly List<PendingOrder> PendingOrders =
-        (LoadData("store.json")["PendingOrders"] as JArray)?.ToObject<List<PendingOrder>>() ?? new List<PendingOrder>();
+    public class StoreAccount
+    {
+        /// <summary>Placed and charged, not yet credited; a new account starts with those of Data/store.json.</summary>
+        public readonly List<PendingOrder> PendingOrders =
+            (LoadData("store.json")["PendingOrders"] as JArray)?.ToObject<List<PendingOrder>>() ?? new List<PendingOrder>();
+        /// <summary>Credited by a checkout, in order.</summary>
+        public readonly List<PendingOrder> Delivered = new List<PendingOrder>();
+    }
+
+    static readonly Dictionary<string, StoreAccount> StoreAccounts = new Dictionary<string, StoreAccount>();
     /// <summary>Receipt tokens already credited; a token credits once.</summary>
     public static readonly HashSet<string> UsedTokens = new HashSet<string>();
-    /// <summary>Orders credited by a checkout, in order.</summary>
-    public static readonly List<PendingOrder> Delivered = new List<PendingOrder>();
+
+    /// <summary>The store state of an account (created on first use).</summary>
+    public static StoreAccount StoreOf(string account)
+    {
+        lock (StoreAccounts)
+        {
+            if (!StoreAccounts.TryGetValue(account, out var store)) StoreAccounts[account] = store = new StoreAccount();
+            return store;
+        }
+    }
 
     static void RegisterStore()
     {
         Targets["store|pendingList"] = (session, data) =>
         {
             JArray orders;
-            lock (PendingOrders) orders = JArray.FromObject(PendingOrders);
+            lock (StoreAccounts) orders = JArray.FromObject(StoreOf(session.Account).PendingOrders);
             _ = session.Send("store|pendingList", new JObject
             {
                 ["e"] = 0, ["ErrString"] = "", ["SourceKey"] = data["SourceKey"], ["Orders"] = orders,
@@ -34,7 +49,7 @@ public static partial class GameServer
         };
         Targets["store|pendingCheck"] = (session, data) =>
         {
-            var reply = Checkout((string)data["ProviderType"], (string)data["ProductCode"], (string)data["Token"], (long?)data["StoreID"] ?? 0);
+            var reply = Checkout(StoreOf(session.Account), (string)data["ProviderType"], (string)data["ProductCode"], (string)data["Token"], (long?)data["StoreID"] ?? 0);
             reply["SourceKey"] = data["SourceKey"];
             reply["TransactionID"] = data["TransactionID"];
             _ = session.Send("store|pendingCheck", reply);
@@ -42,20 +57,20 @@ public static partial class GameServer
     }
 
     /// <summary>Credits the pending order (the given StoreID, or the first for the product when 0) with the token.</summary>
-    static JObject Checkout(string provider, string product, string token, long storeID)
+    static JObject Checkout(StoreAccount store, string provider, string product, string token, long storeID)
     {
-        lock (PendingOrders)
+        lock (StoreAccounts)
         {
             if (string.IsNullOrEmpty(token) || string.IsNullOrEmpty(product))
                 return Error("Param Error");
             if (UsedTokens.Contains(token))
                 return Error("ThirdPartyToken Already Used");
-            var order = PendingOrders.FirstOrDefault(o => o.ProviderType == provider && o.ProductCode == product && (storeID == 0 || o.StoreID == storeID));
+            var order = store.PendingOrders.FirstOrDefault(o => o.ProviderType == provider && o.ProductCode == product && (storeID == 0 || o.StoreID == storeID));
             if (order == null)
                 return Error("Pending Order Not Found");
-            PendingOrders.Remove(order);
+            store.PendingOrders.Remove(order);
             UsedTokens.Add(token);
-            Delivered.Add(order);
+            store.Delivered.Add(order);
             return new JObject { ["e"] = 0, ["ErrString"] = "", ["StoreID"] = order.StoreID, ["ProductCode"] = product };
         }
     }

@@ -18,6 +18,7 @@ namespace ProgramTests
         readonly Dictionary<string, Action<GameServer.Session, JObject>> real;
         /// <summary>The StoreID of each checkout the server received (0 = none).</summary>
         readonly List<long> checkouts = new List<long>();
+        readonly GameServer.StoreAccount store;
         int lists;
 
         public IapRecoveryTests(GameFixture g)
@@ -26,13 +27,9 @@ namespace ProgramTests
             real = new Dictionary<string, Action<GameServer.Session, JObject>> { [ListTM] = GameServer.Targets[ListTM], [CheckTM] = GameServer.Targets[CheckTM] };
             Serve(ListTM, (s, d) => { lists++; real[ListTM](s, d); });
             Serve(CheckTM, (s, d) => { lock (checkouts) checkouts.Add((long?)d["StoreID"] ?? 0); real[CheckTM](s, d); });
-            lock (GameServer.PendingOrders) GameServer.PendingOrders.Clear();
-            if (!G.Do(() => WebSocketService.Inst.IsOpen))
-            {
-                G.Do(() => WebSocketService.Inst.Connect());
-                Assert.True(G.RunUntil(() => WebSocketService.Inst.IsOpen));
-                G.Run(0.5f);
-            }
+            store = GameServer.StoreOf(G.LoginAsGuest());
+            store.PendingOrders.Clear();
+            G.Run(0.2f);
         }
 
         public void Dispose()
@@ -43,10 +40,9 @@ namespace ProgramTests
 
         static void Serve(string tm, Action<GameServer.Session, JObject> f) => GameServer.Targets[tm] = f;
 
-        static void Orders(params (long id, string provider, string product)[] orders)
+        void Orders(params (long id, string provider, string product)[] orders)
         {
-            lock (GameServer.PendingOrders)
-                GameServer.PendingOrders.AddRange(orders.Select(o => new GameServer.PendingOrder { StoreID = o.id, ProviderType = o.provider, ProductCode = o.product }));
+            store.PendingOrders.AddRange(orders.Select(o => new GameServer.PendingOrder { StoreID = o.id, ProviderType = o.provider, ProductCode = o.product }));
         }
 
         bool Consumed(string txn, double seconds = 5) => G.RunUntil(() => StoreBilling.Consumed.Contains(txn), seconds);
@@ -58,8 +54,8 @@ namespace ProgramTests
             G.Do(() => StoreBilling.ReportUnfinished(Product, "tok-f7", "txn-f7"));
             Assert.True(Consumed("txn-f7"));
             Assert.Equal(new long[] { 1001 }, checkouts);
-            Assert.Contains(GameServer.Delivered, o => o.StoreID == 1001);
-            Assert.Empty(GameServer.PendingOrders);
+            Assert.Contains(store.Delivered, o => o.StoreID == 1001);
+            Assert.Empty(store.PendingOrders);
         }
 
         [Fact]
@@ -104,11 +100,11 @@ namespace ProgramTests
         public void F7_TokenAlreadyUsedIsConfirmedWithoutCredit()
         {
             Orders((1301, "google", Product));
-            lock (GameServer.PendingOrders) GameServer.UsedTokens.Add("tok-used");
+            GameServer.UsedTokens.Add("tok-used");
             G.Do(() => StoreBilling.ReportUnfinished(Product, "tok-used", "txn-used"));
             Assert.True(Consumed("txn-used"));
-            Assert.Single(GameServer.PendingOrders);
-            Assert.DoesNotContain(GameServer.Delivered, o => o.StoreID == 1301);
+            Assert.Single(store.PendingOrders);
+            Assert.DoesNotContain(store.Delivered, o => o.StoreID == 1301);
         }
 
         [Fact]
