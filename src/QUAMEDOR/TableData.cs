@@ -13,6 +13,48 @@ namespace QUAMEDOR
         public string Account = "";
         public string NickName = "";
         public List<PosStateInfo> PosStateInfo;
+        /// <summary>
+        /// 結算：0 敗、1 勝、2 平手
+        /// </summary>
+        public int ResultType;
+        public int Score;
+        public int AddScore;
+        public int HP;
+        public List<ResultAwardItemData> Awards = new List<ResultAwardItemData>();
+        public List<PassTicketInfo> PassTickets = new List<PassTicketInfo>();
+
+        /// <summary>
+        /// 一般通行證（Type 0）；沒有回傳 null
+        /// </summary>
+        public PassTicketInfo FindNormalPassTicket()
+        {
+            return PassTickets?.Find(t => t != null && t.Type == PassTicketInfo.TypeNormal);
+        }
+    }
+
+    /// <summary>
+    /// 結算時的通行證經驗：今日已得 / 今日上限、等級、加成倍率
+    /// </summary>
+    [Serializable]
+    public class PassTicketInfo
+    {
+        public const int TypeNormal = 0;
+        public int Type;
+        public int ExpLv;
+        public int ExpGained;
+        public int ExpDailyMax;
+        public float ExpUpStateValue;
+    }
+
+    /// <summary>
+    /// 桌子結算 table|result
+    /// </summary>
+    [Serializable]
+    public class TableResult
+    {
+        public List<Player> Players = new List<Player>();
+        public int CurRoundCount;
+        public int MaxRoundCount;
     }
 
     /// <summary>
@@ -97,7 +139,6 @@ namespace QUAMEDOR
     [Serializable] public class TableCancelSelect { }
     [Serializable] public class TableSelectCard { }
     [Serializable] public class TableUnselectCard { }
-    [Serializable] public class TableResult { }
     [Serializable] public class TableHit { }
     [Serializable] public class TableFrozen { }
     [Serializable] public class TableSkillWaittingRelease { }

@@ -44,6 +44,37 @@ namespace Utility
     public class GameCreate : Singleton<GameCreate>
     {
         public bool IsCreateFinish;
+
+        /// <summary>
+        /// 目前的結算畫面（同時只留一個）
+        /// </summary>
+        public UnityEngine.GameObject ResultCanvas { get; private set; }
+
+        public void CloneVictory(System.Action onCloned) { CloneResult("CanvasVictory", onCloned).Forget(); }
+        public void CloneDefeat(System.Action onCloned) { CloneResult("CanvasDefeat", onCloned).Forget(); }
+        public void CloneTie(System.Action onCloned) { CloneResult("CanvasTie", onCloned).Forget(); }
+        public void CloneFriendPKVictory(System.Action onCloned) { CloneResult("CanvasFriendPKVictory", onCloned).Forget(); }
+        public void CloneFriendPKDefeat(System.Action onCloned) { CloneResult("CanvasFriendPKDefeat", onCloned).Forget(); }
+        public void CloneFriendPKTie(System.Action onCloned) { CloneResult("CanvasFriendPKTie", onCloned).Forget(); }
+
+        /// <summary>
+        /// 載入結算畫面並取代前一個，建立後呼叫 onCloned；載入失敗不呼叫
+        /// </summary>
+        private async Cysharp.Threading.Tasks.UniTaskVoid CloneResult(string key, System.Action onCloned)
+        {
+            var result = await AddressablesManager.LoadAssetAsync<UnityEngine.GameObject>(key);
+            if (!result.Succeeded)
+            {
+                return;
+            }
+            if (ResultCanvas != null)
+            {
+                UnityEngine.Object.Destroy(ResultCanvas);
+            }
+            ResultCanvas = UnityEngine.Object.Instantiate(result.Value);
+            ResultCanvas.name = key;
+            onCloned?.Invoke();
+        }
     }
 
     /// <summary>

@@ -30,6 +30,10 @@ namespace Utility
 
         #region 對戰狀態
         public bool IsFriendFight;
+        /// <summary>
+        /// 正在觀看對戰紀錄
+        /// </summary>
+        public bool EnterRecord;
         public bool GoLobby;
         public bool IsLogOut;
         public bool ClubRaceGroupBattleStarted;

@@ -1,4 +1,6 @@
+using BaseService;
 using UnityEngine;
+using Utility.Singleton;
 
 namespace Utility
 {
@@ -7,5 +9,10 @@ namespace Utility
     /// </summary>
     public class GameNormalMGR : MonoBehaviour, IGameService
     {
+        private void Start()
+        {
+            MonoSingleton<BaseServiceLocator>.Inst.GetService<BaseServicePacketHandler>().Register("table|result", new QUAMEDOR.TableResultComment());
+            MonoSingleton<GameNormalServiceLocator>.Inst.RegisterMono<GameNormal.CanvasUserCardPool>(null);
+        }
     }
 }

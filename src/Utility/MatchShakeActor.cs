@@ -1,9 +1,7 @@
 using QUAMEDOR;
 using Spine.Unity;
 using UnityEngine;
-using Utility.Animation;
 using Utility.Event;
-using Utility.SoundMGR;
 
 namespace Utility
 {

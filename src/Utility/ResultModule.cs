@@ -90,7 +90,7 @@ namespace Utility
                 return;
             }
 
-            GameEvent.Trigger(GameEventType.TableResult, QuitRoomType.Null, null, null, null, infoA: info);
+            GameEvent.Trigger(GameEventType.TableResult, QuitRoomType.Null, null, null, null, tableResult: info);
             WaitAsync(info, resetVersion).Forget();
         }
         

@@ -9,7 +9,7 @@ namespace Utility
         public void Module(TableResult info)
         {
             // These events fire for every result, before the round check.
-            GameEvent.Trigger(GameEventType.TableResult, QuitRoomType.Null, null, null, null, infoA: info);
+            GameEvent.Trigger(GameEventType.TableResult, QuitRoomType.Null, null, null, null, tableResult: info);
             CanvasResultDataEvent.Trigger(CanvasResultDataEventType.TableResultSetData, info.Players);
             
             // On the final round, no end-condition check is raised.

@@ -20,7 +20,7 @@ namespace Utility
                     continue;
                 }
 
-                GameEvent.Trigger(GameEventType.TableResult, QuitRoomType.Null, null, null, null, infoA: info);
+                GameEvent.Trigger(GameEventType.TableResult, QuitRoomType.Null, null, null, null, tableResult: info);
                 // The version is captured now, so a reset during the delay makes the forward
                 // stale.
                 WaitQualifyAsync(info, RecordEvent.ResetVersion).Forget();

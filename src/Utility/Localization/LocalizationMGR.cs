@@ -55,6 +55,19 @@ namespace Utility.Localization
             return string.Empty;
         }
 
+        /// <summary>
+        /// 依目前語系載入資源（key 加上語系圖片後綴找不到時用原 key），失敗回傳 null
+        /// </summary>
+        public async void GetLocalizedAssetAsync<T>(string key, System.Action<T> onLoaded) where T : UnityEngine.Object
+        {
+            var result = await AddressablesManager.LoadAssetAsync<T>(key + CurrentImageSuffix);
+            if (!result.Succeeded && CurrentImageSuffix.Length > 0)
+            {
+                result = await AddressablesManager.LoadAssetAsync<T>(key);
+            }
+            onLoaded?.Invoke(result.Succeeded ? result.Value : null);
+        }
+
         private void LoadTables()
         {
             if (_tables != null) return;

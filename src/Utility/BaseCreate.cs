@@ -1,0 +1,41 @@
+using System;
+using Cysharp.Threading.Tasks;
+using UnityEngine;
+using Utility.Singleton;
+using Object = UnityEngine.Object;
+
+namespace Utility
+{
+    /// <summary>
+    /// 共用畫面建立：第一次 Clone 時載入畫面（之後沿用），建立好再呼叫 onCloned
+    /// </summary>
+    public class BaseCreate : Singleton<BaseCreate>
+    {
+        private GameObject _fastTip;
+
+        public void CloneFastTip(Action onCloned)
+        {
+            Clone("CanvasFastTip", () => _fastTip, go => _fastTip = go, onCloned).Forget();
+        }
+
+        private static async UniTaskVoid Clone(string key, Func<GameObject> get, Action<GameObject> set, Action onCloned)
+        {
+            if (get() == null)
+            {
+                var result = await AddressablesManager.LoadAssetAsync<GameObject>(key);
+                if (!result.Succeeded)
+                {
+                    return;
+                }
+                if (get() == null)
+                {
+                    var go = Object.Instantiate(result.Value);
+                    go.name = key;
+                    Object.DontDestroyOnLoad(go);
+                    set(go);
+                }
+            }
+            onCloned?.Invoke();
+        }
+    }
+}
