@@ -81,12 +81,11 @@ namespace Utility
         }
 
         /// <summary>
-        /// 回收前還原
+        /// 回收前還原（CardInfoData 保留：回收後仍用它設定格位）
         /// </summary>
         public void Reset()
         {
             index = -1;
-            CardInfoData = null;
             transform.localScale = Vector3.one;
             ResetColor();
             ClearCanUseHint();
