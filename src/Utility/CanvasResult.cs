@@ -24,6 +24,7 @@ namespace Utility
 
         private void Awake()
         {
+            GetComponent<Character>().Initialization();
             EventMGR.Subscribe<CanvasResultDataEvent>(this);
         }
 

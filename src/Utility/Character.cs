@@ -1,23 +1,40 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace Utility
 {
     /// <summary>
-    /// 角色：建立時初始化底下所有模組，FindModule 取得模組
+    /// 模組容器：Initialization 收集自身與 AdditionalModuleList 物件上的 CharacterModule，
+    /// 逐一綁定並初始化；FindModule 依型別取模組。
     /// </summary>
     public class Character : MonoBehaviour
     {
-        private void Awake()
+        public List<GameObject> AdditionalModuleList = new List<GameObject>();
+
+        private readonly List<CharacterModule> _modules = new List<CharacterModule>();
+
+        public void Initialization()
         {
-            foreach (var module in GetComponentsInChildren<CharacterModule>(true))
+            _modules.Clear();
+            _modules.AddRange(GetComponents<CharacterModule>());
+            foreach (var go in AdditionalModuleList)
             {
+                if (go != null) _modules.AddRange(go.GetComponents<CharacterModule>());
+            }
+            foreach (var module in _modules)
+            {
+                module.Character = this;
                 module.Initialization();
             }
         }
 
         public T FindModule<T>() where T : CharacterModule
         {
-            return GetComponentInChildren<T>(true);
+            foreach (var module in _modules)
+            {
+                if (module is T found) return found;
+            }
+            return null;
         }
     }
 }

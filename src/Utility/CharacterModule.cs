@@ -4,18 +4,16 @@ using UnityEngine;
 namespace Utility
 {
     /// <summary>
-    /// 角色模組：掛在 Character 底下，由 Character 建立時 Initialization
+    /// Character 的模組；由 Character.Initialization 綁定後呼叫 Initialization。
     /// </summary>
     public class CharacterModule : MonoBehaviour
     {
+        public Character Character;
+
         /// <summary>
-        /// 節點快取（Utilities.Select）
+        /// Utilities.Select 的節點快取
         /// </summary>
         protected Dictionary<string, GameObject> ecr = new Dictionary<string, GameObject>();
-
-        private Character _character;
-
-        public Character Character => _character != null ? _character : _character = GetComponentInParent<Character>(true);
 
         protected virtual void Start()
         {

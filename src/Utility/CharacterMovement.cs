@@ -16,7 +16,7 @@ namespace Utility
         {
             _tween?.Kill();
             _tween = transform.DOLocalMove(localPosition, duration).SetLink(gameObject)
-                .OnComplete(() => { _tween = null; OnComplete.Invoke(Character); });
+                .OnComplete(() => { _tween = null; OnComplete.Invoke(Character != null ? Character : GetComponent<Character>()); });
         }
 
         public override void ResetModule()

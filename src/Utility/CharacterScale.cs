@@ -18,7 +18,7 @@ namespace Utility
             _tween?.Kill();
             transform.localScale = Vector3.zero;
             _tween = transform.DOScale(Vector3.one, Duration).SetEase(Ease.OutQuad).SetLink(gameObject)
-                .OnComplete(() => { _tween = null; OnComplete.Invoke(Character); });
+                .OnComplete(() => { _tween = null; OnComplete.Invoke(Character != null ? Character : GetComponent<Character>()); });
         }
 
         public override void ResetModule()
