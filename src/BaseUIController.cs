@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Threading;
+using DG.Tweening;
 using UnityEngine;
 
 /// <summary>
@@ -37,6 +38,31 @@ public class BaseUIController : MonoBehaviour
         {
             UnregisterEvent();
         }
+        foreach (var tween in _managedTweens)
+        {
+            tween.Kill();
+        }
+        _managedTweens.Clear();
+    }
+
+    private readonly List<Tween> _managedTweens = new List<Tween>();
+
+    /// <summary>
+    /// 交給畫面管理的 tween：畫面銷毀時一併 Kill
+    /// </summary>
+    public void RegisterManagedTween(Tween tween)
+    {
+        if (tween == null) return;
+        _managedTweens.RemoveAll(t => !t.IsActive());
+        _managedTweens.Add(tween);
+    }
+
+    /// <summary>
+    /// 以名稱或路徑取畫面內節點（經 RootTransformCache 快取），找不到回傳 null
+    /// </summary>
+    protected GameObject GetCachedGameObject(string nameOrPath)
+    {
+        return Utility.Other.Utilities.Select(RootTransformCache, transform, nameOrPath);
     }
 
     #region 子類覆寫

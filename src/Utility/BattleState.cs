@@ -36,6 +36,9 @@ namespace Utility
     public class TutorialData : Singleton<TutorialData>
     {
         public bool IsTutorial;
+        public int TutorialStep;
+        /// <summary>教學長轉場已顯示</summary>
+        public bool IsShowTutorialLoading;
     }
 
     /// <summary>

@@ -32,6 +32,8 @@ namespace Utility
         public bool IsFriendFight;
         public bool GoLobby;
         public bool IsLogOut;
+        /// <summary>登入世代號：每次登入嘗試遞增，用來丟棄舊登入的延遲回呼</summary>
+        public int LoginAttemptSerial;
         public bool ClubRaceGroupBattleStarted;
         public int TutorialPart2Status;
 
