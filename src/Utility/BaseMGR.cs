@@ -8,6 +8,15 @@ namespace Utility
     /// </summary>
     public class BaseMGR : MonoBehaviour, IGameService
     {
+        private void Awake()
+        {
+            // 主攝影機（異常視窗加黑邊）要先於各畫面建立，畫面才取得到 Camera.main
+            var locator = MonoSingleton<BaseServiceLocator>.Inst;
+            locator.RegisterMono<ScreenAdapterService>(null);
+            locator.RegisterMono<CanvasTutorialLoading>(null);
+            locator.GetService<CanvasTutorialLoading>().HideCanvas();
+        }
+
         private void Start()
         {
             MonoSingleton<BaseServiceLocator>.Inst.GetService<CanvasSound>().InitializeAddressable();

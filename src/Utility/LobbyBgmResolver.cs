@@ -1,4 +1,5 @@
 using System;
+using Utility.Singleton;
 
 namespace Utility
 {
@@ -19,15 +20,25 @@ namespace Utility
 
         public static string Resolve()
         {
-            return Resolve(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
+            return Resolve(SeasonTime.NowMs());
         }
 
         /// <summary>
-        /// 季表尚未載入時沒有季曲，回傳 null
+        /// 檔期內帶大廳 BGM 的節慶優先，其次本季的 LOBBY_BGM；不在季內或欄位空白回傳 null
         /// </summary>
         public static string Resolve(long nowMs)
         {
-            return null;
+            SeasonClass season = Singleton<SeasonTable>.Inst.GetCurrent(nowMs);
+            if (season == null)
+            {
+                return null;
+            }
+            SeasonEventClass festival = Singleton<SeasonEventTable>.Inst.GetLobbyBgmFestival(season.SEASON_ID, nowMs);
+            if (festival != null)
+            {
+                return festival.LOBBY_BGM;
+            }
+            return string.IsNullOrWhiteSpace(season.LOBBY_BGM) ? null : season.LOBBY_BGM;
         }
 
         public static void NotifyChanged()

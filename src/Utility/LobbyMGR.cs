@@ -1,4 +1,5 @@
 using UnityEngine;
+using Utility.Singleton;
 
 namespace Utility
 {
@@ -7,5 +8,12 @@ namespace Utility
     /// </summary>
     public class LobbyMGR : MonoBehaviour, IGameService
     {
+        private void Start()
+        {
+            var locator = MonoSingleton<LobbyServiceLocator>.Inst;
+            // 大廳背景：進大廳（LobbyEvent GoTo Lobby）才顯示
+            locator.RegisterMono<CanvasBackground>(null);
+            locator.GetService<CanvasBackground>().HideCanvas();
+        }
     }
 }

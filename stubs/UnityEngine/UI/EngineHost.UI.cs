@@ -123,6 +123,8 @@ namespace UnityEngine
                     case Toggle g: sb.Append(" [Toggle ").Append(g.isOn ? "on" : "off").Append(']'); break;
                     case Button b: sb.Append(b.IsInteractable() ? " [Button]" : " [Button disabled]"); break;
                     case CanvasGroup g when g.alpha <= 0f: sb.Append(" [hidden]"); break;
+                    case AudioSource a: sb.Append(" [Audio ").Append(a.clip != null ? a.clip.name : "-").Append(a.isPlaying ? " playing" : " stopped")
+                        .Append(" vol=").Append(a.volume.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture)).Append(a.mute ? " mute]" : "]"); break;
                 }
             }
             sb.Append('\n');
