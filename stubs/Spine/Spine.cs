@@ -231,7 +231,7 @@ namespace Spine
                     Raise(entry, entry.RaiseStart, Start);
                 }
                 float end = entry.AnimationEnd;
-                while (tracks[i] == entry && (end <= 0f ? entry.completions == 0 : entry.TrackTime >= end * (entry.completions + 1)))
+                while (GetCurrent(i) == entry && (end <= 0f ? entry.completions == 0 : entry.TrackTime >= end * (entry.completions + 1)))
                 {
                     if (!entry.Loop && entry.completions > 0) break;
                     entry.completions++;
@@ -239,7 +239,7 @@ namespace Spine
                     if (end <= 0f || !entry.Loop) break;
                 }
                 var next = entry.Next;
-                if (tracks[i] == entry && next != null && entry.TrackTime >= next.Delay)
+                if (GetCurrent(i) == entry && next != null && entry.TrackTime >= next.Delay)
                 {
                     float over = entry.TrackTime - next.Delay;
                     entry.Next = null;
