@@ -4,19 +4,23 @@ using UnityEngine;
 namespace Utility
 {
     /// <summary>
-    /// 模組化物件：收集自身與子節點的 CharacterModule，依型別取用
+    /// 模組容器：Initialization 收集自身與 AdditionalModuleList 物件上的 CharacterModule，
+    /// 逐一綁定並初始化；FindModule 依型別取模組。
     /// </summary>
     public class Character : MonoBehaviour
     {
+        public List<GameObject> AdditionalModuleList = new List<GameObject>();
+
         private readonly List<CharacterModule> _modules = new List<CharacterModule>();
 
-        /// <summary>
-        /// 收集模組並初始化（含未啟用的子節點）
-        /// </summary>
         public void Initialization()
         {
             _modules.Clear();
-            _modules.AddRange(GetComponentsInChildren<CharacterModule>(true));
+            _modules.AddRange(GetComponents<CharacterModule>());
+            foreach (var go in AdditionalModuleList)
+            {
+                if (go != null) _modules.AddRange(go.GetComponents<CharacterModule>());
+            }
             foreach (var module in _modules)
             {
                 module.Character = this;

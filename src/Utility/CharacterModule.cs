@@ -1,14 +1,19 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace Utility
 {
     /// <summary>
-    /// Character 的功能模組
+    /// Character 的模組；由 Character.Initialization 綁定後呼叫 Initialization。
     /// </summary>
     public class CharacterModule : MonoBehaviour
     {
-        /// <summary>所屬的 Character（Initialization 時設定）</summary>
-        public Character Character { get; set; }
+        public Character Character;
+
+        /// <summary>
+        /// Utilities.Select 的節點快取
+        /// </summary>
+        protected Dictionary<string, GameObject> ecr = new Dictionary<string, GameObject>();
 
         public virtual void Initialization()
         {

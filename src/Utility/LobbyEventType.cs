@@ -3,5 +3,7 @@ namespace Utility
     public enum LobbyEventType
     {
         GoTo,
+        DoOpenRegisterCanvas,
+        DoLogOut,
     }
 }
