@@ -1,20 +1,22 @@
 using System;
 using System.Collections.Generic;
-using Cysharp.Threading.Tasks;
 using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.ResourceManagement.AsyncOperations;
 using Utility.Singleton;
 
 namespace Utility
 {
     /// <summary>
-    /// 圖片快取：釘選（pinned）的 key 常駐，解除釘選時釋放
+    /// 圖片快取：以 Addressables key 載入 Sprite，載過的直接回傳；載入失敗回傳 null
     /// </summary>
     public class TextureCacheData : Singleton<TextureCacheData>
     {
+        private readonly Dictionary<string, Sprite> _cache = new Dictionary<string, Sprite>();
         private readonly HashSet<string> _pinned = new HashSet<string>();
 
         /// <summary>
-        /// key 可為 null（無動作）
+        /// 釘選的 key 載入後一律留在快取；解除釘選時移出快取。key 可為 null（無動作）
         /// </summary>
         public void SetPinned(string key, bool pinned)
         {
@@ -25,26 +27,32 @@ namespace Utility
             }
             else if (_pinned.Remove(key))
             {
-                AddressablesManager.ReleaseAsset(key);
+                _cache.Remove(key);
             }
         }
 
-        /// <summary>
-        /// 非同步載入；失敗回呼 null。keepCached 為 false 且未釘選時，回呼後即釋放
-        /// </summary>
-        public void LoadData(string key, Action<Sprite> callback, bool keepCached)
+        public void LoadData(string key, Action<Sprite> onLoaded, bool keepInCache = true)
         {
-            LoadAsync(key, callback, keepCached).Forget();
-        }
-
-        private async UniTaskVoid LoadAsync(string key, Action<Sprite> callback, bool keepCached)
-        {
-            var result = await AddressablesManager.LoadAssetAsync<Sprite>(key);
-            callback?.Invoke(result.Succeeded ? result.Value : null);
-            if (!keepCached && !_pinned.Contains(key))
+            if (string.IsNullOrEmpty(key))
             {
-                AddressablesManager.ReleaseAsset(key);
+                onLoaded?.Invoke(null);
+                return;
             }
+            if (_cache.TryGetValue(key, out var cached))
+            {
+                onLoaded?.Invoke(cached);
+                return;
+            }
+            var handle = Addressables.LoadAssetAsync<Sprite>(key);
+            handle.Completed += h =>
+            {
+                Sprite sprite = h.Status == AsyncOperationStatus.Succeeded ? h.Result : null;
+                if (sprite != null && (keepInCache || _pinned.Contains(key)))
+                {
+                    _cache[key] = sprite;
+                }
+                onLoaded?.Invoke(sprite);
+            };
         }
     }
 }

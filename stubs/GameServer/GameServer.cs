@@ -54,6 +54,7 @@ public static partial class GameServer
     static void RegisterAll()
     {
         RegisterLogin();
+        RegisterStore();
     }
 
     public static void Start(int port)
