@@ -1,0 +1,9 @@
+namespace Utility
+{
+    public enum LobbyEventType
+    {
+        GoTo,
+        DoOpenRegisterCanvas,
+        DoLogOut,
+    }
+}
