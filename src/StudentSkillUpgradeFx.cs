@@ -9,6 +9,7 @@ using UnityEngine.UI;
 using Utility;
 using Utility.Localization;
 using Utility.Singleton;
+using SkillRarity = ESP.SkillUpgradeV24.SkillRarity;
 
 public sealed partial class StudentSkillUpgradeFx
 {

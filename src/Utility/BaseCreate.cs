@@ -12,10 +12,16 @@ namespace Utility
     public class BaseCreate : Singleton<BaseCreate>
     {
         private GameObject _fastTip;
+        private GameObject _characterLevelUp;
 
         public void CloneFastTip(Action onCloned)
         {
             Clone("CanvasFastTip", () => _fastTip, go => _fastTip = go, onCloned).Forget();
+        }
+
+        public void CloneCharacterLevelUp(Action onCloned)
+        {
+            Clone("CanvasCharacterLevelUp", () => _characterLevelUp, go => _characterLevelUp = go, onCloned).Forget();
         }
 
         private static async UniTaskVoid Clone(string key, Func<GameObject> get, Action<GameObject> set, Action onCloned)
