@@ -10,6 +10,7 @@ using Utility.ServiceLocator;
 using Utility.Singleton;
 using Utility.UI;
 using BaseService;
+using Game.AOT;
 
 
 namespace Utility

@@ -20,5 +20,13 @@ namespace Utility
         {
             Send(BaseService.BaseServiceS2CEvent.UserQuit, new JObject { ["s"] = s });
         }
+
+        /// <summary>
+        /// 取伺服器時間（回覆 system|time，亦用於量 Ping）
+        /// </summary>
+        public void SystemTime()
+        {
+            Send(BaseService.BaseServiceS2CEvent.SystemTime);
+        }
     }
 }

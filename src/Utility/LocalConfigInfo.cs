@@ -26,5 +26,10 @@ namespace Utility
         /// 受擊震動
         /// </summary>
         public bool Vibration = true;
+
+        /// <summary>
+        /// 推播通知
+        /// </summary>
+        public bool Notification = true;
     }
 }

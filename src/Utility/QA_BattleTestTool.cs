@@ -21,12 +21,12 @@ namespace Utility
             {
                 Environment env = Singleton<StaticData>.Inst.Environment;
                 // Prod is always off, whatever is stored in PlayerPrefs.
-                if (env == global::Environment.Prod)
+                if (env == Environment.Prod)
                 {
                     return false;
                 }
 
-                int defaultValue = env == global::Environment.Dev ? 1 : 0;
+                int defaultValue = env == Environment.Dev ? 1 : 0;
                 // A stored value overrides the environment default, and any value other than 1
                 // counts as off.
                 return PlayerPrefs.GetInt(PREFS_ENABLED, defaultValue) == 1;

@@ -3,7 +3,7 @@ using Newtonsoft.Json.Linq;
 namespace Utility
 {
     /// <summary>
-    /// system|time 服务器时间；最近一次的內容保存在 Last
+    /// system|time 服务器时间；最近一次的內容保存在 Last；通知 Ping 量測
     /// </summary>
     public class SystemTimeComment : IPacketHandler
     {
@@ -12,6 +12,7 @@ namespace Utility
         public void Process(JObject data)
         {
             Last = data;
+            PingEvent.Trigger(PingEventType.Notify);
         }
     }
 }

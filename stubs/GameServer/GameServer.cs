@@ -54,6 +54,7 @@ public static partial class GameServer
     static void RegisterAll()
     {
         RegisterLogin();
+        RegisterQA();
     }
 
     public static void Start(int port)

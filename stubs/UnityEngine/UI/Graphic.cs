@@ -109,6 +109,7 @@ namespace UnityEngine.UI
 
     public enum CanvasUpdate { Prelayout, Layout, PostLayout, PreRender, LatePreRender, MaxUpdateValue }
 
+    [RequireComponent(typeof(RectTransform))]
     public abstract class Graphic : UIBehaviour, ICanvasElement
     {
         private static readonly HashSet<Graphic> Dirty = new HashSet<Graphic>(ReferenceEqualityComparer.Instance);
