@@ -46,6 +46,9 @@ namespace Utility
                 await socket.ConnectAsync(new Uri(protocol + StaticData.Inst.Domain + SocketPath + query), cts.Token);
                 Debug.Log($"[WebSocketService] open ({CacheData.Inst.Account})");
                 LogEvent.Trigger(LogEventType.SendLog, new LogRequestData { Account = CacheData.Inst.Account, Message = "socket open" });
+                // 登入（含重登）後連上：啟用補單並送出佇列中的補單
+                IapOrphanRecovery.Inst.Enable();
+                IapOrphanRecovery.Inst.Wake();
                 await ReceiveLoop(socket, cts.Token);
             }
             catch (Exception e)
@@ -93,6 +96,8 @@ namespace Utility
 
         public void Close()
         {
+            // 登出：停用補單，在途筆放回佇列待重登
+            IapOrphanRecovery.Inst.Disable();
             IsConnectWs = false;
             _cts?.Cancel();
             _socket?.Dispose();

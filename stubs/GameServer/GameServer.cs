@@ -55,6 +55,7 @@ public static partial class GameServer
     {
         RegisterLogin();
         RegisterQA();
+        RegisterStore();
     }
 
     public static void Start(int port)
