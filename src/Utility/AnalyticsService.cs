@@ -21,6 +21,63 @@ namespace Utility
         public Environment ServerEnvironment { get; private set; }
         public bool IsDemoBuild { get; private set; }
 
+        /// <summary>
+        /// 帳號旗標與使用者屬性（null 值 = 清除）
+        /// </summary>
+        public bool IsInternalAccount { get; private set; }
+        private bool _isBotAccount;
+        private readonly Dictionary<string, string> _userProperties = new Dictionary<string, string>();
+        public IReadOnlyDictionary<string, string> UserProperties => _userProperties;
+
+        /// <summary>
+        /// 線路就緒前的事件留在佇列
+        /// </summary>
+        public bool IsReady => !_appOpenPending;
+        public int PendingEventCount => _appOpenPending ? 1 : 0;
+        public int SessionSeq => _events.Count;
+        public string CurrentUserId => CacheData.Inst.Account;
+        public string CurrentLoginMethod { get; set; }
+
+        public bool IsBotAccount() => _isBotAccount;
+
+        public void SetAccountFlags(bool isBot, bool isInternal)
+        {
+            _isBotAccount = isBot;
+            IsInternalAccount = isInternal;
+            SetUserProperty("is_bot", isBot ? "1" : "0");
+            SetUserProperty("is_internal", isInternal ? "1" : "0");
+        }
+
+        /// <summary>
+        /// 後端同步回來的帳號屬性
+        /// </summary>
+        public void SetBackendAccountProps(bool isInternal, string testBatch, string firstAppVersion)
+        {
+            SetAccountFlags(_isBotAccount, isInternal);
+            SetUserProperty("test_batch", testBatch);
+            SetUserProperty("first_app_version", firstAppVersion);
+        }
+
+        public void SetUserProperty(string key, string value)
+        {
+            if (value == null)
+            {
+                _userProperties.Remove(key);
+            }
+            else
+            {
+                _userProperties[key] = value;
+            }
+        }
+
+        /// <summary>
+        /// 分析用的伺服器環境名：demo 包另計
+        /// </summary>
+        public static string GetServerEnv(Environment environment, bool isDemoBuild)
+        {
+            return isDemoBuild ? "demo" : environment.ToString().ToLowerInvariant();
+        }
+
         public void Initialize(InitializeArgs args)
         {
             if (string.IsNullOrEmpty(StaticData.Inst.Domain))

@@ -22,6 +22,22 @@ namespace Utility
         }
 
         /// <summary>
+        /// 角色對話章節完成；source 記錄來源（如 "QA"）
+        /// </summary>
+        public void ChapterCharacterDone(string chapterID, System.Collections.Generic.List<int> ids, string source)
+        {
+            Send("chapter|characterDone", new JObject { ["ChapterID"] = chapterID, ["IDs"] = new JArray(ids.ToArray()), ["Source"] = source });
+        }
+
+        /// <summary>
+        /// 角色技能升級；isMax 直接升到滿級
+        /// </summary>
+        public void CharacterSkillLevelUp(int characterID, System.Collections.Generic.List<CharacterSkillLevelUpItem> items, bool isMax, string source)
+        {
+            Send("character|skillLevelUp", new JObject { ["CharacterID"] = characterID, ["Skills"] = JArray.FromObject(items), ["IsMax"] = isMax, ["Source"] = source });
+        }
+
+        /// <summary>
         /// 取伺服器時間（回覆 system|time，亦用於量 Ping）
         /// </summary>
         public void SystemTime()

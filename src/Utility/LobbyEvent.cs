@@ -22,5 +22,7 @@ namespace Utility
     {
         DoOpenRegisterCanvas,
         DoLogOut,
+        ShowQA,
+        KickOut,
     }
 }

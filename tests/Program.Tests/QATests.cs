@@ -96,5 +96,58 @@ namespace ProgramTests
                 Object.Destroy(root);
             });
         }
+
+        [Fact]
+        public void CharacterLineMarksTheChapterRangeDoneOnTheServer()
+        {
+            var account = G.LoginAsGuest();
+            G.Do(() =>
+            {
+                var go = new GameObject("QA_CharacterLine");
+                var panel = go.AddComponent<QA_CharacterLine>();
+                panel.canvasGroup = go.AddComponent<CanvasGroup>();
+                panel.inputField_A = new GameObject("A").AddComponent<InputField>();
+                panel.inputField_B = new GameObject("B").AddComponent<InputField>();
+                panel.inputField_C = new GameObject("C").AddComponent<InputField>();
+                panel.inputField_A.text = "C1";
+                panel.inputField_B.text = "2";
+                panel.inputField_C.text = "4";
+                panel.SetDone();
+                Assert.Equal("", panel.inputField_A.text);
+            });
+            Assert.True(G.RunUntil(() => { lock (GameServer.ChaptersDone) return GameServer.ChaptersDone.TryGetValue(account, out var d) && d.Count == 3; }));
+            Assert.Contains("C1/4", GameServer.ChaptersDone[account]);
+        }
+
+        [Fact]
+        public void TestToolsAreGatedByTheEnvironment()
+        {
+            G.Do(() =>
+            {
+                var saved = StaticData.Inst.Environment;
+                try
+                {
+                    StaticData.Inst.Environment = Environment.Dev;
+                    PlayerPrefs.DeleteKey("QA_BattleTestToolEnabled");
+                    Assert.True(QA_BattleTestTool.IsEnabled);
+                    QA_BattleTestTool.SetEnabled(false);
+                    Assert.False(QA_BattleTestTool.IsEnabled);
+                    Assert.True(Game.AOT.FirebaseBootstrap.IsTestEnvironment());
+                    Assert.True(QA_MonsterTest.IsAllowedEnvironment());
+
+                    StaticData.Inst.Environment = Environment.Prd;
+                    QA_BattleTestTool.SetEnabled(true);
+                    Assert.False(QA_BattleTestTool.IsEnabled);
+                    Assert.False(Game.AOT.FirebaseBootstrap.IsTestEnvironment());
+                    Assert.False(QA_MonsterTest.IsAllowedEnvironment());
+                    Game.AOT.FirebaseBootstrap.ThrowTestException();
+                }
+                finally
+                {
+                    StaticData.Inst.Environment = saved;
+                    PlayerPrefs.DeleteKey("QA_BattleTestToolEnabled");
+                }
+            });
+        }
     }
 }

@@ -11,6 +11,29 @@ namespace Game.AOT
     {
         public static bool IsReady { get; private set; }
 
+        /// <summary>
+        /// 測試環境（非正式）才開放閃退 / 例外測試
+        /// </summary>
+        public static bool IsTestEnvironment() => Utility.StaticData.Inst.Environment != Utility.Environment.Prd;
+
+        /// <summary>
+        /// 測試閃退：Crashlytics 驗證用（裝置外為未攔截的例外）
+        /// </summary>
+        public static void ForceNativeCrash()
+        {
+            if (!IsTestEnvironment()) return;
+            throw new Exception("[FirebaseBootstrap] ForceNativeCrash");
+        }
+
+        /// <summary>
+        /// 測試例外：丟出例外
+        /// </summary>
+        public static void ThrowTestException()
+        {
+            if (!IsTestEnvironment()) return;
+            throw new InvalidOperationException("[FirebaseBootstrap] Crashlytics test exception");
+        }
+
         public static async void Initialize()
         {
             try
