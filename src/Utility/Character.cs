@@ -36,5 +36,15 @@ namespace Utility
             }
             return null;
         }
+
+        public List<T> FindModules<T>() where T : CharacterModule
+        {
+            var result = new List<T>();
+            foreach (var module in _modules)
+            {
+                if (module is T found) result.Add(found);
+            }
+            return result;
+        }
     }
 }

@@ -1,0 +1,11 @@
+namespace Utility
+{
+    public enum LobbyEventType
+    {
+        GoTo,
+        DoOpenRegisterCanvas,
+        DoLogOut,
+        ShowQA,
+        KickOut,
+    }
+}
