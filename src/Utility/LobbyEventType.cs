@@ -5,5 +5,7 @@ namespace Utility
         GoTo,
         DoOpenRegisterCanvas,
         DoLogOut,
+        ShowQA,
+        KickOut,
     }
 }
