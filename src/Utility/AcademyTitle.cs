@@ -96,13 +96,6 @@ namespace Utility
         public int EquippedTitleID;
     }
 
-    public enum TitleBadgeResult
-    {
-        Hidden,
-        Text,
-        Badge,
-    }
-
     /// <summary>
     /// 教育版文案
     /// </summary>

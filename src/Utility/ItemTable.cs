@@ -6,29 +6,53 @@ using Utility.Singleton;
 namespace Utility
 {
     /// <summary>
-    /// 道具表（Item）：依獎勵類型 + 目標 ID 找道具
+    /// 物品表：ITEM_NAME 為索引鍵，PRIZE_TYPE + TARGET_ID 對應獎勵
     /// </summary>
     public class ItemTable : Singleton<ItemTable>
     {
-        private readonly List<ItemClass> _rows = new List<ItemClass>();
+        private List<ItemClass> _items = new List<ItemClass>();
 
-        public void SaveData(string json)
+        public void SaveData(string data)
         {
-            _rows.Clear();
-            _rows.AddRange(JsonConvert.DeserializeObject<List<ItemClass>>(json) ?? new List<ItemClass>());
+            if (string.IsNullOrEmpty(data))
+            {
+                return;
+            }
+            var rows = JsonConvert.DeserializeObject<List<ItemParse>>(data) ?? new List<ItemParse>();
+            _items = new List<ItemClass>(rows.Count);
+            foreach (var row in rows)
+            {
+                if (row?.Setting != null) _items.Add(row.Setting);
+            }
+        }
+
+        public ItemClass FindDataByName(string itemName)
+        {
+            if (string.IsNullOrEmpty(itemName)) return null;
+            return _items.Find(i => i.ITEM_NAME == itemName);
         }
 
         public ItemClass FindDataByType(string prizeType, string targetId)
         {
-            return _rows.Find(x => x.PRIZE_TYPE == prizeType && x.TARGET_ID == targetId);
+            return _items.Find(i => i.PRIZE_TYPE == prizeType && i.TARGET_ID == targetId);
         }
+    }
+
+    [Serializable]
+    public class ItemParse
+    {
+        public ItemClass Setting = null;
     }
 
     [Serializable]
     public class ItemClass
     {
+        public string ITEM_NAME;
+        public string MESSAGE_ID;
+        public int TIP_ID;
         public string PRIZE_TYPE;
         public string TARGET_ID;
-        public string MESSAGE_ID;
+        public string RARITY;
+        public string ICON;
     }
 }

@@ -53,17 +53,6 @@ namespace Utility
     }
 
     /// <summary>
-    /// 共用畫面（對戰配對等）的建立
-    /// </summary>
-    public class BaseCreate : Singleton<BaseCreate>
-    {
-        public void CloneFightMatchCharacter(Action callback)
-        {
-            LobbyCreate.Inst.Clone("CanvasFightMatchCharacter", go => { if (go != null) callback?.Invoke(); });
-        }
-    }
-
-    /// <summary>
     /// 開啟其他模組的畫面（商城等）
     /// </summary>
     public class UICreationService : Singleton<UICreationService>

@@ -8,7 +8,7 @@ namespace Utility
     public struct LobbyEvent
     {
         public LobbyEventType Type;
-        public LobbyTarget Target;
+        public LobbyTarget LobbyTarget;
         public StoreTarget StoreTarget;
 
         private static LobbyEvent s_event;
@@ -17,21 +17,10 @@ namespace Utility
             object a = null, object b = null, object c = null, int d = 0, float e = 0f, object f = null, bool g = false)
         {
             s_event.Type = type;
-            s_event.Target = target;
+            s_event.LobbyTarget = target;
             s_event.StoreTarget = storeTarget;
             EventMGR.SendNotify(s_event);
         }
     }
 
-    public enum LobbyEventType
-    {
-        In,
-        GoTo,
-        CloseLobbyEntry,
-        TiroFinish,
-        SystemCondition,
-        MenuChanged,
-        HideAllCanvas,
-        HideLobbyBottom,
-    }
 }

@@ -1,6 +1,7 @@
 using BaseService;
 using Lobby;
 using UnityEngine;
+using Utility.Singleton;
 
 namespace Utility
 {
@@ -17,7 +18,12 @@ namespace Utility
             {
                 packets.Register(pair.Key, pair.Value);
             }
-            LobbyServiceLocator.Inst.RegisterMono<CanvasSetSkin>(null);
+
+            var locator = MonoSingleton<LobbyServiceLocator>.Inst;
+            // 大廳背景：進大廳（LobbyEvent GoTo Lobby）才顯示
+            locator.RegisterMono<CanvasBackground>(null);
+            locator.GetService<CanvasBackground>().HideCanvas();
+            locator.RegisterMono<CanvasSetSkin>(null);
         }
     }
 }

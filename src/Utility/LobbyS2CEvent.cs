@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Lobby;
 using Newtonsoft.Json.Linq;
 using Utility.Localization;
 using Utility.Singleton;
@@ -79,7 +80,7 @@ namespace Utility
             else
             {
                 TipEvent.Trigger(TipEventType.Fade, (string)data["ErrString"]);
-                StoreEvent.Trigger(StoreType.SkinBuyFail, key);
+                StoreEvent.Trigger(StoreType.SkinBuyFail, key, 0L);
             }
         }
     }

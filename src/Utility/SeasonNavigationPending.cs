@@ -1,7 +1,6 @@
 using System;
 
-// 暫代：issue 4 把 ThemeSeasonNavigation.cs / SeasonTable.cs 帶進建置前，時裝獲取來源只用到這幾個成員。
-// 兩檔進建置後刪除本檔。
+// 暫代：issue 4 把 ThemeSeasonNavigation.cs 帶進建置前，時裝獲取來源只用到這幾個成員；進建置後刪除本檔。
 namespace Utility
 {
     public static class ThemeSeasonNavigation
@@ -21,14 +20,6 @@ namespace Utility
         {
             destination = LobbyTarget.None;
             return false;
-        }
-    }
-
-    public static class SeasonTime
-    {
-        public static long NowMs()
-        {
-            return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
         }
     }
 }

@@ -44,7 +44,7 @@ namespace ProgramTests
                 CharacterTable.Inst.SaveData(GameServer.Spec["Character"].ToString());
                 SkinTable.Inst.SaveData("[{\"SKIN_ID\":1001,\"SOURCE_TIP_ID\":8607},{\"SKIN_ID\":1002,\"SOURCE_TIP_ID\":8608},{\"SKIN_ID\":1003,\"SOURCE_TIP_ID\":8607}]");
                 StoreTable.Inst.SaveData("[{\"STORE_ID\":12,\"INTERFACE\":\"皮膚介面\",\"TARGET_ID\":1002,\"PRICE_UNIT\":\"時裝卷\",\"ITEM_PRICE\":300,\"ON_SALE\":1}]");
-                ItemTable.Inst.SaveData("[{\"PRIZE_TYPE\":\"TitleID\",\"TARGET_ID\":\"1\",\"MESSAGE_ID\":\"8402\"},{\"PRIZE_TYPE\":\"TitleID\",\"TARGET_ID\":\"2\",\"MESSAGE_ID\":\"8160\"},{\"PRIZE_TYPE\":\"TitleID\",\"TARGET_ID\":\"3\",\"MESSAGE_ID\":\"8161\"}]");
+                ItemTable.Inst.SaveData(new JArray(new[] { ("1", "8402"), ("2", "8160"), ("3", "8161") }.Select(t => new JObject { ["Setting"] = new JObject { ["PRIZE_TYPE"] = "TitleID", ["TARGET_ID"] = t.Item1, ["MESSAGE_ID"] = t.Item2 } })).ToString());
                 CacheData.Inst.SelfInfo = new SelfInfo { NickName = "Guest" };
                 CacheData.Inst.CharacterListInfo = new CharacterListInfo { Characters = { new CharacterDataInfo { CharacterID = Char, SkinID = 1001 } } };
                 if (!MonoSingleton<WebSocketService>.Inst.IsOpen) MonoSingleton<WebSocketService>.Inst.Connect();

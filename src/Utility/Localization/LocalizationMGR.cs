@@ -32,6 +32,18 @@ namespace Utility.Localization
         public string CurrentLocaleCode => _localeCode;
 
         /// <summary>
+        /// 目前語系是否為中日韓文
+        /// </summary>
+        public static bool IsCjkLocale
+        {
+            get
+            {
+                string code = Inst.CurrentLocaleCode ?? "";
+                return code.StartsWith("zh") || code.StartsWith("ja") || code.StartsWith("ko");
+            }
+        }
+
+        /// <summary>
         /// 啟動時（其他畫面建立前）依已存的語言設定選擇語系
         /// </summary>
         public void ApplySavedLocaleEarly(int language)
@@ -56,26 +68,16 @@ namespace Utility.Localization
         }
 
         /// <summary>
-        /// 在地化資源（字型等）：先找 key + 圖片字尾，沒有再用 key；都沒有回呼 null
+        /// 依目前語系載入資源（key 加上語系圖片後綴找不到時用原 key），失敗回傳 null
         /// </summary>
-        public void GetLocalizedAssetAsync<T>(string key, System.Action<T> callback) where T : Object
+        public async void GetLocalizedAssetAsync<T>(string key, System.Action<T> onLoaded) where T : UnityEngine.Object
         {
-            var handle = Addressables.LoadAssetAsync<T>(key + CurrentImageSuffix);
-            handle.Completed += h =>
+            var result = await AddressablesManager.LoadAssetAsync<T>(key + CurrentImageSuffix);
+            if (!result.Succeeded && CurrentImageSuffix.Length > 0)
             {
-                if (h.Status == UnityEngine.ResourceManagement.AsyncOperations.AsyncOperationStatus.Succeeded)
-                {
-                    callback?.Invoke(h.Result);
-                    return;
-                }
-                if (CurrentImageSuffix.Length == 0)
-                {
-                    callback?.Invoke(null);
-                    return;
-                }
-                Addressables.LoadAssetAsync<T>(key).Completed += h2 =>
-                    callback?.Invoke(h2.Status == UnityEngine.ResourceManagement.AsyncOperations.AsyncOperationStatus.Succeeded ? h2.Result : null);
-            };
+                result = await AddressablesManager.LoadAssetAsync<T>(key);
+            }
+            onLoaded?.Invoke(result.Succeeded ? result.Value : null);
         }
 
         private void LoadTables()

@@ -1,0 +1,18 @@
+namespace Utility
+{
+    public enum LobbyEventType
+    {
+        GoTo,
+        DoOpenRegisterCanvas,
+        DoLogOut,
+        ShowQA,
+        KickOut,
+        In,
+        CloseLobbyEntry,
+        TiroFinish,
+        SystemCondition,
+        MenuChanged,
+        HideAllCanvas,
+        HideLobbyBottom,
+    }
+}
