@@ -67,6 +67,18 @@ namespace Utility
         {
             Send(LobbyS2CEvent.Rename, new JObject { ["NickName"] = nickName });
         }
+
+        /// <summary>時裝試打：以試穿時裝與牌組開單場房（MatchType 2），回覆 room|pVE</summary>
+        public void TryOutFight(int characterId, int skinId, List<int> skills)
+        {
+            Send(BaseService.BaseServiceS2CEvent.RoomPVE, new JObject { ["MatchType"] = 2, ["CharacterID"] = characterId, ["SkinID"] = skinId, ["SkillList"] = new JArray(skills?.ToArray() ?? new int[0]) });
+        }
+
+        /// <summary>成就收藏清單；kind 為 "Skin"（外觀）或 "Texture"（貼圖），回覆 achieve|list</summary>
+        public void AchieveList(string kind)
+        {
+            Send(LobbyS2CEvent.AchieveList, new JObject { ["Kind"] = kind });
+        }
         #endregion
 
         /// <summary>

@@ -14,5 +14,7 @@ namespace Utility
         MenuChanged,
         HideAllCanvas,
         HideLobbyBottom,
+        ShowAchieveSkin,
+        ShowAchieveTexture,
     }
 }

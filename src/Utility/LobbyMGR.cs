@@ -24,6 +24,7 @@ namespace Utility
             locator.RegisterMono<CanvasBackground>(null);
             locator.GetService<CanvasBackground>().HideCanvas();
             locator.RegisterMono<CanvasSetSkin>(null);
+            locator.RegisterMono<CanvasAchieveCollection>(null);
         }
     }
 }

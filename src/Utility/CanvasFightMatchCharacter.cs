@@ -1,0 +1,94 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+using Utility.Event;
+using Utility.Localization;
+using Utility.Singleton;
+
+namespace Utility
+{
+    /// <summary>
+    /// 配對角色畫面（BaseCreate.CloneFightMatchCharacter 建立）：顯示出戰角色與時裝、配對中；
+    /// 試打時以帶入的牌組向伺服器開單場房（room|pVE）。HideLoading 結束配對中，Close 關閉畫面。
+    /// </summary>
+    public class CanvasFightMatchCharacter : BaseUIController, IEventListener<FightMatchCharacterEvent>
+    {
+        private Text _title;
+        private Text _skin;
+        private Text _deck;
+        private GameObject _loading;
+
+        protected override void InitializeUI()
+        {
+            _title = GetCachedGameObject("txt_Title").GetComponent<Text>();
+            _skin = GetCachedGameObject("txt_Skin").GetComponent<Text>();
+            _deck = GetCachedGameObject("txt_Deck").GetComponent<Text>();
+            _loading = GetCachedGameObject("img_Loading");
+        }
+
+        protected override void RegisterEvent()
+        {
+            EventMGR.Subscribe<FightMatchCharacterEvent>(this);
+        }
+
+        protected override void UnregisterEvent()
+        {
+            EventMGR.UnSubscribe<FightMatchCharacterEvent>(this);
+        }
+
+        protected override void InitializeData()
+        {
+            HideCanvas();
+        }
+
+        public void OnEventTrigger(FightMatchCharacterEvent e)
+        {
+            switch (e.Type)
+            {
+                case FightMatchCharacterEventType.OpenFightMatchCharacter:
+                    Open(e.CharacterID, e.IsTryOut, e.SkillList);
+                    break;
+                case FightMatchCharacterEventType.HideLoading:
+                    _loading.SetActive(false);
+                    break;
+                case FightMatchCharacterEventType.CloseFightMatchCharacter:
+                    Close();
+                    break;
+            }
+        }
+
+        private void Open(int characterId, bool isTryOut, List<int> deck)
+        {
+            // 試打用 CacheData.TrialSkinID；其他對戰用角色目前裝備的時裝
+            var skinId = isTryOut
+                ? CacheData.Inst.TrialSkinID
+                : CacheData.Inst.CharacterListInfo?.Characters.Find(x => x.CharacterID == characterId)?.SkinID ?? 0;
+            var skinKey = Singleton<SkinTable>.Inst.FindDataByID($"{skinId}")?.SKIN_LANGUAGE_ID;
+            _title.text = isTryOut ? MonoSingleton<LocalizationMGR>.Inst.GetLocalizedString("8161") : string.Empty;
+            _skin.text = string.IsNullOrEmpty(skinKey) ? $"{skinId}" : MonoSingleton<LocalizationMGR>.Inst.GetLocalizedString(skinKey);
+            _deck.text = $"{deck?.Count ?? 0}";
+            _loading.SetActive(true);
+            CacheData.Inst.SetNowPosition(NowPosition.MatchFight);
+            ShowCanvas();
+            if (isTryOut)
+            {
+                ClientSend.Inst.TryOutFight(characterId, skinId, deck);
+            }
+        }
+
+        private void Close()
+        {
+            if (!IsShow)
+            {
+                return;
+            }
+            // 沒進到戰鬥就關閉（開房失敗）：回到時裝頁的狀態
+            if (CacheData.Inst.GetNowPosition() == NowPosition.MatchFight)
+            {
+                CacheData.Inst.IsEnterSkinTryFight = false;
+                CacheData.Inst.SetNowPosition(NowPosition.CharacterSkin);
+            }
+            HideCanvas();
+        }
+    }
+}
