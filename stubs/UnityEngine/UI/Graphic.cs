@@ -171,9 +171,15 @@ namespace UnityEngine.UI
             UpdateGeometryDone(vh);
         }
 
-        // 重建結果（僅保留頂點數，供檢查）
-        public int lastVertCount { get; private set; }
-        private void UpdateGeometryDone(VertexHelper vh) => lastVertCount = vh.currentVertCount;
+        // 重建結果（保留頂點，供檢查）
+        public List<UIVertex> lastVertices { get; } = new List<UIVertex>();
+        public int lastVertCount => lastVertices.Count;
+        private void UpdateGeometryDone(VertexHelper vh)
+        {
+            lastVertices.Clear();
+            var v = new UIVertex();
+            for (int i = 0; i < vh.currentVertCount; i++) { vh.PopulateUIVertex(ref v, i); lastVertices.Add(v); }
+        }
 
         protected virtual void OnPopulateMesh(VertexHelper vh)
         {
