@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Threading;
+using DG.Tweening;
 using UnityEngine;
 
 /// <summary>
@@ -23,6 +24,14 @@ public class BaseUIController : MonoBehaviour
 
     protected virtual void Awake()
     {
+        Initialize();
+    }
+
+    /// <summary>
+    /// 執行一次初始化流程（Awake 已跑過則不再執行）
+    /// </summary>
+    public void Initialize()
+    {
         if (_isInitialized) return;
         _isInitialized = true;
         InitializeUI();
@@ -37,6 +46,31 @@ public class BaseUIController : MonoBehaviour
         {
             UnregisterEvent();
         }
+        foreach (var tween in _managedTweens)
+        {
+            tween.Kill();
+        }
+        _managedTweens.Clear();
+    }
+
+    private readonly List<Tween> _managedTweens = new List<Tween>();
+
+    /// <summary>
+    /// 交給畫面管理的 tween：畫面銷毀時一併 Kill
+    /// </summary>
+    public void RegisterManagedTween(Tween tween)
+    {
+        if (tween == null) return;
+        _managedTweens.RemoveAll(t => !t.IsActive());
+        _managedTweens.Add(tween);
+    }
+
+    /// <summary>
+    /// 以名稱或路徑取畫面內節點（經 RootTransformCache 快取），找不到回傳 null
+    /// </summary>
+    protected GameObject GetCachedGameObject(string nameOrPath)
+    {
+        return Utility.Other.Utilities.Select(RootTransformCache, transform, nameOrPath);
     }
 
     #region 子類覆寫

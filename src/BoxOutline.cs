@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// 方框取樣的外描邊：在 (±distance) 範圍內取 (2·halfSampleCountX+1)×(2·halfSampleCountY+1) 個位移複本（不含原位）。
+/// 方框描邊：在 (±x, ±y) 範圍內取 (2·half+1)² 個位移點畫描邊，比 Outline 的四角更圓滑
 /// </summary>
 public class BoxOutline : Shadow
 {
@@ -15,17 +15,16 @@ public class BoxOutline : Shadow
         if (!IsActive()) return;
         var verts = new List<UIVertex>();
         vh.GetUIVertexStream(verts);
-        int n = verts.Count;
-        int start = 0;
-        float stepX = halfSampleCountX > 0 ? effectDistance.x / halfSampleCountX : 0f;
-        float stepY = halfSampleCountY > 0 ? effectDistance.y / halfSampleCountY : 0f;
-        for (int x = -halfSampleCountX; x <= halfSampleCountX; x++)
+        int count = verts.Count, start = 0;
+        int hx = Mathf.Max(halfSampleCountX, 1), hy = Mathf.Max(halfSampleCountY, 1);
+        for (int x = -hx; x <= hx; x++)
         {
-            for (int y = -halfSampleCountY; y <= halfSampleCountY; y++)
+            for (int y = -hy; y <= hy; y++)
             {
                 if (x == 0 && y == 0) continue;
-                ApplyShadow(verts, effectColor, start, start + n, stepX * x, stepY * y);
-                start += n;
+                int end = verts.Count;
+                ApplyShadow(verts, effectColor, start, start + count, effectDistance.x * x / hx, effectDistance.y * y / hy);
+                start = end;
             }
         }
         vh.Clear();

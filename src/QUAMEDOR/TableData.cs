@@ -13,17 +13,67 @@ namespace QUAMEDOR
         public string Account = "";
         public string NickName = "";
         public List<PosStateInfo> PosStateInfo;
-        public float HP;
+        /// <summary>
+        /// 結算：0 敗、1 勝、2 平手
+        /// </summary>
+        public int ResultType;
+        public int Score;
+        public int AddScore;
+        public int HP;
+        public List<ResultAwardItemData> Awards = new List<ResultAwardItemData>();
+        public List<PassTicketInfo> PassTickets = new List<PassTicketInfo>();
         /// <summary>本局總攻擊傷害（結算）</summary>
         public long StatisticsTotalDmgAtkValue;
         /// <summary>社團日王結算（評級 S/A/B/C）；非日王為 null</summary>
         public ClubDailyBossResult ClubDailyBoss;
+
+        /// <summary>
+        /// 一般通行證（Type 0）；沒有回傳 null
+        /// </summary>
+        public PassTicketInfo FindNormalPassTicket()
+        {
+            return PassTickets?.Find(t => t != null && t.Type == PassTicketInfo.TypeNormal);
+        }
     }
 
     [Serializable]
     public class ClubDailyBossResult
     {
         public string Grade;
+    }
+
+    /// <summary>
+    /// 社團週王結算紀錄（本次傷害）
+    /// </summary>
+    [Serializable]
+    public class TableFinishCDBInfo
+    {
+        public long Damage = -1;
+    }
+
+    /// <summary>
+    /// 結算時的通行證經驗：今日已得 / 今日上限、等級、加成倍率
+    /// </summary>
+    [Serializable]
+    public class PassTicketInfo
+    {
+        public const int TypeNormal = 0;
+        public int Type;
+        public int ExpLv;
+        public int ExpGained;
+        public int ExpDailyMax;
+        public float ExpUpStateValue;
+    }
+
+    /// <summary>
+    /// 桌子結算 table|result
+    /// </summary>
+    [Serializable]
+    public class TableResult
+    {
+        public List<Player> Players = new List<Player>();
+        public int CurRoundCount;
+        public int MaxRoundCount;
     }
 
     /// <summary>
@@ -108,18 +158,6 @@ namespace QUAMEDOR
     [Serializable] public class TableCancelSelect { }
     [Serializable] public class TableSelectCard { }
     [Serializable] public class TableUnselectCard { }
-    [Serializable] public class TableResult
-    {
-        public List<Player> Players;
-    }
-
-    /// <summary>
-    /// 社團週王結算紀錄（本次傷害）
-    /// </summary>
-    [Serializable] public class TableFinishCDBInfo
-    {
-        public long Damage = -1;
-    }
     [Serializable] public class TableHit { }
     [Serializable] public class TableFrozen { }
     [Serializable] public class TableSkillWaittingRelease { }

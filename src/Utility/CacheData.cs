@@ -17,6 +17,19 @@ namespace Utility
         /// </summary>
         public bool SkillTest;
 
+        #region 登入
+        /// <summary>
+        /// 登入的帳號與長連線憑證（登入回覆帶回）
+        /// </summary>
+        public string Account;
+        public string LoginToken;
+
+        /// <summary>
+        /// 第三方登入（Apple）送出的身分憑證
+        /// </summary>
+        public string PendingModeToken;
+        #endregion
+
         #region 文件網址（/pipes 可覆蓋）
         public string URL_TERMS_PRIVACY = string.Empty;
         public string URL_PRIVACY_POLICY = string.Empty;
@@ -30,8 +43,14 @@ namespace Utility
 
         #region 對戰狀態
         public bool IsFriendFight;
+        /// <summary>
+        /// 正在觀看對戰紀錄
+        /// </summary>
+        public bool EnterRecord;
         public bool GoLobby;
         public bool IsLogOut;
+        /// <summary>登入世代號：每次登入嘗試遞增，用來丟棄舊登入的延遲回呼</summary>
+        public int LoginAttemptSerial;
         public bool ClubRaceGroupBattleStarted;
         public int TutorialPart2Status;
 
@@ -71,6 +90,32 @@ namespace Utility
         public ActivityListInfo ActivityListInfo;
         /// <summary>最近一次社團競賽分組結算（club|racegroupresult）</summary>
         public ClubRaceGroupResult ClubRaceGroupResult { get; set; }
+        public SkinListInfo SkinListInfo = new SkinListInfo();
+        public InviteInfo InviteInfo;
+        #endregion
+
+        #region 時裝
+        /// <summary>試穿中的時裝（0 表示沒有）</summary>
+        public int TrialSkinID;
+        public bool IsEnterSkinTryFight;
+        public int RecordTryFightCharacter;
+
+        /// <summary>離開時裝頁去獲取時裝，回來時要重新聚焦的角色 / 時裝 / 去處</summary>
+        public int SkinAcquireReturnCharacterID;
+        public int SkinAcquireReturnSkinID;
+        public LobbyTarget SkinAcquireReturnTarget;
+
+        public void RecordSkinAcquireReturn(int characterId, int skinId, LobbyTarget destination)
+        {
+            SkinAcquireReturnCharacterID = characterId;
+            SkinAcquireReturnSkinID = skinId;
+            SkinAcquireReturnTarget = destination;
+        }
+
+        public void ClearSkinAcquireReturn()
+        {
+            RecordSkinAcquireReturn(0, 0, LobbyTarget.None);
+        }
         #endregion
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 using Utility.Singleton;
 
@@ -43,5 +44,112 @@ namespace Utility
             Send(ClubWeekBossPrizeRecord, new JObject { ["SourceKey"] = sourceKey ?? string.Empty });
         }
         #endregion
+        #region 大廳：時裝、稱號、改名
+        /// <summary>已擁有時裝清單；s 隨回覆帶回</summary>
+        public void GetCharacterSkin(JObject filter, string s)
+        {
+            Send(LobbyS2CEvent.SkinList, new JObject { ["s"] = s });
+        }
+
+        public void SetCharacterSkin(int characterId, int skinId)
+        {
+            Send(LobbyS2CEvent.SkinSet, new JObject { ["CharacterID"] = characterId, ["SkinID"] = skinId });
+        }
+
+        /// <summary>用時裝券買時裝；socket 沒開時回 false</summary>
+        public bool StoreSkinBuy(int storeId, string s)
+        {
+            if (!MonoSingleton<WebSocketService>.Inst.IsOpen) return false;
+            Send(LobbyS2CEvent.SkinBuy, new JObject { ["StoreID"] = storeId, ["s"] = s });
+            return true;
+        }
+
+        /// <summary>查詢自己的道具數量</summary>
+        public void SelfPrizeType(List<PrizesTypeItemInput> items, string s)
+        {
+            Send(LobbyS2CEvent.SelfPrizeType, new JObject { ["Items"] = JArray.FromObject(items), ["s"] = s });
+        }
+
+        public void InviteInfo(string s)
+        {
+            Send(LobbyS2CEvent.InviteInfo, new JObject { ["s"] = s });
+        }
+
+        public void AcademyTitleList()
+        {
+            Send(LobbyS2CEvent.TitleList);
+        }
+
+        public void AcademyTitleEquip(int titleId)
+        {
+            Send(LobbyS2CEvent.TitleEquip, new JObject { ["TitleID"] = titleId });
+        }
+
+        public void Rename(string nickName)
+        {
+            Send(LobbyS2CEvent.Rename, new JObject { ["NickName"] = nickName });
+        }
+
+        /// <summary>時裝試打：以試穿時裝與牌組開單場房（MatchType 2），回覆 room|pVE</summary>
+        public void TryOutFight(int characterId, int skinId, List<int> skills)
+        {
+            Send(BaseService.BaseServiceS2CEvent.RoomPVE, new JObject { ["MatchType"] = 2, ["CharacterID"] = characterId, ["SkinID"] = skinId, ["SkillList"] = new JArray(skills?.ToArray() ?? new int[0]) });
+        }
+
+        /// <summary>成就收藏清單；kind 為 "Skin"（外觀）或 "Texture"（貼圖），回覆 achieve|list</summary>
+        public void AchieveList(string kind)
+        {
+            Send(LobbyS2CEvent.AchieveList, new JObject { ["Kind"] = kind });
+        }
+        #endregion
+
+        /// <summary>
+        /// 角色對話章節完成；source 記錄來源（如 "QA"）
+        /// </summary>
+        public void ChapterCharacterDone(string chapterID, System.Collections.Generic.List<int> ids, string source)
+        {
+            Send("chapter|characterDone", new JObject { ["ChapterID"] = chapterID, ["IDs"] = new JArray(ids.ToArray()), ["Source"] = source });
+        }
+
+        /// <summary>
+        /// 角色技能升級；isMax 直接升到滿級
+        /// </summary>
+        public void CharacterSkillLevelUp(int characterID, System.Collections.Generic.List<CharacterSkillLevelUpItem> items, bool isMax, string source)
+        {
+            Send("character|skillLevelUp", new JObject { ["CharacterID"] = characterID, ["Skills"] = JArray.FromObject(items), ["IsMax"] = isMax, ["Source"] = source });
+        }
+
+        /// <summary>
+        /// 取伺服器時間（回覆 system|time，亦用於量 Ping）
+        /// </summary>
+        public void SystemTime()
+        {
+            Send(BaseService.BaseServiceS2CEvent.SystemTime);
+        }
+
+        /// <summary>
+        /// 查詢帳號已下單未入帳的訂單；回覆 store|pendingList 帶回 sourceKey
+        /// </summary>
+        public void StorePendingList(string sourceKey)
+        {
+            Send(StorePendingListComment.Target, new JObject { ["SourceKey"] = sourceKey });
+        }
+
+        /// <summary>
+        /// 以原生收據補單；storeID 為 0 時不指定訂單。回覆 store|pendingCheck 帶回 sourceKey
+        /// </summary>
+        public void StorePendingCheckout(string provider, string productId, string token, string sourceKey, string transactionId, long storeID)
+        {
+            var data = new JObject
+            {
+                ["ProviderType"] = provider,
+                ["ProductCode"] = productId,
+                ["Token"] = token,
+                ["SourceKey"] = sourceKey,
+                ["TransactionID"] = transactionId ?? "",
+            };
+            if (storeID > 0) data["StoreID"] = storeID;
+            Send(StorePendingCheckoutComment.Target, data);
+        }
     }
 }

@@ -1,12 +1,13 @@
 using System.Collections.Generic;
+using System.Text;
+using UnityEngine;
 using UnityEngine.UI;
 using Utility.Localization;
-using Utility.Singleton;
 
 namespace Utility
 {
     /// <summary>
-    /// 舊版 Text 的自動折行：中日韓語系依寬度手動折行；Exclude 的 Text 由呼叫端自行處理。
+    /// 自動換行的語系判定與排除名單（自行排版的 Text 不自動換行）。
     /// </summary>
     public static class LegacyTextAutoWrap
     {
@@ -17,11 +18,16 @@ namespace Utility
             if (text != null) Excluded.Add(text);
         }
 
-        /// <summary>目前語系是否為中日韓（非英文）</summary>
+        public static bool IsExcluded(Text text)
+        {
+            return Excluded.Contains(text);
+        }
+
+        /// <summary>目前語系是否為中日韓（沒有空白斷詞）</summary>
         public static bool IsCjk()
         {
-            string code = MonoSingleton<LocalizationMGR>.Inst.CurrentLocaleCode;
-            return string.IsNullOrEmpty(code) || code.StartsWith("zh") || code.StartsWith("ja") || code.StartsWith("ko");
+            var code = LocalizationMGR.Inst.CurrentLocaleCode ?? string.Empty;
+            return code.StartsWith("zh") || code.StartsWith("ja") || code.StartsWith("ko");
         }
     }
 }

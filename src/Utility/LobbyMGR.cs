@@ -1,3 +1,4 @@
+using BaseService;
 using Lobby;
 using UnityEngine;
 using Utility.Singleton;
@@ -11,13 +12,26 @@ namespace Utility
     {
         private void Start()
         {
+            // 封包處理器在 BaseServiceInitializer 登記完後才有，所以在 Start 接線
+            var packets = BaseServiceLocator.Inst.GetService<BaseServicePacketHandler>();
+            foreach (var pair in LobbyS2CEvent.Handlers)
+            {
+                packets.Register(pair.Key, pair.Value);
+            }
+
+            var locator = MonoSingleton<LobbyServiceLocator>.Inst;
+            // 大廳背景：進大廳（LobbyEvent GoTo Lobby）才顯示
+            locator.RegisterMono<CanvasBackground>(null);
+            locator.GetService<CanvasBackground>().HideCanvas();
+            locator.RegisterMono<CanvasSetSkin>(null);
+            locator.RegisterMono<CanvasAchieveCollection>(null);
+
             // 社團
-            var packets = MonoSingleton<BaseServiceLocator>.Inst.GetService<BaseService.BaseServicePacketHandler>();
             packets.Register(ClientSend.ClubWeekBossPrizeRecord, new SocietiesWeekBossPrizeRecordComment());
             packets.Register(ClientSend.ClubWeekBossRank, new SocietiesWeekBossRankComment());
             packets.Register(ClubRaceGroupResultComment.Target, new ClubRaceGroupResultComment());
-            LobbyServiceLocator.Inst.RegisterMono<CanvasSocietiesMilestone>(null);
-            LobbyServiceLocator.Inst.RegisterMono<CanvasSocietiesTip>(null);
+            locator.RegisterMono<CanvasSocietiesMilestone>(null);
+            locator.RegisterMono<CanvasSocietiesTip>(null);
         }
     }
 }

@@ -11,6 +11,7 @@ namespace Utility
         public void Process(JObject data)
         {
             CacheData.Inst.SelfInfo = data.ToObject<SelfInfo>();
+            UnityEngine.Debug.Log($"[SelfInfoComment] {CacheData.Inst.SelfInfo.NickName}");
         }
     }
 
@@ -18,5 +19,6 @@ namespace Utility
     public class SelfInfo
     {
         public string NickName = "";
+        public int TitleID;
     }
 }

@@ -8,7 +8,7 @@ namespace Utility
     [Serializable]
     public class SocietiesMyInfo
     {
-        public long ClubID;
+        public int ClubID;
         public string ClubName;
         /// <summary>加入社團的時間（ms）</summary>
         public long JoinTime;

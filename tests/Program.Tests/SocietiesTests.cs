@@ -19,12 +19,9 @@ namespace ProgramTests
 
         static readonly Color32 Orange = new Color32(210, 131, 24, 255);
 
-        /// <summary>Opens the game socket as a login would (until the login issue's helper lands).</summary>
         void Connect()
         {
-            if (G.Do(() => MonoSingleton<WebSocketService>.Inst.IsOpen)) return;
-            G.Do(() => MonoSingleton<WebSocketService>.Inst.Connect());
-            Assert.True(G.RunUntil(() => MonoSingleton<WebSocketService>.Inst.IsOpen));
+            if (!G.Do(() => MonoSingleton<WebSocketService>.Inst.IsOpen)) G.LoginAsGuest();
         }
 
         /// <summary>A view of assets/Addressables instantiated as its owner would.</summary>
@@ -183,7 +180,7 @@ namespace ProgramTests
             });
         }
 
-        SocietiesResultDaily DayResult(GameObject view, int cardType, float bossHp, string grade)
+        SocietiesResultDaily DayResult(GameObject view, int cardType, int bossHp, string grade)
         {
             return G.Do(() =>
             {
@@ -210,7 +207,7 @@ namespace ProgramTests
         public void G5_DayBossPanelShowsRankBadgeAndHpGauge_EntranceRollsHp()
         {
             var view = View("SocietiesResultDaily");
-            var result = DayResult(view, 6, 280f, null);
+            var result = DayResult(view, 6, 280, null);
             G.Do(() =>
             {
                 Assert.True(result.IsClubBoss);
@@ -234,7 +231,7 @@ namespace ProgramTests
             Assert.Equal("28%", G.Do(() => Txt(view, "ScaledContentWrapper/FxContainer/img_OverBox/ResultDaily/txt_ChallengeResultHpValue").text));
             Assert.True(G.Do(() => view.transform.Find("ScaledContentWrapper/fx_ConfettiBack").GetComponent<RewardConfettiGraphic>().IsPlaying));
             G.Run(0.5f);
-            Assert.Equal("×30", G.Do(() => Txt(view, "ScaledContentWrapper/FxContainer/ResultAward/AwardCard/txt_Amount").text));
+            Assert.Equal("x30", G.Do(() => Txt(view, "ScaledContentWrapper/FxContainer/ResultAward/AwardCard/txt_Count").text));
             G.Do(() => Object.Destroy(view));
         }
 
@@ -242,9 +239,9 @@ namespace ProgramTests
         public void G5_ServerGradeWins_UnrankedShowsRequirement_WeekBossShowsDamage()
         {
             var view = View("SocietiesResultDaily");
-            var result = DayResult(view, 6, 900f, "a");
+            var result = DayResult(view, 6, 900, "a");
             Assert.Equal(3, result.Rank);
-            result = DayResult(view, 6, 900f, null);
+            result = DayResult(view, 6, 900, null);
             G.Do(() =>
             {
                 Assert.Equal(0, result.Rank);
@@ -254,7 +251,7 @@ namespace ProgramTests
                 Assert.Equal("未達成", Txt(view, "ScaledContentWrapper/FxContainer/img_OverBox/ResultDaily/txt_ChallengeResultUnreached").text);
                 GameData.Inst.TableFinishCDB = new TableFinishCDBInfo { Damage = 1234567 };
             });
-            result = DayResult(view, 7, 0f, null);
+            result = DayResult(view, 7, 0, null);
             G.Do(() =>
             {
                 Assert.True(result.IsWeekBoss);
