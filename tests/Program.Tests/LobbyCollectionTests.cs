@@ -78,7 +78,8 @@ namespace ProgramTests
             OpenWardrobe();
             try
             {
-                // no deck: the minimum-cards tip, no match screen
+                // no deck: the minimum-cards tip, no match screen (past the repeat-tap guard of an earlier try-out)
+                G.Run(5.1f);
                 G.Tap("CanvasSetSkin/Swtich/btn_TryOut");
                 Assert.Contains(G.Do(() => Utility.Localization.LocalizationMGR.Inst.GetLocalizedString("4")), tips);
                 Assert.False(G.Do(() => Active("CanvasFightMatchCharacter/txt_Deck")));
