@@ -19,6 +19,25 @@ namespace QUAMEDOR
         public Dictionary<int, BuffClass> UserKeepBuffReleaseID = new Dictionary<int, BuffClass>();
         public Dictionary<int, BuffClass> PlayerKeepBuffReleaseID = new Dictionary<int, BuffClass>();
         public Dictionary<int, AnomalyStateTimeInfo> AnomalyTimer = new Dictionary<int, AnomalyStateTimeInfo>();
+        /// <summary>
+        /// 本桌的我方、敵方玩家（依 self|info 的帳號分辨）
+        /// </summary>
+        public Player UserPlayerData = new Player();
+        public Player EnemyPlayerData = new Player();
+
+        /// <summary>
+        /// 收到桌面資料時分出我方與敵方
+        /// </summary>
+        public void SetPlayers(TableInit tableInit)
+        {
+            if (tableInit?.Players == null) return;
+            string self = Utility.CacheData.Inst.SelfInfo?.Account ?? "";
+            foreach (var player in tableInit.Players)
+            {
+                if (player.Account == self) UserPlayerData = player;
+                else EnemyPlayerData = player;
+            }
+        }
 
         /// <summary>
         /// 套用桌面資料：先重置角色狀態，再通知套用完成
@@ -26,6 +45,7 @@ namespace QUAMEDOR
         public void SetTableInfo(TableInit tableInit, Action onApplied, Action resetCharacterStatus)
         {
             TableInitInfo = tableInit;
+            SetPlayers(tableInit);
             resetCharacterStatus?.Invoke();
             onApplied?.Invoke();
         }

@@ -13,6 +13,89 @@ namespace QUAMEDOR
         public string Account = "";
         public string NickName = "";
         public List<PosStateInfo> PosStateInfo;
+        public int CharacterID;
+        public int SkillID;
+        public float HP;
+        public float MaxHP;
+        public float Shield;
+        public float TmpShield = -1;
+        public int PowerLevel;
+        public float PowerPercent;
+        /// <summary>
+        /// 技能釋放結果："Fail" 為失敗
+        /// </summary>
+        public string State = "";
+        /// <summary>
+        /// 受擊方式：Damage / Increase / TmpShield / Change
+        /// </summary>
+        public string HitMode = "";
+        /// <summary>
+        /// HitStatus 的整數值
+        /// </summary>
+        public int HitStatus;
+        public SkillHit SkillHit;
+        public SkillRelease SkillRelease;
+        public List<HitResult> AddResult = new List<HitResult>();
+    }
+
+    /// <summary>
+    /// 受擊狀態（Player.HitStatus）
+    /// </summary>
+    public enum HitStatus
+    {
+        Normal,
+        Crit,
+        Increase,
+        Immune,
+        ShieldBlock,
+        Parry,
+        Invincible,
+    }
+
+    /// <summary>
+    /// 一次技能命中：TimeArgs[0] 命中表現總時長（毫秒）；TotalTimeArgs[2] 連擊結束時間點
+    /// </summary>
+    [Serializable]
+    public class SkillHit
+    {
+        public int SkillID;
+        public string ReleaseAccount = "";
+        public bool HitIsEnd = true;
+        public List<long> TimeArgs = new List<long>();
+        public List<long> TotalTimeArgs = new List<long>();
+        public List<HitResult> HitResult = new List<HitResult>();
+    }
+
+    /// <summary>
+    /// 單段命中前後數值；護盾、臨時護盾 -1 表示沒有
+    /// </summary>
+    [Serializable]
+    public class HitResult
+    {
+        public float BeforeHP;
+        public float AffterHP;
+        public float BeforeMaxHP;
+        public float AffterMaxHP;
+        public float BeforeShield;
+        public float AffterShield;
+        public float BeforeTmpShield = -1;
+        public float AffterTmpShield = -1;
+        public int BeforePowerLevel;
+        public float BeforePowerPercent;
+        public int AffterPowerLevel;
+        public float AffterPowerPercent;
+    }
+
+    /// <summary>
+    /// 技能釋放前後的能量
+    /// </summary>
+    [Serializable]
+    public class SkillRelease
+    {
+        public int BeforePowerLevel;
+        public float BeforePowerPercent;
+        public int AffterPowerLevel;
+        public float AffterPowerPercent;
     }
 
     /// <summary>
@@ -54,6 +137,15 @@ namespace QUAMEDOR
         public List<Player> Players = new List<Player>();
     }
 
+    /// <summary>
+    /// 桌面推送：命中、技能釋放、技能中斷、加能量、結算，各帶 Players
+    /// </summary>
+    [Serializable] public class TableHit { public List<Player> Players = new List<Player>(); }
+    [Serializable] public class TableSkillRelease { public List<Player> Players = new List<Player>(); }
+    [Serializable] public class TableSkillBreak { public List<Player> Players = new List<Player>(); }
+    [Serializable] public class TableAddPower { public List<Player> Players = new List<Player>(); }
+    [Serializable] public class TableResult { public List<Player> Players = new List<Player>(); }
+
     [Serializable]
     public class TableFight
     {
@@ -92,17 +184,12 @@ namespace QUAMEDOR
     [Serializable] public class TableCardInfoPause { }
     [Serializable] public class TableBuff { }
     [Serializable] public class TableSkillProgres { }
-    [Serializable] public class TableSkillRelease { }
-    [Serializable] public class TableSkillBreak { }
     [Serializable] public class TableCancelSelect { }
     [Serializable] public class TableSelectCard { }
     [Serializable] public class TableUnselectCard { }
-    [Serializable] public class TableResult { }
-    [Serializable] public class TableHit { }
     [Serializable] public class TableFrozen { }
     [Serializable] public class TableSkillWaittingRelease { }
     [Serializable] public class FightTip { }
-    [Serializable] public class TableAddPower { }
     [Serializable] public class BuffClass { }
     [Serializable] public class AnomalyStateTimeInfo { }
 }

@@ -14,6 +14,7 @@ namespace QUAMEDOR
             if (tableInit.e == 0 && tableInit.ErrString == "")
             {
                 GameData.Inst.TableInitInfo = tableInit;
+                GameData.Inst.SetPlayers(tableInit);
                 GameEvent.Trigger(GameEventType.TableInit, QuitRoomType.Null, null, null, null, null, null, tableInit);
             }
         }

@@ -149,3 +149,217 @@ namespace Utility
         OnReady,
     }
 }
+
+namespace Utility
+{
+    /// <summary>
+    /// 新手教學事件；Account 指定對象角色
+    /// </summary>
+    public struct BaseTutorialEvent
+    {
+        public BaseTutorialType Type;
+        public string Account;
+        public bool IsFlashing;
+        private static BaseTutorialEvent s_event;
+
+        public static void Trigger(BaseTutorialType type, string account = "", bool isFlashing = false)
+        {
+            s_event.Type = type;
+            s_event.Account = account;
+            s_event.IsFlashing = isFlashing;
+            Utility.Event.EventMGR.SendNotify(s_event);
+        }
+    }
+
+    public enum BaseTutorialType
+    {
+        StartBaseTutorial,
+        BattleTutorialSkillEnergyBarFlashing,
+    }
+
+    /// <summary>
+    /// 教學模擬對戰事件；Self 為我方
+    /// </summary>
+    public struct TutorialSimulationEvent
+    {
+        public TutorialSimulationEventType Type;
+        public bool Self;
+        private static TutorialSimulationEvent s_event;
+
+        public static void Trigger(TutorialSimulationEventType type, bool self = false)
+        {
+            s_event.Type = type;
+            s_event.Self = self;
+            Utility.Event.EventMGR.SendNotify(s_event);
+        }
+    }
+
+    public enum TutorialSimulationEventType
+    {
+        ResetTmpShield,
+        HideUI,
+        ShowUI,
+    }
+
+    /// <summary>
+    /// 受擊閃紅（HitEvent 在 CanvasHit.cs）
+    /// </summary>
+    public enum HitEventType
+    {
+        Flashing,
+        ResetFlashing,
+    }
+
+    /// <summary>
+    /// 時間縮放事件：對戰暫停 / 恢復
+    /// </summary>
+    public struct TimeScaleEvent
+    {
+        public TimeScaleEventType Type;
+        public float TimeScale;
+        private static TimeScaleEvent s_event;
+
+        public static void Trigger(TimeScaleEventType type, float timeScale = 1f)
+        {
+            s_event.Type = type;
+            s_event.TimeScale = timeScale;
+            Utility.Event.EventMGR.SendNotify(s_event);
+        }
+    }
+
+    public enum TimeScaleEventType
+    {
+        UpdateTimeScale,
+        StopTimeScale,
+    }
+
+    /// <summary>
+    /// 技能 Spine 表現事件：Hit 播放受擊動畫 AnimName
+    /// </summary>
+    public struct SkillSpineEvent
+    {
+        public SkillSpineEventType Type;
+        public string AnimName;
+        private static SkillSpineEvent s_event;
+
+        public static void Trigger(SkillSpineEventType type, string animName)
+        {
+            s_event.Type = type;
+            s_event.AnimName = animName;
+            Utility.Event.EventMGR.SendNotify(s_event);
+        }
+    }
+
+    public enum SkillSpineEventType
+    {
+        Hit,
+    }
+
+    /// <summary>
+    /// 畫面震動事件：Time 秒、Size 幅度
+    /// </summary>
+    public struct VibrationEvent
+    {
+        public VibrationEventType Type;
+        public float Time;
+        public float Size;
+        private static VibrationEvent s_event;
+
+        public static void Trigger(VibrationEventType type, float time, float size)
+        {
+            s_event.Type = type;
+            s_event.Time = time;
+            s_event.Size = size;
+            Utility.Event.EventMGR.SendNotify(s_event);
+        }
+    }
+
+    public enum VibrationEventType
+    {
+        Flash,
+        CustomVibration,
+    }
+
+    /// <summary>
+    /// 受擊震動等級
+    /// </summary>
+    public enum VibrationLevel
+    {
+        None,
+        MediumImpact,
+        Shake,
+    }
+
+    /// <summary>
+    /// 戰鬥紀錄（錄影）播放事件
+    /// </summary>
+    public struct RecordEvent
+    {
+        public RecordEventType Type;
+        private static RecordEvent s_event;
+
+        public static void Trigger(RecordEventType type)
+        {
+            s_event.Type = type;
+            Utility.Event.EventMGR.SendNotify(s_event);
+        }
+    }
+
+    public enum RecordEventType
+    {
+        Quit,
+        ClearAllPackets,
+    }
+
+    /// <summary>
+    /// 對戰規則提示畫面事件
+    /// </summary>
+    public struct GameRuleTipEvent
+    {
+        public GameRuleTipEventType Type;
+        private static GameRuleTipEvent s_event;
+
+        public static void Trigger(GameRuleTipEventType type)
+        {
+            s_event.Type = type;
+            Utility.Event.EventMGR.SendNotify(s_event);
+        }
+    }
+
+    public enum GameRuleTipEventType
+    {
+        ShowCanvas,
+        HideCanvas,
+    }
+
+    /// <summary>
+    /// 每日任務進度提示事件
+    /// </summary>
+    public struct DailyMissionProgressEvent
+    {
+        public DailyMissionProgressType Type;
+        private static DailyMissionProgressEvent s_event;
+
+        public static void Trigger(DailyMissionProgressType type)
+        {
+            s_event.Type = type;
+            Utility.Event.EventMGR.SendNotify(s_event);
+        }
+    }
+
+    public enum DailyMissionProgressType
+    {
+        CloseTip,
+    }
+
+    /// <summary>
+    /// 自動戰鬥
+    /// </summary>
+    public static class CanvasAutoFight
+    {
+        /// <summary>
+        /// 自動戰鬥進行中（此時不能返回）
+        /// </summary>
+        public static bool IsAutoRunning;
+    }
+}

@@ -34,6 +34,14 @@ namespace Utility
         public bool IsLogOut;
         public bool ClubRaceGroupBattleStarted;
         public int TutorialPart2Status;
+        /// <summary>
+        /// 正在播放戰鬥紀錄（錄影）
+        /// </summary>
+        public bool EnterRecord { get; set; }
+        /// <summary>
+        /// 新手引導進行中
+        /// </summary>
+        public bool IsGuideRunning;
 
         private int _cardGameType;
 

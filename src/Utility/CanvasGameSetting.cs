@@ -3,7 +3,6 @@ using System.Threading;
 using Cysharp.Threading.Tasks;
 using DG.Tweening;
 using QUAMEDOR;
-using Scripts.Utility.Slot;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;

@@ -1,11 +1,84 @@
+using GameCharacter;
+using QUAMEDOR;
 using UnityEngine;
+using Utility.Event;
 
 namespace Utility
 {
     /// <summary>
     /// 一般對戰模組管理器：對戰的服務、封包處理器與畫面登記到 GameNormalServiceLocator。
     /// </summary>
-    public class GameNormalMGR : MonoBehaviour, IGameService
+    public class GameNormalMGR : MonoBehaviour, IGameService, IEventListener<GameRequestEvent>, IEventListener<GameEvent>
     {
+        private void Start()
+        {
+            var locator = GameNormalServiceLocator.Inst;
+            locator.Register<GameNormalPacketHandler>(null);
+            locator.RegisterMono<CanvasCharacterUser>(null);
+            locator.RegisterMono<CanvasCharacterEnemy>(null);
+            locator.RegisterMono<CanvasGameSetting>(null);
+            locator.RegisterMono<CanvasGameRuleTip>(null);
+            locator.RegisterMono<CanvasHit>(null);
+            // 表情按鈕的點擊（prefab 上 Button → SendEmojiActor.OnClick）
+            foreach (var actor in locator.GetService<CanvasGameSetting>().GetComponentsInChildren<SendEmojiActor>(true))
+            {
+                actor.GetComponent<CharacterIsHoldActorButton>().OnClickCallback = actor.OnClick;
+            }
+            locator.GetService<CanvasGameSetting>().HideCanvas();
+            GameCreate.Inst.IsCreateFinish = true;
+            EventMGR.Subscribe<GameRequestEvent>(this);
+            EventMGR.Subscribe<GameEvent>(this);
+        }
+
+        private void OnDestroy()
+        {
+            EventMGR.UnSubscribe<GameRequestEvent>(this);
+            EventMGR.UnSubscribe<GameEvent>(this);
+        }
+
+        public void OnEventTrigger(GameRequestEvent events)
+        {
+            switch (events.Type)
+            {
+                case GameRequestEventType.Ready:
+                    ClientSend.Inst.UserReady();
+                    break;
+                case GameRequestEventType.SelectCard:
+                    ClientSend.Inst.UserSelectCard(events.ID);
+                    break;
+                case GameRequestEventType.UnselectCard:
+                    ClientSend.Inst.UserUnselectCard(events.ID);
+                    break;
+                case GameRequestEventType.ReleaseSkill:
+                    ClientSend.Inst.UserReleaseSkill(events.ID);
+                    break;
+                case GameRequestEventType.Reset:
+                    ClientSend.Inst.UserReset();
+                    break;
+                case GameRequestEventType.Quit:
+                    ClientSend.Inst.UserQuit(events.Text);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// 開桌 / 重連時顯示對戰按鈕，離開房間時收起
+        /// </summary>
+        public void OnEventTrigger(GameEvent events)
+        {
+            var setting = GameNormalServiceLocator.Inst.GetService<CanvasGameSetting>();
+            switch (events.Type)
+            {
+                case GameEventType.TableInit:
+                case GameEventType.UserReset:
+                    CacheData.Inst.SetNowPosition(NowPosition.Game);
+                    setting.ShowCanvas();
+                    break;
+                case GameEventType.QuitRoom:
+                    CacheData.Inst.SetNowPosition(NowPosition.Lobby);
+                    setting.HideCanvas();
+                    break;
+            }
+        }
     }
 }

@@ -17,6 +17,7 @@ namespace Utility
     [Serializable]
     public class SelfInfo
     {
+        public string Account = "";
         public string NickName = "";
     }
 }

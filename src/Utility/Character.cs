@@ -1,0 +1,42 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Utility
+{
+    /// <summary>
+    /// 角色：收集自身與 AdditionalModuleList 物件上的 CharacterModule，Initialization 時逐一初始化。
+    /// </summary>
+    public class Character : MonoBehaviour
+    {
+        public List<GameObject> AdditionalModuleList = new List<GameObject>();
+
+        private readonly List<CharacterModule> _modules = new List<CharacterModule>();
+
+        public void Initialization()
+        {
+            _modules.Clear();
+            _modules.AddRange(GetComponents<CharacterModule>());
+            foreach (var go in AdditionalModuleList)
+            {
+                if (go != null) _modules.AddRange(go.GetComponents<CharacterModule>());
+            }
+            foreach (var module in _modules)
+            {
+                module.Character = this;
+                module.Initialization();
+            }
+        }
+
+        /// <summary>
+        /// 第一個 T 模組；沒有時為 null
+        /// </summary>
+        public T FindModule<T>() where T : CharacterModule
+        {
+            foreach (var module in _modules)
+            {
+                if (module is T found) return found;
+            }
+            return null;
+        }
+    }
+}
