@@ -7,7 +7,7 @@ using Utility.Other;
 namespace GameCharacter
 {
     /// <summary>
-    /// 連擊總傷害：累加每段傷害，連擊結束後停留一下再回收
+    /// 連擊總傷害：累加每段傷害，連擊結束後停留一下再回收（停留中再命中會接著累加）
     /// </summary>
     public class TotalDamageItem : CharacterModule
     {
@@ -34,8 +34,7 @@ namespace GameCharacter
         /// </summary>
         public void SetData(bool isEnd, float damage, float increase, int hitStatus)
         {
-            // 上一段連擊已結束：新的一段從 0 起算
-            if (_isEnd) _total = 0;
+            // 回收前到的傷害都累加；回收（連擊結束後停留時間到）後從 0 起算
             _total += damage;
             _isEnd = isEnd;
             _hitStatus = hitStatus;

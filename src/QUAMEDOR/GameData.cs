@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Cysharp.Threading.Tasks;
 using Utility.Singleton;
 
 namespace QUAMEDOR
@@ -40,12 +41,18 @@ namespace QUAMEDOR
         }
 
         /// <summary>
-        /// 套用桌面資料：先重置角色狀態，再通知套用完成
+        /// 套用桌面資料：等下一幀（場上角色就緒）再重置角色狀態，然後通知套用完成
         /// </summary>
         public void SetTableInfo(TableInit tableInit, Action onApplied, Action resetCharacterStatus)
         {
             TableInitInfo = tableInit;
             SetPlayers(tableInit);
+            ApplyAsync(onApplied, resetCharacterStatus).Forget();
+        }
+
+        private async UniTaskVoid ApplyAsync(Action onApplied, Action resetCharacterStatus)
+        {
+            await UniTask.NextFrame();
             resetCharacterStatus?.Invoke();
             onApplied?.Invoke();
         }

@@ -12,8 +12,20 @@ namespace Utility
 
         private readonly List<CharacterModule> _modules = new List<CharacterModule>();
 
+        private bool _isCollected;
+
         public void Initialization()
         {
+            Collect();
+            foreach (var module in _modules)
+            {
+                module.Initialization();
+            }
+        }
+
+        private void Collect()
+        {
+            _isCollected = true;
             _modules.Clear();
             _modules.AddRange(GetComponents<CharacterModule>());
             foreach (var go in AdditionalModuleList)
@@ -23,15 +35,15 @@ namespace Utility
             foreach (var module in _modules)
             {
                 module.Character = this;
-                module.Initialization();
             }
         }
 
         /// <summary>
-        /// 第一個 T 模組；沒有時為 null
+        /// 第一個 T 模組；沒有時為 null（未 Initialization 的角色也找得到）
         /// </summary>
         public T FindModule<T>() where T : CharacterModule
         {
+            if (!_isCollected) Collect();
             foreach (var module in _modules)
             {
                 if (module is T found) return found;

@@ -53,6 +53,7 @@ public static partial class GameServer
     /// <summary>Each issue's file registers its routes in a method called from here.</summary>
     static void RegisterAll()
     {
+        RegisterBattle();
     }
 
     public static void Start(int port)

@@ -1,0 +1,272 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using GameCharacter;
+using Newtonsoft.Json.Linq;
+using QUAMEDOR;
+using UnityEngine;
+using Utility;
+using Utility.Event;
+using Utility.Singleton;
+using Xunit;
+
+namespace ProgramTests
+{
+    [Collection("Game")]
+    public class BattleTests : IDisposable, IEventListener<GameEvent>, IEventListener<VibrationEvent>
+    {
+        readonly GameFixture G;
+        readonly List<GameEvent> events = new List<GameEvent>();
+        readonly List<VibrationEvent> vibrations = new List<VibrationEvent>();
+
+        public BattleTests(GameFixture g)
+        {
+            G = g;
+            G.Do(() =>
+            {
+                EventMGR.Subscribe<GameEvent>(this);
+                EventMGR.Subscribe<VibrationEvent>(this);
+                CacheData.Inst.SetCardGameType(1);
+                var socket = MonoSingleton<WebSocketService>.Inst;
+                if (!socket.IsOpen) socket.Connect();
+            });
+            Assert.True(G.RunUntil(() => MonoSingleton<WebSocketService>.Inst.IsOpen));
+        }
+
+        public void Dispose() => G.Do(() =>
+        {
+            EventMGR.UnSubscribe<GameEvent>(this);
+            EventMGR.UnSubscribe<VibrationEvent>(this);
+        });
+
+        void IEventListener<GameEvent>.OnEventTrigger(GameEvent e) => events.Add(e);
+        void IEventListener<VibrationEvent>.OnEventTrigger(VibrationEvent e) => vibrations.Add(e);
+
+        bool Has(GameEventType t) => events.Any(e => e.Type == t);
+
+        /// <summary>Leaves any table, then readies: the server opens a table against a bot.</summary>
+        void OpenTable()
+        {
+            Quit("RoundEndTimeupQuit");
+            Wait(GameEventType.QuitRoom);
+            events.Clear();
+            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.Ready));
+            Assert.True(G.RunUntil(() => Has(GameEventType.TableInit)));
+        }
+
+        /// <summary>Sends quit and waits for its successful reply (which clears IsFriendFight).</summary>
+        void Quit(string reason)
+        {
+            G.Do(() =>
+            {
+                CacheData.Inst.NowState = BaseService.BaseServiceState.GameNormal;
+                CacheData.Inst.IsFriendFight = true;
+                GameRequestEvent.Trigger(GameRequestEventType.Quit, 0, reason);
+            });
+            Assert.True(G.RunUntil(() => !CacheData.Inst.IsFriendFight));
+        }
+
+        GameEvent Wait(GameEventType t)
+        {
+            Assert.True(G.RunUntil(() => Has(t)), t + " not raised");
+            return events.Last(e => e.Type == t);
+        }
+
+        /// <summary>The Text at path, read on the engine thread (inside RunUntil/Do).</summary>
+        static string Txt(string path) => EngineHost.Find(path)?.GetComponent<UnityEngine.UI.Text>()?.text;
+        static string Tip() => Txt("txt_Tip");
+
+        [Fact]
+        public void H1_BattleRepliesRaiseTheirGameEventsOrErrors()
+        {
+            OpenTable();
+            Assert.Equal(new[] { 101, 102, 103 }, Wait(GameEventType.UserReady).UserReady.UseSkills[0]);
+
+            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.SelectCard, 2));
+            Assert.Equal(new[] { 2 }, Wait(GameEventType.UserSelectCard).UserSelectCard.PosIDs);
+            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.SelectCard, 2));
+            Wait(GameEventType.UserSelectCardError);
+            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.UnselectCard, 2));
+            Assert.Empty(Wait(GameEventType.UserUnselectCard).UserUnselectCard.PosIDs);
+
+            // 400220 (not selected) is silent; another unselect error shows its code
+            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.UnselectCard, 2));
+            G.Run(0.3f);
+            Assert.Null(G.Do(Tip));
+            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.UnselectCard, 9));
+            Assert.True(G.RunUntil(() => Tip() == "E:400211||ErrString:no card at 9"));
+
+            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.ReleaseSkill, 101));
+            Wait(GameEventType.UserReleaseSkill);
+            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.ReleaseSkill, 999));
+            Assert.True(G.RunUntil(() => Tip() == LocalizationText("899")));
+        }
+
+        static string LocalizationText(string key) => Utility.Localization.LocalizationMGR.Inst.GetLocalizedString(key);
+
+        [Theory]
+        [InlineData("FriendRejectFight", "8010")]
+        [InlineData("FriendBusyFight", "8001")]
+        [InlineData("SomethingElse", "8093")]
+        public void H1_QuitShowsTheMessageBoxItsReasonNames(string reason, string key)
+        {
+            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.Quit, 0, reason));
+            Assert.True(G.RunUntil(() => Txt("txt_Content") == LocalizationText(key)));
+            Assert.False(Has(GameEventType.QuitRoom));
+            G.Tap("btn_Confirm");
+            Assert.True(G.RunUntil(() => Txt("txt_Content") == null));
+        }
+
+        [Fact]
+        public void H1_RoundEndQuitLeavesTheRoomOnlyInBattle()
+        {
+            Quit("RoundEndTimeupQuit");
+            Wait(GameEventType.QuitRoom);
+            events.Clear();
+            G.Do(() =>
+            {
+                CacheData.Inst.IsFriendFight = true;
+                CacheData.Inst.NowState = BaseService.BaseServiceState.Lobby;
+                GameRequestEvent.Trigger(GameRequestEventType.Quit, 0, "RoundEndTimeupQuit");
+            });
+            Assert.True(G.RunUntil(() => !CacheData.Inst.IsFriendFight));
+            Assert.False(Has(GameEventType.QuitRoom));
+        }
+
+        [Fact]
+        public void H2_ResetResumesTheRoundAndHoldsLivePositionStateUntilApplied()
+        {
+            OpenTable();
+            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.Reset));
+            Assert.True(G.RunUntil(() => events.Count(e => e.Type == GameEventType.TablePosState) == 2));
+            var order = events.Where(e => e.Type == GameEventType.UserReset || e.Type == GameEventType.TablePosState).ToList();
+            Assert.Equal(GameEventType.UserReset, order[0].Type);
+            // the snapshot's time left is counted again to its end time; the held live push comes after it
+            long snapshotLeft = order[1].TableLock.Players[0].PosStateInfo[0].Status[0].TimeArgs[1];
+            Assert.InRange(snapshotLeft, 3000, 5000);
+            Assert.Equal(4000, order[2].TableLock.Players[0].PosStateInfo[0].Status[0].TimeArgs[1]);
+            Assert.True(G.Do(() => GameNormalServiceLocator.Inst.GetService<CanvasCharacterUser>().IsShow));
+        }
+
+        [Fact]
+        public void H2_NewerResetDropsHeldPushes_FailedResetLeavesTheRoom()
+        {
+            OpenTable();
+            var snapshot = G.Do(() => GameData.Inst.TableInitInfo);
+            var reset = JObject.FromObject(new { e = 0, MatchType = 1, TableState = "TableRoundStart", TableInit = snapshot, TableFight = new { } });
+            var live = JObject.Parse("{\"Players\":[{\"Account\":\"x\"}]}");
+            G.Do(() =>
+            {
+                PacketHandlerEvent.Trigger(GameNormalS2CEvent.UserReset, reset);
+                PacketHandlerEvent.Trigger(GameNormalS2CEvent.TablePosState, live);
+                PacketHandlerEvent.Trigger(GameNormalS2CEvent.UserReset, reset);
+            });
+            G.Run(0.2f);
+            Assert.Equal(2, events.Count(e => e.Type == GameEventType.UserReset));
+            Assert.DoesNotContain(events, e => e.Type == GameEventType.TablePosState);
+            // no hold outside a reset: the push goes straight out
+            G.Do(() => PacketHandlerEvent.Trigger(GameNormalS2CEvent.TablePosState, live));
+            Assert.Single(events, e => e.Type == GameEventType.TablePosState);
+
+            Quit("RoundEndTimeupQuit");
+            events.Clear();
+            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.Reset));
+            Wait(GameEventType.QuitRoom);
+            Assert.False(G.Do(() => GameNormalServiceLocator.Inst.GetService<CanvasCharacterUser>().IsShow));
+        }
+
+        [Fact]
+        public void H3_FighterHudsShowBothPlayersAndPlayHits()
+        {
+            OpenTable();
+            Assert.Equal(G.Do(() => CacheData.Inst.SelfInfo.NickName), G.Text("CanvasCharacterUser/Player/txt_Name"));
+            Assert.Equal("Bot", G.Text("CanvasCharacterEnemy/Player/txt_Name"));
+            Assert.Equal("1000/1000", G.Text("CanvasCharacterEnemy/Player/txt_HP"));
+            vibrations.Clear();
+
+            // the user's skill: two hits of 120 on the bot, the first mostly taken by its 100 shield
+            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.ReleaseSkill, 102));
+            Assert.True(G.RunUntil(() => Txt("CanvasCharacterEnemy/FloatingWordCreater/Damage_Shield") == "-100"));
+            Assert.True(G.RunUntil(() => Txt("CanvasCharacterEnemy/Player/txt_HP") == "860/1000"));
+            Assert.Equal("240", G.Text("CanvasCharacterEnemy/TotalDamageRoot/TotalDamage/txt_TotalDamage"));
+            // the bot's answer hits the user: flash and a medium vibration
+            Assert.True(G.RunUntil(() => Txt("CanvasCharacterUser/Player/txt_HP") == "980/1000"));
+            Assert.Contains(vibrations, v => v.Type == VibrationEventType.Flash && v.Size == 10f);
+            Assert.True(G.Do(() => EngineHost.Find("CanvasHit/Flash") != null));
+
+            // reset for the result screen: a dead fighter shows dead, the total damage is recycled
+            G.Do(() => GameNormalServiceLocator.Inst.GetService<CanvasCharacterEnemy>().ResetModule(
+                new TableResult { Players = { new Player { Account = GameData.Inst.EnemyPlayerData.Account, HP = 0 } } }));
+            Assert.NotNull(G.Do(() => EngineHost.Find("CanvasCharacterEnemy/Player/img_Dead")));
+            Assert.Null(G.Do(() => EngineHost.Find("CanvasCharacterEnemy/TotalDamageRoot/TotalDamage")));
+        }
+
+        [Fact]
+        public void H4_ReturnGivesUpOnce_RulesShowTheRule()
+        {
+            OpenTable();
+            G.Tap("CanvasGameSetting/btn_Return");
+            G.Tap("CanvasGameSetting/btn_Return");
+            Wait(GameEventType.UserGiveup);
+            G.Run(0.5f);
+            Assert.Single(events, e => e.Type == GameEventType.UserGiveup || e.Type == GameEventType.UserGiveupFailed);
+
+            G.Do(() =>
+            {
+                SceneTable.Inst.SaveData(new List<SceneClass> { new SceneClass { SCENE_ID = 1001, RULES = { "Rule_1001_1" } } });
+                GameData.Inst.SceneID = 1001;
+                CacheData.Inst.SetCardGameType(4);
+                GameEvent.Trigger(GameEventType.TableInit, tableInit: GameData.Inst.TableInitInfo);
+            });
+            Assert.True(G.Tap("CanvasGameSetting/btn_Conditions"));
+            Assert.Equal(LocalizationText("Rule_1001_1"), G.Text("CanvasGameRuleTip/txt_Rule"));
+            G.Tap("CanvasGameRuleTip/btn_Close");
+            Assert.Null(G.Text("CanvasGameRuleTip/txt_Rule"));
+        }
+
+        [Fact]
+        public void H4_EmojiIsSentAndLockedForItsCooldown()
+        {
+            G.Do(() => ItemTable.Inst.SaveData(new List<ItemClass>
+            {
+                new ItemClass { ID = 9001, NAME = "emoji_smile", TYPE = "Emoji", ICON = "emoji_smile", CHARACTER_ID = 1 },
+                new ItemClass { ID = 9002, NAME = "emoji_cry", TYPE = "Card", ICON = "emoji_cry", CHARACTER_ID = 1 },
+            }));
+            OpenTable();
+            // only the playable emoji gets a button; the chat button opens the panel
+            Assert.True(G.Tap("CanvasGameSetting/btn_Chat"));
+            Assert.True(G.Do(() => EngineHost.Find("CanvasGameSetting/EmojiLayout/btn_Emoji_1") != null));
+            Assert.False(G.Do(() => EngineHost.Find("CanvasGameSetting/EmojiLayout/btn_Emoji_2") != null));
+            Assert.True(G.RunUntil(() => EngineHost.Find("CanvasGameSetting/EmojiLayout/btn_Emoji_1/img_Icon").GetComponent<UnityEngine.UI.Image>().sprite.name == "emoji_smile"));
+
+            G.Tap("CanvasGameSetting/EmojiLayout/btn_Emoji_1");
+            var reply = Wait(GameEventType.UserEmoji);
+            Assert.Equal("emoji_1", (string)reply.JObject["s"]);
+            Assert.Equal("emoji_smile", (string)reply.JObject["EmojiName"]);
+            // locked for 1 s after the reply: a tap only shows the cooldown tip
+            G.Tap("CanvasGameSetting/btn_Chat");
+            G.Tap("CanvasGameSetting/EmojiLayout/btn_Emoji_1");
+            Assert.True(G.RunUntil(() => Tip() == LocalizationText("398").Replace("N", "1")));
+            Assert.Single(events, e => e.Type == GameEventType.UserEmoji);
+            G.Run(1f);
+            G.Tap("CanvasGameSetting/EmojiLayout/btn_Emoji_1");
+            Assert.True(G.RunUntil(() => events.Count(e => e.Type == GameEventType.UserEmoji) == 2));
+        }
+
+        [Fact]
+        public void H5_HitFlashFadesInAndOut_TableInitClearsIt()
+        {
+            G.Do(() => HitEvent.Trigger(HitEventType.Flashing));
+            var flash = G.Do(() => EngineHost.Find("CanvasHit/Flash").GetComponent<CanvasGroup>());
+            G.Run(0.5f);
+            Assert.True(G.Do(() => flash.alpha) > 0.9f);
+            G.Run(0.6f);
+            Assert.Equal(0f, G.Do(() => flash.alpha));
+            G.Do(() => HitEvent.Trigger(HitEventType.Flashing));
+            G.Run(0.2f);
+            G.Do(() => GameEvent.Trigger(GameEventType.TableInit, tableInit: new TableInit()));
+            Assert.Null(G.Do(() => EngineHost.Find("CanvasHit/Flash")));
+            Assert.Equal(0f, G.Do(() => flash.alpha));
+        }
+    }
+}
