@@ -1,4 +1,5 @@
 using QUAMEDOR;
+using Utility;
 using Utility.Singleton;
 
 namespace GameCharacter

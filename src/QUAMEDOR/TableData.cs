@@ -15,7 +15,6 @@ namespace QUAMEDOR
         public List<PosStateInfo> PosStateInfo;
         public int CharacterID;
         public int SkillID;
-        public float HP;
         public float MaxHP;
         public float Shield;
         public float TmpShield = -1;
@@ -36,6 +35,48 @@ namespace QUAMEDOR
         public SkillHit SkillHit;
         public SkillRelease SkillRelease;
         public List<HitResult> AddResult = new List<HitResult>();
+        /// <summary>
+        /// 結算：0 敗、1 勝、2 平手
+        /// </summary>
+        public int ResultType;
+        public int Score;
+        public int AddScore;
+        public int HP;
+        public List<ResultAwardItemData> Awards = new List<ResultAwardItemData>();
+        public List<PassTicketInfo> PassTickets = new List<PassTicketInfo>();
+
+        /// <summary>
+        /// 一般通行證（Type 0）；沒有回傳 null
+        /// </summary>
+        public PassTicketInfo FindNormalPassTicket()
+        {
+            return PassTickets?.Find(t => t != null && t.Type == PassTicketInfo.TypeNormal);
+        }
+    }
+
+    /// <summary>
+    /// 結算時的通行證經驗：今日已得 / 今日上限、等級、加成倍率
+    /// </summary>
+    [Serializable]
+    public class PassTicketInfo
+    {
+        public const int TypeNormal = 0;
+        public int Type;
+        public int ExpLv;
+        public int ExpGained;
+        public int ExpDailyMax;
+        public float ExpUpStateValue;
+    }
+
+    /// <summary>
+    /// 桌子結算 table|result
+    /// </summary>
+    [Serializable]
+    public class TableResult
+    {
+        public List<Player> Players = new List<Player>();
+        public int CurRoundCount;
+        public int MaxRoundCount;
     }
 
     /// <summary>
@@ -144,7 +185,6 @@ namespace QUAMEDOR
     [Serializable] public class TableSkillRelease { public List<Player> Players = new List<Player>(); }
     [Serializable] public class TableSkillBreak { public List<Player> Players = new List<Player>(); }
     [Serializable] public class TableAddPower { public List<Player> Players = new List<Player>(); }
-    [Serializable] public class TableResult { public List<Player> Players = new List<Player>(); }
 
     [Serializable]
     public class TableFight

@@ -55,10 +55,18 @@ namespace Utility
         public bool IsPVE;
         public bool IsTryOut;
         public int SceneID;
+        public bool IsRank;
+        public int MatchType;
+        /// <summary>試打時帶入的牌組</summary>
+        public System.Collections.Generic.List<int> SkillList;
         private static FightMatchCharacterEvent s_event;
 
-        public static void Trigger(FightMatchCharacterEventType type, int characterID = 0, bool isFriendPK = false, bool isPVE = false, bool isTryOut = false, int sceneID = 0)
+        public static void Trigger(FightMatchCharacterEventType type, int characterID = 0, bool isFriendPK = false, bool isPVE = false, bool isTryOut = false, int sceneID = 0,
+            bool isRank = false, int matchType = 0, System.Collections.Generic.List<int> skillList = null)
         {
+            s_event.IsRank = isRank;
+            s_event.MatchType = matchType;
+            s_event.SkillList = skillList;
             s_event.Type = type;
             s_event.CharacterID = characterID;
             s_event.IsFriendPK = isFriendPK;
@@ -73,6 +81,7 @@ namespace Utility
     {
         HideLoading,
         CloseFightMatchCharacter,
+        OpenFightMatchCharacter,
     }
 
     /// <summary>
@@ -256,31 +265,6 @@ namespace Utility
     }
 
     /// <summary>
-    /// 畫面震動事件：Time 秒、Size 幅度
-    /// </summary>
-    public struct VibrationEvent
-    {
-        public VibrationEventType Type;
-        public float Time;
-        public float Size;
-        private static VibrationEvent s_event;
-
-        public static void Trigger(VibrationEventType type, float time, float size)
-        {
-            s_event.Type = type;
-            s_event.Time = time;
-            s_event.Size = size;
-            Utility.Event.EventMGR.SendNotify(s_event);
-        }
-    }
-
-    public enum VibrationEventType
-    {
-        Flash,
-        CustomVibration,
-    }
-
-    /// <summary>
     /// 受擊震動等級
     /// </summary>
     public enum VibrationLevel
@@ -288,27 +272,6 @@ namespace Utility
         None,
         MediumImpact,
         Shake,
-    }
-
-    /// <summary>
-    /// 戰鬥紀錄（錄影）播放事件
-    /// </summary>
-    public struct RecordEvent
-    {
-        public RecordEventType Type;
-        private static RecordEvent s_event;
-
-        public static void Trigger(RecordEventType type)
-        {
-            s_event.Type = type;
-            Utility.Event.EventMGR.SendNotify(s_event);
-        }
-    }
-
-    public enum RecordEventType
-    {
-        Quit,
-        ClearAllPackets,
     }
 
     /// <summary>

@@ -4,7 +4,8 @@ using UnityEngine;
 namespace Utility
 {
     /// <summary>
-    /// 角色：收集自身與 AdditionalModuleList 物件上的 CharacterModule，Initialization 時逐一初始化。
+    /// 模組容器：Initialization 收集自身與 AdditionalModuleList 物件上的 CharacterModule，
+    /// 逐一綁定並初始化；FindModule 依型別取模組。
     /// </summary>
     public class Character : MonoBehaviour
     {
@@ -49,6 +50,17 @@ namespace Utility
                 if (module is T found) return found;
             }
             return null;
+        }
+
+        public List<T> FindModules<T>() where T : CharacterModule
+        {
+            if (!_isCollected) Collect();
+            var result = new List<T>();
+            foreach (var module in _modules)
+            {
+                if (module is T found) result.Add(found);
+            }
+            return result;
         }
     }
 }

@@ -4,16 +4,26 @@ using UnityEngine;
 namespace Utility
 {
     /// <summary>
-    /// 角色模組：由 Character.Initialization 初始化；ecr 為子節點查找快取（Utilities.Select）。
+    /// Character 的模組；由 Character.Initialization 綁定後呼叫 Initialization。
     /// </summary>
     public class CharacterModule : MonoBehaviour
     {
-        [HideInInspector]
         public Character Character;
 
+        /// <summary>
+        /// Utilities.Select 的節點快取
+        /// </summary>
         protected Dictionary<string, GameObject> ecr = new Dictionary<string, GameObject>();
 
+        protected virtual void Start()
+        {
+        }
+
         public virtual void Initialization()
+        {
+        }
+
+        public virtual void ResetModule()
         {
         }
     }

@@ -5,12 +5,31 @@ using Utility.Singleton;
 namespace Utility
 {
     /// <summary>
-    /// 角色備註（remark|characterget）：帳號在各角色上設定的表情槽位
+    /// 角色備註（remark|characterget）中的牌組資料
     /// </summary>
     public class CharacterRemarkTool : Singleton<CharacterRemarkTool>
     {
+        public class CharacterRemarkData
+        {
+            public int CharacterID;
+            public List<SkillData> SkillDatas = new List<SkillData>();
+        }
+
+        public class SkillData
+        {
+            public bool isUsing;
+            public List<int> SkillList = new List<int>();
+        }
+
+        /// <summary>最近一次 remark|characterget 的內容是該角色時才有資料</summary>
+        public CharacterRemarkData GetCharacterRemarkData(int characterID)
+        {
+            var data = RemarkCharacterGetComment.Last?.ToObject<CharacterRemarkData>();
+            return data != null && data.CharacterID == characterID ? data : null;
+        }
+
         /// <summary>
-        /// 角色的表情槽位，最多 count 個；沒有資料時為空
+        /// 角色的表情槽位（remark|characterget 的 EmojiSlots），最多 count 個；沒有資料時為空
         /// </summary>
         public List<EmojiData> GetAccountEmojiSlots(int characterID, int count)
         {
@@ -26,6 +45,19 @@ namespace Utility
                 }
             }
             return slots;
+        }
+    }
+
+    /// <summary>
+    /// 新角色的預設牌組（角色表沒有牌組欄時為空）
+    /// </summary>
+    public class NewCharacterTool : Singleton<NewCharacterTool>
+    {
+        public readonly Dictionary<int, List<int>> DefaultDecks = new Dictionary<int, List<int>>();
+
+        public List<int> GetDefaultDeckSkills(int characterID)
+        {
+            return DefaultDecks.TryGetValue(characterID, out var deck) ? new List<int>(deck) : new List<int>();
         }
     }
 }

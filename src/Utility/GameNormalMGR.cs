@@ -1,7 +1,9 @@
+using BaseService;
 using GameCharacter;
 using QUAMEDOR;
 using UnityEngine;
 using Utility.Event;
+using Utility.Singleton;
 
 namespace Utility
 {
@@ -12,6 +14,8 @@ namespace Utility
     {
         private void Start()
         {
+            MonoSingleton<BaseServiceLocator>.Inst.GetService<BaseServicePacketHandler>().Register("table|result", new QUAMEDOR.TableResultComment());
+            MonoSingleton<GameNormalServiceLocator>.Inst.RegisterMono<GameNormal.CanvasUserCardPool>(null);
             var locator = GameNormalServiceLocator.Inst;
             locator.Register<GameNormalPacketHandler>(null);
             locator.RegisterMono<CanvasCharacterUser>(null);

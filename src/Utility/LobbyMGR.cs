@@ -1,4 +1,7 @@
+using BaseService;
+using Lobby;
 using UnityEngine;
+using Utility.Singleton;
 
 namespace Utility
 {
@@ -7,5 +10,21 @@ namespace Utility
     /// </summary>
     public class LobbyMGR : MonoBehaviour, IGameService
     {
+        private void Start()
+        {
+            // 封包處理器在 BaseServiceInitializer 登記完後才有，所以在 Start 接線
+            var packets = BaseServiceLocator.Inst.GetService<BaseServicePacketHandler>();
+            foreach (var pair in LobbyS2CEvent.Handlers)
+            {
+                packets.Register(pair.Key, pair.Value);
+            }
+
+            var locator = MonoSingleton<LobbyServiceLocator>.Inst;
+            // 大廳背景：進大廳（LobbyEvent GoTo Lobby）才顯示
+            locator.RegisterMono<CanvasBackground>(null);
+            locator.GetService<CanvasBackground>().HideCanvas();
+            locator.RegisterMono<CanvasSetSkin>(null);
+            locator.RegisterMono<CanvasAchieveCollection>(null);
+        }
     }
 }

@@ -11,13 +11,14 @@ namespace Utility
         public void Process(JObject data)
         {
             CacheData.Inst.SelfInfo = data.ToObject<SelfInfo>();
+            UnityEngine.Debug.Log($"[SelfInfoComment] {CacheData.Inst.SelfInfo.NickName}");
         }
     }
 
     [Serializable]
     public class SelfInfo
     {
-        public string Account = "";
         public string NickName = "";
+        public int TitleID;
     }
 }

@@ -1,18 +1,28 @@
 using System.Collections.Generic;
-using Newtonsoft.Json.Linq;
+using Newtonsoft.Json;
+using UnityEngine;
 
 namespace Utility
 {
     /// <summary>
-    /// 資料表 JSON：資料為列的陣列，或以表名包住的陣列
+    /// 資料表 JSON 解析
     /// </summary>
     public static class TableJson
     {
+        /// <summary>
+        /// 解析一張表的列（JSON 陣列）；格式錯誤時記錄並回傳空清單
+        /// </summary>
         public static List<T> DeserializeList<T>(string data, string tableName)
         {
-            JToken token = JToken.Parse(data);
-            if (token is JObject obj && obj[tableName] != null) token = obj[tableName];
-            return token is JArray array ? array.ToObject<List<T>>() : new List<T>();
+            try
+            {
+                return JsonConvert.DeserializeObject<List<T>>(data) ?? new List<T>();
+            }
+            catch (JsonException ex)
+            {
+                Debug.LogError($"[{tableName}] 資料格式錯誤：{ex.Message}");
+                return new List<T>();
+            }
         }
     }
 }

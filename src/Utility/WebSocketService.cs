@@ -30,7 +30,7 @@ namespace Utility
         public bool IsOpen => _socket != null && _socket.State == WebSocketState.Open;
 
         /// <summary>
-        /// 連到目前線路；須在主執行緒呼叫
+        /// 以登入憑證連到目前線路；須在主執行緒呼叫
         /// </summary>
         public async void Connect()
         {
@@ -42,7 +42,13 @@ namespace Utility
             IsConnectWs = true;
             try
             {
-                await socket.ConnectAsync(new Uri(protocol + StaticData.Inst.Domain + SocketPath), cts.Token);
+                string query = "?token=" + Uri.EscapeDataString(CacheData.Inst.LoginToken ?? string.Empty);
+                await socket.ConnectAsync(new Uri(protocol + StaticData.Inst.Domain + SocketPath + query), cts.Token);
+                Debug.Log($"[WebSocketService] open ({CacheData.Inst.Account})");
+                LogEvent.Trigger(LogEventType.SendLog, new LogRequestData { Account = CacheData.Inst.Account, Message = "socket open" });
+                // 登入（含重登）後連上：啟用補單並送出佇列中的補單
+                IapOrphanRecovery.Inst.Enable();
+                IapOrphanRecovery.Inst.Wake();
                 await ReceiveLoop(socket, cts.Token);
             }
             catch (Exception e)
@@ -90,6 +96,8 @@ namespace Utility
 
         public void Close()
         {
+            // 登出：停用補單，在途筆放回佇列待重登
+            IapOrphanRecovery.Inst.Disable();
             IsConnectWs = false;
             _cts?.Cancel();
             _socket?.Dispose();

@@ -19,7 +19,7 @@ public static partial class GameServer
         public JObject ToJson() => new JObject
         {
             ["Account"] = Account, ["NickName"] = NickName, ["CharacterID"] = CharacterID, ["SkillID"] = 0,
-            ["HP"] = HP, ["MaxHP"] = MaxHP, ["Shield"] = Shield, ["TmpShield"] = TmpShield,
+            ["HP"] = (int)HP, ["MaxHP"] = MaxHP, ["Shield"] = Shield, ["TmpShield"] = TmpShield,
             ["PowerLevel"] = PowerLevel, ["PowerPercent"] = PowerPercent,
         };
     }
@@ -36,8 +36,7 @@ public static partial class GameServer
 
     /// <summary>Open tables by session.</summary>
     public static readonly Dictionary<Session, BattleTable> Tables = new Dictionary<Session, BattleTable>();
-    static readonly Dictionary<Session, string> battleAccounts = new Dictionary<Session, string>();
-    static int guestSeq, roundSeq;
+    static int roundSeq;
 
     static BattleTable TableOf(Session s) { lock (Tables) return Tables.TryGetValue(s, out var t) ? t : null; }
 
@@ -55,23 +54,18 @@ public static partial class GameServer
         Targets["user|ready"] = (s, d) =>
         {
             if (TableOf(s) != null) { Push(s, "user|ready", Reply(400201, "already at a table")); return; }
-            string account;
-            lock (Tables)
-            {
-                if (!battleAccounts.TryGetValue(s, out account)) battleAccounts[s] = account = "guest-" + (++guestSeq);
-            }
+            string account = s.Account;
             var t = new BattleTable
             {
-                User = new Fighter { Account = account, NickName = "Player " + guestSeq },
+                User = new Fighter { Account = account, NickName = account },
                 Bot = new Fighter { Account = "bot-" + account, NickName = "Bot", CharacterID = 2 },
                 RoundID = ++roundSeq,
             };
             lock (Tables) Tables[s] = t;
-            Push(s, "self|info", new JObject { ["Account"] = account, ["NickName"] = t.User.NickName });
             Push(s, "remark|characterget", new JObject
             {
                 ["CharacterID"] = t.User.CharacterID,
-                ["EmojiSlots"] = new JArray(t.Emojis.Select((n, i) => new JObject { ["TargetID"] = 9001 + i, ["PrizeType"] = "Item", ["ItemName"] = n })),
+                ["EmojiSlots"] = new JArray(t.Emojis.Select(n => new JObject { ["TargetID"] = n, ["PrizeType"] = "Item", ["ItemName"] = n })),
             });
             Push(s, "user|ready", Reply(0, "", new JObject { ["UseSkills"] = new JArray { new JArray(t.Skills) } }));
             Push(s, "table|init", TableInit(t));

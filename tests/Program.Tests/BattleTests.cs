@@ -27,10 +27,8 @@ namespace ProgramTests
                 EventMGR.Subscribe<GameEvent>(this);
                 EventMGR.Subscribe<VibrationEvent>(this);
                 CacheData.Inst.SetCardGameType(1);
-                var socket = MonoSingleton<WebSocketService>.Inst;
-                if (!socket.IsOpen) socket.Connect();
             });
-            Assert.True(G.RunUntil(() => MonoSingleton<WebSocketService>.Inst.IsOpen));
+            if (!G.Do(() => WebSocketService.Inst.IsOpen)) G.LoginAsGuest();
         }
 
         public void Dispose() => G.Do(() =>
@@ -227,11 +225,9 @@ namespace ProgramTests
         [Fact]
         public void H4_EmojiIsSentAndLockedForItsCooldown()
         {
-            G.Do(() => ItemTable.Inst.SaveData(new List<ItemClass>
-            {
-                new ItemClass { ID = 9001, NAME = "emoji_smile", TYPE = "Emoji", ICON = "emoji_smile", CHARACTER_ID = 1 },
-                new ItemClass { ID = 9002, NAME = "emoji_cry", TYPE = "Card", ICON = "emoji_cry", CHARACTER_ID = 1 },
-            }));
+            // the item rows spec|list brings: emoji_cry is not a playable emoji
+            G.Do(() => ItemTable.Inst.SaveData("[{\"Setting\":{\"ITEM_NAME\":\"emoji_smile\",\"PRIZE_TYPE\":\"Emoji\",\"TARGET_ID\":\"1\",\"ICON\":\"emoji_smile\"}},"
+                + "{\"Setting\":{\"ITEM_NAME\":\"emoji_cry\",\"PRIZE_TYPE\":\"Item\",\"TARGET_ID\":\"1\",\"ICON\":\"emoji_cry\"}}]"));
             OpenTable();
             // only the playable emoji gets a button; the chat button opens the panel
             Assert.True(G.Tap("CanvasGameSetting/btn_Chat"));

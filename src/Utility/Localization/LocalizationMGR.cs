@@ -32,6 +32,18 @@ namespace Utility.Localization
         public string CurrentLocaleCode => _localeCode;
 
         /// <summary>
+        /// 目前語系是否為中日韓文
+        /// </summary>
+        public static bool IsCjkLocale
+        {
+            get
+            {
+                string code = Inst.CurrentLocaleCode ?? "";
+                return code.StartsWith("zh") || code.StartsWith("ja") || code.StartsWith("ko");
+            }
+        }
+
+        /// <summary>
         /// 啟動時（其他畫面建立前）依已存的語言設定選擇語系
         /// </summary>
         public void ApplySavedLocaleEarly(int language)
@@ -53,6 +65,19 @@ namespace Utility.Localization
                 return value ?? string.Empty;
             }
             return string.Empty;
+        }
+
+        /// <summary>
+        /// 依目前語系載入資源（key 加上語系圖片後綴找不到時用原 key），失敗回傳 null
+        /// </summary>
+        public async void GetLocalizedAssetAsync<T>(string key, System.Action<T> onLoaded) where T : UnityEngine.Object
+        {
+            var result = await AddressablesManager.LoadAssetAsync<T>(key + CurrentImageSuffix);
+            if (!result.Succeeded && CurrentImageSuffix.Length > 0)
+            {
+                result = await AddressablesManager.LoadAssetAsync<T>(key);
+            }
+            onLoaded?.Invoke(result.Succeeded ? result.Value : null);
         }
 
         private void LoadTables()

@@ -1,0 +1,20 @@
+namespace Utility
+{
+    public enum LobbyEventType
+    {
+        GoTo,
+        DoOpenRegisterCanvas,
+        DoLogOut,
+        ShowQA,
+        KickOut,
+        In,
+        CloseLobbyEntry,
+        TiroFinish,
+        SystemCondition,
+        MenuChanged,
+        HideAllCanvas,
+        HideLobbyBottom,
+        ShowAchieveSkin,
+        ShowAchieveTexture,
+    }
+}
