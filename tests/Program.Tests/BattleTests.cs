@@ -108,6 +108,8 @@ namespace ProgramTests
         [InlineData("SomethingElse", "8093")]
         public void H1_QuitShowsTheMessageBoxItsReasonNames(string reason, string key)
         {
+            // boxes left open by earlier tests
+            for (int i = 0; i < 5 && G.Text("txt_Content") != null; i++) G.Tap("btn_Confirm");
             G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.Quit, 0, reason));
             Assert.True(G.RunUntil(() => Txt("txt_Content") == LocalizationText(key)));
             Assert.False(Has(GameEventType.QuitRoom));
