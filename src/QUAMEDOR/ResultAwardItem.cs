@@ -39,6 +39,18 @@ namespace QUAMEDOR
         }
 
         /// <summary>
+        /// 數量在 startTime 秒後（可為負：已過）於 duration 內由 0 跳到最終值
+        /// </summary>
+        public void ArmCountUp(float startTime, float duration)
+        {
+            Text count = _txtCount != null ? _txtCount : transform.Find("txt_Count")?.GetComponent<Text>();
+            if (count == null || !int.TryParse(count.text.TrimStart('x'), out int target)) return;
+            count.text = "x0";
+            DOVirtual.Float(0f, 1f, duration, t => count.text = "x" + Mathf.RoundToInt(target * t))
+                .SetDelay(Mathf.Max(0f, startTime)).SetLink(gameObject);
+        }
+
+        /// <summary>
         /// 第 order 個在 order × 80ms 後由 0 放大彈出
         /// </summary>
         public async UniTaskVoid PopIn(int order)

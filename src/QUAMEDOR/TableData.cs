@@ -44,6 +44,10 @@ namespace QUAMEDOR
         public int HP;
         public List<ResultAwardItemData> Awards = new List<ResultAwardItemData>();
         public List<PassTicketInfo> PassTickets = new List<PassTicketInfo>();
+        /// <summary>本局總攻擊傷害（結算）</summary>
+        public long StatisticsTotalDmgAtkValue;
+        /// <summary>社團日王結算（評級 S/A/B/C）；非日王為 null</summary>
+        public ClubDailyBossResult ClubDailyBoss;
 
         /// <summary>
         /// 一般通行證（Type 0）；沒有回傳 null
@@ -52,6 +56,21 @@ namespace QUAMEDOR
         {
             return PassTickets?.Find(t => t != null && t.Type == PassTicketInfo.TypeNormal);
         }
+    }
+
+    [Serializable]
+    public class ClubDailyBossResult
+    {
+        public string Grade;
+    }
+
+    /// <summary>
+    /// 社團週王結算紀錄（本次傷害）
+    /// </summary>
+    [Serializable]
+    public class TableFinishCDBInfo
+    {
+        public long Damage = -1;
     }
 
     /// <summary>

@@ -31,6 +31,8 @@ namespace Utility
         public List<long> OverTimeArgs;
         public TableInit TableInitInfo;
         public TableResult TableFinishInfo;
+        public TableResult TableResultInfo;
+        public TableFinishCDBInfo TableFinishCDB;
         public int SceneID;
         public long ClubDayBossID;
         public long ClubWeekBossID;

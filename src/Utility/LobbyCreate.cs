@@ -25,6 +25,14 @@ namespace Utility
             Clone("CanvasSocietiesShop", go => { if (go != null) callback?.Invoke(); });
         }
 
+        /// <summary>社團說明 tooltip：LobbyMGR 已登記的畫面（未登記時登記一個），再回呼</summary>
+        public void CloneSocietiesTip(Action callback)
+        {
+            if (!LobbyServiceLocator.Inst.TryGetService(out Lobby.CanvasSocietiesTip _))
+                LobbyServiceLocator.Inst.RegisterMono<Lobby.CanvasSocietiesTip>(null);
+            callback?.Invoke();
+        }
+
         public void Clone(string address, Action<GameObject> callback)
         {
             if (_instances.TryGetValue(address, out var existing) && existing != null)

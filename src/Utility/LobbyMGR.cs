@@ -25,6 +25,13 @@ namespace Utility
             locator.GetService<CanvasBackground>().HideCanvas();
             locator.RegisterMono<CanvasSetSkin>(null);
             locator.RegisterMono<CanvasAchieveCollection>(null);
+
+            // 社團
+            packets.Register(ClientSend.ClubWeekBossPrizeRecord, new SocietiesWeekBossPrizeRecordComment());
+            packets.Register(ClientSend.ClubWeekBossRank, new SocietiesWeekBossRankComment());
+            packets.Register(ClubRaceGroupResultComment.Target, new ClubRaceGroupResultComment());
+            locator.RegisterMono<CanvasSocietiesMilestone>(null);
+            locator.RegisterMono<CanvasSocietiesTip>(null);
         }
     }
 }

@@ -44,6 +44,12 @@ namespace Utility
             return handle.Status == UnityEngine.ResourceManagement.AsyncOperations.AsyncOperationStatus.Succeeded ? handle.Result : null;
         }
 
+        /// <summary>評級/分數圖示；無此圖回傳 null</summary>
+        public Sprite GetScoreIcon(string name)
+        {
+            return string.IsNullOrEmpty(name) ? null : GetItem(name);
+        }
+
         public void CancelItemIcon(Image img)
         {
             if (img != null)

@@ -19,16 +19,6 @@ namespace Utility
         }
     }
 
-    public static class SocietiesCache
-    {
-        public static SocietiesMyInfo MyInfo;
-    }
-
-    public class SocietiesMyInfo
-    {
-        public int ClubID;
-    }
-
     public static class SocietiesShopRedDot
     {
         public static bool IsSeen { get; private set; }

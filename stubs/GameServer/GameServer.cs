@@ -54,6 +54,7 @@ public static partial class GameServer
     static void RegisterAll()
     {
         RegisterBattle();
+        RegisterSocieties();
         RegisterLobby();
         RegisterLogin();
         RegisterQA();
