@@ -53,6 +53,10 @@ namespace Utility
         public int LoginAttemptSerial;
         public bool ClubRaceGroupBattleStarted;
         public int TutorialPart2Status;
+        /// <summary>
+        /// 新手引導進行中
+        /// </summary>
+        public bool IsGuideRunning;
 
         private int _cardGameType;
 

@@ -27,6 +27,25 @@ namespace Utility
             var data = RemarkCharacterGetComment.Last?.ToObject<CharacterRemarkData>();
             return data != null && data.CharacterID == characterID ? data : null;
         }
+
+        /// <summary>
+        /// 角色的表情槽位（remark|characterget 的 EmojiSlots），最多 count 個；沒有資料時為空
+        /// </summary>
+        public List<EmojiData> GetAccountEmojiSlots(int characterID, int count)
+        {
+            var slots = new List<EmojiData>();
+            JObject remark = RemarkCharacterGetComment.Last;
+            if (remark == null || remark.Value<int>("CharacterID") != characterID) return slots;
+            if (remark["EmojiSlots"] is JArray array)
+            {
+                foreach (var item in array)
+                {
+                    if (slots.Count >= count) break;
+                    slots.Add(item.Type == JTokenType.Null ? null : item.ToObject<EmojiData>());
+                }
+            }
+            return slots;
+        }
     }
 
     /// <summary>

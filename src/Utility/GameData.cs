@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Cysharp.Threading.Tasks;
 using QUAMEDOR;
 using Utility.Singleton;
 
@@ -38,13 +39,38 @@ namespace Utility
         public Dictionary<int, BuffClass> UserKeepBuffReleaseID = new Dictionary<int, BuffClass>();
         public Dictionary<int, BuffClass> PlayerKeepBuffReleaseID = new Dictionary<int, BuffClass>();
         public Dictionary<int, AnomalyStateTimeInfo> AnomalyTimer = new Dictionary<int, AnomalyStateTimeInfo>();
+        /// <summary>
+        /// 本桌的敵方玩家
+        /// </summary>
+        public Player EnemyPlayerData = new Player();
 
         /// <summary>
-        /// 套用桌面資料：先重置角色狀態，再通知套用完成
+        /// 收到桌面資料時依登入帳號分出我方與敵方
+        /// </summary>
+        public void SetPlayers(TableInit tableInit)
+        {
+            if (tableInit?.Players == null) return;
+            string self = CacheData.Inst.Account ?? "";
+            foreach (var player in tableInit.Players)
+            {
+                if (player.Account == self) UserPlayerData = player;
+                else EnemyPlayerData = player;
+            }
+        }
+
+        /// <summary>
+        /// 套用桌面資料：等下一幀（場上角色就緒）再重置角色狀態，然後通知套用完成
         /// </summary>
         public void SetTableInfo(TableInit tableInit, Action onApplied, Action resetCharacterStatus)
         {
             TableInitInfo = tableInit;
+            SetPlayers(tableInit);
+            ApplyAsync(onApplied, resetCharacterStatus).Forget();
+        }
+
+        private async UniTaskVoid ApplyAsync(Action onApplied, Action resetCharacterStatus)
+        {
+            await UniTask.NextFrame();
             resetCharacterStatus?.Invoke();
             onApplied?.Invoke();
         }

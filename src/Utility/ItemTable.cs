@@ -36,6 +36,22 @@ namespace Utility
         {
             return _items.Find(i => i.PRIZE_TYPE == prizeType && i.TARGET_ID == targetId);
         }
+
+        /// <summary>
+        /// 道具是可在對戰中送出的表情（PRIZE_TYPE 為 Emoji）
+        /// </summary>
+        public static bool IsPlayableEmojiTarget(string targetID)
+        {
+            return Inst.FindDataByName(targetID)?.PRIZE_TYPE == "Emoji";
+        }
+
+        /// <summary>
+        /// 表情所屬角色（表情道具的 TARGET_ID）；不是表情時為 0
+        /// </summary>
+        public static int GetEmojiCharacterID(string targetID)
+        {
+            return IsPlayableEmojiTarget(targetID) && int.TryParse(Inst.FindDataByName(targetID).TARGET_ID, out int id) ? id : 0;
+        }
     }
 
     [Serializable]

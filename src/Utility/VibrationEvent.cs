@@ -9,10 +9,10 @@ namespace Utility
     {
         public VibrationEventType Type;
         public float Duration;
-        public int Size;
+        public float Size;
         private static VibrationEvent s_event;
 
-        public static void Trigger(VibrationEventType type, float duration, int size)
+        public static void Trigger(VibrationEventType type, float duration, float size)
         {
             s_event.Type = type;
             s_event.Duration = duration;
