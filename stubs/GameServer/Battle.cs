@@ -1,6 +1,6 @@
 // Stands in for the game server's battle service: a table against a bot opened on "user|ready", the replies to the
-// battle requests (select/unselect card, release skill, reset, give up, emoji, quit) and the hit and position-state
-// pushes of that table. State is kept in memory per socket session.
+// battle requests (select/unselect card, release skill, reset, give up, emoji, quit), the hit and position-state
+// pushes of that table and its result when it ends (give up, or a fighter's HP down to 0). State is kept in memory per socket session.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,7 +28,7 @@ public static partial class GameServer
     {
         public Fighter User, Bot;
         public long RoundID;
-        public int SceneID = 1001;
+        public int SceneID = 1001, MatchType = 1;
         public readonly List<int> Selected = new List<int>();
         public readonly List<int> Skills = new List<int> { 101, 102, 103 };
         public readonly List<string> Emojis = new List<string> { "emoji_smile", "emoji_cry" };
@@ -37,6 +37,11 @@ public static partial class GameServer
     /// <summary>Open tables by session.</summary>
     public static readonly Dictionary<Session, BattleTable> Tables = new Dictionary<Session, BattleTable>();
     static int roundSeq;
+    /// <summary>Rank score and today's pass-ticket EXP by account.</summary>
+    static readonly Dictionary<string, int> Scores = new Dictionary<string, int>(), PassExp = new Dictionary<string, int>();
+    const int PassExpDailyMax = 100;
+    /// <summary>Game types whose result moves no score.</summary>
+    static readonly int[] NoPointTypes = { 4, 41, 6, 7, 9 };
 
     static BattleTable TableOf(Session s) { lock (Tables) return Tables.TryGetValue(s, out var t) ? t : null; }
 
@@ -82,7 +87,9 @@ public static partial class GameServer
             t.User.PowerLevel--;
             Push(s, "user|releaseSkill", Reply(0, ""));
             PushHit(s, t, t.User, t.Bot, skill, 2);
+            if (t.Bot.HP <= 0) { EndTable(s, t, t.Bot); return; }
             PushHit(s, t, t.Bot, t.User, 201, 1);
+            if (t.User.HP <= 0) EndTable(s, t, t.User);
         };
         Targets["user|reset"] = (s, d) =>
         {
@@ -91,7 +98,7 @@ public static partial class GameServer
             long end = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + 5000;
             Push(s, "user|reset", Reply(0, "", new JObject
             {
-                ["MatchType"] = 1, ["TableState"] = "TableRoundStart", ["SceneID"] = t.SceneID,
+                ["MatchType"] = t.MatchType, ["TableState"] = "TableRoundStart", ["SceneID"] = t.SceneID,
                 ["TableInit"] = TableInit(t), ["TableFight"] = new JObject { ["OverTimeArgs"] = new JArray() },
                 // [1] as when the state began; the client turns it into the time left until [2]
                 ["TablePosstate"] = PosState(t.User.Account, 10000, 10000, end),
@@ -105,8 +112,8 @@ public static partial class GameServer
             string account = (string)d["Account"] ?? "";
             if (t == null) { Push(s, "user|giveup", Reply(400240, "not at a table")); return; }
             if (account != t.User.Account) { Push(s, "user|giveup", Reply(400241, "not your seat")); return; }
-            lock (Tables) Tables.Remove(s);
             Push(s, "user|giveup", Reply(0, "", new JObject { ["s"] = account }));
+            EndTable(s, t, t.User);
         };
         Targets["user|emoji"] = (s, d) =>
         {
@@ -122,6 +129,32 @@ public static partial class GameServer
             lock (Tables) Tables.Remove(s);
             Push(s, "user|quit", Reply(0, "", new JObject { ["s"] = (string)d["s"] ?? "" }));
         };
+    }
+
+    /// <summary>Closes the table and pushes table|result: the loser 0, the other 1 (no loser: both 2, a tie), with
+    /// score, awards and pass-ticket EXP by result and the table's game type.</summary>
+    public static void EndTable(Session s, BattleTable t, Fighter loser)
+    {
+        lock (Tables) { if (TableOf(s) != t) return; Tables.Remove(s); }
+        var players = new JArray();
+        foreach (var f in new[] { t.User, t.Bot })
+        {
+            int type = loser == null ? 2 : f == loser ? 0 : 1;
+            int add = NoPointTypes.Contains(t.MatchType) ? 0 : type == 1 ? 30 : type == 0 ? -20 : 0;
+            lock (Scores)
+            {
+                int score = Scores[f.Account] = Math.Max(0, (Scores.TryGetValue(f.Account, out var v) ? v : 100) + add);
+                int had = PassExp.TryGetValue(f.Account, out var e) ? e : 0, exp = PassExp[f.Account] = Math.Min(PassExpDailyMax, had + 10 + 10 * type);
+                players.Add(new JObject
+                {
+                    ["Account"] = f.Account, ["NickName"] = f.NickName, ["ResultType"] = type, ["HP"] = (int)f.HP,
+                    ["Score"] = score, ["AddScore"] = add,
+                    ["Awards"] = new JArray(new JObject { ["ItemName"] = "Gold", ["Count"] = new[] { 20, 100, 50 }[type] }),
+                    ["PassTickets"] = new JArray(new JObject { ["Type"] = 0, ["ExpLv"] = 1, ["ExpGained"] = exp, ["ExpDailyMax"] = PassExpDailyMax, ["ExpUpStateValue"] = 1 }),
+                });
+            }
+        }
+        Push(s, "table|result", new JObject { ["CurRoundCount"] = 1, ["MaxRoundCount"] = 1, ["Players"] = players });
     }
 
     static JObject TableInit(BattleTable t) => new JObject

@@ -56,6 +56,48 @@ namespace ProgramTests
             Assert.Equal("x1.5", G.Text("CanvasFastTip/img_PassTicket/txt_Bonus"));
         }
 
+        /// <summary>Readies against the bot and returns the server's table for the logged-in account.</summary>
+        GameServer.BattleTable OpenServerTable()
+        {
+            G.Do(() =>
+            {
+                GameRequestEvent.Trigger(GameRequestEventType.Quit);
+                GameData.Inst.IsFriendPK = false;
+                GameData.Inst.UserPlayerData = new QUAMEDOR.Player();
+                CacheData.Inst.SetCardGameType((int)ECardGameType.EGT_NORMAL);
+            });
+            G.Run(0.3f);
+            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.Ready));
+            Assert.True(G.RunUntil(() => GameData.Inst.UserPlayerData.Account != ""));
+            string me = G.Do(() => GameData.Inst.UserPlayerData.Account);
+            lock (GameServer.Tables) return GameServer.Tables.Values.Single(t => t.User.Account == me);
+        }
+
+        [Fact]
+        public void H8_ServerPushesResultWhenHpReachesZeroOrOnGiveUp()
+        {
+            if (!G.Do(() => WebSocketService.Inst.IsOpen)) G.LoginAsGuest();
+            var table = OpenServerTable();
+            table.Bot.HP = 100;
+            table.Bot.Shield = 0;
+            var shown = G.Do(() => GameCreate.Inst.ResultCanvas);
+            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.ReleaseSkill, 102));
+            Assert.True(G.RunUntil(() => GameCreate.Inst.ResultCanvas != shown));
+            Assert.Equal("CanvasVictory", G.Do(() => GameCreate.Inst.ResultCanvas.name));
+            Assert.True(G.RunUntil(() => EngineHost.Find("CanvasVictory/fraction/txt_AddScore")?.GetComponent<Text>()?.text == "+30"));
+            lock (GameServer.Tables) Assert.DoesNotContain(table, GameServer.Tables.Values);
+
+            OpenServerTable();
+            // the reset reply re-enables Return after an earlier give-up (nothing here pushes table|fight)
+            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.Reset));
+            G.Run(0.5f);
+            shown = G.Do(() => GameCreate.Inst.ResultCanvas);
+            G.Tap("CanvasGameSetting/btn_Return");
+            Assert.True(G.RunUntil(() => GameCreate.Inst.ResultCanvas != shown));
+            Assert.Equal("CanvasDefeat", G.Do(() => GameCreate.Inst.ResultCanvas.name));
+            Assert.True(G.RunUntil(() => EngineHost.Find("CanvasDefeat/fraction/txt_AddScore")?.GetComponent<Text>()?.text == "-20"));
+        }
+
         [Fact]
         public void H8_ResultCanvasFollowsResultTypeAndFriendPK_PveAndRankCloneNone()
         {
