@@ -139,12 +139,6 @@ namespace Utility
         {
             Send(BaseService.BaseServiceS2CEvent.RoomPVE, new JObject { ["MatchType"] = 2, ["CharacterID"] = characterId, ["SkinID"] = skinId, ["SkillList"] = new JArray(skills?.ToArray() ?? new int[0]) });
         }
-
-        /// <summary>成就收藏清單；kind 為 "Skin"（外觀）或 "Texture"（貼圖），回覆 achieve|list</summary>
-        public void AchieveList(string kind)
-        {
-            Send(LobbyS2CEvent.AchieveList, new JObject { ["Kind"] = kind });
-        }
         #endregion
 
         /// <summary>

@@ -14,7 +14,5 @@ namespace Utility
         MenuChanged,
         HideAllCanvas,
         HideLobbyBottom,
-        ShowAchieveSkin,
-        ShowAchieveTexture,
     }
 }

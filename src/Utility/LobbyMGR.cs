@@ -24,7 +24,6 @@ namespace Utility
             locator.RegisterMono<CanvasBackground>(null);
             locator.GetService<CanvasBackground>().HideCanvas();
             locator.RegisterMono<CanvasSetSkin>(null);
-            locator.RegisterMono<CanvasAchieveCollection>(null);
 
             // 社團
             packets.Register(ClientSend.ClubWeekBossPrizeRecord, new SocietiesWeekBossPrizeRecordComment());

@@ -20,7 +20,6 @@ namespace Utility
         public const string TitleList = "title|list";
         public const string TitleEquip = "title|equip";
         public const string Rename = "user|rename";
-        public const string AchieveList = "achieve|list";
 
         public static readonly Dictionary<string, IPacketHandler> Handlers = new Dictionary<string, IPacketHandler>
         {
@@ -32,7 +31,6 @@ namespace Utility
             { TitleList, new AcademyTitleListComment() },
             { TitleEquip, new AcademyTitleEquipComment() },
             { Rename, new NickNameChangeComment() },
-            { AchieveList, new AchieveListComment() },
         };
     }
 
@@ -142,15 +140,6 @@ namespace Utility
         public void Process(JObject data)
         {
             NickNameChangeLimit.OnReply(data);
-        }
-    }
-
-    /// <summary>achieve|list：成就收藏清單交給收藏畫面</summary>
-    public class AchieveListComment : IPacketHandler
-    {
-        public void Process(JObject data)
-        {
-            CanvasAchieveCollection.OnListReply(data);
         }
     }
 }

@@ -1,6 +1,6 @@
 // Stands in for the game server's lobby routes: owned skins and equipping them, buying a skin with fashion
-// tickets, item counts, invite info, academy titles and renaming, the skin try-out room and the achievement
-// collections. State is kept in memory per account.
+// tickets, item counts, invite info, academy titles and renaming, and the skin try-out room. State is kept in
+// memory per account.
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
@@ -17,12 +17,6 @@ public static partial class GameServer
         public readonly Dictionary<int, int> Characters = new Dictionary<int, int>();
         public readonly HashSet<int> Titles = new HashSet<int>();
         public int EquippedTitle;
-        /// <summary>成就收藏："Skin" / "Texture" → (id, name, collected, goal)</summary>
-        public readonly Dictionary<string, List<(int Id, string Name, int Count, int Goal)>> Achieve = new Dictionary<string, List<(int, string, int, int)>>
-        {
-            ["Skin"] = new List<(int, string, int, int)> { (1001, "Uniform", 1, 1), (1002, "Festival", 0, 1), (1003, "Swimsuit", 2, 3) },
-            ["Texture"] = new List<(int, string, int, int)> { (1, "Star", 5, 5), (2, "Moon", 1, 3), (3, "Sun", 0, 0) },
-        };
     }
 
     /// <summary>The one account the stand-in serves its lobby from; tests may set it up.</summary>
@@ -87,13 +81,6 @@ public static partial class GameServer
             _ = s.Send("title|equip", new JObject { ["IsSuccess"] = ok, ["e"] = ok ? 0 : 1, ["ErrString"] = ok ? "" : "title not owned", ["EquippedTitleID"] = Lobby.EquippedTitle });
         };
         Targets["room|pVE"] = (s, d) => _ = s.Send("room|pVE", TryOutRoom(d));
-        Targets["achieve|list"] = (s, d) =>
-        {
-            var kind = (string)d["Kind"] ?? "";
-            _ = s.Send("achieve|list", !Lobby.Achieve.TryGetValue(kind, out var items)
-                ? new JObject { ["Kind"] = kind, ["e"] = 1, ["ErrString"] = "no such list" }
-                : new JObject { ["Kind"] = kind, ["e"] = 0, ["Items"] = new JArray(items.Select(i => new JObject { ["id"] = i.Id, ["name"] = i.Name, ["currentQuantity"] = i.Count, ["achievedQuantity"] = i.Goal })) });
-        };
         Targets["user|rename"] = (s, d) =>
         {
             var name = ((string)d["NickName"] ?? "").Trim();

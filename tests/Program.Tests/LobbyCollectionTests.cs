@@ -3,6 +3,7 @@ using System.Linq;
 using Lobby;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
+using UnityEngine.AddressableAssets;
 using UnityEngine.UI;
 using Utility;
 using Utility.Event;
@@ -97,37 +98,39 @@ namespace ProgramTests
             finally { Close(); }
         }
 
-        static string[] Rows(string list)
+        /// <summary>A loop scroll's view of assets/Addressables, initialized and fed as its owner would; its rows as shown.</summary>
+        string[] Show<T>(System.Action<T, List<AchieveItemInfo>> feed, params (string Name, int Count, int Goal)[] items) where T : Component
         {
-            var content = EngineHost.Find($"CanvasAchieveCollection/{list}/Viewport/Content").transform;
-            return Enumerable.Range(0, content.childCount).Select(i => content.GetChild(i)).Where(c => c.gameObject.activeSelf)
-                .Select(c => c.name == "header" ? c.GetComponentInChildren<Text>().text
-                    : string.Join(",", Enumerable.Range(0, c.childCount).Select(j => c.GetChild(j)).Where(s => s.gameObject.activeSelf)
-                        .Select(s => s.Find("txt_Name").GetComponent<Text>().text + (s.Find("img_Lock").gameObject.activeSelf ? "?" : ""))))
-                .ToArray();
+            var view = G.Do(() => Object.Instantiate(Addressables.LoadAssetAsync<GameObject>(typeof(T).Name).WaitForCompletion()));
+            try
+            {
+                G.Do(() =>
+                {
+                    feed(view.GetComponent<T>(), items.Select(i => new AchieveItemInfo { name = i.Name, currentQuantity = i.Count, achievedQuantity = i.Goal }).ToList());
+                });
+                G.Run(0.1f);
+                return G.Do(() =>
+                {
+                    var content = view.transform.Find("Viewport/Content");
+                    return Enumerable.Range(0, content.childCount).Select(content.GetChild).Where(c => c.gameObject.activeSelf)
+                        .Select(c => c.name == "header" ? c.GetComponentInChildren<Text>().text
+                            : string.Join(",", Enumerable.Range(0, c.childCount).Select(c.GetChild).Where(s => s.gameObject.activeSelf)
+                                .Select(s => s.Find("txt_Name").GetComponent<Text>().text + (s.Find("img_Lock").gameObject.activeSelf ? "?" : ""))))
+                        .ToArray();
+                });
+            }
+            finally { G.Do(() => Object.Destroy(view)); }
         }
 
         [Fact]
         public void E7_E8_AchievementListsOwnedFirstInRowsOfTwoAndThree()
         {
-            if (!G.Do(() => WebSocketService.Inst.IsOpen)) G.LoginAsGuest();
-            GameServer.Lobby = new GameServer.LobbyAccount();
-            GameServer.Lobby.Achieve["Skin"].Clear();
-            GameServer.Lobby.Achieve["Skin"].AddRange(new[] { (1, "A", 0, 1), (2, "B", 1, 1), (3, "C", 3, 2), (4, "D", 5, 0), (5, "E", 2, 2) });
-            G.Do(() => LobbyEvent.Trigger(LobbyEventType.ShowAchieveSkin));
-            Assert.True(G.RunUntil(() => Active("CanvasAchieveCollection/SkinList/Viewport/Content/row")));
-            // owned (goal reached, goal > 0) first in input order; a goal of 0 stays locked
-            Assert.Equal(new[] { "Unlocked", "B,C", "E", "Locked", "A?,D?" }, G.Do(() => Rows("SkinList")));
-
-            GameServer.Lobby.Achieve["Texture"].Clear();
-            GameServer.Lobby.Achieve["Texture"].AddRange(new[] { (1, "x", 0, 1), (2, "y", 0, 1), (3, "z", 0, 1), (4, "w", 0, 1) });
-            G.Do(() => LobbyEvent.Trigger(LobbyEventType.ShowAchieveTexture));
-            Assert.True(G.RunUntil(() => Active("CanvasAchieveCollection/TextureList/Viewport/Content/row")));
+            // owned (goal reached, goal > 0) first in input order; a goal of 0 stays locked; rows of two
+            Assert.Equal(new[] { "Unlocked", "B,C", "E", "Locked", "A?,D?" }, Show<SkinAchieveLoopScrollInitialize>((l, d) => { l.Initialize(); l.SetListBank(d); },
+                ("A", 0, 1), ("B", 1, 1), ("C", 3, 2), ("D", 5, 0), ("E", 2, 2)));
             // nothing owned: no owned header; rows of three
-            Assert.Equal(new[] { "Locked", "x?,y?,z?", "w?" }, G.Do(() => Rows("TextureList")));
-            Assert.False(G.Do(() => Active("CanvasAchieveCollection/SkinList")));
-            G.Tap("CanvasAchieveCollection/btn_CloseView");
-            Assert.False(G.Do(() => Active("CanvasAchieveCollection/txt_Title")));
+            Assert.Equal(new[] { "Locked", "x?,y?,z?", "w?" }, Show<TextureAchieveLoopScrollInitialize>((l, d) => { l.Initialize(); l.SetListBank(d); },
+                ("x", 0, 1), ("y", 0, 1), ("z", 0, 1), ("w", 0, 1)));
         }
 
         [Fact]
