@@ -13,13 +13,14 @@ using Xunit;
 namespace ProgramTests
 {
     [Collection("Game")]
-    public class BattleResultTests : IEventListener<BattlePlotEvent>, IEventListener<TableEvent>
+    public class BattleResultTests : IEventListener<BattlePlotEvent>, IEventListener<TableEvent>, IEventListener<GameEvent>
     {
         readonly GameFixture G;
-        int plots, tableEvents;
+        int plots, tableEvents, resets;
         public BattleResultTests(GameFixture g) => G = g;
         void IEventListener<BattlePlotEvent>.OnEventTrigger(BattlePlotEvent e) => plots++;
         void IEventListener<TableEvent>.OnEventTrigger(TableEvent e) => tableEvents++;
+        void IEventListener<GameEvent>.OnEventTrigger(GameEvent e) => resets += e.Type == GameEventType.UserReset ? 1 : 0;
 
         static JObject Result(int resultType, int cur = 1, int max = 1) => JObject.FromObject(new
         {
@@ -89,8 +90,9 @@ namespace ProgramTests
 
             OpenServerTable();
             // the reset reply re-enables Return after an earlier give-up (nothing here pushes table|fight)
-            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.Reset));
-            G.Run(0.5f);
+            G.Do(() => { EventMGR.Subscribe<GameEvent>(this); GameRequestEvent.Trigger(GameRequestEventType.Reset); });
+            Assert.True(G.RunUntil(() => resets > 0));
+            G.Do(() => EventMGR.UnSubscribe<GameEvent>(this));
             shown = G.Do(() => GameCreate.Inst.ResultCanvas);
             G.Tap("CanvasGameSetting/btn_Return");
             Assert.True(G.RunUntil(() => GameCreate.Inst.ResultCanvas != shown));
