@@ -29,6 +29,18 @@ namespace Utility
             Clone("CanvasCharacterLevelUp", () => _characterLevelUp, go => _characterLevelUp = go, onCloned).Forget();
         }
 
+        public void CloneGuide(Action onCloned) => Register<CanvasGuide>(onCloned);
+        public void CloneRankingGuide(Action onCloned) => Register<CanvasRankingGuide>(onCloned);
+        public void CloneEsterGuide(Action onCloned) => Register<CanvasEsterGuide>(onCloned);
+
+        /// <summary>畫面未登記時登記到 BaseServiceLocator（依型別名載入畫面），再回呼</summary>
+        private static void Register<T>(Action onCloned) where T : Component
+        {
+            if (!BaseServiceLocator.Inst.TryGetService(out T _))
+                BaseServiceLocator.Inst.RegisterMono<T>(null);
+            onCloned?.Invoke();
+        }
+
         private static async UniTaskVoid Clone(string key, Func<GameObject> get, Action<GameObject> set, Action onCloned)
         {
             if (get() == null)

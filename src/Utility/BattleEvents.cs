@@ -31,10 +31,13 @@ namespace Utility
         public int SceneID;
         private static GameBackgroundEvent s_event;
 
+        /// <summary>QA 覆寫：不為 0 時 LoadBG 一律用這個場景的背景</summary>
+        public static int OverrideSceneID { get; set; }
+
         public static void Trigger(GameBackgroundEventType type, int sceneID = 0)
         {
             s_event.Type = type;
-            s_event.SceneID = sceneID;
+            s_event.SceneID = type == GameBackgroundEventType.LoadBG && OverrideSceneID != 0 ? OverrideSceneID : sceneID;
             EventMGR.SendNotify(s_event);
         }
     }

@@ -378,6 +378,10 @@ namespace Utility
             {
                 _qaMonsterTest.HideCanvas();
             }
+            if (_qaGuideFrame != null)
+            {
+                _qaGuideFrame.HideCanvas();
+            }
         }
 
         /// <summary>

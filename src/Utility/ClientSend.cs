@@ -164,6 +164,14 @@ namespace Utility
         }
 
         /// <summary>
+        /// 活動兌換清單；回覆 activity|exchangelist
+        /// </summary>
+        public void ActivityExchangelist(int activityID, string name)
+        {
+            Send("activity|exchangelist", new JObject { ["ActivityID"] = activityID, ["Name"] = name });
+        }
+
+        /// <summary>
         /// 取伺服器時間（回覆 system|time，亦用於量 Ping）
         /// </summary>
         public void SystemTime()

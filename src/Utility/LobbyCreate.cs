@@ -33,6 +33,34 @@ namespace Utility
             callback?.Invoke();
         }
 
+        public void CloneChatList(Action callback) => Register<CanvasChatList>(callback);
+        public void CloneSocietiesNews(Action callback) => Register<CanvasSocietiesNews>(callback);
+        public void CloneSocietiesInfo(Action callback) => Register<CanvasSocietiesInfo>(callback);
+        public void CloneSupportCenter(Action callback) => Register<CanvasSupportCenter>(callback);
+        public void CloneStudentSkill(Action callback) => Register<CanvasStudentSkill>(callback);
+        public void CloneSkillDemo(Action callback) => Register<CanvasSkillDemo>(callback);
+
+        /// <summary>SP1 活動畫面不在此程式內：只記錄後回呼</summary>
+        public void CloneSP1(Action callback)
+        {
+            Debug.Log("[LobbyCreate] SP1");
+            callback?.Invoke();
+        }
+
+        public void CloneSP1Exchange(Action callback)
+        {
+            Debug.Log("[LobbyCreate] SP1Exchange");
+            callback?.Invoke();
+        }
+
+        /// <summary>畫面未登記時登記到 LobbyServiceLocator（依型別名載入畫面），再回呼</summary>
+        private static void Register<T>(Action callback) where T : Component
+        {
+            if (!LobbyServiceLocator.Inst.TryGetService(out T _))
+                LobbyServiceLocator.Inst.RegisterMono<T>(null);
+            callback?.Invoke();
+        }
+
         public void Clone(string address, Action<GameObject> callback)
         {
             if (_instances.TryGetValue(address, out var existing) && existing != null)
@@ -73,6 +101,18 @@ namespace Utility
             {
                 WaitingEvent.Trigger(WaitingEventType.EndWaiting);
             }
+        }
+
+        /// <summary>獲得角色展示：ids 為 null 時只展示 characterId；畫面開好後呼叫 onDone</summary>
+        public void OpenGetCharacter(int characterId, List<int> ids, Action onDone)
+        {
+            if (!LobbyServiceLocator.Inst.TryGetService(out CanvasGetCharacter canvas))
+            {
+                LobbyServiceLocator.Inst.RegisterMono<CanvasGetCharacter>(null);
+                canvas = LobbyServiceLocator.Inst.GetService<CanvasGetCharacter>();
+            }
+            canvas.Open(ids ?? new List<int> { characterId });
+            onDone?.Invoke();
         }
     }
 }

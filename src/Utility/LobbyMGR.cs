@@ -32,6 +32,13 @@ namespace Utility
             packets.Register(ClubRaceGroupResultComment.Target, new ClubRaceGroupResultComment());
             locator.RegisterMono<CanvasSocietiesMilestone>(null);
             locator.RegisterMono<CanvasSocietiesTip>(null);
+
+            // QA 選單：LobbyEvent ShowQA 開啟；QA 捷徑的伺服器回覆以提示顯示
+            foreach (var target in QAReplyComment.Targets)
+            {
+                packets.Register(target, new QAReplyComment());
+            }
+            locator.RegisterMono<CanvasQA>(null);
         }
     }
 }

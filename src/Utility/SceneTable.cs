@@ -17,6 +17,10 @@ namespace Utility
             foreach (var row in rows) _dictByID[row.SCENE_ID] = row;
         }
 
+        public SceneClass FindDataByID(int sceneID) => _dictByID.TryGetValue(sceneID, out var row) ? row : null;
+
+        public IEnumerable<SceneClass> GetAllScenes() => _dictByID.Values;
+
         public List<string> GetRules(int sceneID)
         {
             return _dictByID.TryGetValue(sceneID, out var row) && row.RULES != null ? row.RULES : new List<string>();

@@ -6,10 +6,11 @@ namespace Utility
     {
         CloseInfo,
         SetMyInfo,
+        OpenInfo,
     }
 
     /// <summary>
-    /// 社團事件：CloseInfo 關閉社團相關畫面；SetMyInfo 更新我的社團資料。
+    /// 社團事件：CloseInfo 關閉社團相關畫面；SetMyInfo 更新我的社團資料；OpenInfo 開啟社團資訊。
     /// </summary>
     public struct SocietiesEvent
     {

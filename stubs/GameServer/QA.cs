@@ -1,5 +1,6 @@
 // Stands in for the game server's answers to the client's time request (system|time, the memory HUD's ping) and to the
-// QA shortcuts that mark character-line chapters done, kept per account in memory.
+// QA shortcuts: marking character-line chapters done, levelling up a character's skills, an activity's exchange list;
+// kept per account in memory.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,8 +11,51 @@ public static partial class GameServer
     /// <summary>Character-line chapters marked done per account ("chapter/id").</summary>
     public static readonly Dictionary<string, HashSet<string>> ChaptersDone = new Dictionary<string, HashSet<string>>();
 
+    /// <summary>Skill levels per account ("character/skill" → level).</summary>
+    public static readonly Dictionary<string, Dictionary<string, int>> SkillLevels = new Dictionary<string, Dictionary<string, int>>();
+    /// <summary>Exchange lists per activity name: (exchange id, item, price).</summary>
+    public static readonly Dictionary<string, List<(int Id, string Item, int Price)>> ActivityExchanges = new Dictionary<string, List<(int, string, int)>>
+    {
+        ["SP1"] = new List<(int, string, int)> { (1, "SkillCrystal", 50), (2, "FashionTicket", 120) },
+    };
+
     static void RegisterQA()
     {
+        Targets["character|skillLevelUp"] = (s, r) =>
+        {
+            var skills = (r["Skills"] as JArray)?.Select(x => (int)x["SkillID"]).ToList() ?? new List<int>();
+            int character = (int?)r["CharacterID"] ?? 0;
+            if (s.Account == null || character <= 0)
+            {
+                _ = s.Send("character|skillLevelUp", Code(ErrMissingField));
+                return;
+            }
+            var reply = new JArray();
+            lock (SkillLevels)
+            {
+                if (!SkillLevels.TryGetValue(s.Account, out var levels)) SkillLevels[s.Account] = levels = new Dictionary<string, int>();
+                foreach (var id in skills)
+                {
+                    var key = character + "/" + id;
+                    levels[key] = (bool?)r["IsMax"] == true ? 10 : System.Math.Min(10, levels.GetValueOrDefault(key, 1) + 1);
+                    reply.Add(new JObject { ["SkillID"] = id, ["Level"] = levels[key] });
+                }
+            }
+            _ = s.Send("character|skillLevelUp", new JObject { ["e"] = 0, ["CharacterID"] = character, ["Skills"] = reply });
+        };
+        Targets["activity|exchangelist"] = (s, r) =>
+        {
+            if (s.Account == null || !ActivityExchanges.TryGetValue((string)r["Name"] ?? "", out var list))
+            {
+                _ = s.Send("activity|exchangelist", Code(ErrMissingField));
+                return;
+            }
+            _ = s.Send("activity|exchangelist", new JObject
+            {
+                ["e"] = 0, ["ActivityID"] = r["ActivityID"], ["Name"] = r["Name"],
+                ["List"] = new JArray(list.Select(x => new JObject { ["ID"] = x.Id, ["Item"] = x.Item, ["Price"] = x.Price })),
+            });
+        };
         Targets["chapter|characterDone"] = (s, r) =>
         {
             var ids = r["IDs"]?.Values<int>().ToList() ?? new List<int>();

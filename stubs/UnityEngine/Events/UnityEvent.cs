@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.Events (UnityEvent, UnityAction): runtime listeners only.
+// Stand-in for UnityEngine.Events (UnityEvent, UnityAction): runtime listeners, and the persistent calls a view
+// sets in its inspector (target component, method name, one optional argument), invoked before them as in Unity.
 using System;
 using System.Collections.Generic;
 
@@ -23,6 +24,39 @@ namespace UnityEngine.Events
         public int GetPersistentEventCount() => 0;
         // 呼叫時複製一份，監聽者在呼叫中增減不影響這一輪
         protected Delegate[] Snapshot() => Calls.ToArray();
+
+        // 面板上設定的呼叫（prefab 的 m_PersistentCalls）
+        [SerializeField] private PersistentCall[] m_PersistentCalls;
+
+        protected void InvokePersistent()
+        {
+            if (m_PersistentCalls == null) return;
+            foreach (var call in m_PersistentCalls) call?.Invoke();
+        }
+    }
+
+    [Serializable]
+    public class PersistentCall
+    {
+        public Object m_Target;
+        public string m_MethodName;
+        public string m_Argument;
+
+        // 目標為節點時找第一個有此方法的元件；引數依參數型別轉換
+        internal void Invoke()
+        {
+            var targets = m_Target is GameObject go ? (IEnumerable<object>)go.GetComponents<Component>() : new object[] { m_Target };
+            foreach (var t in targets)
+            {
+                if (t == null) continue;
+                var m = t.GetType().GetMethod(m_MethodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public);
+                if (m == null) continue;
+                var ps = m.GetParameters();
+                m.Invoke(t, ps.Length == 0 ? null : new[] { System.Convert.ChangeType(m_Argument, ps[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture) });
+                return;
+            }
+            Debug.LogError($"UnityEvent: no method {m_MethodName} on {m_Target?.name}");
+        }
     }
 
     [Serializable]
@@ -30,7 +64,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction call) => Add(call);
         public void RemoveListener(UnityAction call) => Remove(call);
-        public void Invoke() { foreach (var d in Snapshot()) ((UnityAction)d)(); }
+        public void Invoke() { InvokePersistent(); foreach (var d in Snapshot()) ((UnityAction)d)(); }
     }
 
     [Serializable]
