@@ -91,7 +91,8 @@ namespace Utility
         public SelfInfo SelfInfo;
         public CharacterListInfo CharacterListInfo;
         public SkillListInfo SkillListInfo;
-        public ActivityListInfo ActivityListInfo;
+        /// <summary>activity|list 送來前為空清單</summary>
+        public ActivityListInfo ActivityListInfo = new ActivityListInfo();
         /// <summary>最近一次社團競賽分組結算（club|racegroupresult）</summary>
         public ClubRaceGroupResult ClubRaceGroupResult { get; set; }
         public SkinListInfo SkinListInfo = new SkinListInfo();
