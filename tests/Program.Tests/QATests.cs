@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Firebase.Messaging;
@@ -148,6 +149,130 @@ namespace ProgramTests
                     PlayerPrefs.DeleteKey("QA_BattleTestToolEnabled");
                 }
             });
+        }
+
+        const string Layout = "CanvasQA/Menu/Scroll/MenuLayout/";
+
+        bool QAShown() => G.Do(() => EngineHost.Find("CanvasQA") != null);
+        List<string> Visible() => G.Do(() => EngineHost.Find(Layout.TrimEnd('/')).GetComponentsInChildren<Text>().Select(t => t.text).ToList());
+
+        void OpenCategory(string title)
+        {
+            G.Do(() => LobbyEvent.Trigger(LobbyEventType.ShowQA));
+            Assert.True(G.Do(() => EngineHost.Tap(Layout + "Button_Category_" + title)));
+        }
+
+        [Fact]
+        public void QAMenuOpensAtItsCategoriesShowsACategoryAndGoesBackClosesAndIsKickedOut()
+        {
+            G.Do(() => LobbyEvent.Trigger(LobbyEventType.ShowQA));
+            Assert.Equal(new[] { "引導／教學（2）", "劇情／關卡（3）", "角色／帳號（5）", "社團（4）", "主題季（3）", "戰鬥（5）", "儲值／訂單（2）", "系統（12）" }, Visible());
+            G.Do(() => EngineHost.Tap(Layout + "Button_Category_儲值／訂單"));
+            Assert.Equal(new[] { "返回分類", "AppleSandbox", "PenddingOrder" }, Visible());
+            G.Do(() => EngineHost.Tap(Layout + "Button_MenuBack"));
+            Assert.Equal(8, Visible().Count);
+            G.Do(() => EngineHost.Tap("CanvasQA/Menu/Button_MenuClose"));
+            Assert.False(QAShown());
+            G.Do(() => LobbyEvent.Trigger(LobbyEventType.ShowQA));
+            Assert.True(QAShown());
+            G.Do(() => LobbyEvent.Trigger(LobbyEventType.KickOut));
+            Assert.False(QAShown());
+        }
+
+        [Fact]
+        public void PanelEntryOpensItsPanelReturnsToTheMenuAndItsActionClosesTheQA()
+        {
+            OpenCategory("角色／帳號");
+            G.Do(() => EngineHost.Tap(Layout + "Button_GetCharacter"));
+            Assert.False(G.Do(() => EngineHost.Tap(Layout + "Button_LevelUp")));   // 母頁已收起
+            Assert.True(G.Do(() => EngineHost.Tap("CanvasQA/Panel_GetCharacter/Button_Close")));
+            // 回到剛才的分類
+            Assert.Contains("角色技能升級", Visible());
+            G.Do(() => EngineHost.Tap(Layout + "Button_GetCharacter"));
+            G.Do(() => EngineHost.Tap("CanvasQA/Panel_GetCharacter/Button_Character"));
+            Assert.Equal("獲得角色：100001", G.Text("CanvasGetCharacter/txt_Title"));
+            Assert.False(QAShown());
+            G.Do(() => EngineHost.Tap("CanvasGetCharacter/Button_Close"));
+        }
+
+        [Fact]
+        public void ToggleEntriesFlipTheirPrefAndLabel()
+        {
+            OpenCategory("系統");
+            var was = G.Do(() => QA_BackgroundTest.IsTestOn());
+            G.Do(() => EngineHost.Tap(Layout + "Button_BackgroundTestToggle"));
+            Assert.Equal(!was, G.Do(() => QA_BackgroundTest.IsTestOn()));
+            Assert.Equal(was ? "測試角色：關" : "測試角色：開", G.Text(Layout + "Button_BackgroundTestToggle"));
+            G.Do(() => EngineHost.Tap(Layout + "Button_BackgroundTestToggle"));
+            Assert.Equal(was, G.Do(() => QA_BackgroundTest.IsTestOn()));
+        }
+
+        [Fact]
+        public void ServerBoundEntrySendsAndShowsTheReplyAndARefusal()
+        {
+            G.LoginAsGuest();
+            G.Do(() => CacheData.Inst.ActivityListInfo = new ActivityListInfo { List = { new ActivityInfo { ActivityID = 7, Name = "SP1" } } });
+            G.Do(() => QAReplyComment.Last = null);
+            OpenCategory("劇情／關卡");
+            G.Do(() => EngineHost.Tap(Layout + "Button_Sp1"));
+            Assert.False(QAShown());
+            Assert.True(G.RunUntil(() => QAReplyComment.Last != null));
+            Assert.Equal((0, 7, 2), G.Do(() => ((int)QAReplyComment.Last["e"], (int)QAReplyComment.Last["ActivityID"], ((Newtonsoft.Json.Linq.JArray)QAReplyComment.Last["List"]).Count)));
+            Assert.StartsWith("[QA] {\"ActivityID\":7", G.Text("CanvasTip/img_Tip/txt_Tip"));
+            // 伺服器沒有的活動 → 拒絕並顯示失敗
+            G.Do(() => { QAReplyComment.Last = null; ClientSend.Inst.ActivityExchangelist(8, "SP9"); });
+            Assert.True(G.RunUntil(() => QAReplyComment.Last != null));
+            Assert.StartsWith("[QA] 失敗 1002", G.Text("CanvasTip/img_Tip/txt_Tip"));
+            G.Do(() => CacheData.Inst.ActivityListInfo = new ActivityListInfo());
+        }
+
+        [Fact]
+        public void EntriesAreSortedIntoTheirCategoriesAndTestOnlyEntriesNeedATestEnvironment()
+        {
+            var labels = G.Do(() =>
+            {
+                var saved = StaticData.Inst.Environment;
+                var template = Addressables.LoadAssetAsync<GameObject>("CanvasQA").WaitForCompletion();
+                var extra = new GameObject("Button_Extra", typeof(RectTransform), typeof(Text));
+                extra.transform.SetParent(template.transform.Find("Menu/Scroll/MenuLayout"), false);
+                StaticData.Inst.Environment = Environment.Prd;
+                try
+                {
+                    var qa = Object.Instantiate(template);
+                    var layout = qa.transform.Find("Menu/Scroll/MenuLayout");
+                    var all = layout.GetComponentsInChildren<Text>(true).Select(t => t.gameObject.name).ToList();
+                    var shown = layout.GetComponentsInChildren<Text>(true).Where(t => t.gameObject.activeSelf).Select(t => t.text).ToList();
+                    Object.DestroyImmediate(qa);
+                    return (all, shown);
+                }
+                finally
+                {
+                    StaticData.Inst.Environment = saved;
+                    Object.DestroyImmediate(extra);
+                }
+            });
+            foreach (var name in new[] { "Button_CrashlyticsCrash", "Button_CrashlyticsException", "Button_AnalyticsDebugTest", "Button_MonsterTest", "Button_SeasonDiceMap", "Button_LobbyBgmFake" })
+                Assert.DoesNotContain(name, labels.all);
+            // 表上找不到的條目歸「其他」，排最後；被環境擋掉的條目不計入分類
+            Assert.Equal(new[] { "引導／教學（2）", "劇情／關卡（3）", "角色／帳號（5）", "社團（4）", "主題季（1）", "戰鬥（4）", "儲值／訂單（2）", "系統（6）", "其他（1）" }, labels.shown);
+        }
+
+        [Fact]
+        public void MaintenanceMarqueeEntryCyclesLongShortAndCancel()
+        {
+            var steps = new List<(string Label, bool Long, bool Cancel)>();
+            for (int i = 0; i < 4; i++)
+            {
+                OpenCategory("系統");
+                var label = G.Text(Layout + "Button_MaintainMarquee");
+                G.Do(() => EngineHost.Tap(Layout + "Button_MaintainMarquee"));
+                var info = G.Do(() => BaseService.MarqueeMaintainBroadcastComment.Last);
+                Assert.Equal((-3042, info.ServerTime + 24L * 3600 * 1000), (info.MarqueeID, info.StartTime));
+                steps.Add((label, info.Messages[0].Content.Length > 20, info.IsCancel));
+            }
+            var start = steps.FindIndex(s => s.Label == "跑馬燈：長文字");
+            var cycle = new[] { ("跑馬燈：長文字", true, false), ("跑馬燈：短文字", false, false), ("跑馬燈：取消", false, true) };
+            for (int i = 0; i < 4; i++) Assert.Equal(cycle[(i + 3 - start) % 3], steps[i]);
         }
     }
 }
