@@ -144,7 +144,6 @@ namespace BaseService
             Register(BaseServiceS2CEvent.SeasonactivityInfo, new Utility.SeasonactivityInfoComment());
             Register(BaseServiceS2CEvent.SeasonactivityStoryList, new Utility.SeasonactivityStoryListComment());
             Register(BaseServiceS2CEvent.SeasonactivityMiniGameList, new Utility.SeasonactivityMiniGameListComment());
-            Register(BaseServiceS2CEvent.SelfPrizeType, new Utility.SelfPrizeTypeComment());
             Register(BaseServiceS2CEvent.PassticketInfo, new Utility.PassticketInfoComment());
         }
     }

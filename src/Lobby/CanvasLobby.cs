@@ -1,20 +1,23 @@
-using UnityEngine;
 using Utility;
 
 namespace Lobby
 {
-    /// <summary>大廳主畫面：分頁入口的解鎖與好友邀請</summary>
-    public class CanvasLobby : MonoBehaviour
+    /// <summary>
+    /// 大廳主畫面：回到大廳首頁
+    /// </summary>
+    public class CanvasLobby : BaseUIController
     {
+        /// <summary>好友入口是否解鎖</summary>
         public static bool IsFriendEntryUnlocked() => true;
 
         public bool CheckEntryUnlocked(LobbyTarget target) => true;
 
         public void OpenFriendInvite() { }
-    }
 
-    /// <summary>新手營畫面</summary>
-    public class CanvasTiroFrame : MonoBehaviour
-    {
+        public void LeaveToLobbyHome()
+        {
+            CacheData.Inst.SetNowPosition(NowPosition.Lobby);
+            LobbyEvent.Trigger(LobbyEventType.GoTo, LobbyTarget.Lobby);
+        }
     }
 }

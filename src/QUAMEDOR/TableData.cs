@@ -13,6 +13,149 @@ namespace QUAMEDOR
         public string Account = "";
         public string NickName = "";
         public List<PosStateInfo> PosStateInfo;
+        public int CharacterID;
+        public int SkillID;
+        public float MaxHP;
+        public float Shield;
+        public float TmpShield = -1;
+        public int PowerLevel;
+        public float PowerPercent;
+        /// <summary>
+        /// 技能釋放結果："Fail" 為失敗
+        /// </summary>
+        public string State = "";
+        /// <summary>
+        /// 受擊方式：Damage / Increase / TmpShield / Change
+        /// </summary>
+        public string HitMode = "";
+        /// <summary>
+        /// HitStatus 的整數值
+        /// </summary>
+        public int HitStatus;
+        public SkillHit SkillHit;
+        public SkillRelease SkillRelease;
+        public List<HitResult> AddResult = new List<HitResult>();
+        /// <summary>
+        /// 結算：0 敗、1 勝、2 平手
+        /// </summary>
+        public int ResultType;
+        public int Score;
+        public int AddScore;
+        public int HP;
+        public List<ResultAwardItemData> Awards = new List<ResultAwardItemData>();
+        public List<PassTicketInfo> PassTickets = new List<PassTicketInfo>();
+        /// <summary>本局總攻擊傷害（結算）</summary>
+        public long StatisticsTotalDmgAtkValue;
+        /// <summary>社團日王結算（評級 S/A/B/C）；非日王為 null</summary>
+        public ClubDailyBossResult ClubDailyBoss;
+
+        /// <summary>
+        /// 一般通行證（Type 0）；沒有回傳 null
+        /// </summary>
+        public PassTicketInfo FindNormalPassTicket()
+        {
+            return PassTickets?.Find(t => t != null && t.Type == PassTicketInfo.TypeNormal);
+        }
+    }
+
+    [Serializable]
+    public class ClubDailyBossResult
+    {
+        public string Grade;
+    }
+
+    /// <summary>
+    /// 社團週王結算紀錄（本次傷害）
+    /// </summary>
+    [Serializable]
+    public class TableFinishCDBInfo
+    {
+        public long Damage = -1;
+    }
+
+    /// <summary>
+    /// 結算時的通行證經驗：今日已得 / 今日上限、等級、加成倍率
+    /// </summary>
+    [Serializable]
+    public class PassTicketInfo
+    {
+        public const int TypeNormal = 0;
+        public int Type;
+        public int ExpLv;
+        public int ExpGained;
+        public int ExpDailyMax;
+        public float ExpUpStateValue;
+    }
+
+    /// <summary>
+    /// 桌子結算 table|result
+    /// </summary>
+    [Serializable]
+    public class TableResult
+    {
+        public List<Player> Players = new List<Player>();
+        public int CurRoundCount;
+        public int MaxRoundCount;
+    }
+
+    /// <summary>
+    /// 受擊狀態（Player.HitStatus）
+    /// </summary>
+    public enum HitStatus
+    {
+        Normal,
+        Crit,
+        Increase,
+        Immune,
+        ShieldBlock,
+        Parry,
+        Invincible,
+    }
+
+    /// <summary>
+    /// 一次技能命中：TimeArgs[0] 命中表現總時長（毫秒）；TotalTimeArgs[2] 連擊結束時間點
+    /// </summary>
+    [Serializable]
+    public class SkillHit
+    {
+        public int SkillID;
+        public string ReleaseAccount = "";
+        public bool HitIsEnd = true;
+        public List<long> TimeArgs = new List<long>();
+        public List<long> TotalTimeArgs = new List<long>();
+        public List<HitResult> HitResult = new List<HitResult>();
+    }
+
+    /// <summary>
+    /// 單段命中前後數值；護盾、臨時護盾 -1 表示沒有
+    /// </summary>
+    [Serializable]
+    public class HitResult
+    {
+        public float BeforeHP;
+        public float AffterHP;
+        public float BeforeMaxHP;
+        public float AffterMaxHP;
+        public float BeforeShield;
+        public float AffterShield;
+        public float BeforeTmpShield = -1;
+        public float AffterTmpShield = -1;
+        public int BeforePowerLevel;
+        public float BeforePowerPercent;
+        public int AffterPowerLevel;
+        public float AffterPowerPercent;
+    }
+
+    /// <summary>
+    /// 技能釋放前後的能量
+    /// </summary>
+    [Serializable]
+    public class SkillRelease
+    {
+        public int BeforePowerLevel;
+        public float BeforePowerPercent;
+        public int AffterPowerLevel;
+        public float AffterPowerPercent;
     }
 
     /// <summary>
@@ -54,6 +197,14 @@ namespace QUAMEDOR
         public List<Player> Players = new List<Player>();
     }
 
+    /// <summary>
+    /// 桌面推送：命中、技能釋放、技能中斷、加能量、結算，各帶 Players
+    /// </summary>
+    [Serializable] public class TableHit { public List<Player> Players = new List<Player>(); }
+    [Serializable] public class TableSkillRelease { public List<Player> Players = new List<Player>(); }
+    [Serializable] public class TableSkillBreak { public List<Player> Players = new List<Player>(); }
+    [Serializable] public class TableAddPower { public List<Player> Players = new List<Player>(); }
+
     [Serializable]
     public class TableFight
     {
@@ -92,17 +243,12 @@ namespace QUAMEDOR
     [Serializable] public class TableCardInfoPause { }
     [Serializable] public class TableBuff { }
     [Serializable] public class TableSkillProgres { }
-    [Serializable] public class TableSkillRelease { }
-    [Serializable] public class TableSkillBreak { }
     [Serializable] public class TableCancelSelect { }
     [Serializable] public class TableSelectCard { }
     [Serializable] public class TableUnselectCard { }
-    [Serializable] public class TableResult { }
-    [Serializable] public class TableHit { }
     [Serializable] public class TableFrozen { }
     [Serializable] public class TableSkillWaittingRelease { }
     [Serializable] public class FightTip { }
-    [Serializable] public class TableAddPower { }
     [Serializable] public class BuffClass { }
     [Serializable] public class AnomalyStateTimeInfo { }
 }

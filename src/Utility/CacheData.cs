@@ -43,10 +43,20 @@ namespace Utility
 
         #region 對戰狀態
         public bool IsFriendFight;
+        /// <summary>
+        /// 正在觀看對戰紀錄
+        /// </summary>
+        public bool EnterRecord;
         public bool GoLobby;
         public bool IsLogOut;
+        /// <summary>登入世代號：每次登入嘗試遞增，用來丟棄舊登入的延遲回呼</summary>
+        public int LoginAttemptSerial;
         public bool ClubRaceGroupBattleStarted;
         public int TutorialPart2Status;
+        /// <summary>
+        /// 新手引導進行中
+        /// </summary>
+        public bool IsGuideRunning;
 
         private int _cardGameType;
 
@@ -81,13 +91,15 @@ namespace Utility
         public SelfInfo SelfInfo;
         public CharacterListInfo CharacterListInfo;
         public SkillListInfo SkillListInfo;
-        public ActivityListInfo ActivityListInfo;
-        public SkinListInfo SkinListInfo;
+        /// <summary>activity|list 送來前為空清單</summary>
+        public ActivityListInfo ActivityListInfo = new ActivityListInfo();
+        /// <summary>最近一次社團競賽分組結算（club|racegroupresult）</summary>
+        public ClubRaceGroupResult ClubRaceGroupResult { get; set; }
+        public SkinListInfo SkinListInfo = new SkinListInfo();
         public InviteInfo InviteInfo;
         /// <summary>上一次收到的系統條件（新手營是否開放）</summary>
         public SystemConditionInfo SystemConditionInfo_Before;
         public bool IsTiroFinish;
-        #endregion
 
         #region 跳轉後返回
         public bool ReturnToSocietiesDailyBoss;
@@ -101,6 +113,31 @@ namespace Utility
         {
             if (SkinAcquireReturn == target)
                 SkinAcquireReturn = LobbyTarget.None;
+        }
+        #endregion
+        #endregion
+
+        #region 時裝
+        /// <summary>試穿中的時裝（0 表示沒有）</summary>
+        public int TrialSkinID;
+        public bool IsEnterSkinTryFight;
+        public int RecordTryFightCharacter;
+
+        /// <summary>離開時裝頁去獲取時裝，回來時要重新聚焦的角色 / 時裝 / 去處</summary>
+        public int SkinAcquireReturnCharacterID;
+        public int SkinAcquireReturnSkinID;
+        public LobbyTarget SkinAcquireReturnTarget;
+
+        public void RecordSkinAcquireReturn(int characterId, int skinId, LobbyTarget destination)
+        {
+            SkinAcquireReturnCharacterID = characterId;
+            SkinAcquireReturnSkinID = skinId;
+            SkinAcquireReturnTarget = destination;
+        }
+
+        public void ClearSkinAcquireReturn()
+        {
+            RecordSkinAcquireReturn(0, 0, LobbyTarget.None);
         }
         #endregion
     }

@@ -10,6 +10,7 @@ using Utility.ServiceLocator;
 using Utility.Singleton;
 using Utility.UI;
 using BaseService;
+using Game.AOT;
 
 
 namespace Utility
@@ -376,6 +377,10 @@ namespace Utility
             if (_qaMonsterTest != null)
             {
                 _qaMonsterTest.HideCanvas();
+            }
+            if (_qaGuideFrame != null)
+            {
+                _qaGuideFrame.HideCanvas();
             }
         }
 

@@ -15,7 +15,15 @@ namespace Utility
         /// </summary>
         protected Dictionary<string, GameObject> ecr = new Dictionary<string, GameObject>();
 
+        protected virtual void Start()
+        {
+        }
+
         public virtual void Initialization()
+        {
+        }
+
+        public virtual void ResetModule()
         {
         }
     }

@@ -1,27 +1,26 @@
 using Utility.Localization;
-using Utility.Singleton;
 
 namespace Utility
 {
     /// <summary>
-    /// 多語系文字：msgId 查得到用多語系，否則依語言設定用內建的繁中／簡中／英文。
+    /// 本地化表沒有該鍵（或為空）時，依目前語系回傳寫死的備援文字。
     /// </summary>
     public static class FallbackText
     {
-        public static string Get(string msgId, string zhTW, string zhCN, string en)
+        public static string Get(string key, string zhTW, string zhCN, string en)
         {
-            if (!string.IsNullOrEmpty(msgId))
+            var mgr = LocalizationMGR.Inst;
+            var text = string.IsNullOrEmpty(key) ? null : mgr.GetLocalizedString(key);
+            if (!string.IsNullOrEmpty(text))
             {
-                string text = MonoSingleton<LocalizationMGR>.Inst.GetLocalizedString(msgId);
-                if (!string.IsNullOrEmpty(text))
-                    return text;
+                return text;
             }
-            switch (Singleton<LocalConfig>.Inst.GetData()?.Language ?? 0)
+            var code = mgr.CurrentLocaleCode ?? string.Empty;
+            if (code.StartsWith("zh"))
             {
-                case 1: return zhCN;
-                case 2: return en;
-                default: return zhTW;
+                return code.Contains("CN") || code.Contains("Hans") ? zhCN : zhTW;
             }
+            return en;
         }
     }
 }

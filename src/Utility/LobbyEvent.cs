@@ -3,29 +3,24 @@ using Utility.Event;
 namespace Utility
 {
     /// <summary>
-    /// 大廳事件：進大廳、切分頁等
+    /// 大廳事件：跳轉（GoTo 帶目的地）與大廳狀態通知。
     /// </summary>
     public struct LobbyEvent
     {
         public LobbyEventType Type;
-        public LobbyTarget Target;
+        public LobbyTarget LobbyTarget;
+        public StoreTarget StoreTarget;
 
-        private static LobbyEvent _event;
+        private static LobbyEvent s_event;
 
-        public static void Trigger(LobbyEventType type, LobbyTarget target = LobbyTarget.None)
+        public static void Trigger(LobbyEventType type, LobbyTarget target = LobbyTarget.None, StoreTarget storeTarget = StoreTarget.None,
+            object a = null, object b = null, object c = null, int d = 0, float e = 0f, object f = null, bool g = false)
         {
-            _event.Type = type;
-            _event.Target = target;
-            EventMGR.SendNotify(_event);
+            s_event.Type = type;
+            s_event.LobbyTarget = target;
+            s_event.StoreTarget = storeTarget;
+            EventMGR.SendNotify(s_event);
         }
     }
 
-    public enum LobbyEventType
-    {
-        DoOpenRegisterCanvas,
-        DoLogOut,
-        In,
-        GoTo,
-        HideLobbyBottom,
-    }
 }

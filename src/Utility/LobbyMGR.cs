@@ -1,11 +1,13 @@
+using BaseService;
+using Lobby;
 using UnityEngine;
 using Utility.Event;
+using Utility.Singleton;
 
 namespace Utility
 {
     /// <summary>
     /// 大廳模組管理器：大廳的服務與畫面登記到 LobbyServiceLocator。
-    /// 進大廳時同步主題賽季資訊。
     /// </summary>
     public class LobbyMGR : MonoBehaviour, IGameService, IEventListener<LobbyEvent>
     {
@@ -19,10 +21,41 @@ namespace Utility
             EventMGR.UnSubscribe<LobbyEvent>(this);
         }
 
+        /// <summary>進大廳時同步主題賽季資訊</summary>
         public void OnEventTrigger(LobbyEvent events)
         {
             if (events.Type == LobbyEventType.In)
                 ThemeSeasonNet.RequestOnLobbyEnter();
+        }
+
+        private void Start()
+        {
+            // 封包處理器在 BaseServiceInitializer 登記完後才有，所以在 Start 接線
+            var packets = BaseServiceLocator.Inst.GetService<BaseServicePacketHandler>();
+            foreach (var pair in LobbyS2CEvent.Handlers)
+            {
+                packets.Register(pair.Key, pair.Value);
+            }
+
+            var locator = MonoSingleton<LobbyServiceLocator>.Inst;
+            // 大廳背景：進大廳（LobbyEvent GoTo Lobby）才顯示
+            locator.RegisterMono<CanvasBackground>(null);
+            locator.GetService<CanvasBackground>().HideCanvas();
+            locator.RegisterMono<CanvasSetSkin>(null);
+
+            // 社團
+            packets.Register(ClientSend.ClubWeekBossPrizeRecord, new SocietiesWeekBossPrizeRecordComment());
+            packets.Register(ClientSend.ClubWeekBossRank, new SocietiesWeekBossRankComment());
+            packets.Register(ClubRaceGroupResultComment.Target, new ClubRaceGroupResultComment());
+            locator.RegisterMono<CanvasSocietiesMilestone>(null);
+            locator.RegisterMono<CanvasSocietiesTip>(null);
+
+            // QA 選單：LobbyEvent ShowQA 開啟；QA 捷徑的伺服器回覆以提示顯示
+            foreach (var target in QAReplyComment.Targets)
+            {
+                packets.Register(target, new QAReplyComment());
+            }
+            locator.RegisterMono<CanvasQA>(null);
         }
     }
 }

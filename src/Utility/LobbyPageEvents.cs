@@ -37,24 +37,4 @@ namespace Utility
     {
         ShowCanvas,
     }
-
-    /// <summary>學生技能頁事件</summary>
-    public struct StudentSkillEvent
-    {
-        public StudentSkillEventType Type;
-        public int CharacterID;
-        private static StudentSkillEvent s_event;
-
-        public static void Trigger(StudentSkillEventType type, int characterID)
-        {
-            s_event.Type = type;
-            s_event.CharacterID = characterID;
-            EventMGR.SendNotify(s_event);
-        }
-    }
-
-    public enum StudentSkillEventType
-    {
-        Open,
-    }
 }

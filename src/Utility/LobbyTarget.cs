@@ -1,16 +1,18 @@
 namespace Utility
 {
-    /// <summary>大廳分頁／跳轉目的地</summary>
+    /// <summary>
+    /// 大廳跳轉目的地
+    /// </summary>
     public enum LobbyTarget
     {
         None,
         Lobby,
+        Shop,
+        Clubs,
+        Societies,
         Friend,
         Tiro,
         BattlePass,
-        Societies,
-        Clubs = Societies,
-        Shop,
         Gacha,
         Character,
     }

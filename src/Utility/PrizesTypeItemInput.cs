@@ -2,11 +2,14 @@ using System;
 
 namespace Utility
 {
-    /// <summary>self|prizeType 查詢的一項：獎勵種類 + 目標 ID</summary>
+    /// <summary>
+    /// 查詢道具數量的請求項
+    /// </summary>
     [Serializable]
     public class PrizesTypeItemInput
     {
         public string PrizeType;
         public string TargetID;
+        public long Amount;
     }
 }

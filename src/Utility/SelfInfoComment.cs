@@ -19,5 +19,6 @@ namespace Utility
     public class SelfInfo
     {
         public string NickName = "";
+        public int TitleID;
     }
 }

@@ -1,15 +1,22 @@
-using System;
+using Public.Tools;
 using Utility.Singleton;
 
 namespace Utility
 {
     /// <summary>
-    /// 伺服器時鐘：本機 UTC 加上與伺服器的時差（毫秒）。
+    /// 伺服器時程
     /// </summary>
     public class ServerSchedule : Singleton<ServerSchedule>
     {
-        public long OffsetMs;
-
-        public long ServerNow => DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + OffsetMs;
+        /// <summary>伺服器目前時間（毫秒）</summary>
+        public long ServerNow
+        {
+            get
+            {
+                return GeneralServiceLocator.Inst.TryGetService<ServerTimeStamp>(out var stamp)
+                    ? stamp.GetTimeStamp()
+                    : System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+            }
+        }
     }
 }

@@ -1,10 +1,14 @@
 using System;
+using System.Collections.Generic;
 
 namespace Utility
 {
-    /// <summary>玩家擁有的外觀列表</summary>
+    /// <summary>
+    /// skin|list 回覆：帳號已擁有的時裝 ID
+    /// </summary>
     [Serializable]
     public class SkinListInfo
     {
+        public List<int> Skins = new List<int>();
     }
 }

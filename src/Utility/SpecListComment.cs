@@ -58,6 +58,21 @@ namespace Utility
                 }
             }
             Singleton<EventMilestoneTable>.Inst.BuildFromSpecList();
+            // 平鋪列的表：清單有帶才載入
+            var flat = new List<KeyValuePair<string, Action<string>>>
+            {
+                Pair("Character", Singleton<CharacterTable>.Inst.SaveData),
+                Pair("CharacterLevel", Singleton<CharacterLevelTable>.Inst.SaveData),
+                Pair("Skin", Singleton<SkinTable>.Inst.SaveData),
+                Pair("Store", Singleton<StoreTable>.Inst.SaveData),
+                Pair("Monster", Singleton<DataTable.MonsterTable>.Inst.SaveData),
+                Pair("ClubDayBoss", Singleton<ClubDayBossTable>.Inst.SaveData),
+            };
+            foreach (var loader in flat)
+            {
+                if (data[loader.Key] is JArray)
+                    loader.Value(Text(data[loader.Key]));
+            }
             Debug.Log("[SpecList] " + string.Join(", ", Singleton<TableCheck>.Inst.CheckTableList));
         }
 

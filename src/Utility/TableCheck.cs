@@ -4,7 +4,7 @@ using Utility.Singleton;
 namespace Utility
 {
     /// <summary>
-    /// 表格載入檢查：每張表載入時記一筆 "名稱 _ True|False|Missing"。
+    /// 資料表載入檢查：每張表載入後記一筆「表名 _ True/Missing」
     /// </summary>
     public class TableCheck : Singleton<TableCheck>
     {

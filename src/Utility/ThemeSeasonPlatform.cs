@@ -55,28 +55,6 @@ namespace Utility
         public static ThemeMiniGameNetService Service { get; set; }
     }
 
-    /// <summary>賽季首頁</summary>
-    public static class CanvasThemeSeasonHome
-    {
-        public static bool IsOpen { get; private set; }
-        private static Action _onClosed;
-
-        public static void Open(Action onClosed)
-        {
-            IsOpen = true;
-            _onClosed = onClosed;
-            Debug.Log("[CanvasThemeSeasonHome] 開啟賽季首頁");
-        }
-
-        public static void Close()
-        {
-            IsOpen = false;
-            Action onClosed = _onClosed;
-            _onClosed = null;
-            onClosed?.Invoke();
-        }
-    }
-
     /// <summary>登入獎勵活動開放時，進大廳排入簽到彈窗</summary>
     public static class ThemeSeasonLoginBonusPopup
     {
@@ -106,11 +84,5 @@ namespace Utility
         {
             Utility.Singleton.Singleton<ClientSend>.Inst.Send(Target);
         }
-    }
-
-    /// <summary>QA：注入本機示範賽季表時，伺服器同步不覆蓋</summary>
-    public static class QA_ThemeSeasonDemoTable
-    {
-        public static bool IsInjected { get; set; }
     }
 }

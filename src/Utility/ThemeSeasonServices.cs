@@ -104,18 +104,8 @@ namespace Utility
         }
     }
 
-    /// <summary>seasonactivity|storyList、self|prizeType：最近一次的內容保存在 Last</summary>
+    /// <summary>seasonactivity|storyList：最近一次的內容保存在 Last</summary>
     public class SeasonactivityStoryListComment : IPacketHandler
-    {
-        public static JObject Last;
-
-        public void Process(JObject data)
-        {
-            Last = data;
-        }
-    }
-
-    public class SelfPrizeTypeComment : IPacketHandler
     {
         public static JObject Last;
 

@@ -53,7 +53,12 @@ public static partial class GameServer
     /// <summary>Each issue's file registers its routes in a method called from here.</summary>
     static void RegisterAll()
     {
+        RegisterBattle();
+        RegisterSocieties();
+        RegisterLobby();
         RegisterLogin();
+        RegisterQA();
+        RegisterStore();
         RegisterThemeSeason();
     }
 

@@ -1,6 +1,6 @@
 // Stands in for the game server's theme-season part: season activity info (claimable red dots and
-// the season tables in the server's PascalCase fields), story list, mini-game records, owned
-// prizes and pass-ticket info, all answered from Data/spec.json and the in-memory state below.
+// the season tables in the server's PascalCase fields), story list, mini-game records and
+// pass-ticket info, all answered from Data/spec.json and the in-memory state below.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -11,8 +11,6 @@ public static partial class GameServer
 {
     /// <summary>Missions already claimed (their events are no longer claimable).</summary>
     public static readonly HashSet<int> ClaimedMissions = new HashSet<int>();
-    /// <summary>Owned prizes by "PrizeType|TargetID".</summary>
-    public static readonly Dictionary<string, long> Prizes = new Dictionary<string, long>();
     /// <summary>The server's clock in epoch ms; null = the machine's clock.</summary>
     public static long? ClockMs;
 
@@ -29,16 +27,6 @@ public static partial class GameServer
             ["Levels"] = new JArray(Rows("MiniGameLevels").Select(r => new JObject { ["MiniGameLevelID"] = r["MINIGAME_LEVEL_ID"], ["BestScore"] = 0 }))
         });
         Targets["seasonactivity|teamvsCurrent"] = (s, d) => _ = s.Send("seasonactivity|teamvsCurrent", new JObject { ["Current"] = null });
-        Targets["self|prizeType"] = (s, d) =>
-        {
-            var items = new JArray();
-            foreach (var item in d["Items"] as JArray ?? new JArray())
-            {
-                Prizes.TryGetValue($"{item["PrizeType"]}|{item["TargetID"]}", out var count);
-                items.Add(new JObject { ["PrizeType"] = item["PrizeType"], ["TargetID"] = item["TargetID"], ["Count"] = count });
-            }
-            _ = s.Send("self|prizeType", new JObject { ["Items"] = items, ["s"] = d["s"] });
-        };
         Targets["passticket|info"] = (s, d) => _ = s.Send("passticket|info", new JObject
         {
             ["PassTickets"] = new JArray(Rows("PassTickets").Where(InPeriod).Select(r => r["PASS_TICKET_ID"])),

@@ -130,7 +130,7 @@ namespace ProgramTests
                 Assert.Equal(1, left);
                 Assert.Equal(7, Lobby.PassTicketInfoListComment.ViewPassTicketID);
                 Assert.True(ThemeSeasonNavigation.Go("Season_Event:12345", () => left++, null));
-                Assert.True(CanvasThemeSeasonHome.IsOpen);
+                Assert.True(LobbyServiceLocator.Inst.TryGetService(out CanvasThemeSeasonHome home) && home.IsShow);
                 Assert.False(ThemeSeasonNavigation.Go("Unknown_Key", () => left++, null));
                 Assert.Equal(2, left);
                 Assert.True(ThemeSeasonNavigation.TryGetAcquireReturnTarget("Club_RaceShop", out var target));
