@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI.Image and RawImage: they keep their sprite/texture and settings and build a quad.
+// Stand-in for UnityEngine.UI.Image: it keeps its sprite and settings and builds a quad.
 namespace UnityEngine.UI
 {
     public class Image : MaskableGraphic, ILayoutElement
@@ -73,23 +73,6 @@ namespace UnityEngine.UI
                 else if (fillMethod == FillMethod.Vertical) r.height *= fillAmount;
             }
             AddQuad(vh, r, color);
-        }
-    }
-
-    public class RawImage : MaskableGraphic
-    {
-        [SerializeField] private Texture m_Texture;
-        [SerializeField] private Rect m_UVRect = new Rect(0f, 0f, 1f, 1f);
-
-        public Texture texture { get => m_Texture; set { if (ReferenceEquals(m_Texture, value)) return; m_Texture = value; SetAllDirty(); } }
-        public Rect uvRect { get => m_UVRect; set { m_UVRect = value; SetVerticesDirty(); } }
-        public override Texture mainTexture => m_Texture;
-
-        public override void SetNativeSize()
-        {
-            if (m_Texture == null || rectTransform == null) return;
-            rectTransform.anchorMax = rectTransform.anchorMin;
-            rectTransform.sizeDelta = new Vector2(m_Texture.width * uvRect.width, m_Texture.height * uvRect.height);
         }
     }
 }

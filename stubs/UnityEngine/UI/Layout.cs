@@ -208,56 +208,6 @@ namespace UnityEngine.UI
         protected override bool isVertical => true;
     }
 
-    public class GridLayoutGroup : LayoutGroup
-    {
-        public enum Corner { UpperLeft, UpperRight, LowerLeft, LowerRight }
-        public enum Axis { Horizontal, Vertical }
-        public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
-
-        [SerializeField] protected Corner m_StartCorner;
-        [SerializeField] protected Axis m_StartAxis;
-        [SerializeField] protected Vector2 m_CellSize = new Vector2(100f, 100f);
-        [SerializeField] protected Vector2 m_Spacing;
-        [SerializeField] protected Constraint m_Constraint;
-        [SerializeField] protected int m_ConstraintCount = 2;
-
-        public Corner startCorner { get => m_StartCorner; set { m_StartCorner = value; SetDirty(); } }
-        public Axis startAxis { get => m_StartAxis; set { m_StartAxis = value; SetDirty(); } }
-        public Vector2 cellSize { get => m_CellSize; set { m_CellSize = value; SetDirty(); } }
-        public Vector2 spacing { get => m_Spacing; set { m_Spacing = value; SetDirty(); } }
-        public Constraint constraint { get => m_Constraint; set { m_Constraint = value; SetDirty(); } }
-        public int constraintCount { get => m_ConstraintCount; set { m_ConstraintCount = Mathf.Max(1, value); SetDirty(); } }
-
-        // 欄數：固定欄數、由固定列數推得，或依目前寬度能放幾格
-        private int Columns(int n)
-        {
-            if (m_Constraint == Constraint.FixedColumnCount) return m_ConstraintCount;
-            if (m_Constraint == Constraint.FixedRowCount) return Mathf.Max(1, Mathf.CeilToInt(n / (float)m_ConstraintCount));
-            float width = rectTransform.rect.width - m_Padding.horizontal;
-            return Mathf.Max(1, Mathf.FloorToInt((width + m_Spacing.x + 0.001f) / (m_CellSize.x + m_Spacing.x)));
-        }
-
-        protected override Vector3 CalcAlongAxis(int axis)
-        {
-            int n = rectChildren.Count, cols = Columns(n), count = axis == 0 ? Mathf.Min(n, cols) : Mathf.CeilToInt(n / (float)cols);
-            float cell = axis == 0 ? m_CellSize.x : m_CellSize.y, gap = axis == 0 ? m_Spacing.x : m_Spacing.y;
-            float size = PaddingOf(axis) + count * cell + Mathf.Max(0, count - 1) * gap;
-            return new Vector3(size, size, -1f);
-        }
-
-        protected override void SetChildrenAlongAxis(int axis)
-        {
-            var children = rectChildren;
-            int cols = Columns(children.Count);
-            for (int i = 0; i < children.Count; i++)
-            {
-                int index = axis == 0 ? i % cols : i / cols;
-                float cell = axis == 0 ? m_CellSize.x : m_CellSize.y, gap = axis == 0 ? m_Spacing.x : m_Spacing.y;
-                SetChildAlongAxis(children[i], axis, (axis == 0 ? m_Padding.left : m_Padding.top) + index * (cell + gap), cell);
-            }
-        }
-    }
-
     public class ContentSizeFitter : UIBehaviour, ILayoutSelfController
     {
         public enum FitMode { Unconstrained, MinSize, PreferredSize }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI Selectable, Button, Toggle, ToggleGroup, InputField and Slider:
+// Stand-in for UnityEngine.UI Selectable, Button, Toggle, ToggleGroup and InputField:
 // they keep their state and raise their events; pointer events come from EngineHost.Tap.
 using System;
 using System.Collections.Generic;
@@ -248,44 +248,5 @@ namespace UnityEngine.UI
         public virtual void OnPointerClick(PointerEventData eventData) => ActivateInputField();
         public virtual void OnSubmit(BaseEventData eventData) => ActivateInputField();
         public override void OnDeselect(BaseEventData eventData) => DeactivateInputField();
-    }
-
-    public class Slider : Selectable
-    {
-        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
-        [Serializable] public class SliderEvent : UnityEvent<float> { }
-
-        [SerializeField] private RectTransform m_FillRect;
-        [SerializeField] private RectTransform m_HandleRect;
-        [SerializeField] private Direction m_Direction;
-        [SerializeField] private float m_MinValue;
-        [SerializeField] private float m_MaxValue = 1f;
-        [SerializeField] private bool m_WholeNumbers;
-        [SerializeField] protected float m_Value;
-        [SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
-
-        public RectTransform fillRect { get => m_FillRect; set => m_FillRect = value; }
-        public RectTransform handleRect { get => m_HandleRect; set => m_HandleRect = value; }
-        public Direction direction { get => m_Direction; set => m_Direction = value; }
-        public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value, true); } }
-        public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value, true); } }
-        public bool wholeNumbers { get => m_WholeNumbers; set { m_WholeNumbers = value; Set(m_Value, true); } }
-        public virtual float value { get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; set => Set(value, true); }
-        public float normalizedValue
-        {
-            get => Mathf.Approximately(minValue, maxValue) ? 0f : Mathf.InverseLerp(minValue, maxValue, value);
-            set => this.value = Mathf.Lerp(minValue, maxValue, value);
-        }
-        public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-        public virtual void SetValueWithoutNotify(float input) => Set(input, false);
-
-        protected virtual void Set(float input, bool sendCallback)
-        {
-            float v = Mathf.Clamp(input, Mathf.Min(m_MinValue, m_MaxValue), Mathf.Max(m_MinValue, m_MaxValue));
-            if (m_WholeNumbers) v = Mathf.Round(v);
-            if (m_Value == v) return;
-            m_Value = v;
-            if (sendCallback) m_OnValueChanged.Invoke(v);
-        }
     }
 }
