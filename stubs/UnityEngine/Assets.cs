@@ -52,31 +52,19 @@ namespace UnityEngine
         public virtual int height { get; set; } = 64;
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; }
-        public int anisoLevel { get; set; }
-        public IntPtr GetNativeTexturePtr() => IntPtr.Zero;
     }
     public class Texture2D : Texture
     {
         Color32[] m_Pixels;
         public TextureFormat format { get; }
-        public static Texture2D whiteTexture => new Texture2D(4, 4) { name = "white" };
-        public static Texture2D blackTexture => new Texture2D(4, 4) { name = "black" };
         public Texture2D() { }
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, false) { }
         public Texture2D(int width, int height, TextureFormat format, bool mipChain) { this.width = width; this.height = height; this.format = format; }
         public Texture2D(int width, int height, TextureFormat format, bool mipChain, bool linear) : this(width, height, format, mipChain) { }
         Color32[] Px => m_Pixels ??= new Color32[Math.Max(0, width * height)];
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) Px[y * width + x] = c; }
-        public Color GetPixel(int x, int y) => x >= 0 && y >= 0 && x < width && y < height ? (Color)Px[y * width + x] : Color.clear;
-        public void SetPixels(Color[] colors) { for (int i = 0; i < Math.Min(colors.Length, Px.Length); i++) Px[i] = colors[i]; }
-        public void SetPixels32(Color32[] colors) { for (int i = 0; i < Math.Min(colors.Length, Px.Length); i++) Px[i] = colors[i]; }
-        public Color[] GetPixels() => Px.Select(c => (Color)c).ToArray();
-        public Color32[] GetPixels32() => (Color32[])Px.Clone();
         public void Apply() { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
-        public bool Reinitialize(int w, int h) { width = w; height = h; m_Pixels = null; return true; }
-        public bool LoadImage(byte[] data) => data != null && data.Length > 0;
-        public byte[] EncodeToPNG() => Array.Empty<byte>();
     }
     public class RenderTexture : Texture
     {
@@ -92,15 +80,11 @@ namespace UnityEngine
         public bool Create() { m_Created = true; return true; }
         public bool IsCreated() => m_Created;
         public void Release() { m_Created = false; }
-        public void DiscardContents() { }
-        public static RenderTexture GetTemporary(int width, int height, int depth = 0) => new RenderTexture(width, height, depth);
-        public static void ReleaseTemporary(RenderTexture t) { t?.Release(); }
     }
     public sealed class Sprite : Object
     {
         public Texture2D texture { get; internal set; }
         public Rect rect { get; internal set; } = new Rect(0, 0, 64, 64);
-        public Rect textureRect => rect;
         public Vector2 pivot { get; internal set; } = new Vector2(32, 32);
         public Vector4 border { get; internal set; }
         public float pixelsPerUnit { get; internal set; } = 100f;
@@ -115,29 +99,20 @@ namespace UnityEngine
         public Font(string name) { this.name = name; }
         public Material material { get; set; }
         public int fontSize => 16;
-        public bool dynamic => true;
-        public bool HasCharacter(char c) => true;
-        public void RequestCharactersInTexture(string characters, int size = 0, FontStyle style = FontStyle.Normal) { }
-        public static event Action<Font> textureRebuilt;
-        public static Font CreateDynamicFontFromOSFont(string fontname, int size) => new Font(fontname);
     }
     public sealed class Shader : Object
     {
         public static Shader Find(string name) => new Shader { name = name };
-        public static int PropertyToID(string name) => name.GetHashCode();
     }
     public class Material : Object
     {
         readonly Dictionary<string, object> m_Props = new Dictionary<string, object>();
-        readonly HashSet<string> m_Keywords = new HashSet<string>();
         public Material() { }
         public Material(Shader shader) { this.shader = shader; name = shader?.name; }
         public Material(Material source) { shader = source.shader; name = source.name; mainTexture = source.mainTexture; color = source.color; foreach (var kv in source.m_Props) m_Props[kv.Key] = kv.Value; }
         public Shader shader { get; set; }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get; set; }
-        public int renderQueue { get; set; } = 3000;
-        public string[] shaderKeywords { get => m_Keywords.ToArray(); set { m_Keywords.Clear(); foreach (var k in value) m_Keywords.Add(k); } }
         public bool HasProperty(string n) => true;
         public bool HasProperty(int id) => true;
         public void SetFloat(string n, float v) => m_Props[n] = v;
@@ -152,13 +127,9 @@ namespace UnityEngine
         public Color GetColor(int id) => GetColor(id.ToString());
         public void SetVector(string n, Vector4 v) => m_Props[n] = v;
         public void SetVector(int id, Vector4 v) => m_Props[id.ToString()] = v;
-        public Vector4 GetVector(string n) => m_Props.TryGetValue(n, out var v) && v is Vector4 c ? c : Vector4.zero;
         public void SetTexture(string n, Texture t) => m_Props[n] = t;
         public void SetTexture(int id, Texture t) => m_Props[id.ToString()] = t;
         public Texture GetTexture(string n) => m_Props.TryGetValue(n, out var v) ? v as Texture : null;
-        public void EnableKeyword(string k) => m_Keywords.Add(k);
-        public void DisableKeyword(string k) => m_Keywords.Remove(k);
-        public bool IsKeywordEnabled(string k) => m_Keywords.Contains(k);
     }
     public sealed class Mesh : Object
     {
@@ -166,20 +137,14 @@ namespace UnityEngine
         public int[] triangles { get; set; } = Array.Empty<int>();
         public Color32[] colors32 { get; set; } = Array.Empty<Color32>();
         public Vector2[] uv { get; set; } = Array.Empty<Vector2>();
-        public int vertexCount => vertices.Length;
         public Bounds bounds { get; set; }
         public void Clear() { vertices = Array.Empty<Vector3>(); triangles = Array.Empty<int>(); colors32 = Array.Empty<Color32>(); uv = Array.Empty<Vector2>(); }
-        public void RecalculateBounds() { }
-        public void MarkDynamic() { }
     }
     public sealed class AudioClip : Object
     {
         public float length { get; set; } = 1f;
-        public int samples => (int)(length * frequency);
         public int frequency { get; set; } = 44100;
         public int channels { get; set; } = 2;
-        public bool LoadAudioData() => true;
-        public bool UnloadAudioData() => true;
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) => new AudioClip { name = name, channels = channels, frequency = frequency, length = (float)lengthSamples / frequency };
     }
     #endregion
@@ -191,15 +156,10 @@ namespace UnityEngine
         bool m_Playing, m_Paused;
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
-        public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
         public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
         public int priority { get; set; } = 128;
-        public float spatialBlend { get; set; }
-        public bool ignoreListenerPause { get; set; }
-        public bool ignoreListenerVolume { get; set; }
-        public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
         // "plays" for the clip's length of game time unless looping
         public bool isPlaying => m_Playing && !m_Paused && isActiveAndEnabled && (loop || clip == null || Time.unscaledTime - m_StartTime < clip.length);
         public float time { get => m_Playing ? Time.unscaledTime - m_StartTime : 0f; set => m_StartTime = Time.unscaledTime - value; }
@@ -210,18 +170,11 @@ namespace UnityEngine
             m_Playing = true; m_Paused = false; m_StartTime = Time.unscaledTime;
         }
         public void Play(ulong delay) => Play();
-        public void PlayDelayed(float delay) => Play();
         public void PlayOneShot(AudioClip c) { }
         public void PlayOneShot(AudioClip c, float volumeScale) { }
         public void Stop() { m_Playing = false; m_Paused = false; }
         public void Pause() { if (m_Playing) m_Paused = true; }
         public void UnPause() { m_Paused = false; }
-        public static void PlayClipAtPoint(AudioClip c, Vector3 position, float volume = 1f) { }
-    }
-    public class AudioListener : Behaviour
-    {
-        public static float volume { get; set; } = 1f;
-        public static bool pause { get; set; }
     }
     #endregion
 
@@ -240,11 +193,8 @@ namespace UnityEngine
             }
         }
         public static Camera current => main;
-        public static Camera[] allCameras => Object.FindObjectsOfType<Camera>();
         public float orthographicSize { get; set; } = 5f;
         public bool orthographic { get; set; }
-        public float fieldOfView { get; set; } = 60f;
-        public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
         public float depth { get; set; }
         public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
@@ -262,12 +212,9 @@ namespace UnityEngine
         public void Render() { }
         public Vector3 WorldToScreenPoint(Vector3 p) => new Vector3(p.x + Screen.width / 2f, p.y + Screen.height / 2f, p.z);
         public Vector3 ScreenToWorldPoint(Vector3 p) => new Vector3(p.x - Screen.width / 2f, p.y - Screen.height / 2f, p.z);
-        public Vector3 WorldToViewportPoint(Vector3 p) { var s = WorldToScreenPoint(p); return new Vector3(s.x / Screen.width, s.y / Screen.height, s.z); }
-        public Vector3 ViewportToWorldPoint(Vector3 p) => ScreenToWorldPoint(new Vector3(p.x * Screen.width, p.y * Screen.height, p.z));
     }
 
     public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
-    [Flags] public enum AdditionalCanvasShaderChannels { None = 0, TexCoord1 = 1, TexCoord2 = 2, TexCoord3 = 4, Normal = 8, Tangent = 16 }
 
     [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
@@ -292,12 +239,8 @@ namespace UnityEngine
         public int sortingLayerID { get; set; }
         public string sortingLayerName { get; set; } = "Default";
         public bool overrideSorting { get; set; }
-        public bool pixelPerfect { get; set; }
-        public float planeDistance { get; set; } = 100f;
         public float scaleFactor { get; set; } = 1f;
         public float referencePixelsPerUnit { get; set; } = 100f;
-        public AdditionalCanvasShaderChannels additionalShaderChannels { get; set; }
-        public bool isRootCanvas => rootCanvas == this;
         public Canvas rootCanvas
         {
             get
@@ -308,44 +251,34 @@ namespace UnityEngine
             }
         }
         public Rect pixelRect => new Rect(0, 0, Screen.width, Screen.height);
-        public int renderOrder => sortingOrder;
     }
 
     public class Renderer : Component
     {
         public bool enabled { get; set; } = true;
         public Material material { get; set; }
-        public Material sharedMaterial { get => material; set => material = value; }
         public Material[] materials { get; set; } = Array.Empty<Material>();
-        public Material[] sharedMaterials { get => materials; set => materials = value; }
         public int sortingOrder { get; set; }
         public int sortingLayerID { get; set; }
         public string sortingLayerName { get; set; } = "Default";
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
         public Bounds bounds => new Bounds(transform.position, Vector3.one);
     }
     public sealed class SpriteRenderer : Renderer
     {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
         public Vector2 size { get; set; } = Vector2.one;
     }
-    public sealed class MeshRenderer : Renderer { }
-    public sealed class MeshFilter : Component { public Mesh mesh { get; set; } public Mesh sharedMesh { get => mesh; set => mesh = value; } }
 
     public static class Graphics
     {
         public static void Blit(Texture source, RenderTexture dest) { }
         public static void Blit(Texture source, RenderTexture dest, Material mat) { }
-        public static void CopyTexture(Texture src, Texture dst) { }
     }
 
     public sealed class Animation : Behaviour
     {
         public AnimationClip clip { get; set; }
-        public bool playAutomatically { get; set; } = true;
         public WrapMode wrapMode { get; set; }
         bool m_Playing;
         public bool isPlaying => m_Playing;
@@ -371,7 +304,6 @@ namespace UnityEngine
         public static Object Load(string path) => Load(path, typeof(Object));
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
         public static Object Load(string path, Type systemTypeInstance) => AssetLoader.Load("Resources", path, systemTypeInstance);
-        public static T[] LoadAll<T>(string path) where T : Object => Array.Empty<T>();
         public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
         public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
         public static ResourceRequest LoadAsync(string path, Type type)
@@ -387,14 +319,6 @@ namespace UnityEngine
             o.name = System.IO.Path.GetFileNameWithoutExtension(path);
             return o;
         }
-        public static void UnloadAsset(Object assetToUnload) { }
-        public static AsyncOperation UnloadUnusedAssets()
-        {
-            var op = new AsyncOperation();
-            GC.Collect();
-            EngineHost.MainThreadContext.Post(_ => op.Complete(), null);
-            return op;
-        }
         // live objects of a type, scene and loaded templates alike (the stand-in only sees scene objects and loaded assets)
         public static T[] FindObjectsOfTypeAll<T>() where T : Object => FindObjectsOfTypeAll(typeof(T)).Cast<T>().ToArray();
         public static Object[] FindObjectsOfTypeAll(Type type) => Object.FindObjectsOfType(type, true).Concat(AssetLoader.Loaded.Where(type.IsInstanceOfType)).Distinct().ToArray();
@@ -404,7 +328,6 @@ namespace UnityEngine
 
 namespace UnityEngine.Audio
 {
-    public class AudioMixerGroup : Object { }
     public class AudioMixer : Object
     {
         readonly Dictionary<string, float> m_Values = new Dictionary<string, float>();
