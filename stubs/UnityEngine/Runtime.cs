@@ -12,21 +12,12 @@ namespace UnityEngine
         static float s_TimeScale = 1f;
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float smoothDeltaTime => deltaTime;
         public static float time { get; private set; }
-        public static double timeAsDouble => time;
         public static float unscaledTime { get; private set; }
-        public static double unscaledTimeAsDouble => unscaledTime;
         public static float realtimeSinceStartup { get; private set; }
-        public static double realtimeSinceStartupAsDouble => realtimeSinceStartup;
-        public static float timeSinceLevelLoad => time;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
-        public static float fixedTime => time;
         public static float maximumDeltaTime { get; set; } = 1f / 3f;
         public static int frameCount { get; private set; }
         public static float timeScale { get => s_TimeScale; set => s_TimeScale = Math.Max(0, value); }
-        public static bool inFixedTimeStep => false;
 
         // driven by EngineHost.Tick, never by the wall clock
         internal static void Advance(float dt)
@@ -50,7 +41,6 @@ namespace UnityEngine
         SerboCroatian = 31, Slovak = 32, Slovenian = 33, Spanish = 34, Swedish = 35, Thai = 36, Turkish = 37, Ukrainian = 38, Vietnamese = 39,
         ChineseSimplified = 40, ChineseTraditional = 41, Hindi = 42, Unknown = 43
     }
-    public enum ApplicationInstallMode { Unknown = 0, Store = 1, DeveloperBuild = 2, Adhoc = 3, Enterprise = 4, Editor = 5 }
 
     public static class Application
     {
@@ -69,8 +59,6 @@ namespace UnityEngine
             }
         }
         public static string streamingAssetsPath => Path.Combine(EngineHost.AssetsRoot, "StreamingAssets");
-        public static string dataPath => AppContext.BaseDirectory;
-        public static string temporaryCachePath => Path.GetTempPath();
         public static SystemLanguage systemLanguage
         {
             get
@@ -88,35 +76,23 @@ namespace UnityEngine
         public static bool isEditor => false;
         public static bool isPlaying => true;
         public static bool isFocused => true;
-        public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
-        public static bool isBatchMode => true;
         public static string version { get; set; } = "1.0.0";
-        public static string unityVersion => "2022.3.0f1";
         public static string identifier { get; set; } = "com.company.cardgame";
-        public static string productName { get; set; } = "CardGame";
-        public static string companyName { get; set; } = "Company";
-        public static string installerName => "stand-in";
-        public static ApplicationInstallMode installMode => ApplicationInstallMode.DeveloperBuild;
         public static int targetFrameRate { get; set; } = -1;
         public static bool runInBackground { get; set; }
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
-        public static event Action<bool> focusChanged;
         public static event Action quitting;
         public static event Action<string, string, LogType> logMessageReceived;
-        public static event Action<string, string, LogType> logMessageReceivedThreaded;
         public static event Action lowMemory;
-        internal static void RaiseLog(string msg, string stack, LogType type) { logMessageReceived?.Invoke(msg, stack, type); logMessageReceivedThreaded?.Invoke(msg, stack, type); }
+        internal static void RaiseLog(string msg, string stack, LogType type) { logMessageReceived?.Invoke(msg, stack, type); }
         public static bool IsQuitting { get; private set; }
         public static void Quit() => Quit(0);
         public static void Quit(int exitCode) { Debug.Log("Application.Quit(" + exitCode + ")"); IsQuitting = true; EngineHost.Broadcast("OnApplicationQuit"); quitting?.Invoke(); }
         public static void OpenURL(string url) => Debug.Log("Application.OpenURL " + url);
     }
 
-    public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5, Landscape = 3 }
-    public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
     public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
 
-    public struct Resolution { public int width, height; public int refreshRate; }
 
     public static class Screen
     {
@@ -125,21 +101,13 @@ namespace UnityEngine
         public static float dpi { get; set; } = 420f;
         public static Rect safeArea { get; set; } = new Rect(0, 0, 1080, 1920);
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
-        public static bool autorotateToPortrait { get; set; } = true;
-        public static bool autorotateToPortraitUpsideDown { get; set; }
-        public static bool autorotateToLandscapeLeft { get; set; }
-        public static bool autorotateToLandscapeRight { get; set; }
         public static bool fullScreen { get; set; } = true;
-        public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
-        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
         public static void SetResolution(int w, int h, bool fullscreen)
         {
             bool whole = safeArea == new Rect(0, 0, width, height);
             width = w; height = h; fullScreen = fullscreen;
             if (whole) safeArea = new Rect(0, 0, w, h);
         }
-        public static void SetResolution(int w, int h, FullScreenMode mode) => SetResolution(w, h, mode != FullScreenMode.Windowed);
     }
 
     public static class PlayerPrefs
@@ -160,13 +128,10 @@ namespace UnityEngine
         static object Get(string key) { lock (typeof(PlayerPrefs)) return Data.TryGetValue(key, out var v) ? v : null; }
         public static void SetInt(string key, int value) => Set(key, value);
         public static void SetFloat(string key, float value) => Set(key, value);
-        public static void SetString(string key, string value) => Set(key, value ?? "");
         public static int GetInt(string key, int defaultValue = 0) => Get(key) is object v && !(v is string) ? Convert.ToInt32(v, CultureInfo.InvariantCulture) : defaultValue;
         public static float GetFloat(string key, float defaultValue = 0f) => Get(key) is object v && !(v is string) ? Convert.ToSingle(v, CultureInfo.InvariantCulture) : defaultValue;
         public static string GetString(string key, string defaultValue = "") => Get(key) is string s ? s : defaultValue;
-        public static bool HasKey(string key) => Get(key) != null;
         public static void DeleteKey(string key) { lock (typeof(PlayerPrefs)) { Data.Remove(key); Save(); } }
-        public static void DeleteAll() { lock (typeof(PlayerPrefs)) { Data.Clear(); Save(); } }
         public static void Save()
         {
             lock (typeof(PlayerPrefs))
@@ -175,8 +140,6 @@ namespace UnityEngine
                 catch (IOException e) { Debug.LogWarning("PlayerPrefs.Save: " + e.Message); }
             }
         }
-        // forget the cached values (the file is read again on next use)
-        public static void Reload() { lock (typeof(PlayerPrefs)) s_Data = null; }
     }
 
     public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
@@ -185,15 +148,12 @@ namespace UnityEngine
     public sealed class Logger : ILogger
     {
         public bool logEnabled { get; set; } = true;
-        public LogType filterLogType { get; set; } = LogType.Log;
         public void Log(LogType logType, object message) { if (logEnabled) Debug.Write(logType, message); }
     }
 
     public static class Debug
     {
         static readonly object s_Lock = new object();
-        public static bool isDebugBuild => true;
-        public static bool developerConsoleVisible { get; set; }
         public static ILogger unityLogger { get; } = new Logger();
         internal static void Write(LogType type, object message)
         {
@@ -218,50 +178,19 @@ namespace UnityEngine
         public static void LogErrorFormat(Object context, string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
         public static void LogException(Exception exception) => Write(LogType.Exception, exception);
         public static void LogException(Exception exception, Object context) => Write(LogType.Exception, exception);
-        public static void LogAssertion(object message) => Write(LogType.Assert, message);
-        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
-        public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message); }
-        public static void Assert(bool condition, string message) { if (!condition) Write(LogType.Assert, message); }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0f) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0f) { }
-        public static void Break() { }
     }
 
-    public enum DeviceType { Unknown = 0, Handheld = 1, Console = 2, Desktop = 3 }
-    public enum BatteryStatus { Unknown = 0, Charging = 1, Discharging = 2, NotCharging = 3, Full = 4 }
 
     public static class SystemInfo
     {
-        public const string unsupportedIdentifier = "n/a";
         public static string deviceModel => "StandIn Device";
-        public static string deviceName => Environment.MachineName;
-        public static string deviceUniqueIdentifier { get; set; } = "standin-" + Environment.MachineName.ToLowerInvariant();
-        public static DeviceType deviceType => DeviceType.Handheld;
         public static string operatingSystem => "Android OS 13 / API-33 (" + Environment.OSVersion + ")";
-        public static float batteryLevel => 1f;
-        public static BatteryStatus batteryStatus => BatteryStatus.Full;
-        public static int systemMemorySize => (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));
-        public static int graphicsMemorySize => 1024;
-        public static string graphicsDeviceName => "StandIn GPU";
-        public static int processorCount => Environment.ProcessorCount;
-        public static string processorType => "StandIn CPU";
-        public static int processorFrequency => 2000;
-        public static bool supportsVibration => false;
-        public static int maxTextureSize => 4096;
     }
 
     public static class QualitySettings
     {
         public static int vSyncCount { get; set; }
         public static int antiAliasing { get; set; }
-        public static int GetQualityLevel() => s_Level;
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) => s_Level = index;
-        static int s_Level = 2;
         public static string[] names => new[] { "Low", "Medium", "High" };
-    }
-
-    public static class Handheld
-    {
-        public static void Vibrate() { }
     }
 }
