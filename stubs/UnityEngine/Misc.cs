@@ -26,16 +26,9 @@ namespace UnityEngine
             localPoint = rect != null ? (Vector2)rect.InverseTransformPoint(ScreenToWorld(screenPoint, cam)) : Vector2.zero;
             return rect != null;
         }
-        public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
-        {
-            worldPoint = ScreenToWorld(screenPoint, cam);
-            return rect != null;
-        }
         public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) => RectangleContainsScreenPoint(rect, screenPoint, null);
         public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam) =>
             ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out var p) && rect.rect.Contains(p);
-        public static Vector2 PixelAdjustPoint(Vector2 point, Transform elementTransform, Canvas canvas) => point;
-        public static Rect PixelAdjustRect(RectTransform rectTransform, Canvas canvas) => rectTransform.rect;
     }
 
     #region Android (off-device: every use throws)
@@ -55,18 +48,11 @@ namespace UnityEngine
         public T Get<T>(string fieldName) => throw OffDevice(fieldName);
         public void Set<T>(string fieldName, T val) => throw OffDevice(fieldName);
         public T GetStatic<T>(string fieldName) => throw OffDevice(fieldName);
-        public void SetStatic<T>(string fieldName, T val) => throw OffDevice(fieldName);
-        public IntPtr GetRawObject() => IntPtr.Zero;
         public void Dispose() { }
     }
     public class AndroidJavaClass : AndroidJavaObject
     {
         public AndroidJavaClass(string className) { throw OffDevice(className); }
-    }
-    public class AndroidJavaProxy
-    {
-        public readonly string javaInterface;
-        public AndroidJavaProxy(string javaInterface) { this.javaInterface = javaInterface; }
     }
     #endregion
 
@@ -88,31 +74,16 @@ namespace UnityEngine
         public bool wordWrap { get; set; }
         public Font font { get; set; }
         public RectOffset padding { get; set; } = new RectOffset();
-        public RectOffset margin { get; set; } = new RectOffset();
-        public Vector2 CalcSize(GUIContent content) => new Vector2((content?.text?.Length ?? 0) * fontSize * 0.6f, fontSize * 1.2f);
-    }
-    public class GUIContent
-    {
-        public string text { get; set; }
-        public GUIContent() { }
-        public GUIContent(string text) { this.text = text; }
     }
     public static class GUI
     {
         public static Color color { get; set; } = Color.white;
-        public static Color contentColor { get; set; } = Color.white;
         public static Color backgroundColor { get; set; } = Color.white;
         public static int depth { get; set; }
         public static void Label(Rect position, string text) { }
         public static void Label(Rect position, string text, GUIStyle style) { }
         public static bool Button(Rect position, string text) => false;
         public static void Box(Rect position, string text) { }
-        public static void DrawTexture(Rect position, Texture image) { }
-    }
-    public static class GUILayout
-    {
-        public static void Label(string text, params object[] options) { }
-        public static bool Button(string text, params object[] options) => false;
     }
     #endregion
 
@@ -122,21 +93,6 @@ namespace UnityEngine
         public bool isDone => true;
         public int time => -1;
         public string ip { get; }
-        public void DestroyPing() { }
-    }
-
-    public static class JsonUtility
-    {
-        public static string ToJson(object obj) => Newtonsoft.Json.JsonConvert.SerializeObject(obj);
-        public static string ToJson(object obj, bool prettyPrint) => Newtonsoft.Json.JsonConvert.SerializeObject(obj, prettyPrint ? Newtonsoft.Json.Formatting.Indented : Newtonsoft.Json.Formatting.None);
-        public static T FromJson<T>(string json) => Newtonsoft.Json.JsonConvert.DeserializeObject<T>(json);
-        public static object FromJson(string json, Type type) => Newtonsoft.Json.JsonConvert.DeserializeObject(json, type);
-        public static void FromJsonOverwrite(string json, object target) => Newtonsoft.Json.JsonConvert.PopulateObject(json, target);
-    }
-
-    public class AssetBundle : Object
-    {
-        public static void UnloadAllAssetBundles(bool unloadAllObjects) { }
     }
 }
 
@@ -151,7 +107,6 @@ namespace UnityEngine.SceneManagement
         public string path => "Assets/Scenes/" + name + ".unity";
         public bool isLoaded => true;
         public bool IsValid() => true;
-        public int buildIndex => 0;
         public int handle => 1;
         public int rootCount => EngineHost.Roots.Count;
         public GameObject[] GetRootGameObjects() => EngineHost.Roots.ToArray();
@@ -168,14 +123,9 @@ namespace UnityEngine.SceneManagement
     {
         internal static string ActiveName = "Main";
         public static int sceneCount => 1;
-        public static int sceneCountInBuildSettings => 1;
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static event Action<Scene> sceneUnloaded;
-        public static event Action<Scene, Scene> activeSceneChanged;
         public static Scene GetActiveScene() => new Scene { m_Name = ActiveName };
         public static Scene GetSceneAt(int index) => GetActiveScene();
-        public static Scene GetSceneByName(string name) => GetActiveScene();
-        public static bool SetActiveScene(Scene scene) => true;
         internal static void RaiseLoaded() => sceneLoaded?.Invoke(GetActiveScene(), LoadSceneMode.Single);
         public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
         {
@@ -184,12 +134,6 @@ namespace UnityEngine.SceneManagement
             RaiseLoaded();
         }
         public static void LoadScene(int index, LoadSceneMode mode = LoadSceneMode.Single) => LoadScene("Scene" + index, mode);
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
-        {
-            var op = new AsyncOperation();
-            EngineHost.MainThreadContext.Post(_ => { LoadScene(sceneName, mode); op.Complete(); }, null);
-            return op;
-        }
     }
 }
 
@@ -201,14 +145,9 @@ namespace UnityEngine.Profiling
         public static bool enabled { get; set; }
         public static long GetTotalAllocatedMemoryLong() => GC.GetTotalMemory(false);
         public static long GetTotalReservedMemoryLong() => GC.GetGCMemoryInfo().HeapSizeBytes;
-        public static long GetTotalUnusedReservedMemoryLong() => Math.Max(0, GetTotalReservedMemoryLong() - GetTotalAllocatedMemoryLong());
         public static long GetMonoUsedSizeLong() => GC.GetTotalMemory(false);
-        public static long GetMonoHeapSizeLong() => GC.GetGCMemoryInfo().HeapSizeBytes;
         public static long GetAllocatedMemoryForGraphicsDriver() => 0;
         public static long GetRuntimeMemorySizeLong(Object o) => o is Texture t ? (long)t.width * t.height * 4 : 1024;
-        public static void BeginSample(string name) { }
-        public static void BeginSample(string name, Object targetObject) { }
-        public static void EndSample() { }
     }
 }
 
