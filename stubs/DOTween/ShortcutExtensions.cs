@@ -29,15 +29,10 @@ namespace DG.Tweening
             return t;
         }
         public static T SetTarget<T>(this T t, object target) where T : Tween { t.target = target; return t; }
-        public static T SetId<T>(this T t, object id) where T : Tween { t.id = id; return t; }
         public static T SetAutoKill<T>(this T t, bool autoKillOnCompletion = true) where T : Tween { t.autoKill = autoKillOnCompletion; return t; }
-        public static T SetRecyclable<T>(this T t, bool recyclable = true) where T : Tween => t;
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { t.onComplete = action; return t; }
         public static T OnKill<T>(this T t, TweenCallback action) where T : Tween { t.onKill = action; return t; }
-        public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween { t.onUpdate = action; return t; }
         public static T OnStart<T>(this T t, TweenCallback action) where T : Tween { t.onStart = action; return t; }
-        public static T OnPlay<T>(this T t, TweenCallback action) where T : Tween { t.onPlay = action; return t; }
-        public static T OnStepComplete<T>(this T t, TweenCallback action) where T : Tween { t.onStepComplete = action; return t; }
     }
 
     public static class ShortcutExtensions
@@ -66,8 +61,6 @@ namespace DG.Tweening
         static float Wave(float p, int vibrato, bool fadeOut) => Mathf.Sin(p * Mathf.Max(1, vibrato) * Mathf.PI) * (fadeOut ? 1f - p : (p >= 1f ? 0f : 1f));
 
         #region Transform
-        public static Tweener DOMove(this Transform target, Vector3 endValue, float duration, bool snapping = false)
-            => V3(target, () => target.position, v => target.position = v, endValue, duration);
         public static Tweener DOLocalMove(this Transform target, Vector3 endValue, float duration, bool snapping = false)
             => V3(target, () => target.localPosition, v => target.localPosition = v, endValue, duration);
         public static Tweener DOLocalMoveX(this Transform target, float endValue, float duration, bool snapping = false)
@@ -79,12 +72,6 @@ namespace DG.Tweening
         public static Tweener DOScale(this Transform target, float endValue, float duration)
             => target.DOScale(new Vector3(endValue, endValue, endValue), duration);
 
-        public static Tweener DORotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
-        {
-            return Make(target, () => target.eulerAngles, v => target.eulerAngles = v,
-                (s, e) => s + RotationDelta(s, endValue, mode) * e, duration);
-        }
-
         public static Tweener DOLocalRotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
         {
             return Make(target, () => target.localEulerAngles, v => target.localEulerAngles = v,
@@ -93,10 +80,6 @@ namespace DG.Tweening
 
         public static Tweener DOPunchScale(this Transform target, Vector3 punch, float duration, int vibrato = 10, float elasticity = 1f)
             => Make(target, () => target.localScale, v => target.localScale = v, (s, e) => s + punch * Wave(e, vibrato, true), duration).SetEase(Ease.Linear);
-        public static Tweener DOPunchPosition(this Transform target, Vector3 punch, float duration, int vibrato = 10, float elasticity = 1f, bool snapping = false)
-            => Make(target, () => target.localPosition, v => target.localPosition = v, (s, e) => s + punch * Wave(e, vibrato, true), duration).SetEase(Ease.Linear);
-        public static Tweener DOPunchRotation(this Transform target, Vector3 punch, float duration, int vibrato = 10, float elasticity = 1f)
-            => Make(target, () => target.localEulerAngles, v => target.localEulerAngles = v, (s, e) => s + punch * Wave(e, vibrato, true), duration).SetEase(Ease.Linear);
 
         public static Tweener DOShakePosition(this Transform target, float duration, float strength = 1f, int vibrato = 10, float randomness = 90f, bool snapping = false, bool fadeOut = true)
             => target.DOShakePosition(duration, new Vector3(strength, strength, 0f), vibrato, randomness, snapping, fadeOut);
@@ -119,33 +102,17 @@ namespace DG.Tweening
             => F(target, () => target.anchoredPosition.x, v => target.anchoredPosition = new Vector2(v, target.anchoredPosition.y), endValue, duration);
         public static Tweener DOAnchorPosY(this RectTransform target, float endValue, float duration, bool snapping = false)
             => F(target, () => target.anchoredPosition.y, v => target.anchoredPosition = new Vector2(target.anchoredPosition.x, v), endValue, duration);
-        public static Tweener DOSizeDelta(this RectTransform target, Vector2 endValue, float duration, bool snapping = false)
-            => V2(target, () => target.sizeDelta, v => target.sizeDelta = v, endValue, duration);
 
         public static Tweener DOFade(this CanvasGroup target, float endValue, float duration)
             => F(target, () => target.alpha, v => target.alpha = v, endValue, duration);
         public static Tweener DOFade(this Graphic target, float endValue, float duration)
             => F(target, () => target.color.a, v => { var c = target.color; c.a = v; target.color = c; }, endValue, duration);
-        public static Tweener DOColor(this Graphic target, Color endValue, float duration)
-            => Make(target, () => target.color, v => target.color = v, (s, e) => LerpColor(s, endValue, e), duration);
-        public static Tweener DOFillAmount(this Image target, float endValue, float duration)
-            => F(target, () => target.fillAmount, v => target.fillAmount = v, Mathf.Clamp01(endValue), duration);
-
-        /// <summary>逐字顯示 endValue（不做亂碼效果）。</summary>
-        public static Tweener DOText(this Text target, string endValue, float duration, bool richTextEnabled = true, ScrambleMode scrambleMode = ScrambleMode.None, string scrambleChars = null)
-        {
-            endValue = endValue ?? "";
-            return Make(target, () => target.text, v => target.text = v,
-                (s, e) => endValue.Substring(0, Mathf.Clamp((int)Math.Round(endValue.Length * e), 0, endValue.Length)), duration);
-        }
         #endregion
 
         #region 以目標操作
         public static int DOKill(this Component target, bool complete = false) => DOTween.Kill(target, complete);
-        public static int DOComplete(this Component target, bool withCallbacks = false) => DOTween.Complete(target, withCallbacks);
         public static int DOPlay(this Component target) => DOTween.Play(target);
         public static int DOPause(this Component target) => DOTween.Pause(target);
-        public static int DORestart(this Component target, bool includeDelay = true) => DOTween.Restart(target, includeDelay);
         #endregion
     }
 }

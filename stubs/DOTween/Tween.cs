@@ -21,7 +21,6 @@ namespace DG.Tweening
     public enum LoopType { Restart, Yoyo, Incremental }
     public enum UpdateType { Normal, Late, Fixed, Manual }
     public enum RotateMode { Fast, FastBeyond360, WorldAxisAdd, LocalAxisAdd }
-    public enum ScrambleMode { None, All, Uppercase, Lowercase, Numerals, Custom }
     public enum LinkBehaviour
     {
         PauseOnDisable, PauseOnDisablePlayOnEnable, PauseOnDisableRestartOnEnable, PlayOnEnable, RestartOnEnable,
@@ -30,9 +29,9 @@ namespace DG.Tweening
 
     public abstract class Tween
     {
-        public TweenCallback onComplete, onKill, onUpdate, onStart, onPlay, onStepComplete;
+        public TweenCallback onComplete, onKill, onStart;
         public float timeScale = 1f;
-        public object target, id;
+        public object target;
         public bool isIndependentUpdate;
 
         internal float duration, delay, elapsedDelay, elapsed;
@@ -72,11 +71,9 @@ namespace DG.Tweening
             {
                 ApplyTime(LoopLocal(curLoop, duration));
                 curLoop++;
-                DOTween.Fire(onStepComplete);
                 OnNewLoop();
             }
             ApplyTime(LoopLocal(loop, local));
-            DOTween.Fire(onUpdate);
         }
 
         float LoopLocal(int loop, float t) => loopType == LoopType.Yoyo && loop % 2 == 1 ? duration - t : t;
@@ -150,10 +147,7 @@ namespace DG.Tweening
         public Tween Play()
         {
             if (active && !isPlaying && !isComplete)
-            {
                 isPlaying = true;
-                DOTween.Fire(onPlay);
-            }
             return this;
         }
 
@@ -163,7 +157,6 @@ namespace DG.Tweening
             return this;
         }
 
-        public void TogglePause() => isPlaying = !isPlaying;
 
         public void Restart(bool includeDelay = true, float changeDelayTo = -1f)
         {
@@ -188,8 +181,6 @@ namespace DG.Tweening
         public bool IsComplete() => active && isComplete;
         public float Duration(bool includeLoops = true) => includeLoops ? FullDuration : duration;
         public float Elapsed(bool includeLoops = true) => includeLoops || duration <= 0f ? elapsed : elapsed - curLoop * duration;
-        public float ElapsedPercentage(bool includeLoops = true) => duration <= 0f ? 1f : Elapsed(includeLoops) / (includeLoops ? FullDuration : duration);
-        public int CompletedLoops() => curLoop;
     }
 
     public abstract class Tweener : Tween
@@ -213,12 +204,6 @@ namespace DG.Tweening
 
         public Sequence Append(Tween t) => Insert(duration, t);
         public Sequence Join(Tween t) => Insert(lastInsert, t);
-        public Sequence Prepend(Tween t)
-        {
-            if (t == null) return this;
-            Shift(t.delay + t.FullDuration);
-            return Insert(0f, t);
-        }
 
         public Sequence Insert(float atPosition, Tween t)
         {
@@ -241,27 +226,13 @@ namespace DG.Tweening
             return this;
         }
 
-        public Sequence PrependInterval(float interval)
-        {
-            Shift(interval);
-            return this;
-        }
-
         public Sequence AppendCallback(TweenCallback callback) => InsertCallback(duration, callback);
-        public Sequence PrependCallback(TweenCallback callback) => InsertCallback(0f, callback);
 
         public Sequence InsertCallback(float atPosition, TweenCallback callback)
         {
             items.Add(new Item { at = atPosition, callback = callback });
             duration = Math.Max(duration, atPosition);
             return this;
-        }
-
-        void Shift(float by)
-        {
-            foreach (var item in items) item.at += by;
-            lastInsert += by;
-            duration += by;
         }
 
         internal override void Apply(float eased)
@@ -410,15 +381,10 @@ namespace DG.Tweening
 
         /// <summary>kill 目標或 id 為 targetOrId 的根 tween，回傳數量。</summary>
         public static int Kill(object targetOrId, bool complete = false) => Each(targetOrId, t => t.Kill(complete));
-        public static int KillAll(bool complete = false) => Each(null, t => t.Kill(complete));
-        public static int Complete(object targetOrId, bool withCallbacks = false) => Each(targetOrId, t => t.Complete());
         public static int Play(object targetOrId) => Each(targetOrId, t => t.Play());
         public static int Pause(object targetOrId) => Each(targetOrId, t => t.Pause());
-        public static int Restart(object targetOrId, bool includeDelay = true, float changeDelayTo = -1f) => Each(targetOrId, t => t.Restart(includeDelay, changeDelayTo));
-        public static bool IsTweening(object targetOrId, bool alsoCheckIfIsPlaying = false)
-            => tweens.Exists(t => t.active && Match(t, targetOrId) && (!alsoCheckIfIsPlaying || t.isPlaying));
 
-        static bool Match(Tween t, object targetOrId) => targetOrId == null || Equals(t.target, targetOrId) || Equals(t.id, targetOrId);
+        static bool Match(Tween t, object targetOrId) => targetOrId == null || Equals(t.target, targetOrId);
 
         static int Each(object targetOrId, Action<Tween> action)
         {
@@ -483,19 +449,6 @@ namespace DG.Tweening
         {
             return new TweenerCore<float>(() => from, v => onVirtualUpdate?.Invoke(v), (s, e) => s + (to - s) * e, duration);
         }
-
-        public static Tweener Int(int from, int to, float duration, TweenCallback<int> onVirtualUpdate)
-            => new TweenerCore<int>(() => from, v => onVirtualUpdate?.Invoke(v), (s, e) => (int)Math.Round(s + (to - s) * e), duration);
-
-        public static Tween DelayedCall(float delay, TweenCallback callback, bool ignoreTimeScale = true)
-        {
-            var s = DOTween.Sequence().AppendInterval(delay).AppendCallback(callback);
-            s.isIndependentUpdate = ignoreTimeScale;
-            return s;
-        }
-
-        public static float EasedValue(float from, float to, float lifetimePercentage, Ease easeType)
-            => from + (to - from) * DOTween.Evaluate(easeType, lifetimePercentage);
     }
 }
 
@@ -508,5 +461,4 @@ namespace DG.Tweening.Core
 namespace DG.Tweening.Plugins.Options
 {
     public struct VectorOptions { }
-    public struct FloatOptions { }
 }
