@@ -21,7 +21,6 @@ namespace UnityEngine.Networking
         static readonly HttpClient s_Client = new HttpClient(new SocketsHttpHandler { UseCookies = false }) { Timeout = Timeout.InfiniteTimeSpan };
 
         readonly Dictionary<string, string> m_Headers = new Dictionary<string, string>();
-        Dictionary<string, string> m_ResponseHeaders;
         CancellationTokenSource m_Cts;
         UnityWebRequestAsyncOperation m_Op;
         volatile bool m_Done;
@@ -37,31 +36,16 @@ namespace UnityEngine.Networking
         public Uri uri { get => new Uri(url); set => url = value.ToString(); }
         public string method { get; set; }
         public int timeout { get; set; }           // seconds, 0 = no limit
-        public int redirectLimit { get; set; } = 32;
-        public bool useHttpContinue { get; set; }
-        public bool chunkedTransfer { get; set; }
         public DownloadHandler downloadHandler { get; set; }
         public UploadHandler uploadHandler { get; set; }
-        public CertificateHandler certificateHandler { get; set; }
         public bool disposeDownloadHandlerOnDispose { get; set; } = true;
         public bool disposeUploadHandlerOnDispose { get; set; } = true;
-        public bool disposeCertificateHandlerOnDispose { get; set; } = true;
         public long responseCode { get; private set; }
         public string error { get; private set; }
         public Result result { get; private set; } = Result.InProgress;
         public bool isDone => m_Done;
-        public bool isNetworkError => result == Result.ConnectionError;
-        public bool isHttpError => result == Result.ProtocolError;
-        public bool isModifiable => m_Op == null;
-        public float downloadProgress => m_Done ? 1f : 0f;
-        public float uploadProgress => m_Done ? 1f : 0f;
-        public ulong downloadedBytes => (ulong)(downloadHandler?.data?.Length ?? 0);
-        public ulong uploadedBytes => (ulong)(uploadHandler?.data?.Length ?? 0);
 
         public void SetRequestHeader(string name, string value) => m_Headers[name] = value;
-        public string GetRequestHeader(string name) => m_Headers.TryGetValue(name, out var v) ? v : null;
-        public string GetResponseHeader(string name) => m_ResponseHeaders != null && m_ResponseHeaders.TryGetValue(name, out var v) ? v : null;
-        public Dictionary<string, string> GetResponseHeaders() => m_ResponseHeaders;
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
@@ -91,10 +75,6 @@ namespace UnityEngine.Networking
                 }
                 using var resp = await s_Client.SendAsync(msg, token).ConfigureAwait(false);
                 var body = await resp.Content.ReadAsByteArrayAsync(token).ConfigureAwait(false);
-                var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-                foreach (var h in resp.Headers) headers[h.Key] = string.Join(", ", h.Value);
-                foreach (var h in resp.Content.Headers) headers[h.Key] = string.Join(", ", h.Value);
-                m_ResponseHeaders = headers;
                 responseCode = (long)resp.StatusCode;
                 downloadHandler?.Receive(body);
                 if (resp.IsSuccessStatusCode) result = Result.Success;
@@ -131,7 +111,6 @@ namespace UnityEngine.Networking
         }
 
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
-        public static UnityWebRequest Delete(string uri) => new UnityWebRequest(uri, kHttpVerbDELETE);
         public static UnityWebRequest Head(string uri) => new UnityWebRequest(uri, kHttpVerbHEAD);
         public static UnityWebRequest Put(string uri, string bodyData) => Put(uri, Encoding.UTF8.GetBytes(bodyData ?? ""));
         public static UnityWebRequest Put(string uri, byte[] bodyData) => new UnityWebRequest(uri, kHttpVerbPUT, new DownloadHandlerBuffer(), new UploadHandlerRaw(bodyData) { contentType = "application/octet-stream" });
@@ -140,14 +119,11 @@ namespace UnityEngine.Networking
             new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), new UploadHandlerRaw(Encoding.UTF8.GetBytes(Uri.EscapeDataString(postData ?? ""))) { contentType = "application/x-www-form-urlencoded" });
         public static UnityWebRequest Post(string uri, string postData, string contentType) =>
             new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), new UploadHandlerRaw(Encoding.UTF8.GetBytes(postData ?? "")) { contentType = contentType });
-        public static UnityWebRequest PostWwwForm(string uri, string form) => Post(uri, form, "application/x-www-form-urlencoded");
         public static UnityWebRequest Post(string uri, Dictionary<string, string> formFields)
         {
             var body = string.Join("&", System.Linq.Enumerable.Select(formFields ?? new Dictionary<string, string>(), kv => Uri.EscapeDataString(kv.Key) + "=" + Uri.EscapeDataString(kv.Value ?? "")));
             return Post(uri, body, "application/x-www-form-urlencoded");
         }
-        public static string EscapeURL(string s) => Uri.EscapeDataString(s ?? "");
-        public static string UnEscapeURL(string s) => Uri.UnescapeDataString(s ?? "");
     }
 
     public abstract class DownloadHandler : IDisposable
@@ -164,38 +140,15 @@ namespace UnityEngine.Networking
     {
         public static string GetContent(UnityWebRequest www) => www.downloadHandler?.text;
     }
-    public sealed class DownloadHandlerTexture : DownloadHandler
-    {
-        Texture2D m_Texture;
-        public DownloadHandlerTexture() { }
-        public DownloadHandlerTexture(bool readable) { }
-        // a placeholder texture carrying the url's file name
-        public Texture2D texture => m_Texture;
-        internal string m_Name;
-        internal override void Receive(byte[] body) { base.Receive(body); m_Texture = new Texture2D(64, 64) { name = m_Name ?? "download" }; }
-        public static Texture2D GetContent(UnityWebRequest www) => (www.downloadHandler as DownloadHandlerTexture)?.texture;
-    }
     public abstract class UploadHandler : IDisposable
     {
         protected byte[] m_Data;
         public byte[] data => m_Data;
         public string contentType { get; set; }
-        public float progress => 1f;
         public virtual void Dispose() { }
     }
     public sealed class UploadHandlerRaw : UploadHandler
     {
         public UploadHandlerRaw(byte[] data) { m_Data = data; }
-    }
-    public abstract class CertificateHandler : IDisposable
-    {
-        protected virtual bool ValidateCertificate(byte[] certificateData) => true;
-        public void Dispose() { }
-    }
-    public static class UnityWebRequestTexture
-    {
-        public static UnityWebRequest GetTexture(string uri) => GetTexture(uri, false);
-        public static UnityWebRequest GetTexture(string uri, bool nonReadable) =>
-            new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET, new DownloadHandlerTexture { m_Name = System.IO.Path.GetFileNameWithoutExtension(new Uri(uri).AbsolutePath) }, null);
     }
 }
