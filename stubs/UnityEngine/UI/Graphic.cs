@@ -8,18 +8,10 @@ namespace UnityEngine
 {
     public class CanvasRenderer : Component
     {
-        private float _alpha = 1f;
         private Color _color = Color.white;
-        public bool cull { get; set; }
-        public bool cullTransparentMesh { get; set; }
-        public int absoluteDepth => 0;
-        public void SetAlpha(float alpha) => _alpha = alpha;
-        public float GetAlpha() => _alpha;
         public void SetColor(Color color) => _color = color;
         public Color GetColor() => _color;
         public void Clear() { }
-        public void SetMesh(Mesh mesh) { }
-        public void SetMaterial(Material material, Texture texture) { }
     }
 }
 
@@ -32,7 +24,6 @@ namespace UnityEngine.UI
         public Vector4 tangent;
         public Color32 color;
         public Vector4 uv0, uv1, uv2, uv3;
-        public static UIVertex simpleVert = new UIVertex { normal = new Vector3(0f, 0f, -1f), tangent = new Vector4(1f, 0f, 0f, -1f), color = new Color32(255, 255, 255, 255) };
     }
 
     public class VertexHelper : System.IDisposable
@@ -44,12 +35,10 @@ namespace UnityEngine.UI
         public VertexHelper(Mesh m) { }
 
         public int currentVertCount => _verts.Count;
-        public int currentIndexCount => _indices.Count;
         public void Clear() { _verts.Clear(); _indices.Clear(); }
         public void Dispose() => Clear();
         public void PopulateUIVertex(ref UIVertex vertex, int i) => vertex = _verts[i];
         public void SetUIVertex(UIVertex vertex, int i) => _verts[i] = vertex;
-        public void FillMesh(Mesh mesh) { }
 
         public void AddVert(UIVertex v) => _verts.Add(v);
         public void AddVert(Vector3 position, Color32 color, Vector4 uv0) => AddVert(position, color, uv0, Vector4.zero, new Vector3(0f, 0f, -1f), new Vector4(1f, 0f, 0f, -1f));
@@ -57,20 +46,6 @@ namespace UnityEngine.UI
         public void AddVert(Vector3 position, Color32 color, Vector4 uv0, Vector4 uv1, Vector4 uv2, Vector4 uv3, Vector3 normal, Vector4 tangent)
             => _verts.Add(new UIVertex { position = position, color = color, uv0 = uv0, uv1 = uv1, uv2 = uv2, uv3 = uv3, normal = normal, tangent = tangent });
         public void AddTriangle(int idx0, int idx1, int idx2) { _indices.Add(idx0); _indices.Add(idx1); _indices.Add(idx2); }
-
-        public void AddUIVertexQuad(UIVertex[] verts)
-        {
-            int start = currentVertCount;
-            for (int i = 0; i < 4; i++) AddVert(verts[i]);
-            AddTriangle(start, start + 1, start + 2);
-            AddTriangle(start + 2, start + 3, start);
-        }
-
-        public void AddUIVertexStream(List<UIVertex> verts, List<int> indices)
-        {
-            if (verts != null) _verts.AddRange(verts);
-            if (indices != null) _indices.AddRange(indices);
-        }
 
         public void AddUIVertexTriangleStream(List<UIVertex> verts)
         {
@@ -141,10 +116,8 @@ namespace UnityEngine.UI
 
         public virtual Color color { get => m_Color; set { m_Color = value; SetVerticesDirty(); } }
         public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
-        public Vector4 raycastPadding { get; set; }
         public virtual Material defaultMaterial => defaultGraphicMaterial;
         public virtual Material material { get => m_Material != null ? m_Material : defaultMaterial; set { m_Material = value; SetMaterialDirty(); } }
-        public virtual Material materialForRendering => material;
         public virtual Texture mainTexture => null;
         public int depth => -1;
         public RectTransform rectTransform => transform as RectTransform;
@@ -202,7 +175,6 @@ namespace UnityEngine.UI
         public virtual void LayoutComplete() { }
         public virtual void GraphicUpdateComplete() { }
         public virtual void SetNativeSize() { }
-        public virtual bool Raycast(Vector2 sp, Camera eventCamera) => isActiveAndEnabled && raycastTarget;
 
         // 淡入淡出沒有過程，直接到終值
         public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) => CrossFadeColor(targetColor, duration, ignoreTimeScale, useAlpha, true);
@@ -211,19 +183,11 @@ namespace UnityEngine.UI
             var c = canvasRenderer.GetColor();
             canvasRenderer.SetColor(new Color(useRGB ? targetColor.r : c.r, useRGB ? targetColor.g : c.g, useRGB ? targetColor.b : c.b, useAlpha ? targetColor.a : c.a));
         }
-        public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) => canvasRenderer.SetAlpha(alpha);
     }
 
     public abstract class MaskableGraphic : Graphic, IMaterialModifier
     {
-        [SerializeField] private bool m_Maskable = true;
-        public bool maskable { get => m_Maskable; set => m_Maskable = value; }
-        public bool isMaskingGraphic { get; set; }
         public virtual Material GetModifiedMaterial(Material baseMaterial) => baseMaterial;
-        public virtual void RecalculateClipping() { }
-        public virtual void RecalculateMasking() { }
-        public virtual void SetClipRect(Rect clipRect, bool validRect) { }
-        public virtual void Cull(Rect clipRect, bool validRect) { }
     }
 
     public abstract class BaseMeshEffect : UIBehaviour, IMeshModifier
