@@ -13,18 +13,14 @@ namespace UnityEngine.EventSystems
         protected virtual void OnDestroy() { }
         public virtual bool IsActive() => isActiveAndEnabled && gameObject.m_InScene;   // prefab templates are never active
         public bool IsDestroyed() => this == null;
-        protected virtual void OnRectTransformDimensionsChange() { }
         protected virtual void OnTransformParentChanged() { }
-        protected virtual void OnCanvasGroupChanged() { }
     }
 
     public class EventSystem : UIBehaviour
     {
         public static EventSystem current { get; set; }
         public GameObject currentSelectedGameObject { get; private set; }
-        public GameObject firstSelectedGameObject;
         public bool alreadySelecting { get; private set; }
-        public int pixelDragThreshold = 10;
 
         protected override void OnEnable() { if (current == null) current = this; }
         protected override void OnDisable() { if (current == this) current = null; }
@@ -48,7 +44,6 @@ namespace UnityEngine.EventSystems
     public abstract class AbstractEventData
     {
         public bool used { get; private set; }
-        public virtual void Use() => used = true;
         public virtual void Reset() => used = false;
     }
 
@@ -56,11 +51,6 @@ namespace UnityEngine.EventSystems
     {
         public BaseEventData(EventSystem eventSystem) { currentEventSystem = eventSystem; }
         public EventSystem currentEventSystem { get; }
-        public GameObject selectedObject
-        {
-            get => currentEventSystem != null ? currentEventSystem.currentSelectedGameObject : null;
-            set { if (currentEventSystem != null) currentEventSystem.SetSelectedGameObject(value, this); }
-        }
     }
 
     public struct RaycastResult
@@ -69,39 +59,26 @@ namespace UnityEngine.EventSystems
         public BaseRaycaster module;
         public float distance;
         public int depth;
-        public Vector3 worldPosition;
-        public Vector2 screenPosition;
-        public bool isValid => gameObject != null;
         public void Clear() => this = default;
     }
 
     public class PointerEventData : BaseEventData
     {
         public enum InputButton { Left = 0, Right = 1, Middle = 2 }
-        public enum FramePressState { Pressed, Released, PressedAndReleased, NotChanged }
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
         public int pointerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 pressPosition { get; set; }
         public Vector2 delta { get; set; }
-        public Vector2 scrollDelta { get; set; }
         public InputButton button { get; set; }
         public int clickCount { get; set; }
-        public float clickTime { get; set; }
         public bool eligibleForClick { get; set; }
-        public bool useDragThreshold { get; set; }
-        public bool dragging { get; set; }
         public GameObject pointerEnter { get; set; }
         public GameObject pointerPress { get; set; }
         public GameObject rawPointerPress { get; set; }
-        public GameObject pointerDrag { get; set; }
-        public GameObject pointerClick { get; set; }
         public RaycastResult pointerCurrentRaycast { get; set; }
         public RaycastResult pointerPressRaycast { get; set; }
-        public List<GameObject> hovered = new List<GameObject>();
-        public bool IsPointerMoving() => delta.sqrMagnitude > 0f;
     }
 
     public abstract class BaseRaycaster : UIBehaviour
@@ -119,13 +96,10 @@ namespace UnityEngine.EventSystems
     public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
     public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
     public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
-    public interface IDropHandler : IEventSystemHandler { void OnDrop(PointerEventData eventData); }
     public interface IScrollHandler : IEventSystemHandler { void OnScroll(PointerEventData eventData); }
-    public interface IUpdateSelectedHandler : IEventSystemHandler { void OnUpdateSelected(BaseEventData eventData); }
     public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
     public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
     public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
-    public interface ICancelHandler : IEventSystemHandler { void OnCancel(BaseEventData eventData); }
 
     public static class ExecuteEvents
     {
