@@ -1,4 +1,4 @@
-// Stand-in for the Sign in with Apple Unity plugin (AppleAuth, .Interfaces, .Native, .Enums, .Extensions): the
+// Stand-in for the Sign in with Apple Unity plugin (AppleAuth, .Interfaces, .Native, .Enums): the
 // platform is not supported here, so every sign-in or credential request answers through its error callback.
 using System;
 using AppleAuth.Enums;
@@ -12,8 +12,6 @@ namespace AppleAuth.Enums
     public enum CredentialState { Revoked = 0, Authorized = 1, NotFound = 2, Transferred = 3 }
 
     public enum AuthorizationErrorCode { Unknown = 1000, Canceled = 1001, InvalidResponse = 1002, NotHandled = 1003, Failed = 1004 }
-
-    public enum RealUserStatus { Unsupported = 0, Unknown = 1, LikelyReal = 2 }
 }
 
 namespace AppleAuth.Interfaces
@@ -21,32 +19,6 @@ namespace AppleAuth.Interfaces
     public interface ICredential
     {
         string User { get; }
-    }
-
-    public interface IPersonName
-    {
-        string NamePrefix { get; }
-        string GivenName { get; }
-        string MiddleName { get; }
-        string FamilyName { get; }
-        string NameSuffix { get; }
-        string Nickname { get; }
-    }
-
-    public interface IAppleIDCredential : ICredential
-    {
-        byte[] IdentityToken { get; }
-        byte[] AuthorizationCode { get; }
-        string State { get; }
-        string[] AuthorizedScopes { get; }
-        IPersonName FullName { get; }
-        string Email { get; }
-        RealUserStatus RealUserStatus { get; }
-    }
-
-    public interface IPasswordCredential : ICredential
-    {
-        string Password { get; }
     }
 
     public interface IAppleError
@@ -73,8 +45,6 @@ namespace AppleAuth.Interfaces
 
 namespace AppleAuth.Native
 {
-    public class PayloadDeserializer : IPayloadDeserializer { }
-
     /// <summary>本平台不支援時回傳的錯誤。</summary>
     public class AppleError : IAppleError
     {
@@ -130,14 +100,5 @@ namespace AppleAuth
         public void GetCredentialState(string userId, Action<CredentialState> successCallback, Action<IAppleError> errorCallback) => Fail(errorCallback);
         public void SetCredentialsRevokedCallback(Action<string> credentialsRevokedCallback) { }
         public void Update() { }
-    }
-}
-
-namespace AppleAuth.Extensions
-{
-    public static class AppleErrorExtensions
-    {
-        public static AuthorizationErrorCode GetAuthorizationErrorCode(this IAppleError error)
-            => Enum.IsDefined(typeof(AuthorizationErrorCode), error.Code) ? (AuthorizationErrorCode)error.Code : AuthorizationErrorCode.Unknown;
     }
 }
