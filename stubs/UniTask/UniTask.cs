@@ -119,26 +119,6 @@ namespace Cysharp.Threading.Tasks
     {
         public void Forget() { }
     }
-
-    public class UniTaskCompletionSource
-    {
-        readonly TaskCompletionSource<bool> tcs = new TaskCompletionSource<bool>();
-        public UniTask Task => new UniTask(tcs.Task);
-        public bool TrySetResult() => tcs.TrySetResult(true);
-        public bool TrySetException(Exception exception) => tcs.TrySetException(exception);
-        public bool TrySetCanceled(CancellationToken cancellationToken = default) => tcs.TrySetCanceled(cancellationToken);
-        public UniTaskStatus UnsafeGetStatus() => UniTask.ToStatus(tcs.Task);
-    }
-
-    public class UniTaskCompletionSource<T>
-    {
-        readonly TaskCompletionSource<T> tcs = new TaskCompletionSource<T>();
-        public UniTask<T> Task => new UniTask<T>(tcs.Task);
-        public bool TrySetResult(T result) => tcs.TrySetResult(result);
-        public bool TrySetException(Exception exception) => tcs.TrySetException(exception);
-        public bool TrySetCanceled(CancellationToken cancellationToken = default) => tcs.TrySetCanceled(cancellationToken);
-        public UniTaskStatus UnsafeGetStatus() => UniTask.ToStatus(tcs.Task);
-    }
 }
 
 namespace Cysharp.Threading.Tasks.CompilerServices
