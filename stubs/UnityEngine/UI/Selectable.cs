@@ -76,10 +76,8 @@ namespace UnityEngine.UI
 
     public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
     {
-        public enum ToggleTransition { None, Fade }
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
 
-        public ToggleTransition toggleTransition = ToggleTransition.Fade;
         public Graphic graphic;
         public ToggleEvent onValueChanged = new ToggleEvent();
         [SerializeField] private ToggleGroup m_Group;
@@ -146,28 +144,12 @@ namespace UnityEngine.UI
         public void UnregisterToggle(Toggle toggle) => _toggles.Remove(toggle);
         public bool AnyTogglesOn() => _toggles.Any(t => t.isOn);
         public IEnumerable<Toggle> ActiveToggles() => _toggles.Where(t => t.isOn);
-        public Toggle GetFirstActiveToggle() => ActiveToggles().FirstOrDefault();
-
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            bool old = m_AllowSwitchOff;
-            m_AllowSwitchOff = true;
-            foreach (var t in _toggles.ToArray()) { if (sendCallback) t.isOn = false; else t.SetIsOnWithoutNotify(false); }
-            m_AllowSwitchOff = old;
-        }
-
-        public void EnsureValidState()
-        {
-            if (!m_AllowSwitchOff && !AnyTogglesOn() && _toggles.Count != 0) _toggles[0].isOn = true;
-        }
     }
 
     public class InputField : Selectable, IPointerClickHandler, ISubmitHandler
     {
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
         public enum InputType { Standard, AutoCorrect, Password }
-        public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
-        [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [Serializable] public class EndEditEvent : UnityEvent<string> { }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
 
@@ -175,32 +157,23 @@ namespace UnityEngine.UI
         [SerializeField] protected Graphic m_Placeholder;
         [SerializeField] private ContentType m_ContentType;
         [SerializeField] private InputType m_InputType;
-        [SerializeField] private LineType m_LineType;
-        [SerializeField] private int m_CharacterLimit;
         [SerializeField] private bool m_ReadOnly;
         [SerializeField] protected string m_Text = "";
-        [SerializeField] private SubmitEvent m_OnSubmit = new SubmitEvent();
         [SerializeField] private EndEditEvent m_OnEndEdit = new EndEditEvent();
         [SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
 
         public Text textComponent { get => m_TextComponent; set { m_TextComponent = value; UpdateLabel(); } }
         public Graphic placeholder { get => m_Placeholder; set { m_Placeholder = value; UpdateLabel(); } }
         public ContentType contentType { get => m_ContentType; set { m_ContentType = value; m_InputType = value == ContentType.Password ? InputType.Password : m_InputType; UpdateLabel(); } }
-        public InputType inputType { get => m_InputType; set => m_InputType = value; }
-        public LineType lineType { get => m_LineType; set => m_LineType = value; }
-        public bool multiLine => m_LineType != LineType.SingleLine;
-        public int characterLimit { get => m_CharacterLimit; set { m_CharacterLimit = Math.Max(0, value); SetText(m_Text, true); } }
         public bool readOnly { get => m_ReadOnly; set => m_ReadOnly = value; }
-        public SubmitEvent onSubmit { get => m_OnSubmit; set => m_OnSubmit = value; }
         public EndEditEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
         public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
         public bool isFocused { get; private set; }
         public int caretPosition { get; set; }
 
         public string text { get => m_Text; set => SetText(value, true); }
-        public void SetTextWithoutNotify(string input) => SetText(input, false);
 
-        // 依內容類型過濾字元並截到字數上限
+        // 依內容類型過濾字元
         private void SetText(string value, bool sendCallback)
         {
             value ??= "";
@@ -212,8 +185,7 @@ namespace UnityEngine.UI
                 ContentType.Alphanumeric => char.IsLetterOrDigit,
                 _ => c => true,
             };
-            value = new string(value.Where(c => ok(c) && (multiLine || c != '\n')).ToArray());
-            if (m_CharacterLimit > 0 && value.Length > m_CharacterLimit) value = value.Substring(0, m_CharacterLimit);
+            value = new string(value.Where(c => ok(c) && c != '\n').ToArray());
             if (m_Text == value) return;
             m_Text = value;
             caretPosition = value.Length;
@@ -236,7 +208,6 @@ namespace UnityEngine.UI
             isFocused = false;
             m_OnEndEdit.Invoke(m_Text);
         }
-        public void ForceLabelUpdate() => UpdateLabel();
 
         // 由 EngineHost.Type 呼叫：打字後結束編輯
         internal void EndEdit()
