@@ -164,9 +164,6 @@ namespace UnityEngine.AddressableAssets
         public static AsyncOperationHandle<bool> ClearDependencyCacheAsync(object key, bool autoReleaseHandle)
             => Start<bool>("ClearDependencyCacheAsync", () => true, autoReleaseHandle);
 
-        public static AsyncOperationHandle<List<string>> CheckForCatalogUpdates(bool autoReleaseHandle = true)
-            => Start<List<string>>("CheckCatalogsOperation", () => new List<string>(), autoReleaseHandle);
-
         public static AsyncOperationHandle<List<IResourceLocator>> UpdateCatalogs(IEnumerable<string> catalogs = null, bool autoReleaseHandle = true)
             => Start<List<IResourceLocator>>("UpdateCatalogsOperation", () => new List<IResourceLocator>(), autoReleaseHandle);
 

@@ -87,8 +87,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             });
         }
 
-        public void RemoveCompleted(Action<AsyncOp> callback) => completed -= callback;
-
         void Raise(Action<AsyncOp> callbacks)
         {
             if (callbacks == null) return;
@@ -184,12 +182,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public event Action<AsyncOperationHandle<TObject>> Completed
         {
             add { var v = value; Op.AddCompleted(o => v(new AsyncOperationHandle<TObject>(o))); }
-            remove { }
-        }
-
-        public event Action<AsyncOperationHandle> CompletedTypeless
-        {
-            add { var v = value; Op.AddCompleted(o => v(new AsyncOperationHandle(o))); }
             remove { }
         }
 
