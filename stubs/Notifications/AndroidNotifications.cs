@@ -7,17 +7,12 @@ namespace Unity.Notifications.Android
 {
     public enum Importance { None = 0, Low = 2, Default = 3, High = 4 }
 
-    public enum NotificationStatus { Unavailable = -1, Unknown = 0, Scheduled = 1, Delivered = 2 }
-
     public struct AndroidNotificationChannel
     {
         public string Id { get; set; }
         public string Name { get; set; }
         public string Description { get; set; }
         public Importance Importance { get; set; }
-        public bool CanShowBadge { get; set; }
-        public bool EnableLights { get; set; }
-        public bool EnableVibration { get; set; }
     }
 
     public struct AndroidNotification
@@ -25,13 +20,6 @@ namespace Unity.Notifications.Android
         public string Title { get; set; }
         public string Text { get; set; }
         public DateTime FireTime { get; set; }
-        public TimeSpan? RepeatInterval { get; set; }
-        public string SmallIcon { get; set; }
-        public string LargeIcon { get; set; }
-        public string IntentData { get; set; }
-        public string Group { get; set; }
-        public int Number { get; set; }
-        public bool ShowTimestamp { get; set; }
     }
 
     public class AndroidNotificationIntentData
@@ -60,16 +48,11 @@ namespace Unity.Notifications.Android
 
         public static event NotificationReceivedCallback OnNotificationReceived;
 
-        public static bool Initialize() => true;
-
         public static void RegisterNotificationChannel(AndroidNotificationChannel channel)
         {
             Channels.RemoveAll(c => c.Id == channel.Id);
             Channels.Add(channel);
         }
-
-        public static AndroidNotificationChannel[] GetNotificationChannels() => Channels.ToArray();
-        public static void DeleteNotificationChannel(string channelId) => Channels.RemoveAll(c => c.Id == channelId);
 
         public static int SendNotification(AndroidNotification notification, string channelId)
             => SendNotificationWithExplicitID(notification, channelId, ++lastId);
@@ -80,16 +63,5 @@ namespace Unity.Notifications.Android
             Scheduled.Add(new AndroidNotificationIntentData(id, channelId, notification));
             return id;
         }
-
-        public static NotificationStatus CheckScheduledNotificationStatus(int id)
-            => Scheduled.Exists(n => n.Id == id) ? NotificationStatus.Scheduled : NotificationStatus.Unknown;
-
-        public static void CancelNotification(int id) => Scheduled.RemoveAll(n => n.Id == id);
-        public static void CancelScheduledNotification(int id) => CancelNotification(id);
-        public static void CancelAllScheduledNotifications() => Scheduled.Clear();
-        public static void CancelAllDisplayedNotifications() { }
-        public static void CancelAllNotifications() => Scheduled.Clear();
-
-        public static AndroidNotificationIntentData GetLastNotificationIntent() => null;
     }
 }
