@@ -5,11 +5,6 @@ namespace UnityEngine.UI
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
         public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
-        public enum OriginHorizontal { Left, Right }
-        public enum OriginVertical { Bottom, Top }
-        public enum Origin90 { BottomLeft, TopLeft, TopRight, BottomRight }
-        public enum Origin180 { Bottom, Left, Top, Right }
-        public enum Origin360 { Bottom, Right, Top, Left }
 
         [SerializeField] private Sprite m_Sprite;
         [SerializeField] private Type m_Type;
@@ -17,9 +12,6 @@ namespace UnityEngine.UI
         [SerializeField] private bool m_FillCenter = true;
         [SerializeField] private FillMethod m_FillMethod = FillMethod.Radial360;
         [SerializeField] private float m_FillAmount = 1f;
-        [SerializeField] private bool m_FillClockwise = true;
-        [SerializeField] private int m_FillOrigin;
-        [SerializeField] private bool m_UseSpriteMesh;
         [SerializeField] private float m_PixelsPerUnitMultiplier = 1f;
         private Sprite _overrideSprite;
 
@@ -30,13 +22,8 @@ namespace UnityEngine.UI
         public bool fillCenter { get => m_FillCenter; set { m_FillCenter = value; SetVerticesDirty(); } }
         public FillMethod fillMethod { get => m_FillMethod; set { m_FillMethod = value; SetVerticesDirty(); } }
         public float fillAmount { get => m_FillAmount; set { m_FillAmount = Mathf.Clamp01(value); SetVerticesDirty(); } }
-        public bool fillClockwise { get => m_FillClockwise; set { m_FillClockwise = value; SetVerticesDirty(); } }
-        public int fillOrigin { get => m_FillOrigin; set { m_FillOrigin = value; SetVerticesDirty(); } }
-        public bool useSpriteMesh { get => m_UseSpriteMesh; set { m_UseSpriteMesh = value; SetVerticesDirty(); } }
         public float pixelsPerUnitMultiplier { get => m_PixelsPerUnitMultiplier; set => m_PixelsPerUnitMultiplier = Mathf.Max(0.01f, value); }
         public float pixelsPerUnit => 1f;
-        public float alphaHitTestMinimumThreshold { get; set; }
-        public bool hasBorder => false;
         public override Texture mainTexture => overrideSprite != null ? overrideSprite.texture : null;
 
         // 圖的原始大小（佔位圖無尺寸時為 0）

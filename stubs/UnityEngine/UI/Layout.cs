@@ -51,7 +51,6 @@ namespace UnityEngine.UI
         [SerializeField] protected TextAnchor m_ChildAlignment = TextAnchor.UpperLeft;
 
         public RectOffset padding { get => m_Padding; set { m_Padding = value; SetDirty(); } }
-        public TextAnchor childAlignment { get => m_ChildAlignment; set { m_ChildAlignment = value; SetDirty(); } }
         protected RectTransform rectTransform => transform as RectTransform;
 
         // 參與排版的子節點：active 且未設 ignoreLayout
@@ -120,18 +119,12 @@ namespace UnityEngine.UI
         [SerializeField] protected bool m_ChildForceExpandHeight = true;
         [SerializeField] protected bool m_ChildControlWidth = true;
         [SerializeField] protected bool m_ChildControlHeight = true;
-        [SerializeField] protected bool m_ChildScaleWidth;
-        [SerializeField] protected bool m_ChildScaleHeight;
-        [SerializeField] protected bool m_ReverseArrangement;
 
         public float spacing { get => m_Spacing; set { m_Spacing = value; SetDirty(); } }
         public bool childForceExpandWidth { get => m_ChildForceExpandWidth; set { m_ChildForceExpandWidth = value; SetDirty(); } }
         public bool childForceExpandHeight { get => m_ChildForceExpandHeight; set { m_ChildForceExpandHeight = value; SetDirty(); } }
         public bool childControlWidth { get => m_ChildControlWidth; set { m_ChildControlWidth = value; SetDirty(); } }
         public bool childControlHeight { get => m_ChildControlHeight; set { m_ChildControlHeight = value; SetDirty(); } }
-        public bool childScaleWidth { get => m_ChildScaleWidth; set { m_ChildScaleWidth = value; SetDirty(); } }
-        public bool childScaleHeight { get => m_ChildScaleHeight; set { m_ChildScaleHeight = value; SetDirty(); } }
-        public bool reverseArrangement { get => m_ReverseArrangement; set { m_ReverseArrangement = value; SetDirty(); } }
 
         protected abstract bool isVertical { get; }
 
@@ -167,7 +160,6 @@ namespace UnityEngine.UI
             bool control = axis == 0 ? m_ChildControlWidth : m_ChildControlHeight;
             float fraction = axis == 0 ? ((int)m_ChildAlignment % 3) * 0.5f : ((int)m_ChildAlignment / 3) * 0.5f;
             var children = rectChildren;
-            if (m_ReverseArrangement) children.Reverse();
             if (isVertical ^ (axis == 1))
             {
                 float inner = size - PaddingOf(axis);
