@@ -35,7 +35,6 @@ namespace Spine.Unity
 
         public SkeletonDataAsset skeletonDataAsset;
         public string initialSkinName;
-        public bool initialFlipX, initialFlipY;
         public string startingAnimation;
         public bool startingLoop;
         public float timeScale = 1f;
@@ -75,7 +74,6 @@ namespace Spine.Unity
 
         public void Clear() => runtimes.Remove(this);
 
-        public void MatchRectTransformWithBounds() { }
 
         public static SkeletonGraphic NewSkeletonGraphicGameObject(SkeletonDataAsset skeletonDataAsset, Transform parent, Material material)
         {

@@ -37,7 +37,6 @@ namespace Spine
         public string Name { get; set; }
         public List<Animation> Animations { get; } = new List<Animation>();
         public List<Skin> Skins { get; } = new List<Skin> { new Skin("default") };
-        public Skin DefaultSkin => Skins[0];
 
         /// <summary>佔位骨架：任何非空名稱都有一個 1 秒的動畫。</summary>
         public Animation FindAnimation(string animationName)
@@ -63,8 +62,6 @@ namespace Spine
 
         public SkeletonData Data { get; }
         public Skin Skin { get; private set; }
-        public float ScaleX { get; set; } = 1f;
-        public float ScaleY { get; set; } = 1f;
         public float R { get; set; } = 1f;
         public float G { get; set; } = 1f;
         public float B { get; set; } = 1f;
@@ -72,10 +69,6 @@ namespace Spine
 
         public void SetSkin(string skinName) => Skin = string.IsNullOrEmpty(skinName) ? null : Data.FindSkin(skinName);
         public void SetSkin(Skin newSkin) => Skin = newSkin;
-        public void SetToSetupPose() { }
-        public void SetBonesToSetupPose() { }
-        public void SetSlotsToSetupPose() { }
-        public void UpdateWorldTransform() { }
     }
 
     public class TrackEntry
@@ -93,9 +86,7 @@ namespace Spine
         public float Alpha { get; set; } = 1f;
         public TrackEntry Next { get; internal set; }
         public TrackEntry Previous { get; internal set; }
-        public float AnimationStart { get; set; }
         public float AnimationEnd { get; set; }
-        public float AnimationTime => Loop && AnimationEnd > 0f ? TrackTime % AnimationEnd : Math.Min(TrackTime, AnimationEnd);
         public bool IsComplete => TrackTime >= AnimationEnd;
 
         public event AnimationState.TrackEntryDelegate Start, Interrupt, End, Dispose, Complete;
@@ -112,21 +103,18 @@ namespace Spine
         public AnimationStateData(SkeletonData skeletonData) { SkeletonData = skeletonData; }
         public SkeletonData SkeletonData { get; }
         public float DefaultMix { get; set; }
-        public void SetMix(string fromName, string toName, float duration) { }
     }
 
     public class AnimationState
     {
         public delegate void TrackEntryDelegate(TrackEntry trackEntry);
 
-        static readonly Animation EmptyAnimation = new Animation("<empty>", 0f);
         readonly List<TrackEntry> tracks = new List<TrackEntry>();
 
         public AnimationState(AnimationStateData data) { Data = data; }
 
         public AnimationStateData Data { get; }
         public float TimeScale { get; set; } = 1f;
-        public List<TrackEntry> Tracks => tracks;
 
         public event TrackEntryDelegate Start, Interrupt, End, Dispose, Complete;
 
@@ -177,25 +165,6 @@ namespace Spine
             entry.Previous = last;
             last.Next = entry;
             return entry;
-        }
-
-        public TrackEntry SetEmptyAnimation(int trackIndex, float mixDuration)
-        {
-            var entry = SetAnimation(trackIndex, EmptyAnimation, false);
-            entry.MixDuration = mixDuration;
-            return entry;
-        }
-
-        public TrackEntry AddEmptyAnimation(int trackIndex, float mixDuration, float delay)
-        {
-            var entry = AddAnimation(trackIndex, EmptyAnimation, false, delay);
-            entry.MixDuration = mixDuration;
-            return entry;
-        }
-
-        public void SetEmptyAnimations(float mixDuration)
-        {
-            for (int i = 0; i < tracks.Count; i++) if (tracks[i] != null) SetEmptyAnimation(i, mixDuration);
         }
 
         public TrackEntry GetCurrent(int trackIndex) => trackIndex >= 0 && trackIndex < tracks.Count ? tracks[trackIndex] : null;
