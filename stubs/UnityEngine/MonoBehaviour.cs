@@ -12,7 +12,6 @@ namespace UnityEngine
     {
         internal bool m_Awoken, m_Started, m_EnabledState;
         CancellationTokenSource m_DestroyCts;
-        public bool useGUILayout { get; set; } = true;
         public CancellationToken destroyCancellationToken => m_Destroyed ? new CancellationToken(true) : (m_DestroyCts ??= new CancellationTokenSource()).Token;
 
         #region messages
@@ -84,14 +83,6 @@ namespace UnityEngine
             base.DestroyNow();
         }
 
-        // Start before the first Update; false when not ready for Update
-        internal bool EnsureStarted()
-        {
-            if (m_Destroyed || !m_EnabledState) return false;
-            if (!m_Started) { m_Started = true; CallMessage("Start"); return false; }
-            return true;
-        }
-        public static void print(object message) => Debug.Log(message);
         #endregion
 
         #region coroutines
@@ -123,7 +114,6 @@ namespace UnityEngine
         internal sealed class Invocation { public MonoBehaviour owner; public string method; public float time, rate; }
         internal static readonly List<Invocation> s_Invokes = new List<Invocation>();
         public void Invoke(string methodName, float time) => s_Invokes.Add(new Invocation { owner = this, method = methodName, time = Time.time + time, rate = -1 });
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => s_Invokes.Add(new Invocation { owner = this, method = methodName, time = Time.time + time, rate = repeatRate });
         public void CancelInvoke() => s_Invokes.RemoveAll(i => i.owner == this);
         public void CancelInvoke(string methodName) => s_Invokes.RemoveAll(i => i.owner == this && i.method == methodName);
         public bool IsInvoking() => s_Invokes.Any(i => i.owner == this);
@@ -149,7 +139,6 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { m_Seconds = seconds; }
     }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     public abstract class CustomYieldInstruction : IEnumerator
     {
@@ -257,7 +246,6 @@ namespace UnityEngine
         Action<AsyncOperation> m_Completed;
         public bool isDone => m_IsDone;
         public virtual float progress => m_IsDone ? 1f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
         public int priority { get; set; }
         bool m_Fired;
         public event Action<AsyncOperation> completed

@@ -25,7 +25,6 @@ namespace UnityEngine.UI
     public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IScrollHandler
     {
         public enum MovementType { Unrestricted, Elastic, Clamped }
-        public enum ScrollbarVisibility { Permanent, AutoHide, AutoHideAndExpandViewport }
         [Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
 
         [SerializeField] private RectTransform m_Content;
@@ -34,8 +33,6 @@ namespace UnityEngine.UI
         [SerializeField] private bool m_Vertical = true;
         [SerializeField] private MovementType m_MovementType = MovementType.Elastic;
         [SerializeField] private float m_Elasticity = 0.1f;
-        [SerializeField] private bool m_Inertia = true;
-        [SerializeField] private float m_DecelerationRate = 0.135f;
         [SerializeField] private float m_ScrollSensitivity = 1f;
         [SerializeField] private ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
         private Vector2 _normalized = new Vector2(0f, 1f);
@@ -46,14 +43,11 @@ namespace UnityEngine.UI
         public bool vertical { get => m_Vertical; set => m_Vertical = value; }
         public MovementType movementType { get => m_MovementType; set => m_MovementType = value; }
         public float elasticity { get => m_Elasticity; set => m_Elasticity = value; }
-        public bool inertia { get => m_Inertia; set => m_Inertia = value; }
-        public float decelerationRate { get => m_DecelerationRate; set => m_DecelerationRate = value; }
         public float scrollSensitivity { get => m_ScrollSensitivity; set => m_ScrollSensitivity = value; }
         public ScrollRectEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
         public Vector2 velocity { get; set; }
         public RectTransform viewRect => m_Viewport != null ? m_Viewport : transform as RectTransform;
 
-        public Vector2 normalizedPosition { get => _normalized; set => SetNormalized(value); }
         public float horizontalNormalizedPosition { get => _normalized.x; set => SetNormalized(new Vector2(value, _normalized.y)); }
         public float verticalNormalizedPosition { get => _normalized.y; set => SetNormalized(new Vector2(_normalized.x, value)); }
 
@@ -89,7 +83,6 @@ namespace UnityEngine.UI
         public bool showMaskGraphic { get => m_ShowMaskGraphic; set => m_ShowMaskGraphic = value; }
         public RectTransform rectTransform => transform as RectTransform;
         public Graphic graphic => GetComponent<Graphic>();
-        public virtual bool MaskEnabled() => IsActive() && graphic != null;
     }
 
     public class RectMask2D : UIBehaviour
@@ -99,14 +92,12 @@ namespace UnityEngine.UI
         public Vector4 padding { get => m_Padding; set => m_Padding = value; }
         public Vector2Int softness { get => m_Softness; set => m_Softness = value; }
         public RectTransform rectTransform => transform as RectTransform;
-        public Rect canvasRect => rectTransform != null ? rectTransform.rect : default;
     }
 
     public class CanvasScaler : UIBehaviour
     {
         public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
         public enum ScreenMatchMode { MatchWidthOrHeight = 0, Expand = 1, Shrink = 2 }
-        public enum Unit { Centimeters, Millimeters, Inches, Points, Picas }
 
         public ScaleMode uiScaleMode = ScaleMode.ConstantPixelSize;
         public float referencePixelsPerUnit = 100f;
@@ -114,13 +105,9 @@ namespace UnityEngine.UI
         public Vector2 referenceResolution = new Vector2(800f, 600f);
         public ScreenMatchMode screenMatchMode = ScreenMatchMode.MatchWidthOrHeight;
         public float matchWidthOrHeight;
-        public Unit physicalUnit = Unit.Points;
     }
 
     public class GraphicRaycaster : BaseRaycaster
     {
-        public enum BlockingObjects { None, TwoD, ThreeD, All }
-        public bool ignoreReversedGraphics = true;
-        public BlockingObjects blockingObjects = BlockingObjects.None;
     }
 }
