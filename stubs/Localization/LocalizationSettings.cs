@@ -1,9 +1,8 @@
 // Stand-in for Unity Localization (UnityEngine.Localization, .Settings): the locales zh-TW and en, the selected
-// locale (zh-TW until set) with its change event, and an initialization that is already done.
+// locale (zh-TW until set).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using UnityEngine.ResourceManagement.AsyncOperations;
 
 namespace UnityEngine.Localization
 {
@@ -13,7 +12,6 @@ namespace UnityEngine.Localization
         [SerializeField] string m_Code;
 
         public LocaleIdentifier(string code) { m_Code = code ?? ""; }
-        public LocaleIdentifier(CultureInfo culture) : this(culture?.Name) { }
 
         public string Code => m_Code ?? "";
         public CultureInfo CultureInfo
@@ -26,7 +24,6 @@ namespace UnityEngine.Localization
         }
 
         public static implicit operator LocaleIdentifier(string code) => new LocaleIdentifier(code);
-        public static implicit operator LocaleIdentifier(CultureInfo culture) => new LocaleIdentifier(culture);
         public bool Equals(LocaleIdentifier other) => string.Equals(Code, other.Code, StringComparison.OrdinalIgnoreCase);
         public override bool Equals(object obj) => obj is LocaleIdentifier other && Equals(other);
         public override int GetHashCode() => Code.ToLowerInvariant().GetHashCode();
@@ -39,11 +36,9 @@ namespace UnityEngine.Localization
     {
         [SerializeField] LocaleIdentifier m_Identifier;
         [SerializeField] string m_LocaleName;
-        public int SortOrder;
 
         public LocaleIdentifier Identifier { get => m_Identifier; set => m_Identifier = value; }
         public string LocaleName { get => m_LocaleName; set => m_LocaleName = value; }
-        public CultureInfo Formatter => Identifier.CultureInfo;
 
         public static Locale CreateLocale(LocaleIdentifier identifier)
         {
@@ -67,16 +62,12 @@ namespace UnityEngine.Localization.Settings
         public Locale GetLocale(LocaleIdentifier id) => Locales.Find(l => l.Identifier == id);
         public Locale GetLocale(string code) => GetLocale(new LocaleIdentifier(code));
         public void AddLocale(Locale locale) { if (!Locales.Contains(locale)) Locales.Add(locale); }
-        public bool RemoveLocale(Locale locale) => Locales.Remove(locale);
     }
 
     public class LocalizationSettings : ScriptableObject
     {
-        static LocalizationSettings instance;
         static Locale selected;
         static LocalesProvider available;
-
-        public static LocalizationSettings Instance => instance ??= CreateInstance<LocalizationSettings>();
 
         public static LocalesProvider AvailableLocales
         {
@@ -90,25 +81,11 @@ namespace UnityEngine.Localization.Settings
             }
         }
 
-        public static AsyncOperationHandle<LocalizationSettings> InitializationOperation
-            => AsyncOperationHandle<LocalizationSettings>.Done("Localization Settings Initialization", Instance);
-
-        public static AsyncOperationHandle<Locale> SelectedLocaleAsync => AsyncOperationHandle<Locale>.Done("Selected Locale", SelectedLocale);
-
-        public static event Action<Locale> SelectedLocaleChanged;
-
-        /// <summary>預設 zh-TW；設定不同的 locale 時發出 SelectedLocaleChanged。</summary>
+        /// <summary>預設 zh-TW。</summary>
         public static Locale SelectedLocale
         {
             get => selected ??= AvailableLocales.GetLocale("zh-TW");
-            set
-            {
-                if (ReferenceEquals(selected, value)) return;
-                selected = value;
-                SelectedLocaleChanged?.Invoke(value);
-            }
+            set => selected = value;
         }
-
-        public static Locale ProjectLocale => AvailableLocales.GetLocale("zh-TW");
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for the LoopScrollRect package (its types live in UnityEngine.UI): LoopScrollRectBase and its vertical,
-// horizontal and multi variants over the UI ScrollRect. Nothing is recycled while scrolling: RefillCells and
+// Stand-in for the LoopScrollRect package (its types live in UnityEngine.UI): LoopScrollRectBase and its vertical
+// and multi variants over the UI ScrollRect. Nothing is recycled while scrolling: RefillCells and
 // RefreshCells keep one cell per index under content, taken from prefabSource and filled by the data source.
 using System;
 using System.Collections.Generic;
@@ -33,8 +33,6 @@ namespace UnityEngine.UI
         public LoopScrollPrefabSource prefabSource;
         public LoopScrollSizeHelper sizeHelper;
         public bool reverseDirection;
-        public float contentSpacing;
-        public int contentConstraintCount = 1;
 
         // 目前的 cell，依 index 排列
         List<Transform> cells = new List<Transform>();
@@ -51,37 +49,8 @@ namespace UnityEngine.UI
             ScrollToIndex(startItem);
         }
 
-        public void RefillCellsFromEnd(int endItem = 0, bool alignStart = false)
-        {
-            ReturnAll();
-            Sync();
-            ScrollToIndex(Math.Max(0, totalCount - 1 - endItem));
-        }
-
         /// <summary>保留現有 cell 重新填資料，多的收回、少的補上。</summary>
         public void RefreshCells() => Sync();
-
-        public void ClearCells()
-        {
-            totalCount = 0;
-            ReturnAll();
-        }
-
-        public void ScrollToCell(int index, float speed) => ScrollToIndex(index);
-        public void SrollToCell(int index, float speed) => ScrollToIndex(index);
-        public void ScrollToCellWithinTime(int index, float time) => ScrollToIndex(index);
-
-        public int GetFirstItem(out float offset)
-        {
-            offset = 0f;
-            return 0;
-        }
-
-        public int GetLastItem(out float offset)
-        {
-            offset = 0f;
-            return Math.Max(0, cells.Count - 1);
-        }
 
         void ScrollToIndex(int index)
         {
@@ -135,7 +104,5 @@ namespace UnityEngine.UI
     }
 
     public class LoopVerticalScrollRect : LoopScrollRect { }
-    public class LoopHorizontalScrollRect : LoopScrollRect { }
     public class LoopVerticalScrollRectMulti : LoopScrollRectMulti { }
-    public class LoopHorizontalScrollRectMulti : LoopScrollRectMulti { }
 }

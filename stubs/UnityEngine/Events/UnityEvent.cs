@@ -21,7 +21,6 @@ namespace UnityEngine.Events
         protected void Add(Delegate d) { if (d != null) Calls.Add(d); }
         protected void Remove(Delegate d) { Calls.Remove(d); }
         public void RemoveAllListeners() => Calls.Clear();
-        public int GetPersistentEventCount() => 0;
         // 呼叫時複製一份，監聽者在呼叫中增減不影響這一輪
         protected Delegate[] Snapshot() => Calls.ToArray();
 

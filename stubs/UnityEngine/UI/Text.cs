@@ -30,7 +30,6 @@ namespace UnityEngine
         public HorizontalWrapMode horizontalOverflow;
         public Vector2 generationExtents;
         public Vector2 pivot;
-        public bool generateOutOfBounds;
     }
 
     public class TextGenerator
@@ -45,8 +44,6 @@ namespace UnityEngine
         public float GetPreferredWidth(string str, TextGenerationSettings settings) => Measure(str, settings, 0f).x;
         public float GetPreferredHeight(string str, TextGenerationSettings settings)
             => Measure(str, settings, settings.horizontalOverflow == HorizontalWrapMode.Wrap ? settings.generationExtents.x : 0f).y;
-        public bool Populate(string str, TextGenerationSettings settings) { Measure(str, settings, settings.generationExtents.x); return true; }
-        public void Invalidate() { }
 
         // 簡單量測：窄字元半個字寬，其餘一個字寬；wrapWidth > 0 時依寬度折行
         internal Vector2 Measure(string s, TextGenerationSettings st, float wrapWidth)
@@ -107,7 +104,6 @@ namespace UnityEngine.UI
         public bool alignByGeometry { get => m_AlignByGeometry; set { m_AlignByGeometry = value; SetVerticesDirty(); } }
         public float pixelsPerUnit => 1f;
         public TextGenerator cachedTextGenerator => _generator ??= new TextGenerator();
-        public TextGenerator cachedTextGeneratorForLayout => cachedTextGenerator;
 
         public TextGenerationSettings GetGenerationSettings(Vector2 extents) => new TextGenerationSettings
         {
