@@ -22,12 +22,10 @@ namespace Utility
         public bool IsDemoBuild { get; private set; }
 
         /// <summary>
-        /// 帳號旗標與使用者屬性（null 值 = 清除）
+        /// 帳號旗標
         /// </summary>
         public bool IsInternalAccount { get; private set; }
         private bool _isBotAccount;
-        private readonly Dictionary<string, string> _userProperties = new Dictionary<string, string>();
-        public IReadOnlyDictionary<string, string> UserProperties => _userProperties;
 
         /// <summary>
         /// 線路就緒前的事件留在佇列
@@ -58,16 +56,9 @@ namespace Utility
             SetUserProperty("first_app_version", firstAppVersion);
         }
 
+        /// <summary>使用者屬性（null 值 = 清除）：不送網路，也沒有讀回的地方，故不保存</summary>
         public void SetUserProperty(string key, string value)
         {
-            if (value == null)
-            {
-                _userProperties.Remove(key);
-            }
-            else
-            {
-                _userProperties[key] = value;
-            }
         }
 
         /// <summary>

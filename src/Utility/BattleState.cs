@@ -102,28 +102,22 @@ namespace Utility
     }
 
     /// <summary>
-    /// 角色型態皮膚的疊層（posID → 疊上的型態皮膚 ID）
+    /// 角色型態皮膚的疊層（沒有疊層的來源，清除無事可做）
     /// </summary>
     public static class CharacterFormSkin
     {
-        public static readonly Dictionary<string, List<int>> LayerStacks = new Dictionary<string, List<int>>();
-
         public static void ClearLayerStacks()
         {
-            LayerStacks.Clear();
         }
     }
 
     /// <summary>
-    /// 靜音（耳聾）狀態
+    /// 靜音（耳聾）狀態（沒有讀它的地方，重設無事可做）
     /// </summary>
     public static class DeafenController
     {
-        public static bool IsDeafened;
-
         public static void Reset()
         {
-            IsDeafened = false;
         }
     }
 

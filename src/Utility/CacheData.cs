@@ -123,16 +123,9 @@ namespace Utility
         public bool IsEnterSkinTryFight;
         public int RecordTryFightCharacter;
 
-        /// <summary>離開時裝頁去獲取時裝，回來時要重新聚焦的角色 / 時裝 / 去處</summary>
-        public int SkinAcquireReturnCharacterID;
-        public int SkinAcquireReturnSkinID;
-        public LobbyTarget SkinAcquireReturnTarget;
-
+        /// <summary>離開時裝頁去獲取時裝，回來時要重新聚焦的角色 / 時裝 / 去處（沒有回來時讀它的地方，故不保存）</summary>
         public void RecordSkinAcquireReturn(int characterId, int skinId, LobbyTarget destination)
         {
-            SkinAcquireReturnCharacterID = characterId;
-            SkinAcquireReturnSkinID = skinId;
-            SkinAcquireReturnTarget = destination;
         }
 
         public void ClearSkinAcquireReturn()

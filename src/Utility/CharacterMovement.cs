@@ -6,7 +6,7 @@ using UnityEngine.Events;
 namespace Utility
 {
     /// <summary>
-    /// 位移模組：從起點移到終點（anchoredPosition），或移到指定的 localPosition，完成時通知 OnComplete
+    /// 位移模組：從起點移到終點（anchoredPosition）
     /// </summary>
     public class CharacterMovement : CharacterModule
     {
@@ -16,7 +16,6 @@ namespace Utility
 
         public UnityEvent<Character> OnComplete = new UnityEvent<Character>();
         private RectTransform _rect;
-        private Tween _tween;
 
         public override void Initialization()
         {
@@ -43,18 +42,9 @@ namespace Utility
             _rect.DOAnchorPos(_from, _duration).SetEase(Ease.InQuad);
         }
 
-        public void MoveTo(Vector3 localPosition, float duration)
-        {
-            _tween?.Kill();
-            _tween = transform.DOLocalMove(localPosition, duration).SetLink(gameObject)
-                .OnComplete(() => { _tween = null; OnComplete.Invoke(Character != null ? Character : GetComponent<Character>()); });
-        }
-
         public override void ResetModule()
         {
             base.ResetModule();
-            _tween?.Kill();
-            _tween = null;
             if (_rect == null) return;
             _rect.DOKill();
             _rect.anchoredPosition = _from;

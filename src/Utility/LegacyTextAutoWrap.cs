@@ -11,16 +11,9 @@ namespace Utility
     /// </summary>
     public static class LegacyTextAutoWrap
     {
-        private static readonly HashSet<Text> Excluded = new HashSet<Text>();
-
+        /// <summary>沒有全域的自動換行會讀這份名單，故不保存</summary>
         public static void Exclude(Text text)
         {
-            if (text != null) Excluded.Add(text);
-        }
-
-        public static bool IsExcluded(Text text)
-        {
-            return Excluded.Contains(text);
         }
 
         /// <summary>目前語系是否為中日韓（沒有空白斷詞）</summary>

@@ -45,12 +45,5 @@ namespace Utility
             actionClose?.Invoke();
             HideCanvas();
         }
-
-        /// <summary>整個 QA 收掉</summary>
-        public void CloseAll()
-        {
-            actionCloseAll?.Invoke();
-            HideCanvas();
-        }
     }
 }

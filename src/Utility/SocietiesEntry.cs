@@ -25,13 +25,11 @@ namespace Utility
         }
     }
 
+    /// <summary>社團商店紅點（沒有顯示紅點的地方，看過無事可記）</summary>
     public static class SocietiesShopRedDot
     {
-        public static bool IsSeen { get; private set; }
-
         public static void MarkSeen()
         {
-            IsSeen = true;
         }
     }
 

@@ -8,8 +8,6 @@ namespace Utility
     [Serializable]
     public class SocietiesMyInfo
     {
-        public int ClubID;
-        public string ClubName;
         /// <summary>加入社團的時間（ms）</summary>
         public long JoinTime;
     }
