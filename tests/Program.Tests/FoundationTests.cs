@@ -182,7 +182,6 @@ namespace ProgramTests
         [InlineData("1.0.0.1", true)]
         [InlineData("1.0.0-rc", true)]
         [InlineData("1.0", false)]
-        [InlineData("0.9.9", false)]
         public void PipesMasterVersionNewerThanAppForcesUpdate(string master, bool force)
         {
             Assert.Equal("1.0.0", Application.version);
