@@ -67,6 +67,7 @@ namespace Utility
                 Pair("Store", Singleton<StoreTable>.Inst.SaveData),
                 Pair("Monster", Singleton<DataTable.MonsterTable>.Inst.SaveData),
                 Pair("ClubDayBoss", Singleton<ClubDayBossTable>.Inst.SaveData),
+                Pair("Scene", json => Singleton<SceneTable>.Inst.SaveData(JsonConvert.DeserializeObject<List<SceneClass>>(json))),
             };
             foreach (var loader in flat)
             {

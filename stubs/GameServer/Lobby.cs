@@ -1,4 +1,4 @@
-// Stands in for the game server's lobby routes: owned skins and equipping them, buying a skin with fashion
+// Stands in for the game server's lobby routes: the owned characters and their skills, owned skins and equipping them, buying a skin with fashion
 // tickets, item counts, invite info, academy titles and renaming, and the skin try-out room. State is kept in
 // memory per account.
 using System.Collections.Generic;
@@ -13,8 +13,8 @@ public static partial class GameServer
         public string NickName = "Guest";
         public long SkinTickets;
         public readonly HashSet<int> Skins = new HashSet<int>();
-        /// <summary>character id → equipped skin id (the characters the account owns)</summary>
-        public readonly Dictionary<int, int> Characters = new Dictionary<int, int>();
+        /// <summary>character id → equipped skin id (the characters the account owns); a new account starts with two, in their default skins</summary>
+        public readonly Dictionary<int, int> Characters = new Dictionary<int, int> { [100001] = 1001, [1] = 101 };
         public readonly HashSet<int> Titles = new HashSet<int>();
         public int EquippedTitle;
     }
@@ -31,6 +31,9 @@ public static partial class GameServer
 
     static void RegisterLobby()
     {
+        // skin|buy sells the ticket rows of the Store table
+        foreach (var row in (Spec["Store"] as JArray ?? new JArray()).Where(r => (string)r["INTERFACE"] == "皮膚介面" && (string)r["PRICE_UNIT"] == "時裝卷"))
+            SkinStore[(int)row["STORE_ID"]] = ((int)row["TARGET_ID"], (int)row["ITEM_PRICE"]);
         Targets["skin|list"] = (s, d) => _ = s.Send("skin|list", new JObject { ["Skins"] = new JArray(Lobby.Skins.OrderBy(x => x)), ["s"] = d["s"] });
         Targets["skin|set"] = (s, d) =>
         {
@@ -89,6 +92,23 @@ public static partial class GameServer
             _ = s.Send("user|rename", new JObject { ["IsOK"] = ok, ["NickName"] = Lobby.NickName, ["ErrString"] = ok ? "" : "name taken" });
         };
     }
+
+    /// <summary>character|list: the characters the account owns and the skin each wears.</summary>
+    static JObject CharacterList() => new JObject
+    {
+        ["Characters"] = new JArray(Lobby.Characters.Select(c => new JObject { ["CharacterID"] = c.Key, ["SkinID"] = c.Value })),
+    };
+
+    /// <summary>skill|list: per owned character, its skills in the Skill table.</summary>
+    static JObject SkillList() => new JObject
+    {
+        ["Skills"] = new JArray(Lobby.Characters.Keys.Select(c => new JObject
+        {
+            ["CharacterID"] = c,
+            ["Datas"] = new JArray((Spec["Skills"] as JArray ?? new JArray()).Where(r => (int?)r["Setting"]?["CHARACTER_ID"] == c)
+                .Select(r => (int)r["Setting"]["SKILL_ID"]).Distinct().Select(id => new JObject { ["ID"] = id })),
+        })),
+    };
 
     /// <summary>A skin try-out: a single fight (match type 2) with one of the character's skins, owned or not, and a full deck.</summary>
     static JObject TryOutRoom(JObject d)

@@ -1,5 +1,5 @@
 // Stands in for the game server's answers to the client's time request (system|time, the memory HUD's ping) and to the
-// QA shortcuts: marking character-line chapters done, levelling up a character's skills, an activity's exchange list;
+// QA shortcuts: marking character-line chapters done, levelling up a character's skills, the activity list and an activity's exchange list;
 // kept per account in memory.
 using System;
 using System.Collections.Generic;
@@ -17,6 +17,14 @@ public static partial class GameServer
     public static readonly Dictionary<string, List<(int Id, string Item, int Price)>> ActivityExchanges = new Dictionary<string, List<(int, string, int)>>
     {
         ["SP1"] = new List<(int, string, int)> { (1, "SkillCrystal", 50), (2, "FashionTicket", 120) },
+    };
+
+    /// <summary>The activities the server runs (activity|list): id and name; an exchange list is found by the name.</summary>
+    public static readonly List<(int Id, string Name)> Activities = new List<(int, string)> { (7, "SP1") };
+
+    static JObject ActivityList() => new JObject
+    {
+        ["List"] = new JArray(Activities.Select(a => new JObject { ["ActivityID"] = a.Id, ["Name"] = a.Name })),
     };
 
     static void RegisterQA()

@@ -210,8 +210,7 @@ namespace ProgramTests
         [Fact]
         public void ServerBoundEntrySendsAndShowsTheReplyAndARefusal()
         {
-            G.LoginAsGuest();
-            G.Do(() => CacheData.Inst.ActivityListInfo = new ActivityListInfo { List = { new ActivityInfo { ActivityID = 7, Name = "SP1" } } });
+            G.LoginAsGuest();   // the server pushes its activity list (SP1 = 7) when the socket opens
             G.Do(() => QAReplyComment.Last = null);
             OpenCategory("劇情／關卡");
             G.Do(() => EngineHost.Tap(Layout + "Button_Sp1"));
@@ -223,7 +222,20 @@ namespace ProgramTests
             G.Do(() => { QAReplyComment.Last = null; ClientSend.Inst.ActivityExchangelist(8, "SP9"); });
             Assert.True(G.RunUntil(() => QAReplyComment.Last != null));
             Assert.StartsWith("[QA] 失敗 1002", G.Text("CanvasTip/img_Tip/txt_Tip"));
-            G.Do(() => CacheData.Inst.ActivityListInfo = new ActivityListInfo());
+        }
+
+        [Fact]
+        public void LevelUpEntryLevelsEveryOwnedCharactersSkillsFromTheListsTheServerPushed()
+        {
+            GameServer.Lobby = new GameServer.LobbyAccount();
+            var account = G.LoginAsGuest();
+            OpenCategory("角色／帳號");
+            G.Do(() => EngineHost.Tap(Layout + "Button_LevelUp"));
+            Assert.True(G.Do(() => EngineHost.Tap("CanvasQA/Panel_LevelUp/Button_LevelUp")));
+            Assert.False(QAShown());
+            // character 1 owns skills 1001 and 1002 in the Skill table; 100001 has none
+            Assert.True(G.RunUntil(() => { lock (GameServer.SkillLevels) return GameServer.SkillLevels.TryGetValue(account, out var l) && l.Count == 2; }));
+            Assert.Equal(10, GameServer.SkillLevels[account]["1/1002"]);
         }
 
         [Fact]

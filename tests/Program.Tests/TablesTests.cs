@@ -52,6 +52,9 @@ namespace ProgramTests
                 Assert.Equal(2, EventMilestoneTable.Inst.GetSources(90103).Count);
                 Assert.True(DisableLanguageTable.Inst.ContainsWord("BADWORD"));
                 Assert.True(SeasonTable.Inst.IsFromSpecList);
+                // flat-row tables and the scene list
+                Assert.Equal(new[] { 1001, 1002, 1003 }, CharacterTable.Inst.FindDataByID(100001).CHARACTERS_SKINS);
+                Assert.Equal(new[] { "Rule_1001_1" }, SceneTable.Inst.GetRules(1001));
             });
         }
 
