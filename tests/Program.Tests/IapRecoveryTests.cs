@@ -1,6 +1,8 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using BaseService;
 using Billing;
 using Newtonsoft.Json.Linq;
@@ -24,12 +26,15 @@ namespace ProgramTests
         public IapRecoveryTests(GameFixture g)
         {
             G = g;
+            var account = G.LoginAsGuest();
+            // An item an earlier test left queued (one that failed midway) is sent again after this login, as after
+            // any re-login: let it finish against the real targets before this test's own orders and counts.
+            Assert.True(G.RunUntil(Idle), "recovery still busy after login");
             real = new Dictionary<string, Action<GameServer.Session, JObject>> { [ListTM] = GameServer.Targets[ListTM], [CheckTM] = GameServer.Targets[CheckTM] };
             Serve(ListTM, (s, d) => { lists++; real[ListTM](s, d); });
             Serve(CheckTM, (s, d) => { lock (checkouts) checkouts.Add((long?)d["StoreID"] ?? 0); real[CheckTM](s, d); });
-            store = GameServer.StoreOf(G.LoginAsGuest());
+            store = GameServer.StoreOf(account);
             store.PendingOrders.Clear();
-            G.Run(0.2f);
         }
 
         public void Dispose()
@@ -37,6 +42,17 @@ namespace ProgramTests
             GameServer.Targets[ListTM] = real[ListTM];
             GameServer.Targets[CheckTM] = real[CheckTM];
         }
+
+        static bool Idle()
+        {
+            const BindingFlags f = BindingFlags.NonPublic | BindingFlags.Instance;
+            var r = IapOrphanRecovery.Inst;
+            return !(bool)typeof(IapOrphanRecovery).GetField("_processing", f).GetValue(r)
+                && ((ICollection)typeof(IapOrphanRecovery).GetField("_queue", f).GetValue(r)).Count == 0;
+        }
+
+        /// <summary>cond stays false for half a second of real time (long enough for a round trip to the server).</summary>
+        bool Never(Func<bool> cond) => !G.RunUntil(cond, 0.5);
 
         static void Serve(string tm, Action<GameServer.Session, JObject> f) => GameServer.Targets[tm] = f;
 
@@ -69,7 +85,7 @@ namespace ProgramTests
                 StoreBilling.ReportUnfinished(Product, "", "txn-notoken");
             });
             Assert.True(Consumed("txn-dup"));
-            G.Run(0.5f);
+            Assert.True(Never(() => lists > 1));
             Assert.Equal(1, StoreBilling.Consumed.Count(t => t == "txn-dup"));
             Assert.Equal((1, 1), (lists, checkouts.Count));
         }
@@ -88,9 +104,10 @@ namespace ProgramTests
             });
             G.Do(() => StoreBilling.ReportUnfinished(Product, "tok-cand", "txn-cand"));
             Assert.True(G.RunUntil(() => checkouts.Count == 2));
-            G.Run(1f);
+            // Half a second of real time is at most about 4 s of game time: the probe is not out yet.
+            Assert.True(Never(() => checkouts.Count > 2));
             Assert.Equal(new long[] { 1201, 1204 }, checkouts);
-            Assert.False(StoreBilling.Consumed.Contains("txn-cand"));
+            Assert.DoesNotContain("txn-cand", StoreBilling.Consumed);
             G.Run(7.5f);
             Assert.True(Consumed("txn-cand"));
             Assert.Equal(new long[] { 1201, 1204, 0 }, checkouts);
@@ -113,9 +130,11 @@ namespace ProgramTests
             Orders((1401, "google", Product));
             Serve(ListTM, (s, d) => lists++);
             G.Do(() => StoreBilling.ReportUnfinished(Product, "tok-late", "txn-late"));
+            Assert.True(G.RunUntil(() => lists == 1));
+            // 30 s pass with no reply: the item is requeued and not sent again.
             G.Run(31f);
-            Assert.Equal(1, lists);
-            // Reconnect while in flight: requeued under a new key and sent again.
+            Assert.True(Never(() => lists > 1));
+            // Wake sends the requeued item; a reconnect while in flight requeues it under a new key and sends it again.
             G.Do(() => IapOrphanRecovery.Inst.Wake());
             Assert.True(G.RunUntil(() => lists == 2));
             G.Do(() => BaseServiceEvent.Trigger(BaseServiceEventType.RoomReconnect));

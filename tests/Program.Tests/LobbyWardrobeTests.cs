@@ -33,6 +33,8 @@ namespace ProgramTests
         /// <summary>Account with character 100001 (skins 1001 default, 1002 buyable for 300, 1003 no route); socket open.</summary>
         void Login(long tickets)
         {
+            // A fresh login's pushes (character list, self info) land before the state below is set.
+            if (!G.Do(() => MonoSingleton<WebSocketService>.Inst.IsOpen)) G.LoginAsGuest();
             GameServer.Spec["Character"] = JArray.Parse("[{\"CHARACTERS_ID\":100001,\"CHARACTERS_SKINS\":[1001,1002,1003]}]");
             GameServer.Lobby = new GameServer.LobbyAccount { SkinTickets = tickets };
             GameServer.Lobby.Characters[Char] = 1001;
@@ -47,10 +49,7 @@ namespace ProgramTests
                 ItemTable.Inst.SaveData(new JArray(new[] { ("1", "8402"), ("2", "8160"), ("3", "8161") }.Select(t => new JObject { ["Setting"] = new JObject { ["PRIZE_TYPE"] = "TitleID", ["TARGET_ID"] = t.Item1, ["MESSAGE_ID"] = t.Item2 } })).ToString());
                 CacheData.Inst.SelfInfo = new SelfInfo { NickName = "Guest" };
                 CacheData.Inst.CharacterListInfo = new CharacterListInfo { Characters = { new CharacterDataInfo { CharacterID = Char, SkinID = 1001 } } };
-                if (!MonoSingleton<WebSocketService>.Inst.IsOpen) MonoSingleton<WebSocketService>.Inst.Connect();
             });
-            Assert.True(G.RunUntil(() => MonoSingleton<WebSocketService>.Inst.IsOpen));
-            G.Run(0.2f);
         }
 
         void OpenWardrobe(bool waitSync = true)
