@@ -145,6 +145,7 @@ namespace BaseService
             Register(BaseServiceS2CEvent.SeasonactivityStoryList, new Utility.SeasonactivityStoryListComment());
             Register(BaseServiceS2CEvent.SeasonactivityMiniGameList, new Utility.SeasonactivityMiniGameListComment());
             Register(BaseServiceS2CEvent.PassticketInfo, new Utility.PassticketInfoComment());
+            Register(Utility.TeamVsCache.Target, new Utility.TeamVsCurrentComment());
         }
     }
 }

@@ -1,3 +1,4 @@
+using BaseService;
 using Login;
 using UnityEngine;
 using Utility.Event;
@@ -7,11 +8,11 @@ namespace Utility
 {
     /// <summary>
     /// 登入模組管理器：啟動完成，收起啟動載入與轉圈畫面，登記登入 API 與註冊畫面；
-    /// 任一登入成功後記下帳號與憑證，開啟遊戲長連線。
+    /// 任一登入成功後記下帳號與憑證，開啟遊戲長連線；登出（TriggerLogOut）時關閉長連線。
     /// </summary>
     public class LoginMGR : MonoBehaviour, IGameService,
         IEventListener<AppleLoginResponseEvent>, IEventListener<CbtLoginResponseEvent>, IEventListener<DeviceLoginResponseEvent>,
-        IEventListener<DiscordLoginResponseEvent>, IEventListener<EmailLoginResponseEvent>
+        IEventListener<DiscordLoginResponseEvent>, IEventListener<EmailLoginResponseEvent>, IEventListener<BaseServiceEvent>
     {
         private void Start()
         {
@@ -33,6 +34,7 @@ namespace Utility
             EventMGR.Subscribe<DeviceLoginResponseEvent>(this);
             EventMGR.Subscribe<DiscordLoginResponseEvent>(this);
             EventMGR.Subscribe<EmailLoginResponseEvent>(this);
+            EventMGR.Subscribe<BaseServiceEvent>(this);
 
             LaunchLoadingEvent.Trigger(LaunchLoadingEventType.HideCanvas);
             CavLoadingEvent.Trigger(CavLoadingEventType.HideLoop);
@@ -45,6 +47,22 @@ namespace Utility
             EventMGR.UnSubscribe<DeviceLoginResponseEvent>(this);
             EventMGR.UnSubscribe<DiscordLoginResponseEvent>(this);
             EventMGR.UnSubscribe<EmailLoginResponseEvent>(this);
+            EventMGR.UnSubscribe<BaseServiceEvent>(this);
+        }
+
+        /// <summary>
+        /// 登出：關閉長連線、清掉憑證，通知各畫面
+        /// </summary>
+        public void OnEventTrigger(BaseServiceEvent events)
+        {
+            if (events.Type != BaseServiceEventType.TriggerLogOut)
+            {
+                return;
+            }
+
+            MonoSingleton<WebSocketService>.Inst.Close();
+            CacheData.Inst.LoginToken = null;
+            LobbyEvent.Trigger(LobbyEventType.DoLogOut);
         }
 
         public void OnEventTrigger(AppleLoginResponseEvent events) => OnLogin(events.AppleLoginResponseData);

@@ -126,4 +126,17 @@ namespace Utility
             WaitingEvent.Trigger(WaitingEventType.EndWaiting);
         }
     }
+
+    /// <summary>
+    /// seasonactivity|teamvsCurrent：陣營對抗目前對戰資訊（尚無讀取者，保留最後一筆）
+    /// </summary>
+    public class TeamVsCurrentComment : IPacketHandler
+    {
+        public static JObject Last;
+
+        public void Process(JObject data)
+        {
+            Last = data;
+        }
+    }
 }

@@ -225,6 +225,17 @@ namespace ProgramTests
         }
 
         [Fact]
+        public void LogoutEntryClosesTheQAAndTheGameSocket()
+        {
+            G.LoginAsGuest();
+            OpenCategory("系統");
+            Assert.True(G.Do(() => EngineHost.Tap(Layout + "Button_QALogout")));
+            Assert.False(QAShown());
+            Assert.False(G.Do(() => WebSocketService.Inst.IsConnectWs || WebSocketService.Inst.IsOpen));
+            G.LoginAsGuest();
+        }
+
+        [Fact]
         public void LevelUpEntryLevelsEveryOwnedCharactersSkillsFromTheListsTheServerPushed()
         {
             GameServer.Lobby = new GameServer.LobbyAccount();
