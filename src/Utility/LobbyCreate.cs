@@ -20,10 +20,7 @@ namespace Utility
             Clone(address, callback);
         }
 
-        public void CloneSocietiesShop(Action callback)
-        {
-            Clone("CanvasSocietiesShop", go => { if (go != null) callback?.Invoke(); });
-        }
+        public void CloneSocietiesShop(Action callback) => Register<CanvasSocietiesShop>(callback);
 
         /// <summary>社團說明 tooltip：LobbyMGR 已登記的畫面（未登記時登記一個），再回呼</summary>
         public void CloneSocietiesTip(Action callback)
