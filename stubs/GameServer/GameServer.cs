@@ -164,8 +164,8 @@ public static partial class GameServer
         try
         {
             await session.Send("spec|list", Spec);
-            await session.Send("character|list", CharacterList());
-            await session.Send("skill|list", SkillList());
+            await session.Send("character|list", CharacterList(LobbyOf(account)));
+            await session.Send("skill|list", SkillList(LobbyOf(account)));
             await session.Send("activity|list", ActivityList());
             await session.Send("self|info", new JObject { ["NickName"] = account });
             var buffer = new byte[64 * 1024];

@@ -19,8 +19,8 @@ public static partial class GameServer
         public int EquippedTitle;
     }
 
-    /// <summary>The one account the stand-in serves its lobby from; tests may set it up.</summary>
-    public static LobbyAccount Lobby = new LobbyAccount();
+    /// <summary>The lobby state of each account, made on its first use; tests may set one up.</summary>
+    public static readonly Dictionary<string, LobbyAccount> Lobbies = new Dictionary<string, LobbyAccount>();
     /// <summary>Every title the library lists.</summary>
     public static List<int> AllTitles = new List<int> { 1, 2, 3 };
     /// <summary>Names held by other accounts.</summary>
@@ -34,75 +34,94 @@ public static partial class GameServer
         // skin|buy sells the ticket rows of the Store table
         foreach (var row in (Spec["Store"] as JArray ?? new JArray()).Where(r => (string)r["INTERFACE"] == "皮膚介面" && (string)r["PRICE_UNIT"] == "時裝卷"))
             SkinStore[(int)row["STORE_ID"]] = ((int)row["TARGET_ID"], (int)row["ITEM_PRICE"]);
-        Targets["skin|list"] = (s, d) => _ = s.Send("skin|list", new JObject { ["Skins"] = new JArray(Lobby.Skins.OrderBy(x => x)), ["s"] = d["s"] });
+        Targets["skin|list"] = (s, d) => _ = s.Send("skin|list", new JObject { ["Skins"] = new JArray(LobbyOf(s.Account).Skins.OrderBy(x => x)), ["s"] = d["s"] });
         Targets["skin|set"] = (s, d) =>
         {
             int character = (int?)d["CharacterID"] ?? 0, skin = (int?)d["SkinID"] ?? 0;
-            var ok = Lobby.Characters.ContainsKey(character) && (Lobby.Skins.Contains(skin) || IsDefaultSkin(character, skin));
-            if (ok) Lobby.Characters[character] = skin;
+            var lobby = LobbyOf(s.Account);
+            var ok = lobby.Characters.ContainsKey(character) && (lobby.Skins.Contains(skin) || IsDefaultSkin(character, skin));
+            if (ok) lobby.Characters[character] = skin;
             _ = s.Send("skin|set", new JObject { ["IsOK"] = ok, ["CharacterID"] = character, ["SkinID"] = ok ? skin : 0, ["ErrString"] = ok ? "" : "skin not owned" });
         };
         Targets["skin|buy"] = (s, d) =>
         {
             var store = (int?)d["StoreID"] ?? 0;
+            var lobby = LobbyOf(s.Account);
             var reply = new JObject { ["s"] = d["s"], ["StoreID"] = store };
             if (!SkinStore.TryGetValue(store, out var row)) reply["ErrString"] = "no such item";
-            else if (Lobby.Skins.Contains(row.Skin)) reply["ErrString"] = "already owned";
-            else if (Lobby.SkinTickets < row.Price) reply["ErrString"] = "not enough tickets";
+            else if (lobby.Skins.Contains(row.Skin)) reply["ErrString"] = "already owned";
+            else if (lobby.SkinTickets < row.Price) reply["ErrString"] = "not enough tickets";
             else
             {
-                Lobby.SkinTickets -= row.Price;
-                Lobby.Skins.Add(row.Skin);
+                lobby.SkinTickets -= row.Price;
+                lobby.Skins.Add(row.Skin);
                 reply["IsOK"] = true;
             }
             reply["IsOK"] = reply["IsOK"] ?? false;
-            reply["Amount"] = Lobby.SkinTickets;
+            reply["Amount"] = lobby.SkinTickets;
             _ = s.Send("skin|buy", reply);
         };
         Targets["prize|selftype"] = (s, d) =>
         {
             var items = new JArray();
+            var lobby = LobbyOf(s.Account);
             foreach (var item in d["Items"] as JArray ?? new JArray())
             {
                 var type = (string)item["PrizeType"];
-                items.Add(new JObject { ["PrizeType"] = type, ["TargetID"] = item["TargetID"], ["Amount"] = type == "SkinTicket" ? Lobby.SkinTickets : 0 });
+                items.Add(new JObject { ["PrizeType"] = type, ["TargetID"] = item["TargetID"], ["Amount"] = type == "SkinTicket" ? lobby.SkinTickets : 0 });
             }
             _ = s.Send("prize|selftype", new JObject { ["Items"] = items, ["s"] = d["s"] });
         };
-        Targets["invite|info"] = (s, d) => _ = s.Send("invite|info", new JObject { ["InviteCode"] = "I" + Lobby.NickName.GetHashCode().ToString("X"), ["InviteCount"] = 0 });
-        Targets["title|list"] = (s, d) => _ = s.Send("title|list", new JObject
+        Targets["invite|info"] = (s, d) => _ = s.Send("invite|info", new JObject { ["InviteCode"] = "I" + LobbyOf(s.Account).NickName.GetHashCode().ToString("X"), ["InviteCount"] = 0 });
+        Targets["title|list"] = (s, d) =>
         {
-            ["IsSuccess"] = true,
-            ["EquippedTitleID"] = Lobby.EquippedTitle,
-            ["Titles"] = new JArray(AllTitles.Select(t => new JObject { ["TitleID"] = t, ["IsOwned"] = Lobby.Titles.Contains(t) })),
-        });
+            var lobby = LobbyOf(s.Account);
+            _ = s.Send("title|list", new JObject
+            {
+                ["IsSuccess"] = true,
+                ["EquippedTitleID"] = lobby.EquippedTitle,
+                ["Titles"] = new JArray(AllTitles.Select(t => new JObject { ["TitleID"] = t, ["IsOwned"] = lobby.Titles.Contains(t) })),
+            });
+        };
         Targets["title|equip"] = (s, d) =>
         {
             var title = (int?)d["TitleID"] ?? 0;
-            var ok = title == 0 || Lobby.Titles.Contains(title);
-            if (ok) Lobby.EquippedTitle = title;
-            _ = s.Send("title|equip", new JObject { ["IsSuccess"] = ok, ["e"] = ok ? 0 : 1, ["ErrString"] = ok ? "" : "title not owned", ["EquippedTitleID"] = Lobby.EquippedTitle });
+            var lobby = LobbyOf(s.Account);
+            var ok = title == 0 || lobby.Titles.Contains(title);
+            if (ok) lobby.EquippedTitle = title;
+            _ = s.Send("title|equip", new JObject { ["IsSuccess"] = ok, ["e"] = ok ? 0 : 1, ["ErrString"] = ok ? "" : "title not owned", ["EquippedTitleID"] = lobby.EquippedTitle });
         };
-        Targets["room|pVE"] = (s, d) => _ = s.Send("room|pVE", TryOutRoom(d));
+        Targets["room|pVE"] = (s, d) => _ = s.Send("room|pVE", TryOutRoom(LobbyOf(s.Account), d));
         Targets["user|rename"] = (s, d) =>
         {
             var name = ((string)d["NickName"] ?? "").Trim();
+            var lobby = LobbyOf(s.Account);
             var ok = name.Length > 0 && !TakenNames.Contains(name);
-            if (ok) Lobby.NickName = name;
-            _ = s.Send("user|rename", new JObject { ["IsOK"] = ok, ["NickName"] = Lobby.NickName, ["ErrString"] = ok ? "" : "name taken" });
+            if (ok) lobby.NickName = name;
+            _ = s.Send("user|rename", new JObject { ["IsOK"] = ok, ["NickName"] = lobby.NickName, ["ErrString"] = ok ? "" : "name taken" });
         };
     }
 
-    /// <summary>character|list: the characters the account owns and the skin each wears.</summary>
-    static JObject CharacterList() => new JObject
+    /// <summary>The lobby state of an account (made on first use).</summary>
+    public static LobbyAccount LobbyOf(string account)
     {
-        ["Characters"] = new JArray(Lobby.Characters.Select(c => new JObject { ["CharacterID"] = c.Key, ["SkinID"] = c.Value })),
+        lock (Lobbies)
+        {
+            if (!Lobbies.TryGetValue(account, out var lobby)) Lobbies[account] = lobby = new LobbyAccount();
+            return lobby;
+        }
+    }
+
+    /// <summary>character|list: the characters the account owns and the skin each wears.</summary>
+    static JObject CharacterList(LobbyAccount lobby) => new JObject
+    {
+        ["Characters"] = new JArray(lobby.Characters.Select(c => new JObject { ["CharacterID"] = c.Key, ["SkinID"] = c.Value })),
     };
 
     /// <summary>skill|list: per owned character, its skills in the Skill table.</summary>
-    static JObject SkillList() => new JObject
+    static JObject SkillList(LobbyAccount lobby) => new JObject
     {
-        ["Skills"] = new JArray(Lobby.Characters.Keys.Select(c => new JObject
+        ["Skills"] = new JArray(lobby.Characters.Keys.Select(c => new JObject
         {
             ["CharacterID"] = c,
             ["Datas"] = new JArray((Spec["Skills"] as JArray ?? new JArray()).Where(r => (int?)r["Setting"]?["CHARACTER_ID"] == c)
@@ -111,13 +130,13 @@ public static partial class GameServer
     };
 
     /// <summary>A skin try-out: a single fight (match type 2) with one of the character's skins, owned or not, and a full deck.</summary>
-    static JObject TryOutRoom(JObject d)
+    static JObject TryOutRoom(LobbyAccount lobby, JObject d)
     {
         int character = (int?)d["CharacterID"] ?? 0, skin = (int?)d["SkinID"] ?? 0;
         var deck = (d["SkillList"] as JArray)?.Select(x => (int)x).ToList() ?? new List<int>();
         var row = (Spec["Character"] as JArray)?.FirstOrDefault(r => (int?)r["CHARACTERS_ID"] == character);
         string err = (int?)d["MatchType"] != 2 ? "no such match"
-            : !Lobby.Characters.ContainsKey(character) ? "character not owned"
+            : !lobby.Characters.ContainsKey(character) ? "character not owned"
             : row?["CHARACTERS_SKINS"]?.Any(x => (int)x == skin) != true ? "no such skin"
             : deck.Count == 0 || deck.Any(x => x <= 0) ? "deck incomplete" : "";
         return err != "" ? new JObject { ["e"] = 1, ["ErrString"] = err }

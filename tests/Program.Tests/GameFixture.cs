@@ -93,6 +93,12 @@ namespace ProgramTests
             return account;
         }
 
+        /// <summary>The server's lobby state of the account whose game socket opened last.</summary>
+        public GameServer.LobbyAccount Lobby
+        {
+            get { lock (GameServer.Sessions) return GameServer.LobbyOf(GameServer.Sessions[GameServer.Sessions.Count - 1].Account); }
+        }
+
         /// <summary>The Text of the active node at path, or null.</summary>
         public string Text(string path) => Do(() => EngineHost.Find(path)?.GetComponent<UnityEngine.UI.Text>()?.text);
     }

@@ -27,9 +27,8 @@ namespace ProgramTests
         void OpenWardrobe(params int[] deck)
         {
             GameServer.Spec["Character"] = JArray.Parse("[{\"CHARACTERS_ID\":100001,\"CHARACTERS_SKINS\":[1001,1002,1003]}]");
-            GameServer.Lobby = new GameServer.LobbyAccount();
-            GameServer.Lobby.Characters[Char] = 1001;
             if (!G.Do(() => WebSocketService.Inst.IsOpen)) G.LoginAsGuest();
+            G.Lobby.Characters[Char] = 1001;
             G.Do(() =>
             {
                 CharacterTable.Inst.SaveData(GameServer.Spec["Character"].ToString());
@@ -87,7 +86,7 @@ namespace ProgramTests
 
                 // the server refuses a character the account does not own: tip, the match screen closes, the try-out ends
                 G.Do(() => RemarkCharacterGetComment.Last = JObject.FromObject(new { CharacterID = Char, SkillDatas = new[] { new { isUsing = true, SkillList = new[] { 11 } } } }));
-                GameServer.Lobby.Characters.Remove(Char);
+                G.Lobby.Characters.Remove(Char);
                 G.Run(1.1f);
                 G.Tap("CanvasSetSkin/Swtich/btn_TryOut");
                 Assert.True(G.RunUntil(() => tips.Contains("character not owned")));

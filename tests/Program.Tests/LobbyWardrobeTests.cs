@@ -36,10 +36,12 @@ namespace ProgramTests
             // A fresh login's pushes (character list, self info) land before the state below is set.
             if (!G.Do(() => MonoSingleton<WebSocketService>.Inst.IsOpen)) G.LoginAsGuest();
             GameServer.Spec["Character"] = JArray.Parse("[{\"CHARACTERS_ID\":100001,\"CHARACTERS_SKINS\":[1001,1002,1003]}]");
-            GameServer.Lobby = new GameServer.LobbyAccount { SkinTickets = tickets };
-            GameServer.Lobby.Characters[Char] = 1001;
-            GameServer.Lobby.Titles.UnionWith(new[] { 2, 3 });
-            GameServer.Lobby.EquippedTitle = 3;
+            var lobby = G.Lobby;
+            lobby.SkinTickets = tickets;
+            lobby.Skins.Clear();
+            lobby.Characters[Char] = 1001;
+            lobby.Titles.UnionWith(new[] { 2, 3 });
+            lobby.EquippedTitle = 3;
             GameServer.SkinStore[12] = (1002, 300);
             G.Do(() =>
             {
@@ -94,13 +96,13 @@ namespace ProgramTests
             Assert.True(Box()?.Contains("500") == true, Box());
             Assert.DoesNotContain(G.Do(() => L("727")), Box());
             TapBox("btn_Confirm");
-            Assert.True(G.RunUntil(() => GameServer.Lobby.Skins.Contains(1002) && ActionText() == F("裝備", "Equip")));
+            Assert.True(G.RunUntil(() => G.Lobby.Skins.Contains(1002) && ActionText() == F("裝備", "Equip")));
             Assert.Equal(200, ItemTool.Inst.GetItem("SkinTicket", "0"));
             Assert.False(G.Do(() => Active("CanvasSetSkin/Swtich/WardrobeScrollView/Viewport/Content/skin_1/img_LockMark")));
 
             G.Tap("CanvasSetSkin/Swtich/btn_SetSkin");
             Assert.True(G.RunUntil(() => CacheData.Inst.CharacterListInfo.Characters[0].SkinID == 1002 && ActionText() == F("已裝備", "Equipped")));
-            Assert.Equal(1002, GameServer.Lobby.Characters[Char]);
+            Assert.Equal(1002, G.Lobby.Characters[Char]);
             Assert.True(G.Do(() => Active("CanvasSetSkin/Swtich/WardrobeScrollView/Viewport/Content/skin_1/img_EquippedMark")));
             Close();
             Assert.False(G.Do(() => Active("CanvasSetSkin/Swtich")));
@@ -118,7 +120,7 @@ namespace ProgramTests
             Assert.False(G.Do(() => OpenBox().transform.Find("btn_Confirm").GetComponent<Button>().interactable));
             TapBox("btn_Cancel");
             G.Run(0.1f);
-            Assert.DoesNotContain(1002, GameServer.Lobby.Skins);
+            Assert.DoesNotContain(1002, G.Lobby.Skins);
 
             // no acquire route: dimmed button, source box with its tip; tapping shows the tip
             G.Tap("CanvasSetSkin/Swtich/WardrobeScrollView/Viewport/Content/skin_2");
@@ -183,7 +185,7 @@ namespace ProgramTests
             G.Do(() => EngineHost.Find("Cav_AcademyRename/ScaledContentWrapper/input_NickName").GetComponent<InputField>().text = "Mina");
             G.Tap("Cav_AcademyRename/ScaledContentWrapper/btn_Confirm");
             Assert.True(G.RunUntil(() => CacheData.Inst.SelfInfo.NickName == "Mina" && !Active("Cav_AcademyRename/ScaledContentWrapper")));
-            Assert.Equal("Mina", GameServer.Lobby.NickName);
+            Assert.Equal("Mina", G.Lobby.NickName);
         }
 
         [Fact]
@@ -200,7 +202,7 @@ namespace ProgramTests
             G.Tap("Cav_AcademyTitle/ScaledContentWrapper/Scroll/Content/2");
             G.Tap("Cav_AcademyTitle/ScaledContentWrapper/btn_Confirm");
             Assert.True(G.RunUntil(() => equipped == 2));
-            Assert.Equal(2, GameServer.Lobby.EquippedTitle);
+            Assert.Equal(2, G.Lobby.EquippedTitle);
             Assert.False(G.Do(() => Active("Cav_AcademyTitle/ScaledContentWrapper")));
 
             // a list reply that arrives after the panel was reopened is dropped: only the latest fills

@@ -238,7 +238,6 @@ namespace ProgramTests
         [Fact]
         public void LevelUpEntryLevelsEveryOwnedCharactersSkillsFromTheListsTheServerPushed()
         {
-            GameServer.Lobby = new GameServer.LobbyAccount();
             var account = G.LoginAsGuest();
             OpenCategory("角色／帳號");
             G.Do(() => EngineHost.Tap(Layout + "Button_LevelUp"));
