@@ -163,6 +163,18 @@ namespace BaseService
             // FPS 看板是全 App 的實時診斷工具，跨場景持續更新
             FpsDisplay.Spawn();
 
+            // 記憶體／Ping 監控 HUD：同為診斷工具，只在測試環境建立
+            if (FirebaseBootstrap.IsTestEnvironment())
+            {
+                BaseServiceLocator.Inst.RegisterMono<MemoryAdvancedHUD>(null);
+            }
+
+            // 推播：Firebase 就緒後建立，依本機設定訂閱主題
+            if (FirebaseBootstrap.IsReady)
+            {
+                BaseServiceLocator.Inst.RegisterMono<FireBaseNotification>(null);
+            }
+
             // 點擊回饋動畫：全域攔截玩家點擊並於點擊點播放籌碼爆發特效（view-only，無遊戲狀態）
             ClickRippleEffect.Spawn();
 

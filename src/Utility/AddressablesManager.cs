@@ -98,6 +98,19 @@ namespace Utility
             }
         }
 
+        /// <summary>
+        /// 更新 catalog：先通知持有遠端資源者放掉（BeforeCatalogUpdate），再更新全部 catalog
+        /// </summary>
+        public static async UniTask UpdateCatalogsAsync()
+        {
+            BeforeCatalogUpdate?.Invoke();
+            var handle = Addressables.UpdateCatalogs();
+            while (!handle.IsDone)
+            {
+                await UniTask.Yield();
+            }
+        }
+
         private static bool Store<T>(string key, AsyncOperationHandle<T> handle)
         {
             if (handle.Status != AsyncOperationStatus.Succeeded || handle.Result == null)

@@ -49,6 +49,8 @@ namespace Utility
                 // 登入（含重登）後連上：啟用補單並送出佇列中的補單
                 IapOrphanRecovery.Inst.Enable();
                 IapOrphanRecovery.Inst.Wake();
+                // 連上後開始量測 Ping（system|time 往返）
+                PingEvent.Trigger(PingEventType.Ping);
                 await ReceiveLoop(socket, cts.Token);
             }
             catch (Exception e)
@@ -98,6 +100,7 @@ namespace Utility
         {
             // 登出：停用補單，在途筆放回佇列待重登
             IapOrphanRecovery.Inst.Disable();
+            PingEvent.Trigger(PingEventType.End);
             IsConnectWs = false;
             _cts?.Cancel();
             _socket?.Dispose();

@@ -1,5 +1,5 @@
 // Stand-in for the Firebase Unity SDK (Firebase, Firebase.Messaging):
-// dependencies are available, topic subscriptions complete at once and no message arrives.
+// dependencies are available, topic subscriptions complete at once (and are logged) and no message arrives.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -60,12 +60,14 @@ namespace Firebase.Messaging
         public static Task SubscribeAsync(string topic)
         {
             lock (Topics) Topics.Add(topic);
+            Debug.Log("[FirebaseMessaging] subscribed " + topic);
             return Task.CompletedTask;
         }
 
         public static Task UnsubscribeAsync(string topic)
         {
             lock (Topics) Topics.Remove(topic);
+            Debug.Log("[FirebaseMessaging] unsubscribed " + topic);
             return Task.CompletedTask;
         }
     }

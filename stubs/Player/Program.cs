@@ -23,6 +23,14 @@ public static class PlayerMain
     public static int Main(string[] args)
     {
         Console.OutputEncoding = Encoding.UTF8;
+        // --screen WxH: the device's screen size (1080x1920 unless given), set before the game starts
+        int at = Array.IndexOf(args, "--screen");
+        if (at >= 0)
+        {
+            var size = args[at + 1].Split('x');
+            Screen.SetResolution(int.Parse(size[0]), int.Parse(size[1]), true);
+            args = args.Where((_, i) => i != at && i != at + 1).ToArray();
+        }
         GameServer.Start(GameServer.EnvironmentPort());
         game = Assembly.Load("Program");
         EngineHost.Boot(game);

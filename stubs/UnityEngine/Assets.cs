@@ -154,25 +154,31 @@ namespace UnityEngine
     {
         float m_StartTime;
         bool m_Playing, m_Paused;
+        AudioClip m_Shot;   // a one-shot plays this clip and leaves clip as it is
         public AudioClip clip { get; set; }
+        internal AudioClip playingClip => m_Shot ?? clip;
         public float volume { get; set; } = 1f;
         public bool loop { get; set; }
         public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
         public int priority { get; set; } = 128;
         // "plays" for the clip's length of game time unless looping
-        public bool isPlaying => m_Playing && !m_Paused && isActiveAndEnabled && (loop || clip == null || Time.unscaledTime - m_StartTime < clip.length);
+        public bool isPlaying => m_Playing && !m_Paused && isActiveAndEnabled && (loop && m_Shot == null || playingClip == null || Time.unscaledTime - m_StartTime < playingClip.length);
         public float time { get => m_Playing ? Time.unscaledTime - m_StartTime : 0f; set => m_StartTime = Time.unscaledTime - value; }
         public void Play()
         {
             if (!isActiveAndEnabled) { Debug.LogWarning("Can not play a disabled audio source"); return; }
             if (clip == null) return;
-            m_Playing = true; m_Paused = false; m_StartTime = Time.unscaledTime;
+            m_Shot = null; m_Playing = true; m_Paused = false; m_StartTime = Time.unscaledTime;
         }
         public void Play(ulong delay) => Play();
-        public void PlayOneShot(AudioClip c) { }
-        public void PlayOneShot(AudioClip c, float volumeScale) { }
-        public void Stop() { m_Playing = false; m_Paused = false; }
+        public void PlayOneShot(AudioClip c)
+        {
+            if (!isActiveAndEnabled) { Debug.LogWarning("Can not play a disabled audio source"); return; }
+            if (c == null) return;
+            m_Shot = c; m_Playing = true; m_Paused = false; m_StartTime = Time.unscaledTime;
+        }
+        public void Stop() { m_Shot = null; m_Playing = false; m_Paused = false; }
         public void Pause() { if (m_Playing) m_Paused = true; }
         public void UnPause() { m_Paused = false; }
     }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Spine.Unity;
 using UnityEngine;
 using UnityEngine.UI;
@@ -60,11 +59,8 @@ namespace ProgramTests
             Assert.Equal("ESP_logo_en_remote", Node<Image>(canvas, "img_Logo").sprite.name);
             Assert.NotNull(G.Do(() => canvas.transform.Find("LoadingBackground(Clone)")));
             Assert.False(Active(canvas, "spine_Loading"));
-            G.Do(() =>
-            {
-                var field = typeof(AddressablesManager).GetField(nameof(AddressablesManager.BeforeCatalogUpdate), BindingFlags.Static | BindingFlags.NonPublic);
-                ((System.Action)field.GetValue(null))();
-            });
+            // 開始下載資源：更新 catalog 前先換回本地背景與 Logo
+            G.Do(() => LaunchLoadingEvent.Trigger(LaunchLoadingEventType.DownloadTip));
             G.Run(0.1f);
             Assert.Equal("ESP_logo_en", Node<Image>(canvas, "img_Logo").sprite.name);
             Assert.Null(G.Do(() => canvas.transform.Find("LoadingBackground(Clone)")));
@@ -268,6 +264,11 @@ namespace ProgramTests
             Assert.Empty(Playing("UI"));
             G.Do(() => SoundEvent.Trigger(SoundEventType.SetSFX, SceneType.Lobby, SoundStateType.Effect, effectState: true, effectVolume: 1f));
             Assert.Contains("se_line_up", Playing("Sfx"));
+
+            G.Do(() => SoundEvent.Trigger(SoundEventType.SetSFX, SceneType.Lobby, SoundStateType.PlayOneShot, "line_up", newAudioSource: true));
+            Assert.Contains("Sfx_OneShot [Audio se_line_up playing vol=1]", G.Do(() => EngineHost.Screen("SoundMGR")));
+            G.Run(1.1f);
+            Assert.Contains("Sfx_OneShot [Audio se_line_up stopped", G.Do(() => EngineHost.Screen("SoundMGR")));
         }
 
         [Fact]
@@ -344,11 +345,21 @@ namespace ProgramTests
         }
 
         [Fact]
-        public void C9_AbnormalWindowLetterboxes_TabletScalesNative()
+        public void C9_AbnormalWindowLetterboxes_TabletScalesCanvasAndLoopLoading()
         {
             var camera = G.Do(() => Service<ScreenAdapterService>().GetComponent<Camera>());
             Assert.Same(camera, G.Do(() => Camera.main));
             Assert.Same(camera, G.Do(() => Service<CanvasTutorialLoading>().GetComponent<Canvas>().worldCamera));
+            Assert.Equal((new Vector2(1080, 1920), 0.5f), G.Do(() => (Service<CanvasTutorialLoading>().GetComponent<CanvasScaler>().referenceResolution, Service<CanvasTutorialLoading>().GetComponent<CanvasScaler>().matchWidthOrHeight)));
+            // 畫面重建如啟動時：BaseServiceInitializer 與 BaseMGR 的登記
+            void Rebuild() => G.Do(() =>
+            {
+                var locator = MonoSingleton<BaseServiceLocator>.Inst;
+                locator.RegisterMono<CanvasLoopLoading>(null);
+                locator.GetService<CanvasLoopLoading>().HideCanvas();
+                locator.RegisterMono<CanvasTutorialLoading>(null);
+                locator.GetService<CanvasTutorialLoading>().HideCanvas();
+            });
             try
             {
                 G.Do(() => Screen.SetResolution(1920, 1080, true));
@@ -362,20 +373,19 @@ namespace ProgramTests
                 G.Run(0.05f);
                 Assert.Equal(new Rect(0, 0, 1, 1), G.Do(() => camera.rect));
                 Assert.False(G.Do(() => camera.transform.Find("[LetterboxClearCamera]").GetComponent<Camera>().enabled));
-                var scaler = G.Do(() =>
-                {
-                    var go = new GameObject("TabletCanvas", typeof(Canvas), typeof(CanvasScaler));
-                    go.AddComponent<MainCameraService>();
-                    return go.GetComponent<CanvasScaler>();
-                });
-                Assert.Equal(new Vector2(1536, 2048), scaler.referenceResolution);
-                G.Do(() => Object.Destroy(scaler.gameObject));
+                Rebuild();
+                Assert.Equal(new Vector2(1536, 2048), G.Do(() => Service<CanvasTutorialLoading>().GetComponent<CanvasScaler>().referenceResolution));
+                var loop = G.Do(() => Service<CanvasLoopLoading>());
+                Assert.Equal(1536f / 1080f, Node<SkeletonGraphic>(loop, "spine_Loading").transform.localScale.x, 3);
+                Assert.Equal(1536f / 1080f, Node<RectTransform>(loop, "img_Logo").localScale.y, 3);
             }
             finally
             {
                 G.Do(() => Screen.SetResolution(1080, 1920, true));
+                Rebuild();
                 G.Run(0.05f);
             }
+            Assert.Equal(1f, Node<SkeletonGraphic>(G.Do(() => Service<CanvasLoopLoading>()), "spine_Loading").transform.localScale.x);
         }
     }
 }

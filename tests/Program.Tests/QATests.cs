@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Firebase.Messaging;
 using Newtonsoft.Json;
 using Unity.Notifications.Android;
@@ -18,43 +19,48 @@ namespace ProgramTests
         readonly GameFixture G;
         public QATests(GameFixture g) => G = g;
 
-        static GameObject Spawn(string key) => Object.Instantiate(Addressables.LoadAssetAsync<GameObject>(key).WaitForCompletion());
+        static T Service<T>() => Utility.Singleton.MonoSingleton<BaseServiceLocator>.Inst.GetService<T>();
 
         [Fact]
-        public void MemoryHudShowsMemoryAndThePingFromTheServersTimeReply()
+        public void MemoryHudShowsMemoryAndThePingOfTheSocketOpenedByALogin()
         {
-            G.LoginAsGuest();
-            var hud = G.Do(() => Spawn("MemoryAdvancedHUD"));
-            G.Run(0.1f);
             G.Do(() => SystemTimeComment.Last = null);
-            G.Do(() => PingEvent.Trigger(PingEventType.Ping));
+            G.LoginAsGuest();
+            // 連上後 HUD 送出 system|time，回覆後顯示往返時間
             Assert.True(G.RunUntil(() => SystemTimeComment.Last != null));
-            G.Run(0.6f);
-            var text = G.Do(() => hud.GetComponentInChildren<Text>().text);
-            Assert.Matches(@"Ping: \d+ / s", text);
-            Assert.Contains("Total APP", text);
-            G.Do(() => PingEvent.Trigger(PingEventType.End));
-            G.Do(() => Object.Destroy(hud));
+            Assert.True(G.RunUntil(() => Regex.IsMatch(Service<MemoryAdvancedHUD>().uiText.text, @"Ping: \d+ / s")));
+            Assert.Contains("Total APP", G.Do(() => Service<MemoryAdvancedHUD>().uiText.text));
         }
 
         [Fact]
-        public void NotificationComponentFollowsTheSettingAndSendsALocalNotification()
+        public void NotificationTopicFollowsTheSavedSetting_LocalNotificationIsSent()
         {
-            var go = G.Do(() => Spawn("FireBaseNotification"));
-            G.Run(0.1f);
+            Assert.Contains("/topics/FusionPrix", FirebaseMessaging.Topics);
+            void Restart(bool notification) => G.Do(() =>
+            {
+                LocalConfig.Inst.UpdateConfig(c => c.Notification = notification);
+                Utility.Singleton.MonoSingleton<BaseServiceLocator>.Inst.RegisterMono<FireBaseNotification>(null);
+            });
+            try
+            {
+                Restart(false);
+                G.Run(0.05f);
+                Assert.DoesNotContain("/topics/FusionPrix", FirebaseMessaging.Topics);
+            }
+            finally
+            {
+                Restart(true);
+                G.Run(0.05f);
+            }
             Assert.Contains("/topics/FusionPrix", FirebaseMessaging.Topics);
             G.Do(() =>
             {
-                var n = go.GetComponent<FireBaseNotification>();
+                var n = Service<FireBaseNotification>();
                 n.OnRegisterNotification();
                 n.OnSendMobileNotification("title", "text");
             });
             var sent = AndroidNotificationCenter.Scheduled.Last();
             Assert.Equal(("QUAMEDOR", "title", "text"), (sent.Channel, sent.Notification.Title, sent.Notification.Text));
-            // 關閉推播 → 退訂
-            G.Do(() => FireBaseNotification.ApplySubscription(false));
-            Assert.DoesNotContain("/topics/FusionPrix", FirebaseMessaging.Topics);
-            G.Do(() => Object.Destroy(go));
         }
 
         [Fact]

@@ -112,6 +112,7 @@ namespace UnityEngine
         static void Dump(Transform t, int depth, StringBuilder sb)
         {
             sb.Append(' ', depth * 2).Append(t.name);
+            if (t.localScale != Vector3.one) sb.Append(" [scale ").Append(t.localScale.x.ToString("0.###", System.Globalization.CultureInfo.InvariantCulture)).Append(']');
             foreach (var c in t.GetComponents<Behaviour>())
             {
                 if (c == null || !c.isActiveAndEnabled) continue;
@@ -123,7 +124,10 @@ namespace UnityEngine
                     case Toggle g: sb.Append(" [Toggle ").Append(g.isOn ? "on" : "off").Append(']'); break;
                     case Button b: sb.Append(b.IsInteractable() ? " [Button]" : " [Button disabled]"); break;
                     case CanvasGroup g when g.alpha <= 0f: sb.Append(" [hidden]"); break;
-                    case AudioSource a: sb.Append(" [Audio ").Append(a.clip != null ? a.clip.name : "-").Append(a.isPlaying ? " playing" : " stopped")
+                    case Camera cam: sb.Append(" [Camera rect=").Append(cam.rect).Append(']'); break;
+                    case CanvasScaler s: sb.Append(" [CanvasScaler ").Append(s.referenceResolution.x).Append('x').Append(s.referenceResolution.y)
+                        .Append(" match=").Append(s.matchWidthOrHeight.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture)).Append(']'); break;
+                    case AudioSource a: sb.Append(" [Audio ").Append(a.playingClip != null ? a.playingClip.name : "-").Append(a.isPlaying ? " playing" : " stopped")
                         .Append(" vol=").Append(a.volume.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture)).Append(a.mute ? " mute]" : "]"); break;
                 }
             }
