@@ -49,6 +49,7 @@ namespace Utility
                 // 登入（含重登）後連上：啟用補單並送出佇列中的補單
                 IapOrphanRecovery.Inst.Enable();
                 IapOrphanRecovery.Inst.Wake();
+                Lobby.StoreEvent.Trigger(Lobby.StoreType.OnReconnect);
                 await ReceiveLoop(socket, cts.Token);
             }
             catch (Exception e)

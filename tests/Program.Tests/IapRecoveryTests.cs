@@ -5,14 +5,16 @@ using System.Linq;
 using System.Reflection;
 using BaseService;
 using Billing;
+using Lobby;
 using Newtonsoft.Json.Linq;
 using Utility;
+using Utility.Event;
 using Xunit;
 
 namespace ProgramTests
 {
     [Collection("Game")]
-    public class IapRecoveryTests : IDisposable
+    public class IapRecoveryTests : IDisposable, IEventListener<StoreEvent>
     {
         const string Product = "limited_time_pack_first";
         const string ListTM = "store|pendingList", CheckTM = "store|pendingCheck";
@@ -20,6 +22,8 @@ namespace ProgramTests
         readonly Dictionary<string, Action<GameServer.Session, JObject>> real;
         /// <summary>The StoreID of each checkout the server received (0 = none).</summary>
         readonly List<long> checkouts = new List<long>();
+        /// <summary>The ErrString of each checkout the server refused, as the game heard it.</summary>
+        readonly List<string> refused = new List<string>();
         readonly GameServer.StoreAccount store;
         int lists;
 
@@ -34,13 +38,19 @@ namespace ProgramTests
             Serve(ListTM, (s, d) => { lists++; real[ListTM](s, d); });
             Serve(CheckTM, (s, d) => { lock (checkouts) checkouts.Add((long?)d["StoreID"] ?? 0); real[CheckTM](s, d); });
             store = GameServer.StoreOf(account);
-            store.PendingOrders.Clear();
+            G.Do(() => EventMGR.Subscribe<StoreEvent>(this));
         }
 
         public void Dispose()
         {
+            G.Do(() => EventMGR.UnSubscribe<StoreEvent>(this));
             GameServer.Targets[ListTM] = real[ListTM];
             GameServer.Targets[CheckTM] = real[CheckTM];
+        }
+
+        void IEventListener<StoreEvent>.OnEventTrigger(StoreEvent e)
+        {
+            if (e.Type == StoreType.PendingCheckoutError) refused.Add(e.ErrString);
         }
 
         static bool Idle()
@@ -56,33 +66,68 @@ namespace ProgramTests
 
         static void Serve(string tm, Action<GameServer.Session, JObject> f) => GameServer.Targets[tm] = f;
 
-        void Orders(params (long id, string provider, string product)[] orders)
+        /// <summary>
+        /// The test makes billing pay the next purchase; the game buys through its store bridge and, its own checkout
+        /// not being in this part, leaves the purchase unfinished. Returns the StoreID of the order it placed.
+        /// </summary>
+        long Pay(string token, string txn)
         {
-            store.PendingOrders.AddRange(orders.Select(o => new GameServer.PendingOrder { StoreID = o.id, ProviderType = o.provider, ProductCode = o.product }));
+            G.Do(() =>
+            {
+                StoreBilling.PayNext(token, txn);
+                IapPurchaseRequestEvent.Purchase(IapStore.Google, Product, "test-buy");
+            });
+            return store.PendingOrders.Last().StoreID;
         }
+
+        /// <summary>The store's own report of a purchase, outside any request (no RequestKey).</summary>
+        static void Reported(string token, string txn) => IapPurchaseResultEvent.Trigger(IapPurchaseResultEventType.Paid, IapStore.Google, Product, token, txn);
+
+        /// <summary>The game socket opens again, as after a re-login: the store bridge asks billing for unfinished purchases.</summary>
+        void Reconnect() => G.Do(() => WebSocketService.Inst.Connect());
 
         bool Consumed(string txn, double seconds = 5) => G.RunUntil(() => StoreBilling.Consumed.Contains(txn), seconds);
 
         [Fact]
-        public void F7_UnfinishedPurchaseIsCheckedOutAgainstItsPendingOrderAndConfirmed()
+        public void F7_UnfinishedPurchaseIsRecoveredAfterReconnect_CreditedOnce()
         {
-            Orders((1001, "google", Product));
-            G.Do(() => StoreBilling.ReportUnfinished(Product, "tok-f7", "txn-f7"));
+            var id = Pay("tok-f7", "txn-f7");
+            Reconnect();
             Assert.True(Consumed("txn-f7"));
-            Assert.Equal(new long[] { 1001 }, checkouts);
-            Assert.Contains(store.Delivered, o => o.StoreID == 1001);
+            Assert.Equal(new[] { id }, checkouts);
+            Assert.Equal(new[] { id }, store.Delivered.Select(o => o.StoreID));
             Assert.Empty(store.PendingOrders);
+            // The same receipt again is refused and credits nothing.
+            G.Do(() => Reported("tok-f7", "txn-f7"));
+            Assert.True(G.RunUntil(() => refused.Count == 1));
+            Assert.Equal("ThirdPartyToken Already Used", refused[0]);
+            Assert.Single(store.Delivered);
+        }
+
+        [Fact]
+        public void F7_MadeUpReceiptIsRefused_NothingConfirmed()
+        {
+            var id = Pay("tok-paid", "txn-paid");
+            G.Do(() => Reported("tok", "txn"));
+            // Refused at the paid order, then once more by the delayed probe.
+            Assert.True(G.RunUntil(() => refused.Count == 2 && Idle()));
+            Assert.Equal(new[] { "ThirdPartyToken Invalid", "ThirdPartyToken Invalid" }, refused);
+            Assert.DoesNotContain("txn", StoreBilling.Consumed);
+            Assert.Equal(id, store.PendingOrders.Single().StoreID);
+            Assert.Empty(store.Delivered);
+            Reconnect();
+            Assert.True(Consumed("txn-paid"));
         }
 
         [Fact]
         public void F7_DuplicateTransactionIsQueuedOnce_PurchaseWithoutTokenIsDropped()
         {
-            Orders((1101, "google", Product));
+            Pay("tok-dup", "txn-dup");
             G.Do(() =>
             {
-                StoreBilling.ReportUnfinished(Product, "tok-dup", "txn-dup");
-                StoreBilling.ReportUnfinished(Product, "tok-dup", "txn-dup");
-                StoreBilling.ReportUnfinished(Product, "", "txn-notoken");
+                Reported("tok-dup", "txn-dup");
+                Reported("tok-dup", "txn-dup");
+                Reported("", "txn-notoken");
             });
             Assert.True(Consumed("txn-dup"));
             Assert.True(Never(() => lists > 1));
@@ -93,43 +138,35 @@ namespace ProgramTests
         [Fact]
         public void F7_CandidatesTriedInListOrder_ThenOneDelayedProbe()
         {
-            // The apple order and the other product are no candidates; 1201 is listed twice.
-            Orders((1201, "google", Product), (1202, "apple", Product), (1203, "google", "other"), (1201, "google", Product), (1204, "google", Product));
+            var id = Pay("tok-cand", "txn-cand");
+            // The apple order and the other product are no candidates; 9201 is listed twice.
+            store.PendingOrders.AddRange(new[] { (9201L, "google", Product), (9202L, "apple", Product), (9203L, "google", "other"), (9201L, "google", Product) }
+                .Select(o => new GameServer.PendingOrder { StoreID = o.Item1, ProviderType = o.Item2, ProductCode = o.Item3 }));
             Serve(CheckTM, (s, d) =>
             {
-                long id = (long?)d["StoreID"] ?? 0;
-                lock (checkouts) checkouts.Add(id);
-                if (id != 0) _ = s.Send(CheckTM, new JObject { ["e"] = 1, ["ErrString"] = "Order Locked", ["SourceKey"] = d["SourceKey"] });
+                long storeID = (long?)d["StoreID"] ?? 0;
+                lock (checkouts) checkouts.Add(storeID);
+                if (storeID != 0) _ = s.Send(CheckTM, new JObject { ["e"] = 1, ["ErrString"] = "Order Locked", ["SourceKey"] = d["SourceKey"] });
                 else real[CheckTM](s, d);
             });
-            G.Do(() => StoreBilling.ReportUnfinished(Product, "tok-cand", "txn-cand"));
+            Reconnect();
             Assert.True(G.RunUntil(() => checkouts.Count == 2));
             // Half a second of real time is at most about 4 s of game time: the probe is not out yet.
             Assert.True(Never(() => checkouts.Count > 2));
-            Assert.Equal(new long[] { 1201, 1204 }, checkouts);
+            Assert.Equal(new[] { id, 9201 }, checkouts);
             Assert.DoesNotContain("txn-cand", StoreBilling.Consumed);
             G.Run(7.5f);
             Assert.True(Consumed("txn-cand"));
-            Assert.Equal(new long[] { 1201, 1204, 0 }, checkouts);
-        }
-
-        [Fact]
-        public void F7_TokenAlreadyUsedIsConfirmedWithoutCredit()
-        {
-            Orders((1301, "google", Product));
-            GameServer.UsedTokens.Add("tok-used");
-            G.Do(() => StoreBilling.ReportUnfinished(Product, "tok-used", "txn-used"));
-            Assert.True(Consumed("txn-used"));
-            Assert.Single(store.PendingOrders);
-            Assert.DoesNotContain(store.Delivered, o => o.StoreID == 1301);
+            Assert.Equal(new[] { id, 9201, 0 }, checkouts);
+            Assert.Equal(id, store.Delivered.Single().StoreID);
         }
 
         [Fact]
         public void F7_TimeoutRequeuesWithoutResend_ReconnectAndLoginResend()
         {
-            Orders((1401, "google", Product));
+            Pay("tok-late", "txn-late");
             Serve(ListTM, (s, d) => lists++);
-            G.Do(() => StoreBilling.ReportUnfinished(Product, "tok-late", "txn-late"));
+            Reconnect();
             Assert.True(G.RunUntil(() => lists == 1));
             // 30 s pass with no reply: the item is requeued and not sent again.
             G.Run(31f);
@@ -139,10 +176,10 @@ namespace ProgramTests
             Assert.True(G.RunUntil(() => lists == 2));
             G.Do(() => BaseServiceEvent.Trigger(BaseServiceEventType.RoomReconnect));
             Assert.True(G.RunUntil(() => lists == 3));
-            // Logout keeps the item; the next login sends it.
+            // Logout keeps the item; the next login sends it (the store's report of it again is a duplicate).
             G.Do(() => WebSocketService.Inst.Close());
             Serve(ListTM, (s, d) => { lists++; real[ListTM](s, d); });
-            G.Do(() => WebSocketService.Inst.Connect());
+            Reconnect();
             Assert.True(Consumed("txn-late"));
             Assert.Equal(4, lists);
         }
