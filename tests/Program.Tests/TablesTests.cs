@@ -106,7 +106,7 @@ namespace ProgramTests
             Assert.Equal(1700000000000, ms);
             Assert.False(SeasonTime.TryParseMs("15 Dec 2026", out _));
             // 23:30 UTC on the 14th is already the 15th at UTC+8
-            Assert.Equal(new DateTime(2026, 12, 15), SeasonTime.DateOf(Dec15 - 1800_000 + 1800_000));
+            Assert.Equal(new DateTime(2026, 12, 15), SeasonTime.DateOf(Dec15 + 7 * 3600_000 + 1800_000));
             Assert.Equal(new DateTime(2026, 12, 14), SeasonTime.DateOf(Dec15 - 1));
             G.Do(() => RankTable.Inst.SaveData("[{\"Setting\":{\"SEASON_ID\":1,\"START_TIME\":\"2026/12/15\",\"END_TIME\":0}}]"));
             Assert.False(RankTable.Inst.IsSeasonOpen(1, Dec15 - 1));
