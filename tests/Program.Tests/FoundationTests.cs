@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using BaseService;
 using Game.AOT;
@@ -153,8 +151,8 @@ namespace ProgramTests
             });
         }
 
-        // Pipes policy through the real fetch; the policy itself is a private step of the start, so it is
-        // applied by reflection on the fetched info.
+        // Pipes policy through the program's start: a second start, made as ModuleInitializer makes the first, fetches
+        // the changed pipes, applies them and registers the services again.
         void ApplyPipes(string master, string demo, string demoPipe)
         {
             var saved = GameServer.Pipes;
@@ -165,11 +163,9 @@ namespace ProgramTests
             GameServer.Pipes = pipes;
             try
             {
-                var task = G.Do(() => PipesApi.FetchAsync(StaticData.Inst.HttpsProtocol, StaticData.Inst.Domain, 3).AsTask());
-                Assert.True(G.RunUntil(() => task.IsCompleted));
-                Assert.NotNull(task.Result);
-                var policy = typeof(BaseServiceInitializer).GetMethod("ApplyPipesVersionPolicy", BindingFlags.NonPublic | BindingFlags.Instance);
-                G.Do(() => policy.Invoke(RuntimeHelpers.GetUninitializedObject(typeof(BaseServiceInitializer)), new object[] { task.Result }));
+                G.Do(() => new GameObject(nameof(BaseServiceInitializer)).AddComponent<BaseServiceInitializer>());
+                Assert.True(G.RunUntil(() => EngineHost.Find(nameof(BaseServiceInitializer)) == null), "start did not finish");
+                G.Run(0.1f); // the services it registered start
             }
             finally
             {
