@@ -4,6 +4,7 @@ using System.Linq;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Utility;
+using Utility.Localization;
 using Xunit;
 
 namespace ProgramTests
@@ -111,6 +112,60 @@ namespace ProgramTests
             G.Do(() => RankTable.Inst.SaveData("[{\"Setting\":{\"SEASON_ID\":1,\"START_TIME\":\"2026/12/15\",\"END_TIME\":0}}]"));
             Assert.False(RankTable.Inst.IsSeasonOpen(1, Dec15 - 1));
             Assert.True(RankTable.Inst.IsSeasonOpen(1, Dec15));
+        }
+
+        [Fact]
+        public void D24_MissionStatesAndTexts_MilestoneSourceTexts()
+        {
+            G.Do(() => TableCheck.Inst.CheckTableList.Clear());
+            G.LoginAsGuest();
+            Assert.True(G.RunUntil(() => TableCheck.Inst.CheckTableList.Contains("EventMilestones _ True")));
+            int language = LocalConfig.Inst.GetData().Language;
+            long dec1 = Dec15 - 14 * 86400_000L, jan1 = Dec15 + 17 * 86400_000L;
+            G.Do(() =>
+            {
+                LocalConfig.Inst.UpdateConfig(c => c.Language = 2);
+                LocalizationMGR.Inst.ApplySavedLocaleEarly(2);
+                try
+                {
+                    SeasonMissionClass Row(int id) => SeasonMissionTable.Inst.FindByID(id);
+                    var reply = new ThemeSeasonEventReply();
+                    reply.Missions[1] = new SeasonMissionProgress { Progress = 1 };
+                    reply.Missions[2] = new SeasonMissionProgress { TodayCount = 1 };
+                    string Shown(int id, long now, bool member = true, SeasonMissionProgress p = null)
+                    {
+                        p = p ?? ThemeSeasonEvents.GetProgress(reply, id);
+                        var state = ThemeSeasonEvents.Evaluate(Row(id), p, member, now);
+                        return state + " " + ThemeSeasonEvents.ProgressText(Row(id), p, state) + " " + ThemeSeasonEvents.DailyText(Row(id), p, state);
+                    }
+                    Assert.Equal("InProgress 1/3 ", Shown(1, Dec15));
+                    Assert.Equal("Claimable 3/3 ", Shown(1, Dec15, p: new SeasonMissionProgress { Progress = 5 }));
+                    Assert.Equal("Ended 活動已結束 1／3 ", Shown(1, jan1));
+                    // club only: the lock comes before the daily limit; a claimed mission is claimed whatever else holds
+                    Assert.Equal("ClubLocked 社員限定 ", Shown(2, Dec15, member: false));
+                    Assert.Equal("DailyFull 0/1 今日已達上限", Shown(2, Dec15));
+                    Assert.Equal("Claimed 已領取 ", Shown(2, Dec15, member: false, p: new SeasonMissionProgress { Progress = 1, Claimed = true }));
+                    // login days: day 1 is missed on the 15th unless reached; day 2 is not yet open on the 1st
+                    Assert.Equal("Missed 已錯過 ", Shown(3, Dec15));
+                    Assert.Equal("Claimable 1/1 ", Shown(3, Dec15, p: new SeasonMissionProgress { Progress = 1 }));
+                    Assert.Equal("NotYet 第 2 天 ", Shown(4, dec1));
+                    Assert.Equal("金幣 x500, 通行證經驗 +50", ThemeSeasonEvents.RewardText(Row(4)));
+                    Assert.Equal("禮包 62001×1", ThemeSeasonEvents.RewardText(Row(2)));
+                    Assert.Equal("完成 3 場戰鬥", ThemeSeasonEvents.MissionName(Row(1)));
+                    Assert.Equal("雪地特訓", ThemeSeasonEvents.EventName(SeasonEventTable.Inst.FindByID(90101)));
+                    Assert.Equal("Day 15 | 12/1 - 12/31", ThemeSeasonEvents.PeriodText(90101, Dec15));
+                    // the club milestone's point sources
+                    var sources = EventMilestoneTable.Inst.GetSources(90103);
+                    Assert.Equal(new[] { "Valid Battle", "Weekly Boss Challenge" }, sources.Select(x => ThemeSeasonEvents.SourceConditionName(x.Condition)));
+                    Assert.Equal(new[] { "", " (Damage > 1,500,000)" }, sources.Select(x => ThemeSeasonEvents.SourceParamText(x.Condition, x.Param)));
+                    Assert.Equal(" (B or above)", ThemeSeasonEvents.SourceParamText(Row(2).CONDITION, Row(2).CONDITION_PARAM));
+                }
+                finally
+                {
+                    LocalConfig.Inst.UpdateConfig(c => c.Language = language);
+                    LocalizationMGR.Inst.ApplySavedLocaleEarly(language);
+                }
+            });
         }
 
         [Fact]
