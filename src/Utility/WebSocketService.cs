@@ -49,6 +49,7 @@ namespace Utility
                 // 登入（含重登）後連上：啟用補單並送出佇列中的補單
                 IapOrphanRecovery.Inst.Enable();
                 IapOrphanRecovery.Inst.Wake();
+                Lobby.StoreEvent.Trigger(Lobby.StoreType.OnReconnect);
                 // 連上後開始量測 Ping（system|time 往返）
                 PingEvent.Trigger(PingEventType.Ping);
                 await ReceiveLoop(socket, cts.Token);
