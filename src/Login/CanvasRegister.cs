@@ -47,6 +47,8 @@ namespace Login
             ("layout_Register/EmailAndPassword/Password/txt_PasswordTitle", "8416"),
             ("layout_Verify/Code/txt_TipVerify", "437"),
             ("layout_Verify/txt_StepVerify", "431"),
+            ("layout_Verify/btn_Verify/txt_Verify", "431"),
+            ("layout_Finish/btn_EnterAcademy/txt_EnterAcademy", "426"),
             ("layout_Finish/txt_StepFinish", "426")
         };
 

@@ -36,6 +36,7 @@ namespace Login
         private InputField _inputPassword;
         private Text _tipEmail;
         private Text _tipPassword;
+        private EmailCreateRequestData _sentRequest;
 
         public override void Initialization()
         {
@@ -84,7 +85,8 @@ namespace Login
             }
 
             WaitingEvent.Trigger(WaitingEventType.StartWaiting, false);
-            EmailCreateRequestEvent.Trigger(EmailCreateRequestEventType.SendEmail, new EmailCreateRequestData { EmailAccount = email, Password = password }, this);
+            _sentRequest = new EmailCreateRequestData { EmailAccount = email, Password = password };
+            EmailCreateRequestEvent.Trigger(EmailCreateRequestEventType.SendEmail, _sentRequest, this);
         }
 
         public void OnEventTrigger(EmailCreateResponseEvent events)
@@ -97,7 +99,7 @@ namespace Login
             switch (events.Type)
             {
                 case EmailCreateResponseEventType.OnEmailCreateComplete:
-                    ActionRegister?.Invoke(true, new EmailVerifyRequestData { EmailAccount = _inputEmail.text.Trim(), Password = _inputPassword.text });
+                    ActionRegister?.Invoke(true, new EmailVerifyRequestData { EmailAccount = _sentRequest.EmailAccount, Password = _sentRequest.Password });
                     break;
                 case EmailCreateResponseEventType.OnEmailCreateFailed:
                     WaitingEvent.Trigger(WaitingEventType.EndWaiting);

@@ -7,8 +7,8 @@ using Utility.Singleton;
 namespace Utility
 {
     /// <summary>
-    /// 登入模組管理器：啟動完成，收起啟動載入與轉圈畫面，登記登入 API 與註冊畫面；
-    /// 任一登入成功後記下帳號與憑證，開啟遊戲長連線；登出（TriggerLogOut）時關閉長連線。
+    /// 登入模組管理器：啟動完成，收起啟動載入與轉圈畫面，登記登入 API、註冊畫面與登入畫面；
+    /// 任一登入成功後收起登入畫面，記下帳號與憑證，開啟遊戲長連線；被拒時提示原因；登出（TriggerLogOut）時關閉長連線。
     /// </summary>
     public class LoginMGR : MonoBehaviour, IGameService,
         IEventListener<AppleLoginResponseEvent>, IEventListener<CbtLoginResponseEvent>, IEventListener<DeviceLoginResponseEvent>,
@@ -28,6 +28,7 @@ namespace Utility
             locator.Register<EmailForgotPasswordAPI>(null);
             locator.Register<EmailForgotPasswordVerifyAPI>(null);
             locator.RegisterMono<CanvasRegister>(null);
+            locator.RegisterMono<CanvasLogin>(null);
 
             EventMGR.Subscribe<AppleLoginResponseEvent>(this);
             EventMGR.Subscribe<CbtLoginResponseEvent>(this);
@@ -86,8 +87,16 @@ namespace Utility
             WaitingEvent.Trigger(WaitingEventType.EndWaiting);
             if (data == null || data.e != 0 || string.IsNullOrEmpty(data.Token))
             {
+                // 被拒的登入（含註冊完成步驟「進入學院」）以伺服器的錯誤說明提示
+                if (!string.IsNullOrEmpty(data?.ErrString))
+                {
+                    TipEvent.Trigger(TipEventType.Fade, data.ErrString);
+                }
+
                 return;
             }
+
+            MonoSingleton<BaseServiceLocator>.Inst.GetService<CanvasLogin>().HideCanvas();
 
             CacheData.Inst.Account = data.Account;
             CacheData.Inst.LoginToken = data.Token;

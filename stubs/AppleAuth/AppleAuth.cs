@@ -21,6 +21,11 @@ namespace AppleAuth.Interfaces
         string User { get; }
     }
 
+    public interface IAppleIDCredential : ICredential
+    {
+        byte[] IdentityToken { get; }
+    }
+
     public interface IAppleError
     {
         int Code { get; }
@@ -45,6 +50,8 @@ namespace AppleAuth.Interfaces
 
 namespace AppleAuth.Native
 {
+    public class PayloadDeserializer : IPayloadDeserializer { }
+
     /// <summary>本平台不支援時回傳的錯誤。</summary>
     public class AppleError : IAppleError
     {

@@ -184,6 +184,7 @@ namespace UnityEngine
     public static class SystemInfo
     {
         public static string deviceModel => "StandIn Device";
+        public static string deviceUniqueIdentifier => Environment.MachineName;
         public static string operatingSystem => "Android OS 13 / API-33 (" + Environment.OSVersion + ")";
     }
 

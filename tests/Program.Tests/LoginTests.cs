@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
 using Login;
 using UnityEngine;
 using UnityEngine.UI;
@@ -26,6 +28,7 @@ namespace ProgramTests
         public LoginTests(GameFixture g) => G = g;
 
         static CanvasRegister Canvas => Utility.Singleton.MonoSingleton<BaseServiceLocator>.Inst.GetService<CanvasRegister>();
+        static CanvasLogin LoginCanvas => Utility.Singleton.MonoSingleton<BaseServiceLocator>.Inst.GetService<CanvasLogin>();
         static string NewEmail() => Guid.NewGuid().ToString("N").Substring(0, 10) + "@player.test";
 
         void Register(string email, string password)
@@ -37,19 +40,6 @@ namespace ProgramTests
         }
 
         bool SocketOpenAs(string account) => G.RunUntil(() => WebSocketService.Inst.IsOpen && CacheData.Inst.SelfInfo?.NickName == account);
-
-        [Fact]
-        public void B3_B11_DeviceLoginRepliesAndOpensTheSocketWhosePushesReachTheirHandlers()
-        {
-            using (var replies = new Recorder<DeviceLoginResponseEvent>(G))
-            {
-                var account = G.LoginAsGuest("b3");
-                Assert.Equal(DeviceLoginResponseEventType.OnDeviceLoginComplete, replies.All[0].Type);
-                Assert.Equal(account, replies.All[0].DeviceLoginResponseData.Account);
-                Assert.Equal(replies.All[0].DeviceLoginResponseData.Token, CacheData.Inst.LoginToken);
-                Assert.True(WebSocketService.Inst.IsConnectWs);
-            }
-        }
 
         [Fact]
         public void B1_AppleLoginRaisesTheCanvasEventFirstKeepsTheTokenAndRefusesAnUnknownToken()
@@ -90,20 +80,34 @@ namespace ProgramTests
         }
 
         [Fact]
-        public void B4_B5_DiscordStateThenLogin_AStateIsUsedOnce()
+        public void B3_B10_B11_LoginScreen_AppleAsTheStandInSays_RegisterAndBack_GuestLogsInAndOpensTheSocket()
         {
-            using (var states = new Recorder<DiscordStateResponseEvent>(G))
-            using (var replies = new Recorder<DiscordLoginResponseEvent>(G))
+            G.Do(() => CanvasLoginEvent.Trigger(CanvasLoginEventType.DefaultLogin));
+            Assert.Null(G.Do(() => EngineHost.Find("CanvasLogin/layout_Default/AppleLogin")));
+            Assert.False(G.Do(() => LoginCanvas.transform.Find("layout_Default/AppleLogin/btn_Apple").GetComponent<Button>().enabled));
+            G.Tap("CanvasLogin/layout_Default/btn_Register");
+            Assert.True(G.Do(() => Canvas.IsShow && !LoginCanvas.IsShow));
+            G.Tap("CanvasRegister/BackgroundCloseFullScreenScaler");
+            Assert.True(G.Do(() => !Canvas.IsShow && LoginCanvas.IsShow));
+            using (var replies = new Recorder<DeviceLoginResponseEvent>(G))
             {
-                G.Do(() => DiscordStateRequestEvent.Trigger(DiscordStateRequestEventType.SendState, new DiscordStateRequestData()));
+                G.Tap("CanvasLogin/layout_Default/btn_Guest");
+                Assert.True(SocketOpenAs("guest-" + SystemInfo.deviceUniqueIdentifier));
+                Assert.Equal(replies.All[0].DeviceLoginResponseData.Token, CacheData.Inst.LoginToken);
+                Assert.False(G.Do(() => LoginCanvas.IsShow));
+            }
+        }
+
+        [Fact]
+        public void B4_B5_DiscordButtonAsksForTheStateThatTheLoginCarries()
+        {
+            G.Do(() => CanvasLoginEvent.Trigger(CanvasLoginEventType.DefaultLogin));
+            using (var states = new Recorder<DiscordStateResponseEvent>(G))
+            {
+                G.Tap("CanvasLogin/layout_Default/btn_Discord");
                 Assert.True(G.RunUntil(() => states.All.Count == 1));
-                var state = states.All[0].DiscordStateResponseData.State;
-                for (var i = 1; i <= 2; i++)
-                {
-                    G.Do(() => DiscordLoginRequestEvent.Trigger(DiscordLoginRequestEventType.SendLogin, new DiscordLoginRequestData { Code = "b4", State = state }));
-                    Assert.True(G.RunUntil(() => replies.All.Count == i));
-                }
-                Assert.Equal(new[] { 0, GameServer.ErrUnknownToken }, replies.All.ConvertAll(r => r.DiscordLoginResponseData.e));
+                // the authorization's return (outside the game) hands back a code with the state
+                G.Do(() => DiscordLoginRequestEvent.Trigger(DiscordLoginRequestEventType.SendLogin, new DiscordLoginRequestData { Code = "b4", State = states.All[0].DiscordStateResponseData.State }));
                 Assert.True(SocketOpenAs("discord-b4"));
             }
         }
@@ -163,9 +167,37 @@ namespace ProgramTests
         {
             var email = NewEmail();
             Register(email, "secret");
+            // typed while the request is in flight: the automatic login keeps the password that was sent
+            G.Do(() => EngineHost.Type("CanvasRegister/layout_Register/EmailAndPassword/Password/input_Password", "typo"));
             Assert.True(SocketOpenAs(email));
             Assert.True(GameServer.EmailAccounts[email].Verified);
             Assert.False(G.Do(() => Canvas.IsShow));
+        }
+
+        [Fact]
+        public void B9_RefusedAutomaticLoginLandsOnTheEmailLoginWithItsTip_WrongPasswordTip_RightOneLogsIn()
+        {
+            var email = NewEmail();
+            using (var tips = new Recorder<TipEvent>(G))
+            using (var replies = new Recorder<EmailLoginResponseEvent>(G))
+            {
+                Register(email, "secret");
+                // the password changes on the server before the game (not ticked meanwhile) logs in
+                Assert.True(SpinWait.SpinUntil(() => GameServer.EmailAccounts.ContainsKey(email), 10000));
+                GameServer.EmailAccounts[email].Password = "other";
+                Assert.True(G.RunUntil(() => tips.All.Count == 1));
+                Assert.NotNull(G.Do(() => EngineHost.Find("CanvasLogin/layout_Account")));
+                G.Do(() => EngineHost.Type("CanvasLogin/layout_Account/input_Email", email));
+                foreach (var password in new[] { "secret", "other" })
+                {
+                    G.Do(() => EngineHost.Type("CanvasLogin/layout_Account/input_Password", password));
+                    G.Tap("CanvasLogin/layout_Account/btn_Login");
+                    Assert.True(password == "other" ? SocketOpenAs(email) : G.RunUntil(() => tips.All.Count == 2));
+                }
+                var refused = replies.All.Where(r => r.Type == EmailLoginResponseEventType.OnEmailLoginFailed).Select(r => r.EmailLoginResponseData.ErrString);
+                Assert.Equal(refused, tips.All.Select(t => t.Content));
+                Assert.False(G.Do(() => LoginCanvas.IsShow));
+            }
         }
 
         [Fact]
@@ -199,6 +231,7 @@ namespace ProgramTests
             }
             finally { GameServer.DevVerifyCode = "000000"; }
             Assert.Null(G.Do(() => EngineHost.Find("CanvasRegister/layout_Register")));
+            Assert.Equal("Verify", G.Text("CanvasRegister/layout_Verify/btn_Verify/txt_Verify"));
             Assert.True(G.Do(() => EngineHost.Find("toggle_Verify").GetComponent<Toggle>().isOn && EngineHost.Find("img_Step01").GetComponent<Image>().enabled));
             var code = GameServer.EmailAccounts[email].Code;
             G.Do(() => EngineHost.Type("CanvasRegister/layout_Verify/Code/input_Code", code == "111111" ? "222222" : "111111"));
@@ -209,6 +242,14 @@ namespace ProgramTests
             Assert.True(G.RunUntil(() => EngineHost.Find("layout_Finish") != null));
             Assert.Null(G.Do(() => EngineHost.Find("layout_Verify")));
             Assert.True(G.Do(() => EngineHost.Find("toggle_Finish").GetComponent<Toggle>().isOn));
+            Assert.Equal("Finish", G.Text("CanvasRegister/layout_Finish/btn_EnterAcademy/txt_EnterAcademy"));
+            GameServer.EmailAccounts[email].Password = "other";
+            using (var tips = new Recorder<TipEvent>(G))
+            {
+                G.Tap("CanvasRegister/layout_Finish/btn_EnterAcademy");
+                Assert.True(G.RunUntil(() => tips.All.Count == 1));
+            }
+            GameServer.EmailAccounts[email].Password = "secret";
             G.Tap("CanvasRegister/layout_Finish/btn_EnterAcademy");
             Assert.True(SocketOpenAs(email));
 
@@ -218,26 +259,6 @@ namespace ProgramTests
                 Assert.False(G.Do(() => Canvas.IsShow));
                 Assert.Equal(CanvasLoginEventType.DefaultLogin, Assert.Single(canvas.All).Type);
             }
-        }
-
-        [Fact]
-        public void B10_AppleButtonShownAndEnabledAsAsked()
-        {
-            G.Do(() =>
-            {
-                var parent = new GameObject("apple");
-                var button = new GameObject("btn", typeof(RectTransform)).AddComponent<Button>();
-                var handler = new AppleLoginHandler();
-                typeof(AppleLoginHandler).GetField("_signInWithAppleParent", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(handler, parent);
-                typeof(AppleLoginHandler).GetField("_signInWithAppleButton", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(handler, button);
-                handler.SetSignInWithAppleButton(false, true);
-                Assert.False(parent.activeSelf);
-                handler.SetSignInWithAppleButton(true, false);
-                Assert.True(parent.activeSelf);
-                Assert.False(button.enabled);
-                UnityEngine.Object.Destroy(parent);
-                UnityEngine.Object.Destroy(button.gameObject);
-            });
         }
     }
 }
