@@ -2,6 +2,7 @@ using System.Threading.Tasks;
 using Cysharp.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.UI;
+using Utility.Localization;
 using Utility.UI;
 
 /// <summary>
@@ -15,6 +16,9 @@ public class MessageBox : MonoBehaviour
         Confirm,
         Cancel,
     }
+
+    private const string ConfirmKey = "71";
+    private const string CancelKey = "14";
 
     [SerializeField] private Text _txtTitle;
     [SerializeField] private Text _txtContent;
@@ -34,6 +38,9 @@ public class MessageBox : MonoBehaviour
         _txtTitle.gameObject.SetActive(!string.IsNullOrEmpty(title));
         _txtContent.text = content;
         _btnCancel.SetActive(isShowCancel);
+        // 按鈕文字依語系（確認 / 取消）
+        _btnConfirm.GetComponentInChildren<Text>(true).text = LocalizationMGR.Inst.GetLocalizedString(ConfirmKey);
+        _btnCancel.GetComponentInChildren<Text>(true).text = LocalizationMGR.Inst.GetLocalizedString(CancelKey);
         _isDimClose = isDimClose;
         _btnConfirm.GetComponent<ClickEvent>().OnClickCall = OnConfirm;
         _btnCancel.GetComponent<ClickEvent>().OnClickCall = () => Reply(BoxResult.Cancel);

@@ -99,6 +99,23 @@ namespace Utility
                 // character is not found.
                 LoadCharacterSkin(GetEquippedSkinID(events.CharacterID, events.CharacterSkin), events.CharacterID);
             }
+            // 時裝頁：顯示其角色，點選的皮膚換上預覽並播動作，離開時換回裝備中的皮膚
+            else if (events.Type == LobbyCharacterEventType.SetCharacterSkin)
+            {
+                SetCharacterSkin(events.CharacterID, events.CharacterSkin.ToString());
+            }
+            else if (events.Type == LobbyCharacterEventType.TrialSkin)
+            {
+                LoadCharacterSkin(events.CharacterSkin, _currentCharacterID);
+            }
+            else if (events.Type == LobbyCharacterEventType.PlaySkinPreviewAction)
+            {
+                _characterSkinAnimationActor.PlayAction(events.PerSkinAnimations, events.PerSkinLoopAnimations);
+            }
+            else if (events.Type == LobbyCharacterEventType.SkinMoveDefual || events.Type == LobbyCharacterEventType.BackCharacterInfo)
+            {
+                LoadCharacterSkin(GetEquippedSkinID(_currentCharacterID, int.TryParse(_currentCharacterSkin, out int skin) ? skin : 0), _currentCharacterID);
+            }
         }
 
         public void OnEventTrigger(BackgroundEvent events)

@@ -62,6 +62,19 @@ namespace Utility
             }
         }
 
+        /// <summary>
+        /// 預覽動作：播一次 animation 後循環 loopAnimation（沒給則回待機）；沒有 animation 時重播待機
+        /// </summary>
+        public void PlayAction(string animation, string loopAnimation)
+        {
+            PlayIdle();
+            if (!string.IsNullOrEmpty(animation))
+            {
+                _spine.AnimationState.SetAnimation(0, animation, false);
+                _spine.AnimationState.AddAnimation(0, string.IsNullOrEmpty(loopAnimation) ? AnimIdle : loopAnimation, true, 0f);
+            }
+        }
+
         public void Stop()
         {
             if (_spine.IsValid)

@@ -42,6 +42,8 @@ namespace Utility
             locator.RegisterMono<CanvasBackground>(null);
             locator.GetService<CanvasBackground>().HideCanvas();
             locator.RegisterMono<CanvasSetSkin>(null);
+            // 限時禮包：BeginnerGiftEvent Open 開啟
+            locator.RegisterMono<CanvasBeginnerGift>(null);
 
             // 社團
             packets.Register(ClientSend.ClubWeekBossPrizeRecord, new SocietiesWeekBossPrizeRecordComment());

@@ -20,6 +20,7 @@ namespace Utility
         public const string TitleList = "title|list";
         public const string TitleEquip = "title|equip";
         public const string Rename = "user|rename";
+        public const string BeginnerGiftList = "beginnerGift|list";
 
         public static readonly Dictionary<string, IPacketHandler> Handlers = new Dictionary<string, IPacketHandler>
         {
@@ -31,6 +32,7 @@ namespace Utility
             { TitleList, new AcademyTitleListComment() },
             { TitleEquip, new AcademyTitleEquipComment() },
             { Rename, new NickNameChangeComment() },
+            { BeginnerGiftList, new BeginnerGiftListComment() },
         };
     }
 
@@ -142,6 +144,15 @@ namespace Utility
         public void Process(JObject data)
         {
             NickNameChangeLimit.OnReply(data);
+        }
+    }
+
+    /// <summary>beginnerGift|list：限時禮包商品清單，以 BeginnerGiftEvent ProductList 送給禮包畫面</summary>
+    public class BeginnerGiftListComment : IPacketHandler
+    {
+        public void Process(JObject data)
+        {
+            BeginnerGiftEvent.Trigger(BeginnerGiftEventType.ProductList, data["Products"]?.ToObject<List<BeginnerGiftProductInfo>>() ?? new List<BeginnerGiftProductInfo>());
         }
     }
 }

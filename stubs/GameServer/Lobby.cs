@@ -1,28 +1,30 @@
 // Stands in for the game server's lobby routes: the owned characters and their skills, owned skins and equipping them, buying a skin with fashion
-// tickets, item counts, invite info, academy titles and renaming, and the skin try-out room. State is kept in
-// memory per account.
+// tickets, item counts, invite info, academy titles and renaming, the skin try-out room and the beginner gift products. State is kept in
+// memory per account; a new account starts with what Data/lobby.json gives it.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 
 public static partial class GameServer
 {
+    /// <summary>Data/lobby.json: what a new account starts with (NewAccount) and the beginner gift products (BeginnerGifts).</summary>
+    static readonly JObject LobbyData = LoadData("lobby.json");
+
     /// <summary>The lobby state of one account.</summary>
     public class LobbyAccount
     {
         public string NickName = "Guest";
-        public long SkinTickets;
+        public long SkinTickets = (long?)LobbyData["NewAccount"]?["SkinTickets"] ?? 0;
         public readonly HashSet<int> Skins = new HashSet<int>();
         /// <summary>character id → equipped skin id (the characters the account owns); a new account starts with two, in their default skins</summary>
         public readonly Dictionary<int, int> Characters = new Dictionary<int, int> { [100001] = 1001, [1] = 101 };
-        public readonly HashSet<int> Titles = new HashSet<int>();
+        public readonly HashSet<int> Titles = new HashSet<int>(LobbyData["NewAccount"]?["Titles"]?.ToObject<int[]>() ?? new int[0]);
         public int EquippedTitle;
     }
 
     /// <summary>The lobby state of each account, made on its first use; tests may set one up.</summary>
     public static readonly Dictionary<string, LobbyAccount> Lobbies = new Dictionary<string, LobbyAccount>();
-    /// <summary>Every title the library lists.</summary>
-    public static List<int> AllTitles = new List<int> { 1, 2, 3 };
     /// <summary>Names held by other accounts.</summary>
     public static readonly HashSet<string> TakenNames = new HashSet<string> { "Taken" };
 
@@ -80,7 +82,9 @@ public static partial class GameServer
             {
                 ["IsSuccess"] = true,
                 ["EquippedTitleID"] = lobby.EquippedTitle,
-                ["Titles"] = new JArray(AllTitles.Select(t => new JObject { ["TitleID"] = t, ["IsOwned"] = lobby.Titles.Contains(t) })),
+                // every title of the item table (rows of type TitleID)
+                ["Titles"] = new JArray((Spec["Items"] as JArray ?? new JArray()).Select(r => r["Setting"]).Where(r => (string)r?["PRIZE_TYPE"] == "TitleID")
+                    .Select(r => (int)r["TARGET_ID"]).Select(t => new JObject { ["TitleID"] = t, ["IsOwned"] = lobby.Titles.Contains(t) })),
             });
         };
         Targets["title|equip"] = (s, d) =>
@@ -90,6 +94,17 @@ public static partial class GameServer
             var ok = title == 0 || lobby.Titles.Contains(title);
             if (ok) lobby.EquippedTitle = title;
             _ = s.Send("title|equip", new JObject { ["IsSuccess"] = ok, ["e"] = ok ? 0 : 1, ["ErrString"] = ok ? "" : "title not owned", ["EquippedTitleID"] = lobby.EquippedTitle });
+        };
+        // the beginner gift products on sale now; a character's gift only for an account that owns the character
+        Targets["beginnerGift|list"] = (s, d) =>
+        {
+            var now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+            var lobby = LobbyOf(s.Account);
+            _ = s.Send("beginnerGift|list", new JObject
+            {
+                ["Products"] = new JArray((LobbyData["BeginnerGifts"] as JArray ?? new JArray()).Where(p => ((long?)p["StartTime"] ?? 0) <= now && now < ((long?)p["EndTime"] ?? long.MaxValue)
+                    && ((int?)p["ConditionTargetID"] ?? 0) is var c && (c == 0 || lobby.Characters.ContainsKey(c)))),
+            });
         };
         Targets["room|pVE"] = (s, d) => _ = s.Send("room|pVE", TryOutRoom(LobbyOf(s.Account), d));
         Targets["user|rename"] = (s, d) =>

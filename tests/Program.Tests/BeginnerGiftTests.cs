@@ -1,8 +1,8 @@
 using System.Collections.Generic;
+using System.Linq;
 using Lobby;
 using Newtonsoft.Json;
 using UnityEngine;
-using UnityEngine.AddressableAssets;
 using UnityEngine.UI;
 using Utility;
 using Utility.Event;
@@ -12,22 +12,48 @@ using Xunit;
 namespace ProgramTests
 {
     [Collection("Game")]
-    public class BeginnerGiftTests : IEventListener<BeginnerGiftEvent>, IEventListener<AnnouncementEvent>
+    public class BeginnerGiftTests : IEventListener<BeginnerGiftEvent>, IEventListener<AnnouncementEvent>, IEventListener<TipEvent>
     {
         readonly GameFixture G;
         readonly List<BeginnerGiftEvent> gifts = new List<BeginnerGiftEvent>();
         readonly List<AnnouncementEvent> notes = new List<AnnouncementEvent>();
+        readonly List<string> tips = new List<string>();
         public BeginnerGiftTests(GameFixture g) => G = g;
         void IEventListener<BeginnerGiftEvent>.OnEventTrigger(BeginnerGiftEvent e) => gifts.Add(e);
         void IEventListener<AnnouncementEvent>.OnEventTrigger(AnnouncementEvent e) => notes.Add(e);
+        void IEventListener<TipEvent>.OnEventTrigger(TipEvent e) => tips.Add(e.Content);
 
         const string Items = "[{\"Setting\":{\"ITEM_NAME\":\"金幣\",\"MESSAGE_ID\":\"9101\",\"TIP_ID\":9102,\"PRIZE_TYPE\":\"GoldCoin\",\"TARGET_ID\":\"0\",\"ICON\":\"icon_item_gold\"}},"
             + "{\"Setting\":{\"ITEM_NAME\":\"技能卡\",\"MESSAGE_ID\":\"9111\",\"TIP_ID\":9112,\"PRIZE_TYPE\":\"SkillCurrency\",\"TARGET_ID\":\"3\",\"RARITY\":\"SSR\",\"ICON\":\"icon_item_skill_card\"}},"
             + "{\"Setting\":{\"ITEM_NAME\":\"碎片\",\"MESSAGE_ID\":\"9111\",\"TIP_ID\":9112,\"PRIZE_TYPE\":\"Fragment\",\"TARGET_ID\":\"8\",\"RARITY\":\"SR\",\"ICON\":\"icon_item_gold\"}}]";
 
-        GameObject Spawn(string key) => G.Do(() => Addressables.InstantiateAsync(key).WaitForCompletion());
+        const string Screen = "CanvasBeginnerGift";
+        const string Tabs = Screen + "/LeftActor/TabScroll/TabContent";
+        const string Gift = Screen + "/TopicScroll/Content/Layout/LobbyTopicGiftItem(Clone)";
         static string Loc(string key) => LocalizationMGR.Inst.GetLocalizedString(key);
         static string SpriteOf(Transform t, string path) => t.Find(path).GetComponent<Image>().sprite?.name;
+        static string Text(string path) => EngineHost.Find(path)?.GetComponent<Text>().text;
+
+        /// <summary>A new guest opens the gift screen by its event (on a character's tab when given) and the server's product list lands.</summary>
+        Transform Open(int characterId = 0)
+        {
+            G.LoginAsGuest();
+            G.Do(() =>
+            {
+                EventMGR.Subscribe<BeginnerGiftEvent>(this);
+                BeginnerGiftEvent.Trigger(characterId == 0 ? BeginnerGiftEventType.Open : BeginnerGiftEventType.OpenCharacter, characterId);
+            });
+            Assert.True(G.RunUntil(() => gifts.Exists(e => e.Type == BeginnerGiftEventType.ProductList)));
+            G.Run(0.1f);
+            return G.Do(() => EngineHost.Find(Screen).transform);
+        }
+
+        void Close() => G.Do(() =>
+        {
+            EventMGR.UnSubscribe<BeginnerGiftEvent>(this);
+            EventMGR.UnSubscribe<TipEvent>(this);
+            ItemTable.Inst.SaveData(GameServer.Spec["Items"].ToString());
+        });
 
         [Fact]
         public void F1_GiftEventResetsEveryFieldAndConstFormatsFallBack()
@@ -60,139 +86,142 @@ namespace ProgramTests
         }
 
         [Fact]
-        public void F2_TabColumnSwitchesLoadsLayersBouncesAndBuildsCharacterTabs()
+        public void F2_ScreenBuildsItsTabsFromTheServersProductsAndSwitches()
         {
-            var root = Spawn("BeginnerGiftLeftActor");
-            var actor = root.GetComponent<BeginnerGiftLeftActor>();
-            var selected = new List<int>();
-            G.Do(() =>
+            var t = Open(100001);
+            try
             {
-                actor.Initialize();
-                actor.OnTabSelected = selected.Add;
-                actor.SetCharacterTabs(new List<BeginnerGiftCharacterSection>
+                var content = G.Do(() => t.Find("LeftActor/TabScroll/TabContent"));
+                // the account owns 100001, not 100002: one character tab, shown first as asked
+                Assert.Equal(new[] { "btn_Featured", "btn_Character(Clone)" }, G.Do(() => Enumerable.Range(0, content.childCount).Select(content.GetChild).Where(c => c.gameObject.activeSelf).Select(c => c.name).ToArray()));
+                var character = G.Do(() => content.Find("btn_Character(Clone)/img_Character") as RectTransform);
+                Assert.Equal(("limited_time_pack_001_on_base", 12f), G.Do(() => (SpriteOf(character, "img_TabBase"), character.anchoredPosition.x)));
+                Assert.Equal(G.Do(() => string.Format(BeginnerGiftConst.RealMoneyPriceFormat, 150)), G.Text(Gift + "/btn_Buy/txt_Buy"));
+
+                // first recharge: the tab bounces out and settles at the selected offset; its title and buy text
+                Assert.True(G.Tap(Screen + "/LeftActor/SwitchLayout/Layout/btn_FirstRecharge"));
+                G.Run(0.1f);
+                var first = G.Do(() => t.Find("LeftActor/SwitchLayout/Layout/btn_FirstRecharge/img_FirstRecharge") as RectTransform);
+                Assert.True(G.Do(() => first.anchoredPosition.x) > 12f + 5f);
+                G.Run(0.4f);
+                Assert.Equal(12f, G.Do(() => first.anchoredPosition.x), 2);
+                Assert.Equal(("limited_time_pack_first_on_base", "limited_time_pack_001_off_base", 0f), G.Do(() => (SpriteOf(first, "img_TabBase"), SpriteOf(character, "img_TabBase"), character.anchoredPosition.x)));
+                Assert.Equal(new Vector2(-34f, 29f), G.Do(() => ((RectTransform)first.Find("img_TabBase")).anchoredPosition));
+                Assert.Equal(G.Do(() => BeginnerGiftConst.TitleTextFirstRecharge), G.Text(Screen + "/img_title_box/txt_Title"));
+                Assert.Equal(G.Do(() => string.Format(BeginnerGiftConst.FirstRechargeBuyLocalizedTextFormat, string.Format(BeginnerGiftConst.RealMoneyPriceFormat, 30))), G.Text(Gift + "/btn_Buy/txt_Buy"));
+
+                // two taps in one frame: the late loads of the first tab's sprites do not win over the second's
+                G.Do(() => EngineHost.Tap(Tabs + "/btn_Character(Clone)") && EngineHost.Tap(Tabs + "/btn_Featured"));
+                G.Run(0.1f);
+                Assert.Equal(("limited_time_pack_001_off_base", "limited_time_pack_first_on_icon"), G.Do(() => (SpriteOf(character, "img_TabBase"), SpriteOf(content, "btn_Featured/img_Featured/img_TabIcon"))));
+                Assert.Equal((Loc("7104"), Loc("10002") + " x5000"), G.Do(() => (Text(Screen + "/img_title_box/txt_Title"), Text(Gift + "/txt_NameCurrent"))));
+            }
+            finally { Close(); }
+        }
+
+        [Fact]
+        public void F2_APurchaseEndsUnpaidWithItsTip()
+        {
+            Open();
+            try
+            {
+                G.Do(() => EventMGR.Subscribe<TipEvent>(this));
+                Assert.True(G.Tap(Gift + "/btn_Buy"));
+                Assert.True(G.RunUntil(() => gifts.Exists(e => e.Type == BeginnerGiftEventType.PurchaseFailed)));
+                var failed = gifts.Find(e => e.Type == BeginnerGiftEventType.PurchaseFailed);
+                Assert.Equal(1001, failed.GiftStoreID);
+                Assert.NotEmpty(failed.OrderID);
+                Assert.Equal(new[] { G.Do(() => Loc("162")) }, tips);
+                Assert.NotEmpty(tips[0]);
+            }
+            finally { Close(); }
+        }
+
+        [Fact]
+        public void F3_AGiftsItemDetailShowsItsFrameAndIcon_IgnoresUnknown_DropsStaleIcon()
+        {
+            var t = Open();
+            var d = G.Do(() => t.Find("ItemDetail"));
+            string Icon() => G.Do(() => SpriteOf(d, "img_DetailFrame/img_DetailIcon"));
+            try
+            {
+                Assert.True(G.Tap(Gift + "/img_BG"));
+                G.Run(0.1f);
+                Assert.Equal((Loc("8183"), Loc("825"), Loc("10001"), Loc("10101"), "item_frame_blue"), G.Do(() => (Text(Screen + "/ItemDetail/txt_DetailTitle"),
+                    Text(Screen + "/ItemDetail/txt_DetailCloseHint"), Text(Screen + "/ItemDetail/txt_DetailName"), Text(Screen + "/ItemDetail/txt_DetailTip"), SpriteOf(d, "img_DetailFrame"))));
+                Assert.NotEmpty(Loc("10001"));
+                G.Do(() =>
                 {
-                    new BeginnerGiftCharacterSection { SectionIndex = 2, CharacterId = 1002 },
-                    new BeginnerGiftCharacterSection { SectionIndex = 3, CharacterId = 2005 },
-                }, id => "C" + id);
-                actor.SwitchTab(3);
-                actor.SwitchTab(0);
-            });
-            G.Run(0.1f);
-            var content = root.transform.Find("TabScroll/TabContent");
-            G.Do(() =>
-            {
-                var first = root.transform.Find("SwitchLayout/Layout/btn_FirstRecharge/img_FirstRecharge") as RectTransform;
-                Assert.Equal("limited_time_pack_first_on_base", SpriteOf(first, "img_TabBase"));
-                Assert.Equal(new Vector2(-34f, 29f), first.Find("img_TabBase").GetComponent<RectTransform>().anchoredPosition);
-                Assert.Equal(new Vector2(12f, 0f), first.anchoredPosition);
-                Assert.True(first.Find("img_TabLight").gameObject.activeSelf);
-                Assert.Equal("limited_time_pack_first_off_icon", SpriteOf(content, "btn_Featured/img_Featured/img_TabIcon"));
-                Assert.Equal(new[] { "btn_Character", "btn_Character(Clone)", "btn_Character(Clone)" }, new[] { content.GetChild(1).name, content.GetChild(2).name, content.GetChild(3).name });
-                Assert.False(content.GetChild(1).gameObject.activeSelf);
-                var tab2 = content.GetChild(3);
-                Assert.Equal("C2005", tab2.Find("img_Character/txt_CharacterTitle").GetComponent<Text>().text);
-                // The late "on" load of 005 (SwitchTab(3)) must not win over the later "off".
-                Assert.Equal("limited_time_pack_005_off_base", SpriteOf(tab2, "img_Character/img_TabBase"));
-                ColorUtility.TryParseHtmlString("#72380D", out var brown);
-                Assert.Equal(brown, content.GetChild(2).Find("img_Character/txt_CharacterTitle").GetComponent<BoxOutline>().effectColor);
-                Assert.Equal(Loc("7173"), root.transform.Find("txt_FirstRechargeTitle").GetComponent<Text>().text);
-            });
-            var tabPath = root.name + "/TabScroll/TabContent/btn_Character(Clone)";
-            G.Do(() => actor.SwitchTab(2));
-            Assert.True(G.Tap(tabPath));
-            G.Run(0.1f);
-            var img = G.Do(() => content.GetChild(2).Find("img_Character") as RectTransform);
-            Assert.Equal(new[] { 2 }, selected);
-            Assert.True(G.Do(() => img.anchoredPosition.x) > 12f + 5f);
-            G.Run(0.4f);
-            Assert.Equal(12f, G.Do(() => img.anchoredPosition.x), 2);
-            G.Do(() =>
-            {
-                actor.UpdateTabVisibility(false, true);
-                Assert.False(root.transform.Find("SwitchLayout/Layout/btn_FirstRecharge").gameObject.activeSelf);
-                actor.SetCharacterTabs(null, null);
-            });
-            G.Run(0.05f);
-            Assert.Equal(2, G.Do(() => content.childCount));
-            G.Do(() => Object.Destroy(root));
+                    ItemTable.Inst.SaveData(Items);
+                    BeginnerGiftEvent.TriggerItemDetail("no such item");
+                    Assert.Equal(Loc("10001"), Text(Screen + "/ItemDetail/txt_DetailName"));
+                    BeginnerGiftEvent.TriggerItemDetail("碎片");
+                    Assert.Equal("item_frame_purple", SpriteOf(d, "img_DetailFrame"));
+                });
+                G.Run(0.1f);
+                Assert.Equal("icon_item_gold", Icon());
+                G.Do(() =>
+                {
+                    // The skill icon loads later: a close before it lands drops it.
+                    BeginnerGiftEvent.TriggerItemDetail("技能卡");
+                    Assert.Equal("item_frame_gold", SpriteOf(d, "img_DetailFrame"));
+                    Assert.Null(SpriteOf(d, "img_DetailFrame/img_DetailIcon"));
+                    EngineHost.Tap(Screen + "/ItemDetail/btn_DetailClose");
+                    d.gameObject.SetActive(true);
+                });
+                G.Run(0.1f);
+                Assert.Null(Icon());
+                G.Do(() => BeginnerGiftEvent.TriggerItemDetail("技能卡"));
+                Assert.Equal("icon_item_skill_card", Icon());
+                Assert.True(G.Tap(Screen + "/ItemDetail/btn_DetailClose"));
+                Assert.False(G.Do(() => d.gameObject.activeSelf));
+            }
+            finally { Close(); }
         }
 
         [Fact]
-        public void F3_ItemDetailShowsKnownItemFrameAndIcon_IgnoresUnknown_DropsStaleIcon()
+        public void F4_DetailSparkleMovesWithTimeAndPausesWhenHidden()
         {
-            G.Do(() => ItemTable.Inst.SaveData(Items));
-            var root = Spawn("Lobbyitem_detail");
-            var detail = root.GetComponent<BeginnerGiftItemDetail>();
-            var t = root.transform;
-            G.Do(() =>
+            var t = Open();
+            var detail = G.Do(() => t.Find("ItemDetail"));
+            try
             {
-                detail.Initialize();
-                Assert.False(root.activeSelf);
-                detail.Show("金幣");
-                Assert.True(root.activeSelf);
-                Assert.Equal((Loc("8183"), Loc("825"), Loc("9101"), Loc("9102")), (Text(t, "txt_DetailTitle"), Text(t, "txt_DetailCloseHint"), Text(t, "txt_DetailName"), Text(t, "txt_DetailTip")));
-                Assert.NotEmpty(Loc("9101"));
-                Assert.Equal("item_frame_blue", SpriteOf(t, "img_DetailFrame"));
-                detail.Show("no such item");
-                Assert.Equal(Loc("9101"), Text(t, "txt_DetailName"));
-                detail.Show("碎片");
-                Assert.Equal("item_frame_purple", SpriteOf(t, "img_DetailFrame"));
-            });
-            G.Run(0.1f);
-            Assert.Equal("icon_item_gold", G.Do(() => SpriteOf(t, "img_DetailFrame/img_DetailIcon")));
-            G.Do(() =>
+                Assert.True(G.Tap(Gift + "/img_BG"));
+                var stars = G.Do(() => detail.Find("StarField"));
+                Assert.Equal((9, 14), G.Do(() => (stars.childCount, detail.Find("img_DetailFrame/fx_Twinkle").childCount)));
+                Vector2 Pos() => G.Do(() => ((RectTransform)stars.GetChild(3)).anchoredPosition);
+                G.Run(0.1f);
+                var a = Pos();
+                G.Run(0.5f);
+                Assert.NotEqual(a, Pos());
+                G.Do(() => detail.GetComponent<CanvasGroup>().alpha = 0f);
+                G.Run(0.1f);
+                var c = Pos();
+                G.Run(0.5f);
+                Assert.Equal(c, Pos());
+            }
+            finally
             {
-                // The skill icon loads later: a Hide before it lands drops it.
-                detail.Show("技能卡");
-                Assert.Equal("item_frame_gold", SpriteOf(t, "img_DetailFrame"));
-                Assert.Null(SpriteOf(t, "img_DetailFrame/img_DetailIcon"));
-                detail.Hide();
-                root.SetActive(true);
-            });
-            G.Run(0.1f);
-            Assert.Null(G.Do(() => SpriteOf(t, "img_DetailFrame/img_DetailIcon")));
-            G.Do(() => detail.Show("技能卡"));
-            Assert.Equal("icon_item_skill_card", G.Do(() => SpriteOf(t, "img_DetailFrame/img_DetailIcon")));
-            Assert.True(G.Tap(root.name + "/btn_DetailClose"));
-            Assert.False(G.Do(() => root.activeSelf));
-            G.Do(() => Object.Destroy(root));
-        }
-
-        static string Text(Transform t, string path) => t.Find(path).GetComponent<Text>().text;
-
-        [Fact]
-        public void F4_SparkleBuildsItsChildrenMovesWithTimeAndPausesWhenHidden()
-        {
-            var root = Spawn("Lobbyitem_detail");
-            var stars = root.transform.Find("StarField");
-            Assert.Equal((9, 14), G.Do(() => (stars.childCount, root.transform.Find("img_DetailFrame/fx_Twinkle").childCount)));
-            Vector2 Pos() => G.Do(() => ((RectTransform)stars.GetChild(3)).anchoredPosition);
-            G.Run(0.1f);
-            var a = Pos();
-            G.Run(0.5f);
-            var b = Pos();
-            Assert.NotEqual(a, b);
-            G.Do(() => root.GetComponent<CanvasGroup>().alpha = 0f);
-            G.Run(0.1f);
-            var c = Pos();
-            G.Run(0.5f);
-            Assert.Equal(c, Pos());
-            G.Do(() => Object.Destroy(root));
+                G.Do(() => detail.GetComponent<CanvasGroup>().alpha = 1f);
+                Close();
+            }
         }
 
         [Fact]
         public void F5_TabFadeFollowsScrollUpToItsHeight()
         {
-            var root = Spawn("BeginnerGiftLeftActor");
-            var scroll = G.Do(() => root.transform.Find("TabScroll").GetComponent<ScrollRect>());
-            var mask = G.Do(() => scroll.GetComponent<RectMask2D>());
-            G.Run(0.05f);
-            Assert.Equal((new Vector2Int(0, 56), new Vector4(-96f, 0f, 0f, -56f)), G.Do(() => (mask.softness, mask.padding)));
-            G.Do(() => scroll.verticalNormalizedPosition = 1f - 20f / 500f);
-            Assert.Equal(-36f, G.Do(() => mask.padding.w), 2);
-            G.Do(() => scroll.verticalNormalizedPosition = 0f);
-            Assert.Equal(0f, G.Do(() => mask.padding.w));
-            G.Do(() => Object.Destroy(root));
+            var t = Open();
+            try
+            {
+                var scroll = G.Do(() => t.Find("LeftActor/TabScroll").GetComponent<ScrollRect>());
+                var mask = G.Do(() => scroll.GetComponent<RectMask2D>());
+                Assert.Equal((new Vector2Int(0, 56), new Vector4(-96f, 0f, 0f, -56f)), G.Do(() => (mask.softness, mask.padding)));
+                G.Do(() => scroll.verticalNormalizedPosition = 1f - 20f / 500f);
+                Assert.Equal(-36f, G.Do(() => mask.padding.w), 2);
+                G.Do(() => scroll.verticalNormalizedPosition = 0f);
+                Assert.Equal(0f, G.Do(() => mask.padding.w));
+            }
+            finally { Close(); }
         }
 
         [Fact]

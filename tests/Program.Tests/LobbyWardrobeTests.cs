@@ -25,30 +25,30 @@ namespace ProgramTests
         static bool Active(string path) => EngineHost.Find(path) != null;
         static string ActionText() => EngineHost.Find("CanvasSetSkin/Swtich/btn_SetSkin/txt_SetSkinitem")?.GetComponent<Text>().text;
         string Action() => G.Do(ActionText);
+        /// <summary>The skin the lobby background shows on the character.</summary>
+        static string Shown() => MonoSingleton<LobbyServiceLocator>.Inst.GetService<CanvasBackground>().transform.Find("Character/spineCharacter").GetComponent<Spine.Unity.SkeletonGraphic>().skeletonDataAsset?.name;
         static MessageBox OpenBox() => EngineHost.Find("CanvasMessageBox")?.GetComponentsInChildren<MessageBox>(false).LastOrDefault(b => b.name != "MessageBox");
         static string BoxText() => OpenBox()?.transform.Find("txt_Content").GetComponent<Text>().text;
         string Box() => G.Do(BoxText);
         void TapBox(string button) => G.Do(() => OpenBox().transform.Find(button).GetComponent<Utility.UI.ClickEvent>().OnPointerClick(null));
 
-        /// <summary>Account with character 100001 (skins 1001 default, 1002 buyable for 300, 1003 no route); socket open.</summary>
-        void Login(long tickets)
+        /// <summary>Account with character 100001 (skins 1001 default, 1002 buyable for 300, 1003 no route); socket open.
+        /// Without tickets a new account, with the tickets and titles its data gives it.</summary>
+        void Login(long? tickets = null)
         {
             // A fresh login's pushes (character list, self info) land before the state below is set.
-            if (!G.Do(() => MonoSingleton<WebSocketService>.Inst.IsOpen)) G.LoginAsGuest();
+            if (tickets == null || !G.Do(() => MonoSingleton<WebSocketService>.Inst.IsOpen)) G.LoginAsGuest();
             GameServer.Spec["Character"] = JArray.Parse("[{\"CHARACTERS_ID\":100001,\"CHARACTERS_SKINS\":[1001,1002,1003]}]");
             var lobby = G.Lobby;
-            lobby.SkinTickets = tickets;
+            lobby.SkinTickets = tickets ?? lobby.SkinTickets;
             lobby.Skins.Clear();
             lobby.Characters[Char] = 1001;
-            lobby.Titles.UnionWith(new[] { 2, 3 });
-            lobby.EquippedTitle = 3;
             GameServer.SkinStore[12] = (1002, 300);
             G.Do(() =>
             {
                 CharacterTable.Inst.SaveData(GameServer.Spec["Character"].ToString());
                 SkinTable.Inst.SaveData("[{\"SKIN_ID\":1001,\"SOURCE_TIP_ID\":8607},{\"SKIN_ID\":1002,\"SOURCE_TIP_ID\":8608},{\"SKIN_ID\":1003,\"SOURCE_TIP_ID\":8607}]");
                 StoreTable.Inst.SaveData("[{\"STORE_ID\":12,\"INTERFACE\":\"皮膚介面\",\"TARGET_ID\":1002,\"PRICE_UNIT\":\"時裝卷\",\"ITEM_PRICE\":300,\"ON_SALE\":1}]");
-                ItemTable.Inst.SaveData(new JArray(new[] { ("1", "8402"), ("2", "8160"), ("3", "8161") }.Select(t => new JObject { ["Setting"] = new JObject { ["PRIZE_TYPE"] = "TitleID", ["TARGET_ID"] = t.Item1, ["MESSAGE_ID"] = t.Item2 } })).ToString());
                 CacheData.Inst.SelfInfo = new SelfInfo { NickName = "Guest" };
                 CacheData.Inst.CharacterListInfo = new CharacterListInfo { Characters = { new CharacterDataInfo { CharacterID = Char, SkinID = 1001 } } };
             });
@@ -76,7 +76,8 @@ namespace ProgramTests
         [Fact]
         public void E1_E2_E3_OpenPreviewBuyWithTicketsThenEquip()
         {
-            Login(500);
+            // a new account: its tickets come from the server's account data
+            Login();
             OpenWardrobe(false);
             // a tap before the skin and ticket sync replies is swallowed
             G.Tap("CanvasSetSkin/Swtich/WardrobeScrollView/Viewport/Content/skin_1");
@@ -85,6 +86,8 @@ namespace ProgramTests
             Assert.True(G.RunUntil(() => CacheData.Inst.SkinListInfo != null && ItemTool.Inst.GetItem("SkinTicket", "0") >= 0));
             G.Run(0.8f);
             Assert.Equal(500, ItemTool.Inst.GetItem("SkinTicket", "0"));
+            // the tapped skin is previewed on the character
+            Assert.True(G.RunUntil(() => Shown() == "1002_FullBody"));
             Assert.True(G.Do(() => Active("CanvasSetSkin/Swtich/WardrobeScrollView/Viewport/Content/skin_0/img_EquippedMark")));
             Assert.True(G.Do(() => Active("CanvasSetSkin/Swtich/WardrobeScrollView/Viewport/Content/skin_1/img_LockMark")));
             Assert.Equal("300", Action());
@@ -95,6 +98,7 @@ namespace ProgramTests
             G.Run(0.1f);
             Assert.True(Box()?.Contains("500") == true, Box());
             Assert.DoesNotContain(G.Do(() => L("727")), Box());
+            Assert.Equal(G.Do(() => (L("71"), L("14"))), G.Do(() => (OpenBox().transform.Find("btn_Confirm/txt_Confirm").GetComponent<Text>().text, OpenBox().transform.Find("btn_Cancel/txt_Cancel").GetComponent<Text>().text)));
             TapBox("btn_Confirm");
             Assert.True(G.RunUntil(() => G.Lobby.Skins.Contains(1002) && ActionText() == F("裝備", "Equip")));
             Assert.Equal(200, ItemTool.Inst.GetItem("SkinTicket", "0"));
@@ -118,9 +122,13 @@ namespace ProgramTests
             G.Run(0.1f);
             Assert.True(Box()?.Contains(G.Do(() => L("727"))) == true, Box());
             Assert.False(G.Do(() => OpenBox().transform.Find("btn_Confirm").GetComponent<Button>().interactable));
+            // the server would now sell it: only a buy sent on cancel could own it, which the next skin list shows
+            G.Lobby.SkinTickets = 500;
             TapBox("btn_Cancel");
-            G.Run(0.1f);
-            Assert.DoesNotContain(1002, G.Lobby.Skins);
+            G.Do(() => { CacheData.Inst.SkinListInfo = null; ClientSend.Inst.GetCharacterSkin(null, "test"); });
+            Assert.True(G.RunUntil(() => CacheData.Inst.SkinListInfo != null));
+            Assert.DoesNotContain(1002, CacheData.Inst.SkinListInfo.Skins);
+            Assert.Null(Box());
 
             // no acquire route: dimmed button, source box with its tip; tapping shows the tip
             G.Tap("CanvasSetSkin/Swtich/WardrobeScrollView/Viewport/Content/skin_2");
@@ -137,6 +145,8 @@ namespace ProgramTests
                 G.Do(() => EventMGR.UnSubscribe<TipEvent>(this));
                 Close();
             }
+            // leaving the wardrobe puts the equipped skin back on the character
+            Assert.True(G.RunUntil(() => Shown() == "1001_FullBody"));
         }
 
         static StoreClass Row(int id, int price, string unit = "時裝卷", int onSale = 1) =>
@@ -189,27 +199,39 @@ namespace ProgramTests
         }
 
         [Fact]
-        public void E11_TitleLibraryListsPicksAndEquips()
+        public void E11_TitleLibraryListsTheAccountsTitlesEquipsOneAndShowsItsBadge()
         {
-            Login(0);
+            const string Rows = "Cav_AcademyTitle/ScaledContentWrapper/Scroll/Content";
+            string[] Order() => G.Do(() => Enumerable.Range(1, 3).Select(i => EngineHost.Find(Rows).transform.GetChild(i).name).ToArray());
+            // a new account owns titles 101 and 102 by its data; 103 is only in the item table
+            Login();
             var equipped = -1;
             G.Do(() => CanvasAcademyTitle.Open(id => equipped = id));
             Assert.True(G.RunUntil(() => Active("Cav_AcademyTitle/ScaledContentWrapper")));
-            // equipped first, then owned, then not owned
-            Assert.Equal(new[] { "3", "2", "1" }, G.Do(() => Enumerable.Range(1, 3).Select(i => EngineHost.Find("Cav_AcademyTitle/ScaledContentWrapper/Scroll/Content").transform.GetChild(i).name).ToArray()));
-            Assert.Equal(G.Do(() => AcademyText.TitleEquipped), G.Text("Cav_AcademyTitle/ScaledContentWrapper/Scroll/Content/3/txt_State"));
-            Assert.Equal(G.Do(() => AcademyText.TitleNotOwned), G.Text("Cav_AcademyTitle/ScaledContentWrapper/Scroll/Content/1/txt_State"));
-            G.Tap("Cav_AcademyTitle/ScaledContentWrapper/Scroll/Content/2");
+            Assert.Equal(new[] { "101", "102", "103" }, Order());
+            Assert.Equal(G.Do(() => AcademyText.TitleNotOwned), G.Text(Rows + "/103/txt_State"));
+            G.Tap(Rows + "/102");
             G.Tap("Cav_AcademyTitle/ScaledContentWrapper/btn_Confirm");
-            Assert.True(G.RunUntil(() => equipped == 2));
-            Assert.Equal(2, G.Lobby.EquippedTitle);
+            Assert.True(G.RunUntil(() => equipped == 102));
+            Assert.Equal(102, G.Lobby.EquippedTitle);
             Assert.False(G.Do(() => Active("Cav_AcademyTitle/ScaledContentWrapper")));
 
-            // a list reply that arrives after the panel was reopened is dropped: only the latest fills
+            // a list reply that arrives after the panel was reopened is dropped: only the latest fills;
+            // the equipped title comes first and its badge stands where its name is
             G.Do(() => { CanvasAcademyTitle.Open(null); CanvasAcademyTitle.Open(null); });
-            Assert.True(G.RunUntil(() => Active("Cav_AcademyTitle/ScaledContentWrapper")));
+            Assert.True(G.RunUntil(() => Active(Rows + "/102/img_TitleBadge")));
             G.Run(0.3f);
-            Assert.Equal(G.Do(() => AcademyText.TitleEquipped), G.Text("Cav_AcademyTitle/ScaledContentWrapper/Scroll/Content/2/txt_State"));
+            Assert.Equal(new[] { "102", "101", "103" }, Order());
+            Assert.Equal(G.Do(() => AcademyText.TitleEquipped), G.Text(Rows + "/102/txt_State"));
+            Assert.Equal(("system_title_frame_102", G.Do(() => L("Title_102")), false), G.Do(() => (EngineHost.Find(Rows + "/102/img_TitleBadge").GetComponent<Image>().sprite?.name,
+                EngineHost.Find(Rows + "/102/img_TitleBadge/txt_TitleBadge").GetComponent<Text>().text, Active(Rows + "/102/txt_Name"))));
+            G.Tap("Cav_AcademyTitle/ScaledContentWrapper/btn_Cancel");
+
+            // another account has its own titles: none equipped
+            Login();
+            G.Do(() => CanvasAcademyTitle.Open(null));
+            Assert.True(G.RunUntil(() => Active("Cav_AcademyTitle/ScaledContentWrapper")));
+            Assert.Equal(new[] { "101", "102", "103" }, Order());
             G.Tap("Cav_AcademyTitle/ScaledContentWrapper/btn_Cancel");
         }
 

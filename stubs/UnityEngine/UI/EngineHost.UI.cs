@@ -120,6 +120,7 @@ namespace UnityEngine
                     case InputField f: sb.Append(" [InputField \"").Append(Escape(f.text)).Append("\"]"); break;
                     case Text x: sb.Append(" [Text \"").Append(Escape(x.text)).Append("\"]"); break;
                     case Image i: sb.Append(" [Image ").Append(i.sprite != null ? i.sprite.name : "-").Append(']'); break;
+                    case Spine.Unity.SkeletonGraphic sg: sb.Append(" [Spine ").Append(sg.skeletonDataAsset != null ? sg.skeletonDataAsset.name : "-").Append(']'); break;
                     case Toggle g: sb.Append(" [Toggle ").Append(g.isOn ? "on" : "off").Append(']'); break;
                     case Button b: sb.Append(b.IsInteractable() ? " [Button]" : " [Button disabled]"); break;
                     case CanvasGroup g when g.alpha <= 0f: sb.Append(" [hidden]"); break;
