@@ -37,32 +37,25 @@ namespace Utility
         public void CloneStudentSkill(Action callback) => Register<CanvasStudentSkill>(callback);
         public void CloneSkillDemo(Action callback) => Register<CanvasSkillDemo>(callback);
 
-        /// <summary>SP1 活動畫面不在此程式內：只記錄後回呼</summary>
-        public void CloneBattlePass(Action callback) => Done("BattlePass", callback);
-        public void ClonePassInstructions(Action callback) => Done("PassInstructions", callback);
-        public void CloneAdvancedRewardsManage(Action callback) => Done("AdvancedRewardsManage", callback);
-        public void CloneTiroFrame(Action callback) => Done("TiroFrame", callback);
+        /// <summary>通行證三個畫面：主畫面等 passticket|info 回包才顯示，說明與進階獎勵由主畫面開</summary>
+        public void CloneBattlePass(Action callback) => Register<CanvasBattlePass>(callback);
+        public void ClonePassInstructions(Action callback) => Register<CanvasPassInstructions>(callback);
+        public void CloneAdvancedRewardsManage(Action callback) => Register<CanvasAdvancedRewardsManage>(callback);
+        public void CloneTiroFrame(Action callback) => Register<Lobby.CanvasTiroFrame>(callback);
 
-        private static void Done(string name, Action callback)
-        {
-            Debug.Log("[LobbyCreate] " + name);
-            callback?.Invoke();
-        }
+        /// <summary>SP1 活動頁與其兌換頁：建好即顯示</summary>
+        public void CloneSP1(Action callback) => Register<CanvasSP1>(() => Show<CanvasSP1>("SP1 活動", callback));
+        public void CloneSP1Exchange(Action callback) => Register<CanvasSP1Exchange>(() => Show<CanvasSP1Exchange>("SP1 兌換", callback));
 
-        public void CloneSP1(Action callback)
+        /// <summary>顯示已登記的簡易畫面，再回呼</summary>
+        public static void Show<T>(string title, Action callback) where T : PlainCanvas
         {
-            Debug.Log("[LobbyCreate] SP1");
-            callback?.Invoke();
-        }
-
-        public void CloneSP1Exchange(Action callback)
-        {
-            Debug.Log("[LobbyCreate] SP1Exchange");
+            LobbyServiceLocator.Inst.GetService<T>().Show(title);
             callback?.Invoke();
         }
 
         /// <summary>畫面未登記時登記到 LobbyServiceLocator（依型別名載入畫面），再回呼</summary>
-        private static void Register<T>(Action callback) where T : Component
+        public static void Register<T>(Action callback) where T : Component
         {
             if (!LobbyServiceLocator.Inst.TryGetService(out T _))
                 LobbyServiceLocator.Inst.RegisterMono<T>(null);
@@ -101,11 +94,13 @@ namespace Utility
     /// </summary>
     public class UICreationService : Singleton<UICreationService>
     {
-        public void OpenMainStory(Action onOpened) { onOpened?.Invoke(); }
+        /// <summary>主線劇情頁建好後回呼（回呼送 MainStoryEvent 開頁）</summary>
+        public void OpenMainStory(Action onOpened) => LobbyCreate.Register<CanvasMainStory>(onOpened);
 
-        public void OpenCharacter(Action onOpened) { onOpened?.Invoke(); }
+        /// <summary>角色頁（含學員技能頁）建好後回呼（回呼送 GoTo Character 切頁）</summary>
+        public void OpenCharacter(Action onOpened) => LobbyCreate.Register<CanvasCharacter>(() => LobbyCreate.Register<CanvasStudentSkill>(onOpened));
 
-        public void OpenGacha(Action onOpened) { onOpened?.Invoke(); }
+        public void OpenGacha(Action onOpened) => LobbyCreate.Register<CanvasGacha>(() => LobbyCreate.Show<CanvasGacha>("轉蛋", onOpened));
 
         /// <summary>從導流開商城：商城開好即結束等待</summary>
         public void OpenStore() => OpenStore(StoreTarget.None, true);
@@ -113,6 +108,7 @@ namespace Utility
         /// <summary>isDelayStartWait：呼叫端已開等待，畫面開好後才結束等待</summary>
         public void OpenStore(StoreTarget target, bool isDelayStartWait = false)
         {
+            LobbyCreate.Register<CanvasStore>(null);
             LobbyEvent.Trigger(LobbyEventType.GoTo, LobbyTarget.Shop, target);
             if (isDelayStartWait)
             {
@@ -123,12 +119,8 @@ namespace Utility
         /// <summary>獲得角色展示：ids 為 null 時只展示 characterId；畫面開好後呼叫 onDone</summary>
         public void OpenGetCharacter(int characterId, List<int> ids, Action onDone)
         {
-            if (!LobbyServiceLocator.Inst.TryGetService(out CanvasGetCharacter canvas))
-            {
-                LobbyServiceLocator.Inst.RegisterMono<CanvasGetCharacter>(null);
-                canvas = LobbyServiceLocator.Inst.GetService<CanvasGetCharacter>();
-            }
-            canvas.Open(ids ?? new List<int> { characterId });
+            LobbyCreate.Register<CanvasGetCharacter>(null);
+            LobbyServiceLocator.Inst.GetService<CanvasGetCharacter>().Open(ids ?? new List<int> { characterId });
             onDone?.Invoke();
         }
     }

@@ -42,6 +42,8 @@ namespace Utility
             locator.RegisterMono<CanvasBackground>(null);
             locator.GetService<CanvasBackground>().HideCanvas();
             locator.RegisterMono<CanvasSetSkin>(null);
+            // 大廳首頁：GoTo Lobby 顯示；入口解鎖、好友邀請頁由它開
+            locator.RegisterMono<CanvasLobby>(null);
 
             // 社團
             packets.Register(ClientSend.ClubWeekBossPrizeRecord, new SocietiesWeekBossPrizeRecordComment());

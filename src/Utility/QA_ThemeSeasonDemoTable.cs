@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Newtonsoft.Json;
 using UnityEngine;
 using Utility.Singleton;
@@ -26,7 +27,9 @@ namespace Utility
             long now = SeasonTime.NowMs();
             long start = now - (day - 1) * SeasonTime.MsPerDay - SeasonTime.MsPerDay / 2;
             long end = ended ? now - 1 : start + 28 * SeasonTime.MsPerDay;
-            var season = new SeasonClass { SEASON_ID = DemoSeasonID, SEASON_NAME = "QA Demo", START_TIME = start, END_TIME = end, LOBBY_BGM = "" };
+            // 季幣借用季表最後一季的（季幣要在物品表找得到）
+            string coin = Singleton<SeasonTable>.Inst.GetAll().LastOrDefault()?.SEASON_COIN;
+            var season = new SeasonClass { SEASON_ID = DemoSeasonID, SEASON_NAME = "QA Demo", START_TIME = start, END_TIME = end, SEASON_COIN = coin, LOBBY_BGM = "" };
             Singleton<SeasonTable>.Inst.SaveData(JsonConvert.SerializeObject(new List<SeasonParse> { new SeasonParse { ID = DemoSeasonID, Setting = season } }));
             IsInjected = true;
             Debug.Log($"[QA] 主題季假資料：第 {day} 天{(ended ? "（已結束）" : "")}");

@@ -20,5 +20,7 @@ namespace Utility
     {
         public string NickName = "";
         public int TitleID;
+        /// <summary>帳號總積分（入口解鎖看帳號升等表的 SCORE_SUM）</summary>
+        public int Score;
     }
 }

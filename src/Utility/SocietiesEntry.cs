@@ -15,6 +15,7 @@ namespace Utility
     {
         public static void Open()
         {
+            LobbyCreate.Register<CanvasSocieties>(null);
             LobbyEvent.Trigger(LobbyEventType.GoTo, LobbyTarget.Societies);
         }
 

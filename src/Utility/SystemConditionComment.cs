@@ -3,15 +3,14 @@ using Newtonsoft.Json.Linq;
 namespace Utility
 {
     /// <summary>
-    /// system|condition 全服警告；最近一次的內容保存在 Last
+    /// system|condition 系統條件（新手營是否開放）：存入 CacheData.SystemConditionInfo_Before，通知大廳
     /// </summary>
     public class SystemConditionComment : IPacketHandler
     {
-        public static JObject Last;
-
         public void Process(JObject data)
         {
-            Last = data;
+            CacheData.Inst.SystemConditionInfo_Before = data.ToObject<SystemConditionInfo>();
+            LobbyEvent.Trigger(LobbyEventType.SystemCondition);
         }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using UnityEngine;
 
 namespace Utility
 {
@@ -29,9 +28,10 @@ namespace Utility
             CloseEvent();
             OpenedEvent = ev;
             _onClosed = onClosed;
-            Debug.Log($"[ThemeSeasonPlatform] 開啟活動 {ev.EVENT_ID} {ev.TEMPLATE_TYPE}");
+            LobbyCreate.Register<CanvasThemeSeasonEvent>(() => LobbyCreate.Show<CanvasThemeSeasonEvent>($"活動：{ev.EVENT_ID} {ev.EVENT_NAME}（{ev.TEMPLATE_TYPE}）", null));
         }
 
+        /// <summary>活動頁關閉（或換開別的活動）：呼叫開啟時給的關閉回呼</summary>
         public static void CloseEvent()
         {
             if (OpenedEvent == null)

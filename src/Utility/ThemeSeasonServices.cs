@@ -115,15 +115,14 @@ namespace Utility
         }
     }
 
-    /// <summary>passticket|info：通行證畫面建好後的資料；收到即結束等待</summary>
+    /// <summary>passticket|info：通行證畫面建好後的資料；收到即結束等待，開通行證畫面</summary>
     public class PassticketInfoComment : IPacketHandler
     {
-        public static JObject Last;
-
         public void Process(JObject data)
         {
-            Last = data;
             WaitingEvent.Trigger(WaitingEventType.EndWaiting);
+            if (LobbyServiceLocator.Inst.TryGetService(out CanvasBattlePass pass))
+                pass.Open(Lobby.PassTicketInfoListComment.ViewPassTicketID, data);
         }
     }
 

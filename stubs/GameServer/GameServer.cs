@@ -167,7 +167,8 @@ public static partial class GameServer
             await session.Send("character|list", CharacterList(LobbyOf(account)));
             await session.Send("skill|list", SkillList(LobbyOf(account)));
             await session.Send("activity|list", ActivityList());
-            await session.Send("self|info", new JObject { ["NickName"] = account });
+            await session.Send("system|condition", new JObject { ["NewbieTraining"] = ActivityOf(account).NewbieTraining });
+            await session.Send("self|info", new JObject { ["NickName"] = account, ["Score"] = ScoreOf(account) });
             var buffer = new byte[64 * 1024];
             var message = new MemoryStream();
             while (ws.State == WebSocketState.Open)

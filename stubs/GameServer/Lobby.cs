@@ -68,11 +68,11 @@ public static partial class GameServer
             foreach (var item in d["Items"] as JArray ?? new JArray())
             {
                 var type = (string)item["PrizeType"];
-                items.Add(new JObject { ["PrizeType"] = type, ["TargetID"] = item["TargetID"], ["Amount"] = type == "SkinTicket" ? lobby.SkinTickets : 0 });
+                items.Add(new JObject { ["PrizeType"] = type, ["TargetID"] = item["TargetID"], ["Amount"] = type == "SkinTicket" ? lobby.SkinTickets : ClaimedItems(s.Account, type, (string)item["TargetID"]) });
             }
             _ = s.Send("prize|selftype", new JObject { ["Items"] = items, ["s"] = d["s"] });
         };
-        Targets["invite|info"] = (s, d) => _ = s.Send("invite|info", new JObject { ["InviteCode"] = "I" + LobbyOf(s.Account).NickName.GetHashCode().ToString("X"), ["InviteCount"] = 0 });
+        Targets["invite|info"] = (s, d) => _ = s.Send("invite|info", new JObject { ["InviteCode"] = "I" + LobbyOf(s.Account).NickName.GetHashCode().ToString("X"), ["InviteCount"] = 0, ["Enable"] = ActivityOf(s.Account).InviteEnabled });
         Targets["title|list"] = (s, d) =>
         {
             var lobby = LobbyOf(s.Account);

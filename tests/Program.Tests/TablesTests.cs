@@ -144,10 +144,8 @@ namespace ProgramTests
         [Fact]
         public void D26_ClaimableRedDotsFromTheServer()
         {
-            G.LoginAsGuest();
+            GameServer.ActivityOf(G.LoginAsGuest()).ClaimedMissions.UnionWith(new[] { 3, 4 });
             GameServer.ClockMs = Dec15;
-            GameServer.ClaimedMissions.Clear();
-            GameServer.ClaimedMissions.UnionWith(new[] { 3, 4 });
             try
             {
                 bool called = false;
@@ -162,7 +160,6 @@ namespace ProgramTests
             finally
             {
                 GameServer.ClockMs = null;
-                GameServer.ClaimedMissions.Clear();
             }
         }
 
