@@ -7,7 +7,7 @@ namespace Lobby
     /// 大廳主畫面：回到大廳首頁（LobbyEvent GoTo Lobby 顯示，去別的分頁收起）。
     /// 入口解鎖看帳號升等表：ENABLE_SYSTEM 列出該入口的那一級，帳號總積分要到該級的 SCORE_SUM。
     /// </summary>
-    public class CanvasLobby : PlainCanvas<LobbyEvent>
+    public class CanvasLobby : LobbyPageCanvas
     {
         /// <summary>好友入口是否解鎖</summary>
         public static bool IsFriendEntryUnlocked() => FindLockingLevel(LobbyTarget.Friend) == null;
@@ -45,12 +45,7 @@ namespace Lobby
             LobbyEvent.Trigger(LobbyEventType.GoTo, LobbyTarget.Lobby);
         }
 
-        public override void OnEventTrigger(LobbyEvent e)
-        {
-            if (e.Type != LobbyEventType.GoTo)
-                return;
-            if (e.LobbyTarget == LobbyTarget.Lobby) Show("大廳");
-            else HideCanvas();
-        }
+        protected override LobbyTarget Page => LobbyTarget.Lobby;
+        protected override string TitleOf(LobbyEvent e) => "大廳";
     }
 }
