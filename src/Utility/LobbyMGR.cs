@@ -44,6 +44,8 @@ namespace Utility
             locator.RegisterMono<CanvasSetSkin>(null);
             // 限時禮包：BeginnerGiftEvent Open 開啟
             locator.RegisterMono<CanvasBeginnerGift>(null);
+            // 大廳首頁：GoTo Lobby 顯示；入口解鎖、好友邀請頁由它開
+            locator.RegisterMono<CanvasLobby>(null);
 
             // 社團
             packets.Register(ClientSend.ClubWeekBossPrizeRecord, new SocietiesWeekBossPrizeRecordComment());
