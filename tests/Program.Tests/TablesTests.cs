@@ -149,7 +149,7 @@ namespace ProgramTests
                     Assert.Equal("Missed 已錯過 ", Shown(3, Dec15));
                     Assert.Equal("Claimable 1/1 ", Shown(3, Dec15, p: new SeasonMissionProgress { Progress = 1 }));
                     Assert.Equal("NotYet 第 2 天 ", Shown(4, dec1));
-                    Assert.Equal("金幣 x500, 通行證經驗 +50", ThemeSeasonEvents.RewardText(Row(4)));
+                    Assert.Equal("Gold x500, 通行證經驗 +50", ThemeSeasonEvents.RewardText(Row(4)));
                     Assert.Equal("禮包 62001×1", ThemeSeasonEvents.RewardText(Row(2)));
                     Assert.Equal("完成 3 場戰鬥", ThemeSeasonEvents.MissionName(Row(1)));
                     Assert.Equal("雪地特訓", ThemeSeasonEvents.EventName(SeasonEventTable.Inst.FindByID(90101)));
