@@ -231,13 +231,14 @@ namespace ProgramTests
         }
 
         [Fact]
-        public void LogoutEntryClosesTheQAAndTheGameSocket()
+        public void LogoutEntryClosesTheQAAndTheGameSocketAndShowsTheLoginScreen()
         {
             G.LoginAsGuest();
             OpenCategory("系統");
             Assert.True(G.Do(() => EngineHost.Tap(Layout + "Button_QALogout")));
             Assert.False(QAShown());
             Assert.False(G.Do(() => WebSocketService.Inst.IsConnectWs || WebSocketService.Inst.IsOpen));
+            Assert.True(G.Do(() => EngineHost.Find("CanvasLogin/layout_Default/btn_Guest") != null));
             G.LoginAsGuest();
         }
 
