@@ -1,5 +1,5 @@
 // Stands in for the game server's answers to the client's time request (system|time, the memory HUD's ping) and to the
-// QA shortcuts: marking character-line chapters done, levelling up a character's skills, the activity list and an activity's exchange list;
+// QA shortcuts: marking character-line chapters done, levelling up a character's skills (up to their top level in the Skill table), the activity list and an activity's exchange list;
 // kept per account in memory.
 using System;
 using System.Collections.Generic;
@@ -27,6 +27,10 @@ public static partial class GameServer
         ["List"] = new JArray(Activities.Select(a => new JObject { ["ActivityID"] = a.Id, ["Name"] = a.Name })),
     };
 
+    /// <summary>A skill's top level: the highest SKILL_LEVEL of its rows in the Skill table (1 without rows).</summary>
+    static int MaxSkillLevel(int id) => (Spec["Skills"] as JArray ?? new JArray()).Where(x => (int?)x["Setting"]?["SKILL_ID"] == id)
+        .Select(x => (int?)x["Setting"]["SKILL_LEVEL"] ?? 1).DefaultIfEmpty(1).Max();
+
     static void RegisterQA()
     {
         Targets["character|skillLevelUp"] = (s, r) =>
@@ -45,8 +49,9 @@ public static partial class GameServer
                 foreach (var id in skills)
                 {
                     var key = character + "/" + id;
-                    levels[key] = (bool?)r["IsMax"] == true ? 10 : System.Math.Min(10, levels.GetValueOrDefault(key, 1) + 1);
-                    reply.Add(new JObject { ["SkillID"] = id, ["Level"] = levels[key] });
+                    int from = levels.GetValueOrDefault(key, 1), max = MaxSkillLevel(id);
+                    levels[key] = (bool?)r["IsMax"] == true ? max : System.Math.Min(max, from + 1);
+                    reply.Add(new JObject { ["SkillID"] = id, ["FromLevel"] = from, ["Level"] = levels[key] });
                 }
             }
             _ = s.Send("character|skillLevelUp", new JObject { ["e"] = 0, ["CharacterID"] = character, ["Skills"] = reply });

@@ -243,9 +243,9 @@ namespace ProgramTests
             G.Do(() => EngineHost.Tap(Layout + "Button_LevelUp"));
             Assert.True(G.Do(() => EngineHost.Tap("CanvasQA/Panel_LevelUp/Button_LevelUp")));
             Assert.False(QAShown());
-            // character 1 owns skills 1001 and 1002 in the Skill table; 100001 has none
+            // character 1 owns skills 1001 and 1002 in the Skill table (top levels 2 and 1); 100001 has none
             Assert.True(G.RunUntil(() => { lock (GameServer.SkillLevels) return GameServer.SkillLevels.TryGetValue(account, out var l) && l.Count == 2; }));
-            Assert.Equal(10, GameServer.SkillLevels[account]["1/1002"]);
+            Assert.Equal(2, GameServer.SkillLevels[account]["1/1001"]);
         }
 
         [Fact]

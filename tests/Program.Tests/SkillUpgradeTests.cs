@@ -44,18 +44,35 @@ namespace ProgramTests
         void Close(SkillUpgradeV24View view) => G.Do(() => Object.Destroy(view.transform.parent.gameObject));
 
         [Fact]
-        public void H11_PresentResult_ShowsCardAndHighlightedNumbers_ClosesWithLevelUp()
+        public void H11_QALevelUpReplyPlaysTheOverlayOnTheStudentSkillScreen()
+        {
+            G.LoginAsGuest();
+            const string Layout = "CanvasQA/Menu/Scroll/MenuLayout/", Main = "CanvasStudentSkill/SkillUpgradeV24View(Clone)/content/main/";
+            // QA 的學員技能入口開技能頁，再由 QA 升級入口把每個角色的技能升到最高
+            foreach (var entry in new[] { "Button_StudentSkill", "Button_LevelUp" })
+            {
+                G.Do(() => LobbyEvent.Trigger(LobbyEventType.ShowQA));
+                Assert.True(G.Do(() => EngineHost.Tap(Layout + "Button_Category_角色／帳號") && EngineHost.Tap(Layout + entry)));
+            }
+            Assert.True(G.Do(() => EngineHost.Tap("CanvasQA/Panel_LevelUp/Button_LevelUp")));
+            // 回覆：角色 1 的技能 1001 由 1 升到表內最高的 2（1002 只有 1 級，不演出）
+            Assert.True(G.RunUntil(() => EngineHost.Find(Main + "txt_Level") != null));
+            Assert.Equal("Lv.1 → Lv.2", G.Text(Main + "txt_Level"));
+            Assert.Equal("120 → 150", G.Text(Main + "txt_Effect"));
+            Assert.Contains("<color=#6BFF8C>150</color>", G.Text(Main + "txt_Description"));
+            G.Run(1.8f);
+            Assert.Null(G.Do(() => EngineHost.Find(Main + "txt_Level")));
+            G.Do(() => EngineHost.Tap("CanvasStudentSkill/Button_Close"));
+        }
+
+        [Fact]
+        public void Present_CapturedCardAndExperience_CharacterLevelUpFiresOnceAfterClose()
         {
             var (fx, view, cell) = Open();
             G.Do(() => EventMGR.Subscribe<CharacterLevelUpEvent>(this));
-            string desc = G.Do(() => StudentSkillUpgradeFx.HighlightChangedNumbers("Deal 10% for 3 s", "Deal 12% for 3 s"));
             Assert.True(G.Do(() => fx.CaptureCard(101, 7, "SR", cell)));
-            Assert.True(G.Do(() => fx.Present(Up(7, 2, 3, afterLevel: 2, desc: desc))));
+            Assert.True(G.Do(() => fx.Present(Up(7, 2, 3, afterLevel: 2))));
             G.Run(0.1f);
-            Assert.True(G.Do(() => view.content.activeSelf));
-            Assert.Equal("Deal <color=#6BFF8C>12</color>% for 3 s", G.Do(() => view.main.description.text));
-            Assert.Equal("Lv.2 → Lv.3", G.Do(() => view.main.level.text));
-            Assert.Equal("DMG 10% → 12%", G.Do(() => view.main.effect.text));
             // 卡面換成擷取的 RenderTexture，外框隱藏；經驗 +70（10 − 40 + 100）升到 Lv.2
             Assert.Equal("SkillUpgradeFxCard", G.Do(() => view.main.graphic.icon.name));
             Assert.True(G.Do(() => view.main.graphic.hideFrame));
