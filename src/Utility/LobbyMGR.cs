@@ -47,6 +47,7 @@ namespace Utility
             packets.Register(ClientSend.ClubWeekBossPrizeRecord, new SocietiesWeekBossPrizeRecordComment());
             packets.Register(ClientSend.ClubWeekBossRank, new SocietiesWeekBossRankComment());
             packets.Register(ClubRaceGroupResultComment.Target, new ClubRaceGroupResultComment());
+            locator.RegisterMono<CanvasClubRaceGroupResult>(null);
             locator.RegisterMono<CanvasSocietiesMilestone>(null);
             locator.RegisterMono<CanvasSocietiesTip>(null);
 

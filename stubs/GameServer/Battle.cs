@@ -155,6 +155,7 @@ public static partial class GameServer
             }
         }
         Push(s, "table|result", new JObject { ["CurRoundCount"] = 1, ["MaxRoundCount"] = 1, ["Players"] = players });
+        if (t.MatchType == RaceGroupMatchType) Push(s, "club|racegroupresult", RaceGroupResult(t.User.Account, loser == null ? 2 : loser == t.User ? 0 : 1));
     }
 
     static JObject TableInit(BattleTable t) => new JObject

@@ -1,6 +1,8 @@
 // Stands in for the game server's club (societies) routes: week-boss milestone records and week-boss ranks,
-// answered from Data/societies.json and the week of the server clock.
+// answered from Data/societies.json and the week of the server clock; and the race-group result pushed when a
+// club race-group table ends, from the race data there and the account's round kept in memory.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 
@@ -12,6 +14,11 @@ public static partial class GameServer
     const long WeekMs = 7L * 24 * 3600 * 1000;
     // 1970-01-05 was a Monday: weeks start on Monday 00:00 UTC
     const long MondayOffsetMs = 4L * 24 * 3600 * 1000;
+
+    /// <summary>Match type of a club race-group table (CardGameTypeEnum.ClubRaceGroup).</summary>
+    public const int RaceGroupMatchType = 8;
+    /// <summary>Each account's race-group round: net metres, contribution to its club, runs played.</summary>
+    static readonly Dictionary<string, (long Net, long Contrib, int Runs)> RaceRounds = new Dictionary<string, (long, long, int)>();
 
     static void RegisterSocieties()
     {
@@ -71,5 +78,34 @@ public static partial class GameServer
             ["MyTargetCleared"] = (bool?)boss[prev ? "PrevTargetCleared" : "TargetCleared"] ?? false,
             ["MyDamage"] = (long?)boss[prev ? "PrevDamage" : "MyDamage"] ?? 0,
         };
+    }
+
+    /// <summary>club|racegroupresult for a race-group run of the account ended with resultType (0 lose, 1 win, 2 tie):
+    /// a run with runs left moves the data's metres for the result and adds at least the daily floor to the club;
+    /// the club's rank is its place among the group's other clubs by net metres.</summary>
+    public static JObject RaceGroupResult(string account, int resultType)
+    {
+        var race = (JObject)Societies["RaceGroup"] ?? new JObject();
+        var others = (race["OtherClubsNetM"] as JArray ?? new JArray()).Select(x => (long)x).ToList();
+        int Rank(long net) => 1 + others.Count(o => o > net);
+        int runs = (int?)race["Runs"] ?? 0;
+        lock (RaceRounds)
+        {
+            var before = RaceRounds.TryGetValue(account, out var r) ? r : default;
+            bool valid = before.Runs < runs;
+            long m = valid ? (long?)race["MatchM"]?[resultType] ?? 0 : 0;
+            long contrib = valid ? Math.Max(m, (long?)race["DailyFloorM"] ?? 0) : 0;
+            var after = valid ? (Net: before.Net + m, Contrib: before.Contrib + contrib, Runs: before.Runs + 1) : before;
+            RaceRounds[account] = after;
+            return new JObject
+            {
+                ["Outcome"] = resultType == 1 ? 1 : resultType == 0 ? 2 : 3, ["Pace"] = race["Pace"] ?? 0,
+                ["MatchM"] = m, ["ContribDelta"] = contrib,
+                ["RoundNetBefore"] = before.Net, ["RoundNetAfter"] = after.Net, ["RoundContribAfter"] = after.Contrib,
+                ["ClubRankBefore"] = Rank(before.Net), ["ClubRankAfter"] = Rank(after.Net), ["IsRankChanged"] = Rank(before.Net) != Rank(after.Net),
+                ["RunsLeft"] = runs - after.Runs, ["IsValid"] = valid, ["RunRefunded"] = false,
+                ["MedalAdd"] = valid && resultType == 1 ? (long?)race["MedalPerWin"] ?? 0 : 0,
+            };
+        }
     }
 }

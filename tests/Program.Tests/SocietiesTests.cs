@@ -269,18 +269,41 @@ namespace ProgramTests
             RoundContribAfter = 9000, ClubRankBefore = 5, ClubRankAfter = 2, IsRankChanged = true, RunsLeft = -1, IsValid = true, RunRefunded = true,
         };
 
+        const string RaceView = "CanvasClubRaceGroupResult/", RacePanel = RaceView + "ResultFraction/img_OverBackground1/race_ResultSummary/";
+
+        void PushRace(ClubRaceGroupResult r) => G.Do(() => PacketHandlerEvent.Trigger(ClubRaceGroupResultComment.Target, Newtonsoft.Json.Linq.JObject.FromObject(r)));
+
+        [Fact]
+        public void G6_RaceGroupTableEndsInTheServersResultShownInItsSummary()
+        {
+            var account = G.LoginAsGuest();
+            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.Ready));
+            GameServer.BattleTable table = null;
+            Assert.True(G.RunUntil(() => { lock (GameServer.Tables) return (table = GameServer.Tables.Values.SingleOrDefault(t => t.User.Account == account)) != null; }));
+            // the test makes the server's table a club race-group one; one skill knocks the bot out
+            table.MatchType = GameServer.RaceGroupMatchType;
+            table.Bot.HP = 100;
+            table.Bot.Shield = 0;
+            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.ReleaseSkill, 102));
+            Assert.True(G.RunUntil(() => EngineHost.Find(RacePanel + "race_val_0") != null));
+            // a win: the data's 1200 m, all of it for the club; 1200 net passes the group's 800 → rank 4 to 3; 2 of 3 runs left
+            Assert.Equal("0m → 1,200m", G.Text(RacePanel + "race_val_2"));
+            Assert.Equal("2 次", G.Text(RacePanel + "race_runs_left"));
+            Assert.Equal("ClubRaceMedal x10", G.Text(RaceView + "ResultAward/txt_Awards"));
+            G.Run(0.7f);
+            Assert.Equal("▲1", G.Text(RacePanel + "race_rank_change"));
+            G.Do(() => EngineHost.Tap(RaceView + "Button_Close"));
+            Assert.Null(G.Text(RacePanel + "race_val_0"));
+        }
+
         [Fact]
         public void G6_RaceSummaryShowsPaceMetricsNotesAndRankChange()
         {
-            var view = View("ClubRaceGroupResultSummary");
+            PushRace(Race(5));
             G.Do(() =>
             {
-                var summary = view.GetComponent<ClubRaceGroupResultSummary>();
-                summary.Setup(view.transform.Find("ResultFraction").gameObject, view.transform.Find("ResultAward").gameObject);
-                CacheData.Inst.ClubRaceGroupResult = Race(5);
-                summary.Show();
                 Assert.Equal(1, ClubRaceGroupResultSummary.ShowingCount);
-                var panel = view.transform.Find("ResultFraction/img_OverBackground1/race_ResultSummary");
+                var panel = EngineHost.Find(RacePanel).transform;
                 string T(string n) => panel.Find(n).GetComponent<Text>().text;
                 Assert.Equal("疾驰・胜 +1,200m", T("race_pace"));
                 Assert.Equal(new[] { "+1,200m", "+1,500m", "3,000m → 4,200m", "9,000m" }, Enumerable.Range(0, 4).Select(i => T("race_val_" + i)));
@@ -294,28 +317,27 @@ namespace ProgramTests
                 Assert.Equal(675f, ((RectTransform)panel).sizeDelta.y);
             });
             G.Run(0.7f);
+            Assert.Equal("第 2 名", G.Text(RacePanel + "race_rank"));
+            Assert.Equal("▲3", G.Text(RacePanel + "race_rank_change"));
+            ClubRaceGroupResult received = null;
+            G.Do(() => EngineHost.Find(RaceView).GetComponent<ClubRaceGroupResultSummary>().ResultReceived += r => received = r);
+            var plain = Race(1);
+            plain.ContribDelta = plain.MatchM;
+            plain.RunRefunded = false;
+            plain.IsRankChanged = false;
+            PushRace(plain);
             G.Do(() =>
             {
-                var panel = view.transform.Find("ResultFraction/img_OverBackground1/race_ResultSummary");
-                Assert.Equal("第 2 名", panel.Find("race_rank").GetComponent<Text>().text);
-                Assert.Equal("▲3", panel.Find("race_rank_change").GetComponent<Text>().text);
-                var summary = view.GetComponent<ClubRaceGroupResultSummary>();
-                ClubRaceGroupResult received = null;
-                summary.ResultReceived += r => received = r;
-                var plain = Race(1);
-                plain.ContribDelta = plain.MatchM;
-                plain.RunRefunded = false;
-                plain.IsRankChanged = false;
-                PacketHandlerEvent.Trigger(ClubRaceGroupResultComment.Target, Newtonsoft.Json.Linq.JObject.FromObject(plain));
+                var panel = EngineHost.Find(RacePanel).transform;
                 Assert.Equal(1200, received.MatchM);
                 Assert.Same(received, CacheData.Inst.ClubRaceGroupResult);
+                Assert.Equal(1, ClubRaceGroupResultSummary.ShowingCount);
                 Assert.Equal(517f, ((RectTransform)panel).sizeDelta.y);
                 Assert.False(panel.Find("race_line_note").gameObject.activeSelf);
                 Assert.False(panel.Find("race_note_0").gameObject.activeSelf);
-                summary.Hide();
+                EngineHost.Tap(RaceView + "Button_Close");
                 Assert.Equal(0, ClubRaceGroupResultSummary.ShowingCount);
                 Assert.False(panel.gameObject.activeSelf);
-                Object.Destroy(view);
             });
         }
 
