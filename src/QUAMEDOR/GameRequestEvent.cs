@@ -23,6 +23,7 @@ namespace QUAMEDOR
 
     public enum GameRequestEventType
     {
+        /// <summary>ID 為對戰模式（MatchType）</summary>
         Ready,
         SelectCard,
         UnselectCard,

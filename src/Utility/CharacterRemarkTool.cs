@@ -49,11 +49,20 @@ namespace Utility
     }
 
     /// <summary>
-    /// 新角色的預設牌組（角色表沒有牌組欄時為空）
+    /// 新角色的預設牌組：角色擁有的技能（skill|list）
     /// </summary>
     public class NewCharacterTool : Singleton<NewCharacterTool>
     {
         public readonly Dictionary<int, List<int>> DefaultDecks = new Dictionary<int, List<int>>();
+
+        public void SaveSkillList(SkillListInfo info)
+        {
+            DefaultDecks.Clear();
+            foreach (var character in info?.Skills ?? new List<SkillsObj>())
+            {
+                DefaultDecks[character.CharacterID] = character.Datas.ConvertAll(x => x.ID);
+            }
+        }
 
         public List<int> GetDefaultDeckSkills(int characterID)
         {

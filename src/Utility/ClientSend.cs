@@ -23,9 +23,12 @@ namespace Utility
         }
 
         #region 對戰
-        public void UserReady()
+        /// <summary>
+        /// 準備開桌；matchType 為對戰模式（房間已開時以房間為準）
+        /// </summary>
+        public void UserReady(int matchType)
         {
-            Send(QUAMEDOR.GameNormalS2CEvent.UserReady);
+            Send(QUAMEDOR.GameNormalS2CEvent.UserReady, new JObject { ["MatchType"] = matchType });
         }
 
         public void UserSelectCard(int posID)

@@ -45,7 +45,7 @@ namespace Utility
             switch (events.Type)
             {
                 case GameRequestEventType.Ready:
-                    ClientSend.Inst.UserReady();
+                    ClientSend.Inst.UserReady(events.ID);
                     break;
                 case GameRequestEventType.SelectCard:
                     ClientSend.Inst.UserSelectCard(events.ID);
@@ -76,10 +76,12 @@ namespace Utility
                 case GameEventType.TableInit:
                 case GameEventType.UserReset:
                     CacheData.Inst.SetNowPosition(NowPosition.Game);
+                    CacheData.Inst.NowState = BaseServiceState.GameNormal;
                     setting.ShowCanvas();
                     break;
                 case GameEventType.QuitRoom:
                     CacheData.Inst.SetNowPosition(NowPosition.Lobby);
+                    CacheData.Inst.NowState = BaseServiceState.Lobby;
                     setting.HideCanvas();
                     break;
             }

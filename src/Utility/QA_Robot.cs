@@ -12,7 +12,7 @@ namespace Utility
 
         public void EnterGame()
         {
-            Debug.Log("[QA] Robot EnterGame");
+            ClientSend.Inst.UserReady((int)ECardGameType.EGT_ORIGINAL);
             actionCloseAll?.Invoke();
         }
     }

@@ -105,6 +105,7 @@ namespace Utility
             
             // Subscribing before the delays lets a quit during the wait be seen. The finally block
             // unsubscribes on every path out.
+            _isQuitRoom = false;
             EventMGR.Subscribe<GameEvent>(this);
             try
             {

@@ -12,6 +12,7 @@ namespace Utility
         public void Process(JObject data)
         {
             CacheData.Inst.SkillListInfo = data.ToObject<SkillListInfo>();
+            NewCharacterTool.Inst.SaveSkillList(CacheData.Inst.SkillListInfo);
         }
     }
 

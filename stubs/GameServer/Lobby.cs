@@ -91,7 +91,7 @@ public static partial class GameServer
             if (ok) lobby.EquippedTitle = title;
             _ = s.Send("title|equip", new JObject { ["IsSuccess"] = ok, ["e"] = ok ? 0 : 1, ["ErrString"] = ok ? "" : "title not owned", ["EquippedTitleID"] = lobby.EquippedTitle });
         };
-        Targets["room|pVE"] = (s, d) => _ = s.Send("room|pVE", TryOutRoom(LobbyOf(s.Account), d));
+        Targets["room|pVE"] = (s, d) => _ = s.Send("room|pVE", OpenRoom(s, TryOutRoom(LobbyOf(s.Account), d)));
         Targets["user|rename"] = (s, d) =>
         {
             var name = ((string)d["NickName"] ?? "").Trim();
@@ -129,7 +129,7 @@ public static partial class GameServer
         })),
     };
 
-    /// <summary>A skin try-out: a single fight (match type 2) with one of the character's skins, owned or not, and a full deck.</summary>
+    /// <summary>A skin try-out: a single PvE fight (match type 2, the character's chapter) with one of the character's skins, owned or not, and a full deck.</summary>
     static JObject TryOutRoom(LobbyAccount lobby, JObject d)
     {
         int character = (int?)d["CharacterID"] ?? 0, skin = (int?)d["SkinID"] ?? 0;
@@ -140,7 +140,7 @@ public static partial class GameServer
             : row?["CHARACTERS_SKINS"]?.Any(x => (int)x == skin) != true ? "no such skin"
             : deck.Count == 0 || deck.Any(x => x <= 0) ? "deck incomplete" : "";
         return err != "" ? new JObject { ["e"] = 1, ["ErrString"] = err }
-            : new JObject { ["e"] = 0, ["ErrString"] = "", ["MatchType"] = 2, ["CharacterID"] = character, ["SkinID"] = skin, ["SkillList"] = new JArray(deck) };
+            : new JObject { ["e"] = 0, ["ErrString"] = "", ["MatchType"] = 2, ["ChapterCharacterKey"] = $"{character}", ["CharacterID"] = character, ["SkinID"] = skin, ["SkillList"] = new JArray(deck) };
     }
 
     /// <summary>The first skin in a character's row of the Character table is its default.</summary>

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using GameNormal;
@@ -13,14 +14,26 @@ using Xunit;
 namespace ProgramTests
 {
     [Collection("Game")]
-    public class BattleResultTests : IEventListener<BattlePlotEvent>, IEventListener<TableEvent>, IEventListener<GameEvent>
+    public class BattleResultTests : IDisposable, IEventListener<BattlePlotEvent>, IEventListener<TableEvent>, IEventListener<GameEvent>
     {
         readonly GameFixture G;
-        int plots, tableEvents, resets;
-        public BattleResultTests(GameFixture g) => G = g;
+        int plots, tableEvents;
+        readonly List<GameEventType> events = new List<GameEventType>();
+        public BattleResultTests(GameFixture g)
+        {
+            G = g;
+            G.Do(() => EventMGR.Subscribe<GameEvent>(this));
+        }
         void IEventListener<BattlePlotEvent>.OnEventTrigger(BattlePlotEvent e) => plots++;
         void IEventListener<TableEvent>.OnEventTrigger(TableEvent e) => tableEvents++;
-        void IEventListener<GameEvent>.OnEventTrigger(GameEvent e) => resets += e.Type == GameEventType.UserReset ? 1 : 0;
+        void IEventListener<GameEvent>.OnEventTrigger(GameEvent e) => events.Add(e.Type);
+
+        /// <summary>Leaves the table, so that no round of it ends later.</summary>
+        public void Dispose()
+        {
+            if (G.Do(() => WebSocketService.Inst.IsOpen)) Leave();
+            G.Do(() => EventMGR.UnSubscribe<GameEvent>(this));
+        }
 
         static JObject Result(int resultType, int cur = 1, int max = 1) => JObject.FromObject(new
         {
@@ -57,51 +70,146 @@ namespace ProgramTests
             Assert.Equal("x1.5", G.Text("CanvasFastTip/img_PassTicket/txt_Bonus"));
         }
 
-        /// <summary>Readies against the bot and returns the server's table for the logged-in account.</summary>
-        GameServer.BattleTable OpenServerTable()
-        {
-            G.Do(() =>
-            {
-                GameRequestEvent.Trigger(GameRequestEventType.Quit);
-                GameData.Inst.IsFriendPK = false;
-                GameData.Inst.UserPlayerData = new QUAMEDOR.Player();
-                CacheData.Inst.SetCardGameType((int)ECardGameType.EGT_NORMAL);
-            });
-            G.Run(0.3f);
-            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.Ready));
-            Assert.True(G.RunUntil(() => GameData.Inst.UserPlayerData.Account != ""));
-            string me = G.Do(() => GameData.Inst.UserPlayerData.Account);
-            lock (GameServer.Tables) return GameServer.Tables.Values.Single(t => t.User.Account == me);
-        }
-
-        [Fact]
-        public void H8_ServerPushesResultWhenHpReachesZeroOrOnGiveUp()
+        /// <summary>Quits any table (or room) and waits for the reply, which clears IsFriendFight.</summary>
+        void Leave()
         {
             if (!G.Do(() => WebSocketService.Inst.IsOpen)) G.LoginAsGuest();
-            var table = OpenServerTable();
-            table.Bot.HP = 100;
-            table.Bot.Shield = 0;
-            var shown = G.Do(() => GameCreate.Inst.ResultCanvas);
-            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.ReleaseSkill, 102));
-            Assert.True(G.RunUntil(() => GameCreate.Inst.ResultCanvas != shown));
-            Assert.Equal("CanvasVictory", G.Do(() => GameCreate.Inst.ResultCanvas.name));
-            Assert.True(G.RunUntil(() => EngineHost.Find("CanvasVictory/fraction/txt_AddScore")?.GetComponent<Text>()?.text == "+30"));
-            lock (GameServer.Tables) Assert.DoesNotContain(table, GameServer.Tables.Values);
+            G.Do(() =>
+            {
+                CacheData.Inst.IsFriendFight = true;
+                GameRequestEvent.Trigger(GameRequestEventType.Quit);
+            });
+            Assert.True(G.RunUntil(() => !CacheData.Inst.IsFriendFight));
+            events.Clear();
+        }
 
-            OpenServerTable();
-            // the reset reply re-enables Return after an earlier give-up (nothing here pushes table|fight)
-            G.Do(() => { EventMGR.Subscribe<GameEvent>(this); GameRequestEvent.Trigger(GameRequestEventType.Reset); });
-            Assert.True(G.RunUntil(() => resets > 0));
-            G.Do(() => EventMGR.UnSubscribe<GameEvent>(this));
-            shown = G.Do(() => GameCreate.Inst.ResultCanvas);
+        void Wait(GameEventType t) => Assert.True(G.RunUntil(() => events.Contains(t)), t + " not raised");
+
+        /// <summary>Readies (the match type as the ready request carries it), then resets as the battle does: the game type is the table's.</summary>
+        void Ready(int matchType = 0)
+        {
+            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.Ready, matchType));
+            Wait(GameEventType.TableInit);
+            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.Reset));
+            Wait(GameEventType.UserReset);
+        }
+
+        GameObject Shown() => G.Do(() => GameCreate.Inst.ResultCanvas);
+
+        /// <summary>Gives up with Return and waits for the result to be handled.</summary>
+        void GiveUp()
+        {
             G.Tap("CanvasGameSetting/btn_Return");
-            Assert.True(G.RunUntil(() => GameCreate.Inst.ResultCanvas != shown));
-            Assert.Equal("CanvasDefeat", G.Do(() => GameCreate.Inst.ResultCanvas.name));
-            Assert.True(G.RunUntil(() => EngineHost.Find("CanvasDefeat/fraction/txt_AddScore")?.GetComponent<Text>()?.text == "-20"));
+            Wait(GameEventType.TableResult);
+        }
+
+        static string Txt(string path) => EngineHost.Find(path)?.GetComponent<Text>()?.text;
+
+        [Fact]
+        public void I2_H8_RobotEntryStartsAFight_KillingTheBotShowsTheVictoryWithScoreAndAwards()
+        {
+            Leave();
+            const string menu = "CanvasQA/Menu/Scroll/MenuLayout/";
+            G.Do(() => LobbyEvent.Trigger(LobbyEventType.ShowQA));
+            G.Tap(menu + "Button_Category_戰鬥");
+            Assert.True(G.Tap(menu + "Button_Robot"));
+            Wait(GameEventType.TableInit);
+            Assert.Null(G.Do(() => EngineHost.Find("CanvasQA")));
+            Assert.Equal("1000/1000", G.Text("CanvasCharacterEnemy/Player/txt_HP"));
+
+            // releases until the bot's HP reaches 0, the power refilling (faster here) with time
+            var shown = Shown();
+            int n = 0;
+            GameServer.PowerPercentPerSecond = 500;
+            try
+            {
+                Assert.True(G.RunUntil(() =>
+                {
+                    if (++n % 8 == 0) GameRequestEvent.Trigger(GameRequestEventType.ReleaseSkill, 101);
+                    return GameCreate.Inst.ResultCanvas != shown;
+                }, 20));
+            }
+            finally { GameServer.PowerPercentPerSecond = 50; }
+            Assert.Equal("CanvasVictory", G.Do(() => GameCreate.Inst.ResultCanvas.name));
+            Assert.True(G.RunUntil(() => Txt("CanvasCharacterEnemy/Player/txt_HP") == "0/1000"));
+            Assert.True(G.RunUntil(() => Txt("CanvasVictory/fraction/txt_AddScore") == "+30"));
+            var gold = GameServer.Spec["Items"].Single(r => (string)r["Setting"]["PRIZE_TYPE"] == "Gold");
+            Assert.Equal((string)gold["Setting"]["ITEM_NAME"], G.Text("CanvasVictory/award/list/Content/AwardItem/txt_Name"));
         }
 
         [Fact]
-        public void H8_ResultCanvasFollowsResultTypeAndFriendPK_PveAndRankCloneNone()
+        public void H8_TieOnTimeAndDefeatByGiveUpShowTheirs()
+        {
+            Leave();
+            var shown = Shown();
+            // nobody acts until the round's time: the same HP is a tie
+            GameServer.RoundMs = 1000;
+            try { Ready(1); }
+            finally { GameServer.RoundMs = 60000; }
+            Assert.True(G.RunUntil(() => GameCreate.Inst.ResultCanvas != shown));
+            Assert.Equal("CanvasTie", G.Do(() => GameCreate.Inst.ResultCanvas.name));
+
+            Leave();
+            Ready(1);
+            GiveUp();
+            Assert.True(G.RunUntil(() => GameCreate.Inst.ResultCanvas.name == "CanvasDefeat"));
+            Assert.True(G.RunUntil(() => Txt("CanvasDefeat/fraction/txt_AddScore") == "-20"));
+        }
+
+        [Fact]
+        public void E5_H4_H8_TryOutOpensAPveFight_ItsRulesButtonShowsTheRules_ItsResultGoesThroughPve()
+        {
+            Leave();
+            GameServer.Spec["Character"] = JArray.Parse("[{\"CHARACTERS_ID\":1,\"CHARACTERS_SKINS\":[101,102]}]");
+            // no deck of its own: character 1's default deck, its skills from skill|list
+            var deck = G.Do(() => NewCharacterTool.Inst.GetDefaultDeckSkills(1));
+            Assert.Equal(new[] { 1001, 1002 }, deck);
+            try
+            {
+                // as the wardrobe's try-out does; the room opens, the match screen's ready opens its table
+                G.Do(() =>
+                {
+                    RoomPVEComment.Last = null;
+                    CacheData.Inst.TrialSkinID = 102;
+                    BaseCreate.Inst.CloneFightMatchCharacter(() => FightMatchCharacterEvent.Trigger(FightMatchCharacterEventType.OpenFightMatchCharacter, 1, false, false, true, 0, false, 0, deck));
+                });
+                Assert.True(G.RunUntil(() => RoomPVEComment.Last != null));
+                Assert.Equal(0, G.Do(() => (int)RoomPVEComment.Last["e"]));
+                Ready();
+                Assert.Equal((int)CardGameTypeEnum.CharacterStoryPk, G.Do(() => CacheData.Inst.GetCardGameType()));
+                Assert.True(G.Tap("CanvasGameSetting/btn_Conditions"));
+                Assert.Equal(G.Do(() => Utility.Localization.LocalizationMGR.Inst.GetLocalizedString("Rule_1001_1")), G.Text("CanvasGameRuleTip/txt_Rule"));
+                G.Tap("CanvasGameRuleTip/btn_Close");
+                Assert.Null(G.Text("CanvasGameRuleTip/txt_Rule"));
+
+                // the PvE result hands the result on and clones no result canvas
+                var shown = Shown();
+                GiveUp();
+                G.Run(1f);
+                Assert.Same(shown, Shown());
+                Assert.False(G.Do(() => EngineHost.Find("CanvasGameSetting/btn_Conditions") != null));
+            }
+            finally { G.Do(() => FightMatchCharacterEvent.Trigger(FightMatchCharacterEventType.CloseFightMatchCharacter)); }
+        }
+
+        [Fact]
+        public void H8_RankedTableResultGoesThroughTheRankedFlow()
+        {
+            Leave();
+            Ready((int)ECardGameType.EGT_TOURNAMENT_NORMAL);
+            Assert.Equal((int)ECardGameType.EGT_TOURNAMENT_NORMAL, G.Do(() => CacheData.Inst.GetCardGameType()));
+            var shown = Shown();
+            G.Do(() => EventMGR.Subscribe<TableEvent>(this));
+            tableEvents = 0;
+            GiveUp();
+            // 排位：不建結算畫面，1 秒後交出結果
+            Assert.True(G.RunUntil(() => tableEvents == 1));
+            G.Do(() => EventMGR.UnSubscribe<TableEvent>(this));
+            Assert.Same(shown, Shown());
+        }
+
+        [Fact]
+        public void H8_ResultCanvasFollowsResultTypeAndFriendPK_PveChecksItsEndBeforeTheLastRound()
         {
             Push(2, Result(0));
             G.Run(1f);
@@ -117,12 +225,10 @@ namespace ProgramTests
             Push((int)CardGameTypeEnum.MainlandPk, Result(1, 1, 3));
             Push((int)CardGameTypeEnum.MainlandPk, Result(0, 1, 3));
             Push((int)CardGameTypeEnum.MainlandPk, Result(1, 3, 3));
-            Assert.Equal(1, plots);
-            // 排位：不建結算畫面，1 秒後交出結果
-            Push((int)ECardGameType.EGT_TOURNAMENT_NORMAL, Result(1));
             G.Run(1.2f);
             G.Do(() => { EventMGR.UnSubscribe<BattlePlotEvent>(this); EventMGR.UnSubscribe<TableEvent>(this); });
-            Assert.Equal(1, tableEvents);
+            Assert.Equal(1, plots);
+            Assert.Equal(0, tableEvents);
             Assert.Same(shown, G.Do(() => GameCreate.Inst.ResultCanvas));
         }
 

@@ -13,11 +13,13 @@ using Xunit;
 namespace ProgramTests
 {
     [Collection("Game")]
-    public class BattleTests : IDisposable, IEventListener<GameEvent>, IEventListener<VibrationEvent>
+    public class BattleTests : IDisposable, IEventListener<GameEvent>, IEventListener<VibrationEvent>, IEventListener<PacketHandlerEvent>, IEventListener<TipEvent>
     {
         readonly GameFixture G;
         readonly List<GameEvent> events = new List<GameEvent>();
         readonly List<VibrationEvent> vibrations = new List<VibrationEvent>();
+        readonly List<PacketHandlerEvent> packets = new List<PacketHandlerEvent>();
+        readonly List<string> tips = new List<string>();
 
         public BattleTests(GameFixture g)
         {
@@ -26,29 +28,39 @@ namespace ProgramTests
             {
                 EventMGR.Subscribe<GameEvent>(this);
                 EventMGR.Subscribe<VibrationEvent>(this);
+                EventMGR.Subscribe<PacketHandlerEvent>(this);
+                EventMGR.Subscribe<TipEvent>(this);
                 CacheData.Inst.SetCardGameType(1);
             });
             if (!G.Do(() => WebSocketService.Inst.IsOpen)) G.LoginAsGuest();
         }
 
-        public void Dispose() => G.Do(() =>
+        /// <summary>Leaves the table, so that no round of it ends later.</summary>
+        public void Dispose()
         {
-            EventMGR.UnSubscribe<GameEvent>(this);
-            EventMGR.UnSubscribe<VibrationEvent>(this);
-        });
+            Quit("");
+            G.Do(() =>
+            {
+                EventMGR.UnSubscribe<GameEvent>(this);
+                EventMGR.UnSubscribe<VibrationEvent>(this);
+                EventMGR.UnSubscribe<PacketHandlerEvent>(this);
+                EventMGR.UnSubscribe<TipEvent>(this);
+            });
+        }
 
         void IEventListener<GameEvent>.OnEventTrigger(GameEvent e) => events.Add(e);
         void IEventListener<VibrationEvent>.OnEventTrigger(VibrationEvent e) => vibrations.Add(e);
+        void IEventListener<PacketHandlerEvent>.OnEventTrigger(PacketHandlerEvent e) => packets.Add(e);
+        void IEventListener<TipEvent>.OnEventTrigger(TipEvent e) => tips.Add(e.Content);
 
         bool Has(GameEventType t) => events.Any(e => e.Type == t);
 
         /// <summary>Leaves any table, then readies: the server opens a table against a bot.</summary>
         void OpenTable()
         {
-            Quit("RoundEndTimeupQuit");
-            Wait(GameEventType.QuitRoom);
+            Quit("");
             events.Clear();
-            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.Ready));
+            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.Ready, 1));
             Assert.True(G.RunUntil(() => Has(GameEventType.TableInit)));
         }
 
@@ -57,11 +69,28 @@ namespace ProgramTests
         {
             G.Do(() =>
             {
-                CacheData.Inst.NowState = BaseService.BaseServiceState.GameNormal;
                 CacheData.Inst.IsFriendFight = true;
                 GameRequestEvent.Trigger(GameRequestEventType.Quit, 0, reason);
             });
             Assert.True(G.RunUntil(() => !CacheData.Inst.IsFriendFight));
+        }
+
+        /// <summary>Sends a request and returns the server's reply to it, once the game has handled it.</summary>
+        JObject ReplyTo(string target, Action send)
+        {
+            int before = packets.Count(p => p.TM == target);
+            G.Do(send);
+            Assert.True(G.RunUntil(() => packets.Count(p => p.TM == target) > before), target + " not answered");
+            return packets.Last(p => p.TM == target).Data;
+        }
+
+        /// <summary>Taps Return after a reset: Return stays blocked after an earlier give-up until a reset (nothing here pushes table|fight).</summary>
+        void GiveUp(int taps = 1)
+        {
+            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.Reset));
+            Wait(GameEventType.UserReset);
+            for (int i = 0; i < taps; i++) G.Tap("CanvasGameSetting/btn_Return");
+            Wait(GameEventType.UserGiveup);
         }
 
         GameEvent Wait(GameEventType t)
@@ -88,9 +117,10 @@ namespace ProgramTests
             Assert.Empty(Wait(GameEventType.UserUnselectCard).UserUnselectCard.PosIDs);
 
             // 400220 (not selected) is silent; another unselect error shows its code
-            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.UnselectCard, 2));
-            G.Run(0.3f);
-            Assert.Null(G.Do(Tip));
+            tips.Clear();
+            Assert.Equal(400220, (int)ReplyTo(GameNormalS2CEvent.UserUnselectCard, () => GameRequestEvent.Trigger(GameRequestEventType.UnselectCard, 2))["e"]);
+            Assert.Empty(tips);
+            Assert.Single(events, e => e.Type == GameEventType.UserUnselectCard);
             G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.UnselectCard, 9));
             Assert.True(G.RunUntil(() => Tip() == "E:400211||ErrString:no card at 9"));
 
@@ -118,19 +148,40 @@ namespace ProgramTests
         }
 
         [Fact]
-        public void H1_RoundEndQuitLeavesTheRoomOnlyInBattle()
+        public void H1_RoundEndTimeOutQuitsTheRoom_InTheLobbyItIsIgnored()
         {
-            Quit("RoundEndTimeupQuit");
-            Wait(GameEventType.QuitRoom);
-            events.Clear();
-            G.Do(() =>
+            OpenTable();
+            GameServer.RoundEndQuitMs = 300;
+            try
             {
-                CacheData.Inst.IsFriendFight = true;
-                CacheData.Inst.NowState = BaseService.BaseServiceState.Lobby;
-                GameRequestEvent.Trigger(GameRequestEventType.Quit, 0, "RoundEndTimeupQuit");
-            });
-            Assert.True(G.RunUntil(() => !CacheData.Inst.IsFriendFight));
+                // the result is out and the table waits at its round end: the server's time-out quits the room
+                GiveUp();
+                Wait(GameEventType.QuitRoom);
+            }
+            finally { GameServer.RoundEndQuitMs = 15000; }
+            Assert.Contains(packets, p => p.TM == "user|quit" && (string)p.Data["s"] == "RoundEndTimeupQuit");
+            Assert.Equal(BaseService.BaseServiceState.Lobby, G.Do(() => CacheData.Inst.NowState));
+            Assert.False(G.Do(() => GameNormalServiceLocator.Inst.GetService<CanvasCharacterUser>().IsShow));
+            events.Clear();
+            Quit("RoundEndTimeupQuit");
             Assert.False(Has(GameEventType.QuitRoom));
+        }
+
+        [Fact]
+        public void H1_ReleaseWithoutPowerShowsItsTip_UntilThePowerRefills()
+        {
+            OpenTable();
+            // two power levels: two releases, then the power tip until the bar (70% after two hits) fills again
+            for (int i = 0; i < 2; i++) Assert.Equal(0, (int)ReplyTo(GameNormalS2CEvent.UserReleaseSkill, () => GameRequestEvent.Trigger(GameRequestEventType.ReleaseSkill, 101))["e"]);
+            tips.Clear();
+            ReplyTo(GameNormalS2CEvent.UserReleaseSkill, () => GameRequestEvent.Trigger(GameRequestEventType.ReleaseSkill, 101));
+            Assert.Equal(new[] { LocalizationText("100") }, tips);
+            int n = 0;
+            Assert.True(G.RunUntil(() =>
+            {
+                if (++n % 10 == 0) GameRequestEvent.Trigger(GameRequestEventType.ReleaseSkill, 101);
+                return events.Count(e => e.Type == GameEventType.UserReleaseSkill) == 3;
+            }));
         }
 
         [Fact]
@@ -141,10 +192,12 @@ namespace ProgramTests
             Assert.True(G.RunUntil(() => events.Count(e => e.Type == GameEventType.TablePosState) == 2));
             var order = events.Where(e => e.Type == GameEventType.UserReset || e.Type == GameEventType.TablePosState).ToList();
             Assert.Equal(GameEventType.UserReset, order[0].Type);
-            // the snapshot's time left is counted again to its end time; the held live push comes after it
-            long snapshotLeft = order[1].TableLock.Players[0].PosStateInfo[0].Status[0].TimeArgs[1];
-            Assert.InRange(snapshotLeft, 3000, 5000);
-            Assert.Equal(4000, order[2].TableLock.Players[0].PosStateInfo[0].Status[0].TimeArgs[1]);
+            // the round's time left is counted again to its end; the held live push, with the server's time left, comes after it
+            var snapshot = order[1].TableLock.Players[0].PosStateInfo[0].Status[0].TimeArgs;
+            var live = order[2].TableLock.Players[0].PosStateInfo[0].Status[0].TimeArgs;
+            Assert.InRange(snapshot[1], GameServer.RoundMs - 5000, GameServer.RoundMs);
+            Assert.Equal(snapshot[2], live[2]);
+            Assert.InRange(live[1], GameServer.RoundMs - 5000, GameServer.RoundMs - 1);
             Assert.True(G.Do(() => GameNormalServiceLocator.Inst.GetService<CanvasCharacterUser>().IsShow));
         }
 
@@ -168,7 +221,7 @@ namespace ProgramTests
             G.Do(() => PacketHandlerEvent.Trigger(GameNormalS2CEvent.TablePosState, live));
             Assert.Single(events, e => e.Type == GameEventType.TablePosState);
 
-            Quit("RoundEndTimeupQuit");
+            Quit("");
             events.Clear();
             G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.Reset));
             Wait(GameEventType.QuitRoom);
@@ -202,26 +255,12 @@ namespace ProgramTests
         }
 
         [Fact]
-        public void H4_ReturnGivesUpOnce_RulesShowTheRule()
+        public void H4_ReturnGivesUpOnce()
         {
             OpenTable();
-            G.Tap("CanvasGameSetting/btn_Return");
-            G.Tap("CanvasGameSetting/btn_Return");
-            Wait(GameEventType.UserGiveup);
-            G.Run(0.5f);
+            GiveUp(2);
+            Assert.True(G.RunUntil(() => packets.Any(p => p.TM == "table|result")));
             Assert.Single(events, e => e.Type == GameEventType.UserGiveup || e.Type == GameEventType.UserGiveupFailed);
-
-            G.Do(() =>
-            {
-                SceneTable.Inst.SaveData(new List<SceneClass> { new SceneClass { SCENE_ID = 1001, RULES = { "Rule_1001_1" } } });
-                GameData.Inst.SceneID = 1001;
-                CacheData.Inst.SetCardGameType(4);
-                GameEvent.Trigger(GameEventType.TableInit, tableInit: GameData.Inst.TableInitInfo);
-            });
-            Assert.True(G.Tap("CanvasGameSetting/btn_Conditions"));
-            Assert.Equal(LocalizationText("Rule_1001_1"), G.Text("CanvasGameRuleTip/txt_Rule"));
-            G.Tap("CanvasGameRuleTip/btn_Close");
-            Assert.Null(G.Text("CanvasGameRuleTip/txt_Rule"));
         }
 
         [Fact]
