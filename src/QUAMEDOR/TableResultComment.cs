@@ -5,13 +5,14 @@ using Utility.Singleton;
 namespace QUAMEDOR
 {
     /// <summary>
-    /// 桌子結算 table|result：依對戰模式交給 PvE、排位或一般結算流程
+    /// 桌子結算 table|result：依對戰模式交給 PvE、排位、社團首領或一般結算流程
     /// </summary>
     public class TableResultComment : IPacketHandler
     {
         private readonly ResultModule _resultModule = new ResultModule();
         private readonly ResultPveModule _resultPveModule = new ResultPveModule();
         private readonly ResultRankModule _resultRankModule = new ResultRankModule();
+        private readonly SocietiesResultModule _societiesResultModule = new SocietiesResultModule();
 
         public void Process(JObject data)
         {
@@ -25,6 +26,10 @@ namespace QUAMEDOR
                     break;
                 case (int)ECardGameType.EGT_TOURNAMENT_NORMAL:
                     _resultRankModule.Module(info);
+                    break;
+                case (int)Ixveto_CardGameEnum.ECardGame.PlayMode_ClubBossMatch:
+                case (int)Ixveto_CardGameEnum.ECardGame.PlayMode_ClubWeekBossMatch:
+                    _societiesResultModule.Module(info);
                     break;
                 default:
                     _resultModule.Module(info);

@@ -55,6 +55,8 @@ public static partial class GameServer
         public long RoundMs, RoundEnd;
         /// <summary>The result is out: the table waits at its round end for the user to quit.</summary>
         public bool Ended;
+        /// <summary>The club boss of a club day/week boss table (ClubDayBoss DAY_BOSS_ID, ClubWeekBosses WEEK_BOSS_ID).</summary>
+        public long DayBossID, WeekBossID;
         public readonly List<int> Selected = new List<int>();
         public List<int> Skills = new List<int> { 101, 102, 103 };
         public readonly List<string> Emojis = new List<string> { "emoji_smile", "emoji_cry" };
@@ -127,6 +129,7 @@ public static partial class GameServer
                 RoundEnd = NowBattleMs() + RoundMs,
             };
             if (room?["SkillList"] is JArray deck) t.Skills = deck.Select(x => (int)x).ToList();
+            OpenClubBoss(t);
             lock (Tables) Tables[s] = t;
             Push(s, "remark|characterget", new JObject
             {
@@ -163,6 +166,7 @@ public static partial class GameServer
             Push(s, "user|reset", Reply(0, "", new JObject
             {
                 ["MatchType"] = t.MatchType, ["TableState"] = t.Ended ? "TableRoundEnd" : "TableRoundStart", ["SceneID"] = t.SceneID,
+                ["ClubDayBossID"] = t.DayBossID, ["ClubWeekBossID"] = t.WeekBossID,
                 ["TableInit"] = TableInit(t), ["TableFight"] = new JObject { ["OverTimeArgs"] = new JArray() },
                 // the round's time: [1] as when the round began; the client turns it into the time left until [2]
                 ["TablePosstate"] = PosState(t.User.Account, t.RoundMs, t.RoundMs, t.RoundEnd),
@@ -231,6 +235,7 @@ public static partial class GameServer
                 ["PassTickets"] = new JArray(PassTicket(f.Account, type)),
             });
         }
+        ClubBossResult(t, players);
         Push(s, "table|result", new JObject { ["CurRoundCount"] = 1, ["MaxRoundCount"] = 1, ["Players"] = players });
         if (t.MatchType == RaceGroupMatchType) Push(s, "club|racegroupresult", RaceGroupResult(t.User.Account, loser == null ? 2 : loser == t.User ? 0 : 1));
         _ = QuitOnRoundEnd(s, t);

@@ -1,6 +1,7 @@
 // Stands in for the game server's club (societies) routes: week-boss milestone records and week-boss ranks,
-// answered from Data/societies.json and the week of the server clock; and the race-group result pushed when a
-// club race-group table ends, from the race data there and the account's round kept in memory.
+// answered from Data/societies.json and the week of the server clock; the race-group result pushed when a
+// club race-group table ends, from the race data there and the account's round kept in memory; and the club
+// day/week boss tables: the boss that a table fights and the damage, grade and medals of its result.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -107,5 +108,42 @@ public static partial class GameServer
                 ["MedalAdd"] = valid && resultType == 1 ? (long?)race["MedalPerWin"] ?? 0 : 0,
             };
         }
+    }
+
+    /// <summary>Match types of club day-boss and week-boss tables (Ixveto_CardGameEnum.ECardGame).</summary>
+    public const int ClubDayBossMatchType = 6, ClubWeekBossMatchType = 7;
+
+    /// <summary>A club boss table fights the club's boss of the day or of the week (Data/societies.json): the bot takes
+    /// the HP of the boss's monster, and a week boss its scene, from the tables.</summary>
+    static void OpenClubBoss(BattleTable t)
+    {
+        bool day = t.MatchType == ClubDayBossMatchType;
+        if (!day && t.MatchType != ClubWeekBossMatchType) return;
+        long id = (long?)Societies["ClubBoss"]?[day ? "DayBossID" : "WeekBossID"] ?? 0;
+        var boss = day ? DayBoss(id) : Rows("ClubWeekBosses").FirstOrDefault(r => (long?)r["WEEK_BOSS_ID"] == id);
+        if (day) t.DayBossID = id; else t.WeekBossID = id;
+        var monster = (Spec["Monster"] as JArray ?? new JArray()).FirstOrDefault(m => (int?)m["MONSTER_ID"] == (int?)boss?["MONSTER_ID"]);
+        if (monster != null) t.Bot.HP = t.Bot.MaxHP = (float)monster["MONSTER_HP"];
+        t.SceneID = (int?)boss?["SCENE_ID"] ?? t.SceneID;
+    }
+
+    static JToken DayBoss(long id) => (Spec["ClubDayBoss"] as JArray ?? new JArray()).FirstOrDefault(r => (long?)r["DAY_BOSS_ID"] == id);
+
+    /// <summary>The result of a club boss table: the user's damage to the boss's HP; at a day boss also the grade of the
+    /// boss's HP left (in ten-thousandths, rounded up) against the data's thresholds, C up to S, and the boss's club
+    /// medals for that grade (its MEDAL_REWARD) as the awards, none without a grade.</summary>
+    static void ClubBossResult(BattleTable t, JArray players)
+    {
+        if (t.MatchType != ClubDayBossMatchType && t.MatchType != ClubWeekBossMatchType) return;
+        var user = players.First(p => (string)p["Account"] == t.User.Account);
+        user["StatisticsTotalDmgAtkValue"] = (long)(t.Bot.MaxHP - t.Bot.HP);
+        if (t.MatchType != ClubDayBossMatchType) return;
+        var club = Societies["ClubBoss"] ?? new JObject();
+        long left = ((long)t.Bot.HP * 10000 + (long)t.Bot.MaxHP - 1) / (long)t.Bot.MaxHP;
+        int rank = (club["GradeHpPct"] as JArray ?? new JArray()).Count(p => left <= (int)p);
+        var medals = DayBoss(t.DayBossID)?["MEDAL_REWARD"] as JArray;
+        user["ClubDailyBoss"] = new JObject { ["Grade"] = rank > 0 ? "CBAS".Substring(rank - 1, 1) : "" };
+        user["Awards"] = rank > 0 && medals != null
+            ? new JArray(new JObject { ["ItemName"] = club["MedalName"], ["Count"] = medals[rank - 1] }) : new JArray();
     }
 }

@@ -24,11 +24,6 @@ namespace ProgramTests
             if (!G.Do(() => MonoSingleton<WebSocketService>.Inst.IsOpen)) G.LoginAsGuest();
         }
 
-        /// <summary>A view of assets/Addressables instantiated as its owner would.</summary>
-        GameObject View(string key) => G.Do(() => Object.Instantiate((GameObject)AssetLoader.Load("Addressables", key, typeof(GameObject))));
-
-        static Text Txt(GameObject root, string path) => root.transform.Find(path).GetComponent<Text>();
-
         void OpenMilestone()
         {
             Connect();
@@ -135,132 +130,157 @@ namespace ProgramTests
             G.Do(() => SocietiesMilestoneEvent.Trigger(SocietiesMilestoneEventType.CloseMilestone));
         }
 
-        static void LoadBossTables()
+        const string Boss = "SocietiesResultCanvas", Box = Boss + "/ScaledContentWrapper/FxContainer/img_OverBox/", Daily = Box + "ResultDaily/",
+            Award = Boss + "/ScaledContentWrapper/FxContainer/ResultAward/list/Content/AwardItem/", Popup = Boss + "/GradeRewardPopup/img_GradeRewardPanel/";
+
+        static string Sprite(string path) => EngineHost.Find(path).GetComponent<Image>().sprite.name;
+
+        /// <summary>Waits for a club boss result panel other than the one shown before.</summary>
+        void WaitBossPanel(GameObject shown) =>
+            Assert.True(G.RunUntil(() => { var c = EngineHost.Find(Boss); return c != null && c != shown; }));
+
+        /// <summary>table|result of a club boss table (game type, the data's day boss 102 of 600000 HP) as the server sends it.</summary>
+        void PushBossResult(int gameType, int resultType, int bossHp, string grade = null, long damage = 0)
         {
-            Singleton<ClubDayBossTable>.Inst.SaveData("[{\"DAY_BOSS_ID\":101,\"GROUP_ID\":1,\"DIFFICULTY\":1,\"MONSTER_ID\":9001,\"MEDAL_REWARD\":[5,10,15,20]}," +
-                "{\"DAY_BOSS_ID\":102,\"GROUP_ID\":1,\"DIFFICULTY\":2,\"MONSTER_ID\":9002,\"MEDAL_REWARD\":[10,20,30,40]}," +
-                "{\"DAY_BOSS_ID\":103,\"GROUP_ID\":1,\"DIFFICULTY\":3,\"MONSTER_ID\":9003,\"MEDAL_REWARD\":[20,40,60,80]}]");
-            Singleton<MonsterTable>.Inst.SaveData("[{\"MONSTER_ID\":9002,\"MONSTER_HP\":1000}]");
+            Connect();
+            var shown = G.Do(() => EngineHost.Find(Boss));
+            G.Do(() =>
+            {
+                CacheData.Inst.SetCardGameType(gameType);
+                GameData.Inst.ClubDayBossID = 102;
+                GameData.Inst.UserPlayerData.Account = "me";
+                PacketHandlerEvent.Trigger("table|result", Newtonsoft.Json.Linq.JObject.FromObject(new
+                {
+                    Players = new object[]
+                    {
+                        new { Account = "me", ResultType = resultType, StatisticsTotalDmgAtkValue = damage,
+                              ClubDailyBoss = grade == null ? null : new { Grade = grade }, Awards = new[] { new { ItemName = "社團獎章", Count = 30 } } },
+                        new { Account = "boss", HP = bossHp },
+                    },
+                }));
+            });
+            WaitBossPanel(shown);
         }
 
         [Fact]
-        public void G4_GradePopupFillsTableAndHighlightsDifficultyAndRank()
+        public void G5_G4_ClubDayBossFightEndsInItsResultPanel_GradeButtonOpensTheGradeTable()
         {
-            var view = View("SocietiesResultDaily");
+            var account = G.LoginAsGuest();
             G.Do(() =>
             {
-                LoadBossTables();
-                var popup = new SocietiesGradeRewardPopup(new Dictionary<string, GameObject>(), view.transform);
-                Assert.False(popup.IsOpened);
-                popup.Show(102, 3);
-                Assert.True(popup.IsOpened);
-                Assert.False(view.transform.Find("txt_Black").gameObject.activeSelf);
-                var panel = view.transform.Find("GradeRewardPopup/img_GradeRewardPanel");
-                Text Cell(int row, int col) => Txt(panel.gameObject, $"GradeRewardRow_{row}/txt_Col{col}");
+                CacheData.Inst.SetCardGameType(0);
+                GameRequestEvent.Trigger(GameRequestEventType.Ready, 6);
+            });
+            GameServer.BattleTable table = null;
+            Assert.True(G.RunUntil(() => { lock (GameServer.Tables) return (table = GameServer.Tables.Values.SingleOrDefault(t => t.User.Account == account)) != null; }));
+            // the battle asks for the table's snapshot: the game type and the club's day boss (data), its monster's HP
+            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.Reset));
+            Assert.True(G.RunUntil(() => CacheData.Inst.GetCardGameType() == 6));
+            Assert.Equal(102, G.Do(() => GameData.Inst.ClubDayBossID));
+            Assert.Equal(600000f, table.Bot.MaxHP);
+            // the test leaves the boss a sliver; one skill knocks it out: grade S, the boss's medals for S
+            table.Bot.HP = 100;
+            table.Bot.Shield = 0;
+            var shown = G.Do(() => EngineHost.Find(Boss));
+            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.ReleaseSkill, 102));
+            WaitBossPanel(shown);
+            Assert.Equal("困難 首領討伐結果", G.Text(Box + "txt_ResultBoxTitle"));
+            Assert.Equal("icon_ClubBossRank_S", G.Do(() => Sprite(Daily + "img_ChallengeRankBox/img_ChallengeRankBadge")));
+            // the entrance rolls the HP left down from 100%, then counts the rewards up
+            Assert.Equal("100%", G.Text(Daily + "txt_ChallengeResultHpValue"));
+            G.Run(2f);
+            Assert.Equal("0%", G.Text(Daily + "txt_ChallengeResultHpValue"));
+            Assert.Equal("社團獎章", G.Text(Award + "txt_Name"));
+            Assert.Equal("x40", G.Text(Award + "txt_Count"));
+            Assert.True(G.Do(() => EngineHost.Find(Boss + "/ScaledContentWrapper/fx_ConfettiBack").GetComponent<RewardConfettiGraphic>().IsPlaying));
+
+            // the grade button opens the grade table: the boss's difficulty (困難, column 3) and grade S (row 1) lit
+            Assert.True(G.Tap(Daily + "img_ChallengeRankBox/img_GradeInfo"));
+            Assert.Null(G.Text(Boss + "/txt_Black"));
+            G.Do(() =>
+            {
+                Text Cell(int row, int col) => EngineHost.Find(Popup + $"GradeRewardRow_{row}/txt_Col{col}").GetComponent<Text>();
                 Assert.Equal(new[] { "評級", "剩餘血量", "普通", "困難", "地獄" }, Enumerable.Range(0, 5).Select(c => Cell(0, c).text));
                 // rows: ranks 4,3,2,1,0
                 Assert.Equal(new[] { "S", "A", "B", "C", "未達成" }, Enumerable.Range(1, 5).Select(r => Cell(r, 0).text));
                 Assert.Equal(new[] { "0%", "≤ 25%", "≤ 50%", "≤ 75%", "> 75%" }, Enumerable.Range(1, 5).Select(r => Cell(r, 1).text));
                 Assert.Equal(new[] { "×40", "×30", "×20", "×10", "—" }, Enumerable.Range(1, 5).Select(r => Cell(r, 3).text));
                 Assert.Equal((Color)Orange, Cell(0, 3).color);
-                Assert.Equal(Color.white, Cell(2, 3).color);
-                Assert.True(Cell(2, 3).GetComponent<BoxOutline>().enabled);
-                Assert.NotEqual(Color.white, Cell(2, 2).color);
-                Assert.False(Cell(1, 3).GetComponent<BoxOutline>().enabled);
-                var column = panel.Find("GradeRewardRow_2/img_RowColumn").GetComponent<RectTransform>();
-                Assert.Equal(197f, column.anchoredPosition.x);
-                // unknown boss: no difficulty → no column, no orange header
-                popup.Show(999, 0);
-                Assert.False(column.gameObject.activeSelf);
-                Assert.NotEqual((Color)Orange, Cell(0, 3).color);
-                EngineHost.Tap("SocietiesResultDaily(Clone)/GradeRewardPopup/img_GradeRewardMask");
-                Assert.False(popup.IsOpened);
-                Assert.True(view.transform.Find("txt_Black").gameObject.activeSelf);
-                Object.Destroy(view);
+                Assert.Equal(Color.white, Cell(1, 3).color);
+                Assert.True(Cell(1, 3).GetComponent<BoxOutline>().enabled);
+                Assert.NotEqual(Color.white, Cell(1, 2).color);
+                Assert.False(Cell(2, 3).GetComponent<BoxOutline>().enabled);
+                Assert.Equal(197f, EngineHost.Find(Popup + "GradeRewardRow_1/img_RowColumn").GetComponent<RectTransform>().anchoredPosition.x);
             });
-        }
-
-        SocietiesResultDaily DayResult(GameObject view, int cardType, int bossHp, string grade)
-        {
-            return G.Do(() =>
-            {
-                LoadBossTables();
-                CacheData.Inst.SetCardGameType(cardType);
-                GameData.Inst.ClubDayBossID = 102;
-                GameData.Inst.UserPlayerData = new Player { Account = "me" };
-                GameData.Inst.TableResultInfo = new TableResult
-                {
-                    Players = new List<Player>
-                    {
-                        new Player { Account = "me", StatisticsTotalDmgAtkValue = 720, ClubDailyBoss = grade == null ? null : new ClubDailyBossResult { Grade = grade } },
-                        new Player { Account = "boss", HP = bossHp },
-                    },
-                };
-                var result = new SocietiesResultDaily(new Dictionary<string, GameObject>(), view.transform, null, null, null, null, true, null);
-                result.Apply();
-                result.ApplyHeader();
-                return result;
-            });
+            Assert.True(G.Tap(Popup + "btn_GradeRewardClose"));
+            Assert.Null(G.Text(Popup + "txt_GradeRewardTitle"));
+            Assert.Equal("點擊空白處關閉", G.Text(Boss + "/txt_Black"));
+            // a tap on the blank closes the page
+            Assert.True(G.Tap(Boss + "/BackgroundClose"));
+            G.Run(0.1f);
+            Assert.Null(G.Do(() => EngineHost.Find(Boss)));
         }
 
         [Fact]
-        public void G5_DayBossPanelShowsRankBadgeAndHpGauge_EntranceRollsHp()
+        public void G5_RankFromHpLeftOrServerGrade_UnrankedShowsRequirementWithoutRewards_WeekBossShowsDamage()
         {
-            var view = View("SocietiesResultDaily");
-            var result = DayResult(view, 6, 280, null);
+            // no grade from the server: 28% of the boss's HP left → B, on the gauge once the roll ends
+            PushBossResult(6, 0, 168000);
+            G.Run(1.3f);
             G.Do(() =>
             {
-                Assert.True(result.IsClubBoss);
-                Assert.Equal(2, result.Rank); // 28% ≤ 50%
-                Assert.True(result.HasRankBadge);
-                Assert.Equal("困難 首領討伐結果", Txt(view, "ScaledContentWrapper/FxContainer/img_OverBox/txt_ResultBoxTitle").text);
-                var daily = view.transform.Find("ScaledContentWrapper/FxContainer/img_OverBox/ResultDaily");
-                Assert.Equal("剩餘血量", daily.Find("txt_ChallengeResultDetail").GetComponent<Text>().text);
-                Assert.Equal("28%", daily.Find("txt_ChallengeResultHpValue").GetComponent<Text>().text);
-                var gauge = daily.Find("HpGauge");
-                Assert.True(gauge.gameObject.activeSelf);
+                var gauge = EngineHost.Find(Daily + "HpGauge").transform;
                 Assert.Equal(new[] { "C", "B", "A", "S" }, Enumerable.Range(0, 4).Select(i => gauge.Find("txt_HpGrade" + i).GetComponent<Text>().text));
                 Assert.Equal(548f * 0.28f, ((RectTransform)gauge.Find("img_HpFill")).sizeDelta.x, 2);
                 Assert.Equal(new Color32(244, 156, 34, 255), (Color32)gauge.Find("txt_HpGrade1").GetComponent<Text>().color);
-                Assert.Equal("icon_ClubBossRank_B", daily.Find("img_ChallengeRankBox/img_ChallengeRankBadge").GetComponent<Image>().sprite.name);
-                result.PlayEntrance(null, null);
-                result.ShowRewardArea();
-                Assert.Equal("100%", daily.Find("txt_ChallengeResultHpValue").GetComponent<Text>().text);
+                Assert.Equal("icon_ClubBossRank_B", Sprite(Daily + "img_ChallengeRankBox/img_ChallengeRankBadge"));
             });
-            G.Run(1.3f);
-            Assert.Equal("28%", G.Do(() => Txt(view, "ScaledContentWrapper/FxContainer/img_OverBox/ResultDaily/txt_ChallengeResultHpValue").text));
-            Assert.True(G.Do(() => view.transform.Find("ScaledContentWrapper/fx_ConfettiBack").GetComponent<RewardConfettiGraphic>().IsPlaying));
-            G.Run(0.5f);
-            Assert.Equal("x30", G.Do(() => Txt(view, "ScaledContentWrapper/FxContainer/ResultAward/AwardCard/txt_Count").text));
-            G.Do(() => Object.Destroy(view));
+            Assert.Equal("剩餘血量", G.Text(Daily + "txt_ChallengeResultDetail"));
+            Assert.Equal("28%", G.Text(Daily + "txt_ChallengeResultHpValue"));
+            // the server's grade counts over the HP left
+            PushBossResult(6, 0, 540000, "a");
+            Assert.Equal("icon_ClubBossRank_A", G.Do(() => Sprite(Daily + "img_ChallengeRankBox/img_ChallengeRankBadge")));
+            Assert.Null(G.Text(Daily + "txt_ChallengeResultUnreached"));
+            // 90% left, no grade: the requirement, and no reward card though the result carries one
+            PushBossResult(6, 0, 540000);
+            Assert.Equal("未達成", G.Text(Daily + "txt_ChallengeResultUnreached"));
+            Assert.Equal("評級達 C 以上才可獲得獎勵", G.Text(Boss + "/ScaledContentWrapper/FxContainer/txt_RewardRequirement"));
+            Assert.Null(G.Text(Award + "txt_Count"));
+            // week boss: the damage rolls up, no grade badge
+            PushBossResult(7, 1, 0, damage: 1234567);
+            G.Run(1.5f);
+            Assert.Equal("週王討伐結果", G.Text(Box + "txt_ResultBoxTitle"));
+            Assert.Equal("1,234,567", G.Text(Daily + "txt_WeekDamageValue"));
+            Assert.Null(G.Do(() => EngineHost.Find(Daily + "img_ChallengeRankBox")));
+            G.Tap(Boss + "/BackgroundClose");
         }
 
         [Fact]
-        public void G5_ServerGradeWins_UnrankedShowsRequirement_WeekBossShowsDamage()
+        public void H9_ResultPanelShapesFillTheirRects()
         {
-            var view = View("SocietiesResultDaily");
-            var result = DayResult(view, 6, 900, "a");
-            Assert.Equal(3, result.Rank);
-            result = DayResult(view, 6, 900, null);
+            PushBossResult(6, 1, 168000);
+            Assert.True(G.Tap(Daily + "img_ChallengeRankBox/img_GradeInfo"));
+            G.Run(0.1f);
             G.Do(() =>
             {
-                Assert.Equal(0, result.Rank);
-                Assert.True(result.HideRewardCards);
-                result.ShowRewardArea();
-                Assert.Equal("評級達 C 以上才可獲得獎勵", Txt(view, "ScaledContentWrapper/FxContainer/txt_RewardRequirement").text);
-                Assert.Equal("未達成", Txt(view, "ScaledContentWrapper/FxContainer/img_OverBox/ResultDaily/txt_ChallengeResultUnreached").text);
-                GameData.Inst.TableFinishCDB = new TableFinishCDBInfo { Damage = 1234567 };
+                ResultShapeGraphic Shape(string path) => EngineHost.Find(path).GetComponent<ResultShapeGraphic>();
+                List<Vector3> V(ResultShapeGraphic s) => s.lastVertices.Select(v => v.position).ToList();
+                // circle: the centre and 40 points on the 41-wide info ring
+                var ring = V(Shape(Daily + "img_ChallengeRankBox/img_GradeInfo"));
+                Assert.Equal(41, ring.Count);
+                Assert.All(ring.Skip(1), p => Assert.Equal(20.5f, (p - ring[0]).magnitude, 3));
+                // triangle up: the marker's bottom corners and top centre
+                var marker = Shape(Daily + "HpGauge/img_HpMarker");
+                var r = marker.rectTransform.rect;
+                Assert.Equal(new[] { new Vector3(r.xMin, r.yMin), new Vector3(r.xMax, r.yMin), new Vector3(r.center.x, r.yMax) }, V(marker));
+                // rounded on the right only: the centre, two 9-point arcs, two square corners
+                Assert.Equal(21, V(Shape(Daily + "HpGauge/img_HpUnrankedZone")).Count);
+                // chamfer: eight points, the row card's corners cut by 14
+                var card = V(Shape(Popup + "GradeRewardRow_1/img_RowCard"));
+                Assert.Equal(8, card.Count);
+                Assert.Equal(new Vector3(-433f + 14f, -58f), card[0]);
             });
-            result = DayResult(view, 7, 0, null);
-            G.Do(() =>
-            {
-                Assert.True(result.IsWeekBoss);
-                Assert.False(result.HasRankBadge);
-                Assert.Equal("1,234,567", Txt(view, "ScaledContentWrapper/FxContainer/img_OverBox/ResultDaily/txt_WeekDamageValue").text);
-                Assert.Equal("週王討伐結果", Txt(view, "ScaledContentWrapper/FxContainer/img_OverBox/txt_ResultBoxTitle").text);
-                GameData.Inst.TableFinishCDB = null;
-                Object.Destroy(view);
-            });
+            G.Tap(Boss + "/BackgroundClose");
         }
 
         static ClubRaceGroupResult Race(int outcome) => new ClubRaceGroupResult
