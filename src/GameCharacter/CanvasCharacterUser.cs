@@ -32,6 +32,10 @@ namespace GameCharacter
                 case GameEventType.QuitRoom:
                     HideCanvas();
                     break;
+                case GameEventType.TableResult:
+                    // 結算畫面前：收回總傷害與飄字、重置能量條，血量歸零的一方顯示死亡
+                    ResetModule(events.TableResult);
+                    break;
             }
             base.OnEventTrigger(events);
         }

@@ -27,6 +27,10 @@ namespace QUAMEDOR
         TableSkillRelease,
         TableSkillBreak,
         TableAddPower,
+        TableCardInfo,
+        TableSelectCard,
+        TableUnselectCard,
+        TableCancelSelect,
         ResultButtonShow,
         ResultFractionDone,
     }

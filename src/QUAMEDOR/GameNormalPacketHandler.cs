@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 using Utility;
@@ -23,6 +24,13 @@ namespace QUAMEDOR
             Register(GameNormalS2CEvent.UserEmoji, new UserEmojiComment());
             Register(GameNormalS2CEvent.TableHit, new TableHitComment());
             Register(GameNormalS2CEvent.TablePosState, new TablePosStateComment());
+            Register(GameNormalS2CEvent.TableSkillRelease, new TablePushComment<TableSkillRelease>(p => GameEvent.Trigger(GameEventType.TableSkillRelease, tableSkillRelease: p)));
+            Register(GameNormalS2CEvent.TableSkillBreak, new TablePushComment<TableSkillBreak>(p => GameEvent.Trigger(GameEventType.TableSkillBreak, tableSkillBreak: p)));
+            Register(GameNormalS2CEvent.TableAddPower, new TablePushComment<TableAddPower>(p => GameEvent.Trigger(GameEventType.TableAddPower, tableAddPower: p)));
+            Register(GameNormalS2CEvent.TableCardInfo, new TablePushComment<TableCardInfo>(p => GameEvent.Trigger(GameEventType.TableCardInfo, tableCardInfo: p)));
+            Register(GameNormalS2CEvent.TableSelectCard, new TablePushComment<TableSelectCard>(p => GameEvent.Trigger(GameEventType.TableSelectCard, tableSelectCard: p)));
+            Register(GameNormalS2CEvent.TableUnselectCard, new TablePushComment<TableUnselectCard>(p => GameEvent.Trigger(GameEventType.TableUnselectCard, tableUnselectCard: p)));
+            Register(GameNormalS2CEvent.TableCancelSelect, new TablePushComment<TableCancelSelect>(p => GameEvent.Trigger(GameEventType.TableCancelSelect, tableCancelSelect: p)));
             EventMGR.Subscribe<PacketHandlerEvent>(this);
         }
 
@@ -42,6 +50,24 @@ namespace QUAMEDOR
         public void Register(string key, IPacketHandler handler)
         {
             handlers[key] = handler;
+        }
+    }
+
+    /// <summary>
+    /// 只轉交內容的桌面推送（技能釋放、技能中斷、加能量、卡池）：解析成 T 後送出對應的 GameEvent
+    /// </summary>
+    public class TablePushComment<T> : IPacketHandler
+    {
+        private readonly Action<T> _trigger;
+
+        public TablePushComment(Action<T> trigger)
+        {
+            _trigger = trigger;
+        }
+
+        public void Process(JObject data)
+        {
+            _trigger(data.ToObject<T>());
         }
     }
 

@@ -13,6 +13,13 @@ namespace QUAMEDOR
         public const string UserGiveup = "user|giveup";
         public const string UserEmoji = "user|emoji";
         public const string TableHit = "table|hit";
+        public const string TableSkillRelease = "table|skillRelease";
+        public const string TableSkillBreak = "table|skillBreak";
+        public const string TableAddPower = "table|addPower";
+        public const string TableCardInfo = "table|cardInfo";
+        public const string TableSelectCard = "table|selectCard";
+        public const string TableUnselectCard = "table|unselectCard";
+        public const string TableCancelSelect = "table|cancelSelect";
         public const string TablePosState = "table|posState";
     }
 }

@@ -205,6 +205,45 @@ namespace QUAMEDOR
     [Serializable] public class TableSkillBreak { public List<Player> Players = new List<Player>(); }
     [Serializable] public class TableAddPower { public List<Player> Players = new List<Player>(); }
 
+    /// <summary>
+    /// 卡池推送 table|cardInfo：Account 一方的卡池（16 格，每列 4 格，第 0 列在最下；空格為 null），新卡落入空格
+    /// </summary>
+    [Serializable]
+    public class TableCardInfo
+    {
+        public string Account = "";
+        public List<CardInfo> CardList = new List<CardInfo>();
+    }
+
+    /// <summary>
+    /// 選卡 table|selectCard：選走的卡離開卡池，同行上方的卡落下一格；isMoveCardList 為移動的卡的原格位，MoveCardList 為新格位
+    /// </summary>
+    [Serializable]
+    public class TableSelectCard : TableCardInfo
+    {
+        public List<int> MoveCardList = new List<int>();
+        public List<int> isMoveCardList = new List<int>();
+    }
+
+    /// <summary>
+    /// 取消選卡 table|unselectCard：卡回到原來那行，自該行頂格落到最上面的空格
+    /// </summary>
+    [Serializable] public class TableUnselectCard : TableSelectCard { }
+
+    /// <summary>
+    /// 取消選取 table|cancelSelect（技能沒放出去）：選走的卡全部落回原來那行
+    /// </summary>
+    [Serializable] public class TableCancelSelect : TableSelectCard { }
+
+    /// <summary>
+    /// 暫停時（Reset 快照）雙方的卡池
+    /// </summary>
+    [Serializable]
+    public class TableCardInfoPause
+    {
+        public List<TableCardInfo> CardInfos = new List<TableCardInfo>();
+    }
+
     [Serializable]
     public class TableFight
     {
@@ -239,13 +278,8 @@ namespace QUAMEDOR
     // 以下封包內容目前只被轉交、保存
     [Serializable] public class TableAnimation { }
     [Serializable] public class UserCancelSelect { }
-    [Serializable] public class TableCardInfo { }
-    [Serializable] public class TableCardInfoPause { }
     [Serializable] public class TableBuff { }
     [Serializable] public class TableSkillProgres { }
-    [Serializable] public class TableCancelSelect { }
-    [Serializable] public class TableSelectCard { }
-    [Serializable] public class TableUnselectCard { }
     [Serializable] public class TableFrozen { }
     [Serializable] public class TableSkillWaittingRelease { }
     [Serializable] public class FightTip { }

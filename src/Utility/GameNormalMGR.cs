@@ -16,6 +16,7 @@ namespace Utility
         {
             MonoSingleton<BaseServiceLocator>.Inst.GetService<BaseServicePacketHandler>().Register("table|result", new QUAMEDOR.TableResultComment());
             MonoSingleton<GameNormalServiceLocator>.Inst.RegisterMono<GameNormal.CanvasUserCardPool>(null);
+            MonoSingleton<GameNormalServiceLocator>.Inst.RegisterMono<GameNormal.CanvasEnemyCardPool>(null);
             var locator = GameNormalServiceLocator.Inst;
             locator.Register<GameNormalPacketHandler>(null);
             locator.RegisterMono<CanvasCharacterUser>(null);

@@ -55,7 +55,6 @@ public static partial class GameServer
         public long RoundMs, RoundEnd;
         /// <summary>The result is out: the table waits at its round end for the user to quit.</summary>
         public bool Ended;
-        public readonly List<int> Selected = new List<int>();
         public List<int> Skills = new List<int> { 101, 102, 103 };
         public readonly List<string> Emojis = new List<string> { "emoji_smile", "emoji_cry" };
     }
@@ -135,22 +134,25 @@ public static partial class GameServer
             });
             Push(s, "user|ready", Reply(0, "", new JObject { ["UseSkills"] = new JArray { new JArray(t.Skills) } }));
             Push(s, "table|init", TableInit(t));
+            DealCards(s, t.User);
+            DealCards(s, t.Bot);
             _ = EndOnTime(s, t);
         };
-        Targets["user|selectCard"] = (s, d) => Push(s, "user|selectCard", Cards(s, d, true));
-        Targets["user|unselectCard"] = (s, d) => Push(s, "user|unselectCard", Cards(s, d, false));
+        Targets["user|selectCard"] = (s, d) => SelectCard(s, d, true);
+        Targets["user|unselectCard"] = (s, d) => SelectCard(s, d, false);
         Targets["user|releaseSkill"] = (s, d) =>
         {
             var t = TableOf(s);
             int skill = (int?)d["SkillID"] ?? 0;
             if (t == null) { Push(s, "user|releaseSkill", Reply(400210, "not at a table")); return; }
             if (!t.Skills.Contains(skill)) { Push(s, "user|releaseSkill", Reply(400228, "skill not ready")); return; }
-            t.User.Refill();
-            if (t.User.PowerLevel < 1) { Push(s, "user|releaseSkill", Reply(400227, "not enough power")); return; }
-            t.User.PowerLevel--;
+            PushAddPower(s, t);
+            if (t.User.PowerLevel < 1) { CancelSelection(s, t.User); Push(s, "user|releaseSkill", Reply(400227, "not enough power")); return; }
+            ReleaseSkill(s, t);
             Push(s, "user|releaseSkill", Reply(0, ""));
             PushHit(s, t, t.User, t.Bot, skill, 2);
             if (t.Bot.HP <= 0) { EndTable(s, t, t.Bot); return; }
+            PlayBotCard(s, t);
             PushHit(s, t, t.Bot, t.User, 201, 1);
             if (t.User.HP <= 0) EndTable(s, t, t.User);
         };
@@ -164,6 +166,7 @@ public static partial class GameServer
             {
                 ["MatchType"] = t.MatchType, ["TableState"] = t.Ended ? "TableRoundEnd" : "TableRoundStart", ["SceneID"] = t.SceneID,
                 ["TableInit"] = TableInit(t), ["TableFight"] = new JObject { ["OverTimeArgs"] = new JArray() },
+                ["TableCardInfoPause"] = CardInfoPause(t),
                 // the round's time: [1] as when the round began; the client turns it into the time left until [2]
                 ["TablePosstate"] = PosState(t.User.Account, t.RoundMs, t.RoundMs, t.RoundEnd),
             }));
@@ -259,18 +262,6 @@ public static partial class GameServer
         ["ChapterMainKey"] = t.ChapterMainKey, ["ChapterCharacterKey"] = t.ChapterCharacterKey,
         ["Players"] = new JArray(t.User.ToJson(), t.Bot.ToJson()),
     };
-
-    static JObject Cards(Session s, JObject d, bool select)
-    {
-        var t = TableOf(s);
-        int pos = (int?)d["PosID"] ?? 0;
-        if (t == null) return Reply(400210, "not at a table");
-        if (pos < 1 || pos > 5) return Reply(400211, "no card at " + pos);
-        if (select && t.Selected.Contains(pos)) return Reply(400212, "card already selected");
-        if (!select && !t.Selected.Contains(pos)) return Reply(400220, "card not selected");
-        if (select) t.Selected.Add(pos); else t.Selected.Remove(pos);
-        return Reply(0, "", new JObject { ["PosIDs"] = new JArray(t.Selected) });
-    }
 
     static JObject PosState(string account, long total, long remaining, long end) => new JObject
     {

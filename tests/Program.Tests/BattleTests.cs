@@ -20,6 +20,8 @@ namespace ProgramTests
         readonly List<VibrationEvent> vibrations = new List<VibrationEvent>();
         readonly List<PacketHandlerEvent> packets = new List<PacketHandlerEvent>();
         readonly List<string> tips = new List<string>();
+        /// <summary>The user HUD's power level when the last event of each type was raised.</summary>
+        readonly Dictionary<GameEventType, string> powerTextAt = new Dictionary<GameEventType, string>();
 
         public BattleTests(GameFixture g)
         {
@@ -48,7 +50,11 @@ namespace ProgramTests
             });
         }
 
-        void IEventListener<GameEvent>.OnEventTrigger(GameEvent e) => events.Add(e);
+        void IEventListener<GameEvent>.OnEventTrigger(GameEvent e)
+        {
+            events.Add(e);
+            powerTextAt[e.Type] = Txt("CanvasCharacterUser/Player/txt_PowerLevel");
+        }
         void IEventListener<VibrationEvent>.OnEventTrigger(VibrationEvent e) => vibrations.Add(e);
         void IEventListener<PacketHandlerEvent>.OnEventTrigger(PacketHandlerEvent e) => packets.Add(e);
         void IEventListener<TipEvent>.OnEventTrigger(TipEvent e) => tips.Add(e.Content);
@@ -109,20 +115,21 @@ namespace ProgramTests
             OpenTable();
             Assert.Equal(new[] { 101, 102, 103 }, Wait(GameEventType.UserReady).UserReady.UseSkills[0]);
 
-            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.SelectCard, 2));
-            Assert.Equal(new[] { 2 }, Wait(GameEventType.UserSelectCard).UserSelectCard.PosIDs);
-            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.SelectCard, 2));
+            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.SelectCard, 14));
+            Assert.Equal(new[] { 14 }, Wait(GameEventType.UserSelectCard).UserSelectCard.PosIDs);
+            // a top-row card: nothing falls into its slot
+            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.SelectCard, 14));
             Wait(GameEventType.UserSelectCardError);
-            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.UnselectCard, 2));
+            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.UnselectCard, 14));
             Assert.Empty(Wait(GameEventType.UserUnselectCard).UserUnselectCard.PosIDs);
 
             // 400220 (not selected) is silent; another unselect error shows its code
             tips.Clear();
-            Assert.Equal(400220, (int)ReplyTo(GameNormalS2CEvent.UserUnselectCard, () => GameRequestEvent.Trigger(GameRequestEventType.UnselectCard, 2))["e"]);
+            Assert.Equal(400220, (int)ReplyTo(GameNormalS2CEvent.UserUnselectCard, () => GameRequestEvent.Trigger(GameRequestEventType.UnselectCard, 14))["e"]);
             Assert.Empty(tips);
             Assert.Single(events, e => e.Type == GameEventType.UserUnselectCard);
-            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.UnselectCard, 9));
-            Assert.True(G.RunUntil(() => Tip() == "E:400211||ErrString:no card at 9"));
+            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.UnselectCard, 16));
+            Assert.True(G.RunUntil(() => Tip() == "E:400211||ErrString:no card at 16"));
 
             G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.ReleaseSkill, 101));
             Wait(GameEventType.UserReleaseSkill);
@@ -247,11 +254,20 @@ namespace ProgramTests
             Assert.Contains(vibrations, v => v.Type == VibrationEventType.Flash && v.Size == 10f);
             Assert.True(G.Do(() => EngineHost.Find("CanvasHit/Flash") != null));
 
-            // reset for the result screen: a dead fighter shows dead, the total damage is recycled
-            G.Do(() => GameNormalServiceLocator.Inst.GetService<CanvasCharacterEnemy>().ResetModule(
-                new TableResult { Players = { new Player { Account = GameData.Inst.EnemyPlayerData.Account, HP = 0 } } }));
+            // the release's pushes reach the user's power bar: the refill, then the level the skill took
+            string account = G.Do(() => CacheData.Inst.Account);
+            var add = Wait(GameEventType.TableAddPower).TableAddPower.Players.Single(p => p.Account == account).AddResult.Single();
+            Assert.Equal($"{add.AffterPowerLevel}", powerTextAt[GameEventType.TableAddPower]);
+            var release = Wait(GameEventType.TableSkillRelease).TableSkillRelease.Players.Single().SkillRelease;
+            Assert.Equal((add.AffterPowerLevel, add.AffterPowerLevel - 1), (release.BeforePowerLevel, release.AffterPowerLevel));
+            Assert.Equal($"{release.AffterPowerLevel}", powerTextAt[GameEventType.TableSkillRelease]);
+
+            // the result resets both HUDs for the result screen: the bot, down to 0 HP, shows dead
+            lock (GameServer.Tables) GameServer.Tables.Values.Single(t => t.User.Account == account).Bot.HP = 100;
+            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.ReleaseSkill, 102));
+            Wait(GameEventType.TableResult);
             Assert.NotNull(G.Do(() => EngineHost.Find("CanvasCharacterEnemy/Player/img_Dead")));
-            Assert.Null(G.Do(() => EngineHost.Find("CanvasCharacterEnemy/TotalDamageRoot/TotalDamage")));
+            Assert.Null(G.Do(() => EngineHost.Find("CanvasCharacterUser/Player/img_Dead")));
         }
 
         [Fact]

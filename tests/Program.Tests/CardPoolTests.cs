@@ -1,18 +1,145 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using GameNormal;
+using QUAMEDOR;
 using UnityEngine;
 using Utility;
+using Utility.Event;
 using Utility.Singleton;
 using Xunit;
 
 namespace ProgramTests
 {
     [Collection("Game")]
-    public class CardPoolTests
+    public class CardPoolTests : IDisposable, IEventListener<GameEvent>
     {
         readonly GameFixture G;
-        public CardPoolTests(GameFixture g) => G = g;
+        readonly List<GameEvent> events = new List<GameEvent>();
+
+        public CardPoolTests(GameFixture g)
+        {
+            G = g;
+            G.Do(() => EventMGR.Subscribe<GameEvent>(this));
+            if (!G.Do(() => WebSocketService.Inst.IsOpen)) G.LoginAsGuest();
+        }
+
+        public void Dispose()
+        {
+            Quit();
+            G.Do(() => EventMGR.UnSubscribe<GameEvent>(this));
+        }
+
+        void IEventListener<GameEvent>.OnEventTrigger(GameEvent e) => events.Add(e);
+
+        /// <summary>Sends quit and waits for its reply (which clears IsFriendFight).</summary>
+        void Quit()
+        {
+            G.Do(() =>
+            {
+                CacheData.Inst.IsFriendFight = true;
+                GameRequestEvent.Trigger(GameRequestEventType.Quit, 0, "");
+            });
+            Assert.True(G.RunUntil(() => !CacheData.Inst.IsFriendFight));
+        }
+
+        /// <summary>Opens a table against the bot and lets both dealt hands drop in.</summary>
+        void OpenTable()
+        {
+            Quit();
+            events.Clear();
+            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.Ready, 1));
+            Assert.True(G.RunUntil(() => events.Count(e => e.Type == GameEventType.TableCardInfo) == 2));
+            G.Run(1f);
+        }
+
+        /// <summary>Sends a request, waits for the game event it brings, and lets the cards land.</summary>
+        void Send(GameRequestEventType request, int id, GameEventType then)
+        {
+            int before = events.Count(e => e.Type == then);
+            G.Do(() => GameRequestEvent.Trigger(request, id));
+            Assert.True(G.RunUntil(() => events.Count(e => e.Type == then) > before), then + " not raised");
+            G.Run(1f);
+        }
+
+        static int?[] Hand(TableCardInfo info) => info.CardList.Select(c => c?.AttributesType).ToArray();
+
+        int?[] Dealt(string account) => Hand(events.Last(e => e.Type == GameEventType.TableCardInfo && e.TableCardInfo.Account == account).TableCardInfo);
+
+        /// <summary>The attribute of the card each slot shows (null: closed).</summary>
+        int?[] Shown(CanvasCardPool pool) => G.Do(() => Enumerable.Range(0, 16)
+            .Select(i => Alpha(pool.TargetPool, i) == 1f ? pool.TargetPool.GetCard(i)?.AttributesType : null).ToArray());
+
+        static float Alpha(TargetCardPoolCharacter pool, int slot) => pool.transform.GetChild(slot).GetComponent<CanvasGroup>().alpha;
+
+        static T Pool<T>() where T : CanvasCardPool => MonoSingleton<GameNormalServiceLocator>.Inst.GetService<T>();
+
+        static int?[] At(int?[] hand, params int[] slots) => slots.Select(i => hand[i]).ToArray();
+
+        [Fact]
+        public void H6_OwnPoolShowsTheDealtHand_SelectAndUnselectReorderIt_ResetLaysTheSnapshot()
+        {
+            OpenTable();
+            var pool = G.Do(() => Pool<CanvasUserCardPool>());
+            var dealt = Dealt(G.Do(() => CacheData.Inst.Account));
+            Assert.Equal(16, dealt.Count(a => a != null));
+            Assert.Equal(dealt, Shown(pool));
+
+            // the card at 2 leaves: the cards above it fall one row, the column's top slot closes
+            Send(GameRequestEventType.SelectCard, 2, GameEventType.TableSelectCard);
+            var shown = Shown(pool);
+            Assert.Equal(new[] { dealt[6], dealt[10], dealt[14], null }, At(shown, 2, 6, 10, 14));
+            Assert.Equal(At(dealt, 0, 1, 3, 15), At(shown, 0, 1, 3, 15));
+            Assert.False(G.Do(() => pool.SelectCard.transform.GetChild(14).gameObject.activeSelf));
+
+            // unselected, it drops back onto its column
+            Send(GameRequestEventType.UnselectCard, 2, GameEventType.TableUnselectCard);
+            shown = Shown(pool);
+            Assert.Equal(new[] { dealt[6], dealt[10], dealt[14], dealt[2] }, At(shown, 2, 6, 10, 14));
+            Assert.True(G.Do(() => pool.SelectCard.transform.GetChild(14).gameObject.activeSelf));
+
+            // a reset lays the snapshot's hand in place
+            Send(GameRequestEventType.Reset, 0, GameEventType.UserReset);
+            Assert.Equal(shown, Shown(pool));
+        }
+
+        [Fact]
+        public void H6_AReleaseWithoutPowerGivesTheSelectionBack()
+        {
+            OpenTable();
+            var pool = G.Do(() => Pool<CanvasUserCardPool>());
+            string account = G.Do(() => CacheData.Inst.Account);
+            var dealt = Dealt(account);
+            int refill = GameServer.PowerPercentPerSecond;
+            GameServer.PowerPercentPerSecond = 0;
+            try
+            {
+                lock (GameServer.Tables) GameServer.Tables.Values.Single(t => t.User.Account == account).User.PowerLevel = 0;
+                Send(GameRequestEventType.SelectCard, 2, GameEventType.TableSelectCard);
+                Send(GameRequestEventType.SelectCard, 3, GameEventType.TableSelectCard);
+                Send(GameRequestEventType.ReleaseSkill, 101, GameEventType.TableCancelSelect);
+            }
+            finally { GameServer.PowerPercentPerSecond = refill; }
+            Assert.Equal(At(dealt, 6, 7, 2, 3), At(Shown(pool), 2, 3, 14, 15));
+        }
+
+        [Fact]
+        public void H7_OpponentPoolShowsTheBotsHand_ItsPlayedCardReordersIt()
+        {
+            OpenTable();
+            var pool = G.Do(() => Pool<CanvasEnemyCardPool>());
+            string bot = G.Do(() => GameData.Inst.EnemyPlayerData.Account);
+            var dealt = Dealt(bot);
+            Assert.Equal(dealt, Shown(pool));
+
+            // the bot answers a skill with its first card: column 0 falls one row, then its empty slot gets a new card
+            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.ReleaseSkill, 101));
+            Assert.True(G.RunUntil(() => events.Count(e => e.Type == GameEventType.TableCardInfo && e.TableCardInfo.Account == bot) == 2));
+            G.Run(1f);
+            var after = Dealt(bot);
+            Assert.Equal(At(dealt, 4, 8, 12), At(after, 0, 4, 8));
+            Assert.Equal(after, Shown(pool));
+        }
 
         static List<CardInfo> Cards(params int[] posIDs)
         {
@@ -21,50 +148,29 @@ namespace ProgramTests
             return list;
         }
 
-        CanvasUserCardPool UserPool() => G.Do(() =>
-        {
-            var pool = MonoSingleton<GameNormalServiceLocator>.Inst.GetService<CanvasUserCardPool>();
-            for (int i = 0; i < 16; i++) pool.TargetPool.CloseOneCard(i);
-            return pool;
-        });
-
-        static float Alpha(TargetCardPoolCharacter pool, int slot) => pool.transform.GetChild(slot).GetComponent<CanvasGroup>().alpha;
-
         [Fact]
-        public void H6_NewCardsDropIntoSlots_ScaleInSettles_CallbackOnce()
+        public void H6_ChangedCardScalesInAndSettles_FinishInPlaceLandsItAtOnce()
         {
             int calls = 0;
-            var pool = UserPool();
+            var pool = G.Do(() => Pool<CanvasUserCardPool>());
             var target = pool.TargetPool;
-            var empty = Cards();
-            G.Do(() => { GameData.Inst.SelectCardIndex = -1; pool.CreateCard.PlayCreateCardAni(Cards(1, 2, 5), empty, target.gameObject, () => calls++); });
-            G.Run(0.1f);
-            Assert.Equal(3, G.Do(() => pool.CreateCard.transform.Find("cardCreateAni").childCount));
-            Assert.Equal(0f, G.Do(() => Alpha(target, 5)));
+            var ani = G.Do(() => pool.CreateCard.transform.Find("cardCreateAni"));
+            G.Do(() => pool.CreateCard.ChangeNormalCardAni(Cards(1, 6), target.gameObject, new List<int> { 6 }, () => calls++));
             G.Run(1f);
             Assert.Equal(1, calls);
-            Assert.Equal(new[] { 1, 2, 5 }, G.Do(() => Enumerable.Range(0, 16).Where(i => Alpha(target, i) == 1f).ToArray()));
-            Assert.Equal(0, G.Do(() => pool.CreateCard.transform.Find("cardCreateAni").childCount));
-            Assert.True(G.Do(() => pool.SelectCard.transform.GetChild(5).gameObject.activeSelf));
-
-            // 替換卡片：放大出現後落定，callback 一次
-            G.Do(() => pool.CreateCard.ChangeNormalCardAni(Cards(1, 2, 5, 6), target.gameObject, new List<int> { 6 }, () => calls++));
-            G.Run(1f);
-            Assert.Equal(2, calls);
             Assert.Equal(1f, G.Do(() => Alpha(target, 6)));
 
-            // 中途結束：FinishInPlace 讓原地動畫的卡直接落在格位
-            G.Do(() => pool.CreateCard.ChangeNormalCardAni(Cards(1, 2, 5, 6, 9), target.gameObject, new List<int> { 9 }, () => calls++));
+            G.Do(() => pool.CreateCard.ChangeNormalCardAni(Cards(1, 6, 9), target.gameObject, new List<int> { 9 }, () => calls++));
             G.Run(0.05f);
-            G.Do(() => pool.CreateCard.FinishInPlaceCardAni(Cards(1, 2, 5, 6, 9), target.gameObject));
+            G.Do(() => pool.CreateCard.FinishInPlaceCardAni(Cards(1, 6, 9), target.gameObject));
             Assert.Equal(1f, G.Do(() => Alpha(target, 9)));
-            Assert.Equal(0, G.Do(() => pool.CreateCard.transform.Find("cardCreateAni").childCount));
+            Assert.Equal(0, G.Do(() => ani.childCount));
         }
 
         [Fact]
         public void H6_SameAttributeHighlight_GreysOthers()
         {
-            var pool = UserPool();
+            var pool = G.Do(() => Pool<CanvasUserCardPool>());
             G.Do(() =>
             {
                 foreach (var c in Cards(0, 3, 4).Where(c => c != null)) pool.TargetPool.SetCard(c.PosID, c);
@@ -78,29 +184,18 @@ namespace ProgramTests
         }
 
         [Fact]
-        public void H7_OpponentPoolDropsIntoSlots_HiddenRowStaysHiddenInFlight_ResetClears()
+        public void H7_HiddenRowStaysHiddenInFlight_ResetClears()
         {
-            int calls = 0;
-            var root = G.Do(() => Object.Instantiate(UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<GameObject>("EmenyCardPool").WaitForCompletion()));
-            G.Run(0.05f);
-            var creator = G.Do(() => root.GetComponentInChildren<EmenyCreateCardCharacter>());
-            var target = G.Do(() => root.GetComponentInChildren<TargetCardPoolCharacter>());
+            var pool = G.Do(() => Pool<CanvasEnemyCardPool>());
+            var creator = pool.CreateCard;
             var ani = G.Do(() => creator.transform.Find("cardCreateAni"));
-            G.Do(() => { creator.SetHideLayer(1); creator.PlayCreateCardAni(Cards(0, 4), Cards(), target.gameObject, () => calls++); });
+            G.Do(() => { creator.SetHideLayer(1); creator.PlayCreateCardAni(Cards(0, 4), Cards(), pool.TargetPool.gameObject); });
             G.Run(0.1f);
             var alphas = G.Do(() => ani.GetComponentsInChildren<CardActor>().ToDictionary(a => a.index, a => a.GetComponent<CanvasGroup>().alpha));
             Assert.Equal(1f, alphas[0]);
             Assert.Equal(0f, alphas[4]);
-            G.Run(1f);
-            Assert.Equal(1, calls);
-            Assert.Equal(1f, G.Do(() => Alpha(target, 0)));
-            Assert.Equal(1f, G.Do(() => Alpha(target, 4)));
-
-            G.Do(() => { creator.ShowAll(); creator.PlayCreateCardAni(Cards(0, 4, 8), Cards(0, 4), target.gameObject, () => calls++); });
-            G.Run(0.1f);
-            G.Do(() => creator.ResetCardList());
+            G.Do(() => { creator.ShowAll(); creator.ResetCardList(); });
             Assert.Equal(0, G.Do(() => ani.childCount));
-            G.Do(() => Object.Destroy(root));
         }
     }
 }
