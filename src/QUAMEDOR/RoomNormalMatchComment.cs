@@ -4,7 +4,7 @@ using Utility;
 namespace QUAMEDOR
 {
     /// <summary>
-    /// room|normalMatch 进入公平配组房间：房間存入 CacheData 並通知 NormalMatchEvent
+    /// room|normalMatch 进入公平配组房间：房間存入 CacheData，建立配對畫面後通知 NormalMatchEvent（配對畫面顯示雙方）
     /// </summary>
     public class RoomNormalMatchComment : IPacketHandler
     {
@@ -12,7 +12,7 @@ namespace QUAMEDOR
         {
             var room = data.ToObject<RoomNormalMatch>();
             CacheData.Inst.RoomNormalMatch = room;
-            NormalMatchEvent.Trigger(NormalMatchEventType.RoomNormalMatch, room);
+            BaseCreate.Inst.CloneFightMatchCharacter(() => NormalMatchEvent.Trigger(NormalMatchEventType.RoomNormalMatch, room));
         }
     }
 }

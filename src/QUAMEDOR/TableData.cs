@@ -12,6 +12,9 @@ namespace QUAMEDOR
     {
         public string Account = "";
         public string NickName = "";
+        /// <summary>配對：賽季稱號與配對特效</summary>
+        public int TitleID;
+        public int MatchEffectID;
         public List<PosStateInfo> PosStateInfo;
         public int CharacterID;
         public int SkillID;
@@ -217,6 +220,7 @@ namespace QUAMEDOR
     [Serializable]
     public class RoomNormalMatch
     {
+        public List<Player> Players = new List<Player>();
     }
 
     /// <summary>

@@ -14,10 +14,7 @@ namespace Utility
         private GameObject _fastTip;
         private GameObject _characterLevelUp;
 
-        public void CloneFightMatchCharacter(Action onCloned)
-        {
-            LobbyCreate.Inst.Clone("CanvasFightMatchCharacter", go => { if (go != null) onCloned?.Invoke(); });
-        }
+        public void CloneFightMatchCharacter(Action onCloned) => Register<CanvasFightMatchCharacter>(onCloned);
 
         public void CloneFastTip(Action onCloned)
         {

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using QUAMEDOR;
 using UnityEngine;
+using UnityEngine.AddressableAssets;
 using UnityEngine.UI;
 using Utility.Event;
 using Utility.Localization;
@@ -9,14 +11,16 @@ namespace Utility
 {
     /// <summary>
     /// 配對角色畫面（BaseCreate.CloneFightMatchCharacter 建立）：顯示出戰角色與時裝、配對中；
-    /// 試打時以帶入的牌組向伺服器開單場房（room|pVE）。HideLoading 結束配對中，Close 關閉畫面。
+    /// 試打時以帶入的牌組向伺服器開單場房（room|pVE）。HideLoading 結束配對中（試打的房開好時送出準備），Close 關閉畫面。
+    /// 配對成功（NormalMatchEvent RoomNormalMatch）以兩個 MatchPlayerInfo 顯示我方與對手；準備失敗時關閉。
     /// </summary>
-    public class CanvasFightMatchCharacter : BaseUIController, IEventListener<FightMatchCharacterEvent>
+    public class CanvasFightMatchCharacter : BaseUIController, IEventListener<FightMatchCharacterEvent>, IEventListener<NormalMatchEvent>
     {
         private Text _title;
         private Text _skin;
         private Text _deck;
         private GameObject _loading;
+        private readonly MatchPlayerInfoActor[] _players = new MatchPlayerInfoActor[2];
 
         protected override void InitializeUI()
         {
@@ -24,16 +28,26 @@ namespace Utility
             _skin = GetCachedGameObject("txt_Skin").GetComponent<Text>();
             _deck = GetCachedGameObject("txt_Deck").GetComponent<Text>();
             _loading = GetCachedGameObject("img_Loading");
+            var info = Addressables.LoadAssetAsync<GameObject>("MatchPlayerInfo").WaitForCompletion();
+            for (int i = 0; i < _players.Length; i++)
+            {
+                var go = Instantiate(info, transform);
+                go.name = $"MatchPlayerInfo_{i + 1}p";
+                _players[i] = go.GetComponent<MatchPlayerInfoActor>();
+                _players[i].InitializeUI();
+            }
         }
 
         protected override void RegisterEvent()
         {
             EventMGR.Subscribe<FightMatchCharacterEvent>(this);
+            EventMGR.Subscribe<NormalMatchEvent>(this);
         }
 
         protected override void UnregisterEvent()
         {
             EventMGR.UnSubscribe<FightMatchCharacterEvent>(this);
+            EventMGR.UnSubscribe<NormalMatchEvent>(this);
         }
 
         protected override void InitializeData()
@@ -50,11 +64,40 @@ namespace Utility
                     break;
                 case FightMatchCharacterEventType.HideLoading:
                     _loading.SetActive(false);
+                    if (IsShow && CacheData.Inst.GetNowPosition() == NowPosition.MatchFight)
+                    {
+                        ClientSend.Inst.UserReady(CacheData.Inst.GetCardGameType());
+                    }
                     break;
                 case FightMatchCharacterEventType.CloseFightMatchCharacter:
                     Close();
                     break;
             }
+        }
+
+        public void OnEventTrigger(NormalMatchEvent e)
+        {
+            if (e.Type == NormalMatchEventType.ErorrReady)
+            {
+                Close();
+                return;
+            }
+            // 我方在 1P，對手在 2P
+            var players = e.RoomNormalMatch?.Players ?? new List<Player>();
+            var self = CacheData.Inst.Account;
+            var seats = new[] { players.Find(x => x.Account == self), players.Find(x => x.Account != self) };
+            for (int i = 0; i < _players.Length; i++)
+            {
+                _players[i].Reset();
+                if (seats[i] == null) continue;
+                _players[i].SetNickName(seats[i].NickName);
+                _players[i].SetScore(seats[i].Score);
+                _players[i].SetTitle(seats[i].TitleID);
+                _players[i].SetMatchEffect(seats[i].MatchEffectID);
+            }
+            _loading.SetActive(false);
+            CacheData.Inst.SetNowPosition(NowPosition.MatchFight);
+            ShowCanvas();
         }
 
         private void Open(int characterId, bool isTryOut, List<int> deck)
@@ -68,6 +111,7 @@ namespace Utility
             _skin.text = string.IsNullOrEmpty(skinKey) ? $"{skinId}" : MonoSingleton<LocalizationMGR>.Inst.GetLocalizedString(skinKey);
             _deck.text = $"{deck?.Count ?? 0}";
             _loading.SetActive(true);
+            foreach (var player in _players) player.Reset();
             CacheData.Inst.SetNowPosition(NowPosition.MatchFight);
             ShowCanvas();
             if (isTryOut)

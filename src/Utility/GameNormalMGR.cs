@@ -23,6 +23,7 @@ namespace Utility
             locator.RegisterMono<CanvasGameSetting>(null);
             locator.RegisterMono<CanvasGameRuleTip>(null);
             locator.RegisterMono<CanvasHit>(null);
+            locator.RegisterMono<CanvasGameBackground>(null);
             // 表情按鈕的點擊（prefab 上 Button → SendEmojiActor.OnClick）
             foreach (var actor in locator.GetService<CanvasGameSetting>().GetComponentsInChildren<SendEmojiActor>(true))
             {
@@ -66,7 +67,7 @@ namespace Utility
         }
 
         /// <summary>
-        /// 開桌 / 重連時顯示對戰按鈕，離開房間時收起
+        /// 開桌 / 重連時顯示對戰按鈕，離開房間時收起；開桌時向伺服器要桌面快照，快照套用後關閉配對畫面
         /// </summary>
         public void OnEventTrigger(GameEvent events)
         {
@@ -78,6 +79,8 @@ namespace Utility
                     CacheData.Inst.SetNowPosition(NowPosition.Game);
                     CacheData.Inst.NowState = BaseServiceState.GameNormal;
                     setting.ShowCanvas();
+                    if (events.Type == GameEventType.TableInit) ClientSend.Inst.UserReset();
+                    else FightMatchCharacterEvent.Trigger(FightMatchCharacterEventType.CloseFightMatchCharacter);
                     break;
                 case GameEventType.QuitRoom:
                     CacheData.Inst.SetNowPosition(NowPosition.Lobby);

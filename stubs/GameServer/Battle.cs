@@ -134,6 +134,7 @@ public static partial class GameServer
                 ["EmojiSlots"] = new JArray(t.Emojis.Select(n => new JObject { ["TargetID"] = n, ["PrizeType"] = "Item", ["ItemName"] = n })),
             });
             Push(s, "user|ready", Reply(0, "", new JObject { ["UseSkills"] = new JArray { new JArray(t.Skills) } }));
+            if (room == null) MatchPlayers(s, t);
             Push(s, "table|init", TableInit(t));
             _ = EndOnTime(s, t);
         };
@@ -193,6 +194,28 @@ public static partial class GameServer
             lock (Tables) { Tables.Remove(s); Rooms.Remove(s); }
             Push(s, "user|quit", Reply(0, "", new JObject { ["s"] = (string)d["s"] ?? "" }));
         };
+    }
+
+    /// <summary>How long the match screen shows both players before the table opens; tests may change it.</summary>
+    public static int MatchMs = 1500;
+
+    /// <summary>A table matched on user|ready (not a room|pVE room): room|normalMatch brings both players (score, equipped
+    /// title, match effect: the user's is the default one, 1) to the match screen; the table opens MatchMs later, its round
+    /// counted from then.</summary>
+    static void MatchPlayers(Session s, BattleTable t)
+    {
+        var players = new JArray();
+        foreach (var f in new[] { t.User, t.Bot })
+        {
+            var p = f.ToJson();
+            p["Score"] = ScoreOf(f.Account);
+            p["TitleID"] = f == t.User ? LobbyOf(f.Account).EquippedTitle : 0;
+            p["MatchEffectID"] = f == t.User ? 1 : 0;
+            players.Add(p);
+        }
+        Push(s, "room|normalMatch", new JObject { ["Players"] = players });
+        Task.Delay(MatchMs).Wait();
+        t.RoundEnd = NowBattleMs() + t.RoundMs;
     }
 
     /// <summary>At the round's time the fighter with less HP loses; the same HP is a tie.</summary>

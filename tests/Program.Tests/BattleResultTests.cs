@@ -70,27 +70,18 @@ namespace ProgramTests
             Assert.Equal("x1.5", G.Text("CanvasFastTip/img_PassTicket/txt_Bonus"));
         }
 
-        /// <summary>Quits any table (or room) and waits for the reply, which clears IsFriendFight.</summary>
         void Leave()
         {
-            if (!G.Do(() => WebSocketService.Inst.IsOpen)) G.LoginAsGuest();
-            G.Do(() =>
-            {
-                CacheData.Inst.IsFriendFight = true;
-                GameRequestEvent.Trigger(GameRequestEventType.Quit);
-            });
-            Assert.True(G.RunUntil(() => !CacheData.Inst.IsFriendFight));
+            G.LeaveTable();
             events.Clear();
         }
 
         void Wait(GameEventType t) => Assert.True(G.RunUntil(() => events.Contains(t)), t + " not raised");
 
-        /// <summary>Readies (the match type as the ready request carries it), then resets as the battle does: the game type is the table's.</summary>
+        /// <summary>Readies (the match type as the ready request carries it); the table's start resets: the game type is the table's.</summary>
         void Ready(int matchType = 0)
         {
             G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.Ready, matchType));
-            Wait(GameEventType.TableInit);
-            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.Reset));
             Wait(GameEventType.UserReset);
         }
 
@@ -175,7 +166,7 @@ namespace ProgramTests
                 });
                 Assert.True(G.RunUntil(() => RoomPVEComment.Last != null));
                 Assert.Equal(0, G.Do(() => (int)RoomPVEComment.Last["e"]));
-                Ready();
+                Wait(GameEventType.UserReset);
                 Assert.Equal((int)CardGameTypeEnum.CharacterStoryPk, G.Do(() => CacheData.Inst.GetCardGameType()));
                 Assert.True(G.Tap("CanvasGameSetting/btn_Conditions"));
                 Assert.Equal(G.Do(() => Utility.Localization.LocalizationMGR.Inst.GetLocalizedString("Rule_1001_1")), G.Text("CanvasGameRuleTip/txt_Rule"));

@@ -55,13 +55,14 @@ namespace ProgramTests
 
         bool Has(GameEventType t) => events.Any(e => e.Type == t);
 
-        /// <summary>Leaves any table, then readies: the server opens a table against a bot.</summary>
+        /// <summary>Leaves any table, then readies: the server opens a table against a bot, whose start asks for its
+        /// snapshot (applied with its position state, then the live one held meanwhile).</summary>
         void OpenTable()
         {
             Quit("");
             events.Clear();
             G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.Ready, 1));
-            Assert.True(G.RunUntil(() => Has(GameEventType.TableInit)));
+            Assert.True(G.RunUntil(() => events.Count(e => e.Type == GameEventType.TablePosState) == 2));
         }
 
         /// <summary>Sends quit and waits for its successful reply (which clears IsFriendFight).</summary>
@@ -84,11 +85,9 @@ namespace ProgramTests
             return packets.Last(p => p.TM == target).Data;
         }
 
-        /// <summary>Taps Return after a reset: Return stays blocked after an earlier give-up until a reset (nothing here pushes table|fight).</summary>
+        /// <summary>Taps Return: the table's reset lifted the block of an earlier give-up (nothing here pushes table|fight).</summary>
         void GiveUp(int taps = 1)
         {
-            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.Reset));
-            Wait(GameEventType.UserReset);
             for (int i = 0; i < taps; i++) G.Tap("CanvasGameSetting/btn_Return");
             Wait(GameEventType.UserGiveup);
         }
@@ -188,8 +187,6 @@ namespace ProgramTests
         public void H2_ResetResumesTheRoundAndHoldsLivePositionStateUntilApplied()
         {
             OpenTable();
-            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.Reset));
-            Assert.True(G.RunUntil(() => events.Count(e => e.Type == GameEventType.TablePosState) == 2));
             var order = events.Where(e => e.Type == GameEventType.UserReset || e.Type == GameEventType.TablePosState).ToList();
             Assert.Equal(GameEventType.UserReset, order[0].Type);
             // the round's time left is counted again to its end; the held live push, with the server's time left, comes after it
@@ -205,6 +202,7 @@ namespace ProgramTests
         public void H2_NewerResetDropsHeldPushes_FailedResetLeavesTheRoom()
         {
             OpenTable();
+            events.Clear();
             var snapshot = G.Do(() => GameData.Inst.TableInitInfo);
             var reset = JObject.FromObject(new { e = 0, MatchType = 1, TableState = "TableRoundStart", TableInit = snapshot, TableFight = new { } });
             var live = JObject.Parse("{\"Players\":[{\"Account\":\"x\"}]}");

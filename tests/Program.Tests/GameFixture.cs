@@ -33,6 +33,8 @@ namespace ProgramTests
                 try { GameServer.Start(GameServer.EnvironmentPort()); break; }
                 catch (System.Net.HttpListenerException) when (DateTime.UtcNow < end) { }
             }
+            // a matched table opens at once, without the match screen's time
+            GameServer.MatchMs = 0;
             new Thread(() => { foreach (var a in work.GetConsumingEnumerable()) a(); }) { IsBackground = true, Name = "engine" }.Start();
             Do(() => EngineHost.Boot(Game));
             // The start waits on real HTTP (domain probe, /api/pipes): tick until the last service is registered.
@@ -91,6 +93,18 @@ namespace ProgramTests
             Do(() => Utility.DeviceLoginRequestEvent.Trigger(Utility.DeviceLoginRequestEventType.SendLogin, new Utility.DeviceLoginRequestData { DeviceID = account.Substring(6) }));
             Assert.True(RunUntil(() => Utility.WebSocketService.Inst.IsOpen && Utility.CacheData.Inst.SelfInfo?.NickName == account), "guest login did not open the socket");
             return account;
+        }
+
+        /// <summary>Quits any table (or room) and waits for the reply, which clears IsFriendFight; logs in first if no socket is open.</summary>
+        public void LeaveTable()
+        {
+            if (!Do(() => Utility.WebSocketService.Inst.IsOpen)) LoginAsGuest();
+            Do(() =>
+            {
+                Utility.CacheData.Inst.IsFriendFight = true;
+                QUAMEDOR.GameRequestEvent.Trigger(QUAMEDOR.GameRequestEventType.Quit);
+            });
+            Assert.True(RunUntil(() => !Utility.CacheData.Inst.IsFriendFight));
         }
 
         /// <summary>The server's lobby state of the account whose game socket opened last.</summary>

@@ -49,6 +49,7 @@ namespace ProgramTests
         {
             EventMGR.UnSubscribe<TipEvent>(this);
             FightMatchCharacterEvent.Trigger(FightMatchCharacterEventType.CloseFightMatchCharacter);
+            QUAMEDOR.GameRequestEvent.Trigger(QUAMEDOR.GameRequestEventType.Quit);
             BackEvent.Trigger(BackEventType.CloseCharacterSkin);
             CacheData.Inst.IsEnterSkinTryFight = false;
             CacheData.Inst.TrialSkinID = 0;
