@@ -28,6 +28,8 @@ namespace Utility
         /// </summary>
         public void UserReady(int matchType)
         {
+            // 要求的對戰模式即本局模式（開桌後的快照再依伺服器覆寫）
+            CacheData.Inst.SetCardGameType(matchType);
             Send(QUAMEDOR.GameNormalS2CEvent.UserReady, new JObject { ["MatchType"] = matchType });
         }
 
