@@ -117,6 +117,8 @@ namespace ProgramTests
         {
             string email = NewEmail(), other = NewEmail();
             object first = new object(), second = new object();
+            // a sign-up an earlier test left in flight would answer inside this one
+            Assert.True(G.RunUntil(() => !Utility.Singleton.MonoSingleton<BaseServiceLocator>.Inst.GetService<EmailCreateAPI>().IsSending));
             using (var replies = new Recorder<EmailCreateResponseEvent>(G))
             {
                 G.Do(() =>
