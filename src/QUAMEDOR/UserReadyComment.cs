@@ -24,6 +24,8 @@ namespace QUAMEDOR
 
             if (userReady.e == 0 && userReady.ErrString == "")
             {
+                // 要求的對戰模式即本局模式（配對畫面在快照前就讀它；快照再依伺服器覆寫）
+                CacheData.Inst.SetCardGameType(ClientSend.Inst.ReadyMatchType);
                 GameEvent.Trigger(GameEventType.UserReady, QuitRoomType.Null, userReady);
             }
             else

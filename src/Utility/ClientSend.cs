@@ -24,12 +24,16 @@ namespace Utility
 
         #region 對戰
         /// <summary>
+        /// 最近一次準備要求的對戰模式；伺服器答應後才成為本局模式（被拒時開著的桌子照舊）
+        /// </summary>
+        public int ReadyMatchType { get; private set; }
+
+        /// <summary>
         /// 準備開桌；matchType 為對戰模式（房間已開時以房間為準）
         /// </summary>
         public void UserReady(int matchType)
         {
-            // 要求的對戰模式即本局模式（開桌後的快照再依伺服器覆寫）
-            CacheData.Inst.SetCardGameType(matchType);
+            ReadyMatchType = matchType;
             Send(QUAMEDOR.GameNormalS2CEvent.UserReady, new JObject { ["MatchType"] = matchType });
         }
 

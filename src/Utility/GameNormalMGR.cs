@@ -73,6 +73,8 @@ namespace Utility
         public void OnEventTrigger(GameEvent events)
         {
             var setting = GameNormalServiceLocator.Inst.GetService<CanvasGameSetting>();
+            // 離開房間（或開了新桌，上一桌已離開）時收起上一場的結算畫面，下一場的結果不再填進它
+            if (events.Type is GameEventType.QuitRoom or GameEventType.TableInit) Destroy(GameCreate.Inst.ResultCanvas);
             switch (events.Type)
             {
                 case GameEventType.TableInit:

@@ -185,7 +185,7 @@ public static partial class GameServer
             if (t == null) { Push(s, "user|giveup", Reply(400240, "not at a table")); return; }
             if (account != t.User.Account) { Push(s, "user|giveup", Reply(400241, "not your seat")); return; }
             Push(s, "user|giveup", Reply(0, "", new JObject { ["s"] = account }));
-            EndTable(s, t, t.User);
+            EndTable(s, t, t.User, true);
         };
         Targets["user|emoji"] = (s, d) =>
         {
@@ -241,8 +241,8 @@ public static partial class GameServer
     }
 
     /// <summary>Ends the table and pushes table|result: the loser 0, the other 1 (no loser: both 2, a tie), with
-    /// score, awards and pass-ticket EXP by result and the table's game type.</summary>
-    public static void EndTable(Session s, BattleTable t, Fighter loser)
+    /// score, awards and pass-ticket EXP by result and the table's game type; giveUp: the user gave up.</summary>
+    public static void EndTable(Session s, BattleTable t, Fighter loser, bool giveUp = false)
     {
         lock (Tables) { if (TableOf(s) != t) return; t.Ended = true; }
         var players = new JArray();
@@ -263,7 +263,7 @@ public static partial class GameServer
         }
         ClubBossResult(t, players);
         Push(s, "table|result", new JObject { ["CurRoundCount"] = 1, ["MaxRoundCount"] = 1, ["Players"] = players });
-        if (t.MatchType == RaceGroupMatchType) Push(s, "club|racegroupresult", RaceGroupResult(t.User.Account, loser == null ? 2 : loser == t.User ? 0 : 1));
+        if (t.MatchType == RaceGroupMatchType) Push(s, "club|racegroupresult", RaceGroupResult(t.User.Account, loser == null ? 2 : loser == t.User ? 0 : 1, giveUp));
         _ = QuitOnRoundEnd(s, t);
     }
 

@@ -81,10 +81,11 @@ public static partial class GameServer
         };
     }
 
-    /// <summary>club|racegroupresult for a race-group run of the account ended with resultType (0 lose, 1 win, 2 tie):
+    /// <summary>club|racegroupresult for a race-group run of the account ended with resultType (0 lose, 1 win, 2 tie; a
+    /// give-up is outcome 6, the self-forfeit, counted as a loss):
     /// a run with runs left moves the data's metres for the result and adds at least the daily floor to the club;
     /// the club's rank is its place among the group's other clubs by net metres.</summary>
-    public static JObject RaceGroupResult(string account, int resultType)
+    public static JObject RaceGroupResult(string account, int resultType, bool giveUp = false)
     {
         var race = (JObject)Societies["RaceGroup"] ?? new JObject();
         var others = (race["OtherClubsNetM"] as JArray ?? new JArray()).Select(x => (long)x).ToList();
@@ -100,7 +101,7 @@ public static partial class GameServer
             RaceRounds[account] = after;
             return new JObject
             {
-                ["Outcome"] = resultType == 1 ? 1 : resultType == 0 ? 2 : 3, ["Pace"] = race["Pace"] ?? 0,
+                ["Outcome"] = giveUp ? 6 : resultType == 1 ? 1 : resultType == 0 ? 2 : 3, ["Pace"] = race["Pace"] ?? 0,
                 ["MatchM"] = m, ["ContribDelta"] = contrib,
                 ["RoundNetBefore"] = before.Net, ["RoundNetAfter"] = after.Net, ["RoundContribAfter"] = after.Contrib,
                 ["ClubRankBefore"] = Rank(before.Net), ["ClubRankAfter"] = Rank(after.Net), ["IsRankChanged"] = Rank(before.Net) != Rank(after.Net),

@@ -184,15 +184,28 @@ namespace ProgramTests
         }
 
         [Fact]
-        public void H8_RankedTableResultGoesThroughTheRankedFlow()
+        public void H8_LeavingARoomRemovesItsResult_RankedTableAfterARefusedReadyGoesThroughTheRankedFlow()
         {
+            Leave();
+            // the server quits a table left at its round end: the room is left, and its result screen with it
+            GameServer.RoundEndQuitMs = 1000;
+            try { Ready(1); GiveUp(); }
+            finally { GameServer.RoundEndQuitMs = 15000; }
+            Assert.NotNull(G.Do(() => EngineHost.Find("CanvasDefeat")));
+            Wait(GameEventType.QuitRoom);
+            G.Run(0.1f);
+            Assert.Null(G.Do(() => EngineHost.Find("CanvasDefeat")));
+
             Leave();
             Ready((int)ECardGameType.EGT_TOURNAMENT_NORMAL);
             Assert.Equal((int)ECardGameType.EGT_TOURNAMENT_NORMAL, G.Do(() => CacheData.Inst.GetCardGameType()));
             var shown = Shown();
             G.Do(() => EventMGR.Subscribe<TableEvent>(this));
             tableEvents = 0;
+            // a stray ready at the table is refused (already at a table): the table keeps its game type
+            G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.Ready, 0));
             GiveUp();
+            Assert.Equal((int)ECardGameType.EGT_TOURNAMENT_NORMAL, G.Do(() => CacheData.Inst.GetCardGameType()));
             // 排位：不建結算畫面，1 秒後交出結果
             Assert.True(G.RunUntil(() => tableEvents == 1));
             G.Do(() => EventMGR.UnSubscribe<TableEvent>(this));

@@ -139,7 +139,7 @@ namespace ProgramTests
         void WaitBossPanel(GameObject shown) =>
             Assert.True(G.RunUntil(() => { var c = EngineHost.Find(Boss); return c != null && c != shown; }));
 
-        /// <summary>table|result of a club boss table (game type, the data's day boss 102 of 600000 HP) as the server sends it.</summary>
+        /// <summary>table|result of a club boss table (game type, the data's day boss 102 of 2000 HP) as the server sends it.</summary>
         void PushBossResult(int gameType, int resultType, int bossHp, string grade = null, long damage = 0)
         {
             Connect();
@@ -177,7 +177,7 @@ namespace ProgramTests
             G.Do(() => GameRequestEvent.Trigger(GameRequestEventType.Reset));
             Assert.True(G.RunUntil(() => CacheData.Inst.GetCardGameType() == 6));
             Assert.Equal(102, G.Do(() => GameData.Inst.ClubDayBossID));
-            Assert.Equal(600000f, table.Bot.MaxHP);
+            Assert.Equal(2000f, table.Bot.MaxHP);
             // the test leaves the boss a sliver; one skill knocks it out: grade S, the boss's medals for S
             table.Bot.HP = 100;
             table.Bot.Shield = 0;
@@ -225,7 +225,7 @@ namespace ProgramTests
         public void G5_RankFromHpLeftOrServerGrade_UnrankedShowsRequirementWithoutRewards_WeekBossShowsDamage()
         {
             // no grade from the server: 28% of the boss's HP left → B, on the gauge once the roll ends
-            PushBossResult(6, 0, 168000);
+            PushBossResult(6, 0, 560);
             G.Run(1.3f);
             G.Do(() =>
             {
@@ -238,11 +238,11 @@ namespace ProgramTests
             Assert.Equal("剩餘血量", G.Text(Daily + "txt_ChallengeResultDetail"));
             Assert.Equal("28%", G.Text(Daily + "txt_ChallengeResultHpValue"));
             // the server's grade counts over the HP left
-            PushBossResult(6, 0, 540000, "a");
+            PushBossResult(6, 0, 1800, "a");
             Assert.Equal("icon_ClubBossRank_A", G.Do(() => Sprite(Daily + "img_ChallengeRankBox/img_ChallengeRankBadge")));
             Assert.Null(G.Text(Daily + "txt_ChallengeResultUnreached"));
             // 90% left, no grade: the requirement, and no reward card though the result carries one
-            PushBossResult(6, 0, 540000);
+            PushBossResult(6, 0, 1800);
             Assert.Equal("未達成", G.Text(Daily + "txt_ChallengeResultUnreached"));
             Assert.Equal("評級達 C 以上才可獲得獎勵", G.Text(Boss + "/ScaledContentWrapper/FxContainer/txt_RewardRequirement"));
             Assert.Null(G.Text(Award + "txt_Count"));
@@ -258,7 +258,7 @@ namespace ProgramTests
         [Fact]
         public void H9_ResultPanelShapesFillTheirRects()
         {
-            PushBossResult(6, 1, 168000);
+            PushBossResult(6, 1, 560);
             Assert.True(G.Tap(Daily + "img_ChallengeRankBox/img_GradeInfo"));
             G.Run(0.1f);
             G.Do(() =>
