@@ -74,7 +74,7 @@ public static partial class GameServer
             }
             _ = s.Send("prize|selftype", new JObject { ["Items"] = items, ["s"] = d["s"] });
         };
-        Targets["invite|info"] = (s, d) => _ = s.Send("invite|info", new JObject { ["InviteCode"] = "I" + LobbyOf(s.Account).NickName.GetHashCode().ToString("X"), ["InviteCount"] = 0, ["Enable"] = ActivityOf(s.Account).InviteEnabled });
+        Targets["invite|info"] = (s, d) => _ = s.Send("invite|info", new JObject { ["InviteCode"] = "I" + s.Account.Aggregate(17, (h, c) => h * 31 + c).ToString("X"), ["InviteCount"] = 0, ["Enable"] = ActivityOf(s.Account).InviteEnabled });
         Targets["title|list"] = (s, d) =>
         {
             var lobby = LobbyOf(s.Account);
