@@ -21,11 +21,19 @@ namespace Utility
             EventMGR.UnSubscribe<LobbyEvent>(this);
         }
 
-        /// <summary>進大廳時同步主題賽季資訊</summary>
+        /// <summary>進大廳時同步主題賽季資訊，回到大廳首頁，背景換上帳號角色與其裝備中的時裝</summary>
         public void OnEventTrigger(LobbyEvent events)
         {
-            if (events.Type == LobbyEventType.In)
-                ThemeSeasonNet.RequestOnLobbyEnter();
+            if (events.Type != LobbyEventType.In)
+                return;
+            ThemeSeasonNet.RequestOnLobbyEnter();
+            MonoSingleton<LobbyServiceLocator>.Inst.GetService<CanvasLobby>().LeaveToLobbyHome();
+            // 帳號的角色：角色列表（character|list）的第一位，也是出戰角色
+            var characters = CacheData.Inst.CharacterListInfo?.Characters;
+            if (characters == null || characters.Count == 0)
+                return;
+            Singleton<UserEditorHandler>.Inst.FightCharacterID = characters[0].CharacterID;
+            LobbyCharacterEvent.Trigger(LobbyCharacterEventType.SetCharacterSkin, characterID: characters[0].CharacterID, characterSkin: characters[0].SkinID);
         }
 
         private void Start()

@@ -4,7 +4,7 @@ using Newtonsoft.Json.Linq;
 namespace Utility
 {
     /// <summary>
-    /// self|info 自己的資料：存入 CacheData.SelfInfo
+    /// self|info 自己的資料：存入 CacheData.SelfInfo；登入後連線推送的最後一包，帳號資料到齊即進大廳
     /// </summary>
     public class SelfInfoComment : IPacketHandler
     {
@@ -12,6 +12,7 @@ namespace Utility
         {
             CacheData.Inst.SelfInfo = data.ToObject<SelfInfo>();
             UnityEngine.Debug.Log($"[SelfInfoComment] {CacheData.Inst.SelfInfo.NickName}");
+            LobbyEvent.Trigger(LobbyEventType.In);
         }
     }
 

@@ -275,7 +275,6 @@ namespace ProgramTests
         public void C8_LobbyBackgroundShowsCharacterAndSwitchesVariant()
         {
             var canvas = G.Do(() => MonoSingleton<LobbyServiceLocator>.Inst.GetService<CanvasBackground>());
-            Assert.False(canvas.IsShow);
             G.Do(() =>
             {
                 LobbyEvent.Trigger(LobbyEventType.GoTo, LobbyTarget.Lobby);

@@ -77,7 +77,7 @@ namespace ProgramTests
                 ("Rank_Season:12", "CanvasLobby", "大廳"), ("Battle", "CanvasLobby", "大廳"),
                 ("Pass:7", "CanvasBattlePass", "賽季通行證 7："), ("Invite", "CanvasFriendInvite", null),
                 ("Newbie_Camp", "CanvasTiroFrame", "新手營"), ("Main_Map", "CanvasMainStory", "主線劇情"),
-                ("Char_List", "CanvasCharacter", null), ("Char_Skill", "CanvasStudentSkill", null),
+                ("Char_List", "CanvasCharacter", null), ("Char_Skill", "CanvasStudentSkill", "學員技能：角色 100001"),
                 ("Gacha", "CanvasGacha", "轉蛋"), ("Shop", "CanvasStore", "商城：None"),
             };
             foreach (var (key, screen, title) in keys)
@@ -133,6 +133,23 @@ namespace ProgramTests
             {
                 GameServer.ClockMs = null;
             }
+        }
+
+        [Fact]
+        public void D26_GuestLoginEntersTheLobby_HomeAndEquippedSkin_SeasonSync_FightCharacter()
+        {
+            var id = Guid.NewGuid().ToString("N");
+            // the account's character wears another skin than its default
+            GameServer.LobbyOf("guest-" + id).Characters[100001] = 1002;
+            G.Do(() => UserEditorHandler.Inst.FightCharacterID = 0);
+            using (var packets = new Recorder<PacketHandlerEvent>(G))
+            {
+                G.LoginAsGuest(id);
+                Assert.True(G.RunUntil(() => packets.All.Exists(p => p.TM == "seasonactivity|info" && (string)p.Data["s"] == ThemeSeasonNet.SourceLobbyEnter)));
+            }
+            Assert.Equal("大廳", G.Text("CanvasLobby/txt_Title"));
+            Assert.True(G.RunUntil(() => EngineHost.Screen("CanvasBackground").Contains("[Spine 1002_FullBody]")));
+            Assert.Equal(100001, G.Do(() => UserEditorHandler.Inst.FightCharacterID));
         }
 
         [Fact]
