@@ -8,7 +8,7 @@ namespace Utility
 {
     /// <summary>
     /// 登入模組管理器：啟動完成，收起啟動載入與轉圈畫面，登記登入 API、註冊畫面與登入畫面；
-    /// 任一登入成功後收起登入畫面，記下帳號與憑證，開啟遊戲長連線；被拒時提示原因；登出（TriggerLogOut）時關閉長連線，回到登入畫面。
+    /// 任一登入成功後收起登入與註冊畫面，記下帳號與憑證，開啟遊戲長連線；被拒時提示原因；登出（TriggerLogOut）時關閉長連線，回到登入畫面。
     /// </summary>
     public class LoginMGR : MonoBehaviour, IGameService,
         IEventListener<AppleLoginResponseEvent>, IEventListener<CbtLoginResponseEvent>, IEventListener<DeviceLoginResponseEvent>,
@@ -98,6 +98,7 @@ namespace Utility
             }
 
             MonoSingleton<BaseServiceLocator>.Inst.GetService<CanvasLogin>().HideCanvas();
+            MonoSingleton<BaseServiceLocator>.Inst.GetService<CanvasRegister>().HideCanvas();
 
             CacheData.Inst.Account = data.Account;
             CacheData.Inst.LoginToken = data.Token;

@@ -203,7 +203,7 @@ namespace ProgramTests
         }
 
         [Fact]
-        public void B9_EmptyOrInvalidFieldShowsItsTipAndSendsNothing_TakenAddressShowsItsTip()
+        public void B9_EmptyOrInvalidFieldShowsItsTipAndSendsNothing_TakenAddressShowsItsTip_BackgroundCloses()
         {
             var taken = NewEmail();
             GameServer.EmailAccounts[taken] = new GameServer.EmailAccount { Password = "x" };
@@ -219,10 +219,17 @@ namespace ProgramTests
             Register(taken, "secret");
             Assert.True(G.RunUntil(() => EngineHost.Find(tip)?.GetComponent<Text>().text == "This e-mail is already registered."));
             Assert.True(G.Do(() => Canvas.IsShow));
+
+            using (var canvas = new Recorder<CanvasLoginEvent>(G))
+            {
+                G.Tap("CanvasRegister/BackgroundCloseFullScreenScaler");
+                Assert.False(G.Do(() => Canvas.IsShow));
+                Assert.Equal(CanvasLoginEventType.DefaultLogin, Assert.Single(canvas.All).Type);
+            }
         }
 
         [Fact]
-        public void B9_FailedVerifyOpensManualStep_WrongCodeTip_RightCodeFinish_EnterLogsIn_BackgroundCloses()
+        public void B9_FailedVerifyOpensManualStep_WrongCodeTip_RightCodeFinish_EnterLogsInAndClosesBothScreens()
         {
             var email = NewEmail();
             GameServer.DevVerifyCode = null;
@@ -254,13 +261,7 @@ namespace ProgramTests
             GameServer.EmailAccounts[email].Password = "secret";
             G.Tap("CanvasRegister/layout_Finish/btn_EnterAcademy");
             Assert.True(SocketOpenAs(email));
-
-            using (var canvas = new Recorder<CanvasLoginEvent>(G))
-            {
-                G.Tap("CanvasRegister/BackgroundCloseFullScreenScaler");
-                Assert.False(G.Do(() => Canvas.IsShow));
-                Assert.Equal(CanvasLoginEventType.DefaultLogin, Assert.Single(canvas.All).Type);
-            }
+            Assert.False(G.Do(() => Canvas.IsShow || LoginCanvas.IsShow));
         }
     }
 }
