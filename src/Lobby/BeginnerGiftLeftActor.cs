@@ -83,7 +83,7 @@ namespace Lobby
 
             // Sprite keys become "limited_time_pack_<key>_on_base" / "_off_icon" and so on.
             SetTabLayers(_imgFirstRecharge, "first", isFirst);
-            SetTabLayers(_imgFeatured, "first", isFeatured);
+            SetTabLayers(_imgFeatured, "topic", isFeatured);
 
             ApplySelectedOffset(_imgFirstRecharge, isFirst);
             ApplySelectedOffset(_imgFeatured, isFeatured);
@@ -212,8 +212,10 @@ namespace Lobby
 
             ScreenMetrics.GetSafeFrame(_canvasScaler, Vector2.zero, out var safeBottomLeft, out var safeTopRight);
             var canvasSize = ScreenMetrics.GetCanvasSize(_canvasScaler);
-            // Clamped at zero: the panel is only ever shifted left of its base, never right.
-            float overflow = Mathf.Max(0f, safeTopRight.x - safeBottomLeft.x * 0.5f + canvasSize.x * 0.5f);
+            // How far the canvas reaches past the design width on the left, less the safe-area inset
+            // there: 0 on a design-width screen, 180 on a 1440-wide one. Clamped at zero: the panel
+            // is only ever shifted left of its base, never right.
+            float overflow = Mathf.Max(0f, (canvasSize.x - ScreenMetrics.Design.x) * 0.5f - (safeBottomLeft.x + canvasSize.x * 0.5f));
             var anchored = _rect.anchoredPosition;
             anchored.x = _basePositionX - overflow;
             _rect.anchoredPosition = anchored;

@@ -69,7 +69,13 @@ namespace Utility
         public AccountUpLvSet FindEnableSystemScore(string target)
         {
             AccountUpLvSet newAccountUpLvSet = null;
-            // Returns the first match in table order, or null when no row lists the target.
+            // Returns the first match in table order, or null when no row lists the target or the
+            // table is not loaded.
+            if (_allLevels == null)
+            {
+                return null;
+            }
+
             foreach (var item in _allLevels)
             {
                 if (item.Setting.ENABLE_SYSTEM.Contains(target))

@@ -312,10 +312,11 @@ namespace Utility
         private void Refresh(ClubRaceGroupResult result)
         {
             // Without a result or a text template, nothing can be shown or cloned. The panel is
-            // hidden and the frame goes back to its base height.
+            // hidden, the reward row goes back to its origin and the frame to its base height.
             if (result == null || _template == null)
             {
                 if (_panel != null) _panel.gameObject.SetActive(false);
+                if (_resultAward != null) _resultAward.anchoredPosition = _awardOriginPos;
                 if (_fraction != null) _fraction.SetOverBackgroundExtraHeight(0);
                 return;
             }

@@ -145,8 +145,8 @@ namespace Utility
                 return false;
 
             // END_TIME is exclusive, as in IsActive: at nowMs == END_TIME the coin is already
-            // expired.
-            return _dictByCoinTarget.TryGetValue(targetID, out var season) && nowMs >= season.END_TIME;
+            // expired. An empty END_TIME (0) means no end, so that coin never expires.
+            return _dictByCoinTarget.TryGetValue(targetID, out var season) && season.END_TIME > 0 && nowMs >= season.END_TIME;
         }
 
         private void Verify()

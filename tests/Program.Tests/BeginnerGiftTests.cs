@@ -113,10 +113,17 @@ namespace ProgramTests
                 // two taps in one frame: the late loads of the first tab's sprites do not win over the second's
                 G.Do(() => EngineHost.Tap(Tabs + "/btn_Character(Clone)") && EngineHost.Tap(Tabs + "/btn_Featured"));
                 G.Run(0.1f);
-                Assert.Equal(("limited_time_pack_001_off_base", "limited_time_pack_first_on_icon"), G.Do(() => (SpriteOf(character, "img_TabBase"), SpriteOf(content, "btn_Featured/img_Featured/img_TabIcon"))));
+                Assert.Equal(("limited_time_pack_001_off_base", "limited_time_pack_topic_on_icon"), G.Do(() => (SpriteOf(character, "img_TabBase"), SpriteOf(content, "btn_Featured/img_Featured/img_TabIcon"))));
                 Assert.Equal((Loc("7104"), Loc("10002") + " x5000"), G.Do(() => (Text(Screen + "/img_title_box/txt_Title"), Text(Gift + "/txt_NameCurrent"))));
+
+                // the tab column stays at its base on a design-width screen; a tablet's wider canvas moves it to the left edge
+                var left = G.Do(() => (RectTransform)t.Find("LeftActor"));
+                Assert.Equal(0f, G.Do(() => left.anchoredPosition.x));
+                G.Do(() => UnityEngine.Screen.SetResolution(1536, 2048, true));
+                G.Run(0.05f);
+                Assert.Equal(G.Do(() => (1080f - ScreenMetrics.GetCanvasSize(t.GetComponent<CanvasScaler>()).x) / 2), G.Do(() => left.anchoredPosition.x), 1);
             }
-            finally { Close(); }
+            finally { G.Do(() => UnityEngine.Screen.SetResolution(1080, 1920, true)); Close(); }
         }
 
         [Fact]
