@@ -248,7 +248,7 @@ public class MemoryAdvancedHUD : MonoBehaviour, IEventListener<PingEvent>
                 using (var currentActivity = unityClass.GetStatic<AndroidJavaObject>("currentActivity"))
                 {
                     cachedActivityManager = currentActivity.Call<AndroidJavaObject>("getSystemService", "activity");
-                    cachedMemoryInfo = new AndroidJavaObject("android.app.ActivityManager$MemoryInfo");
+                    cachedMemoryInfo = new AndroidJavaObject("android.os.Debug$MemoryInfo");
                 }
             }
         }
@@ -279,8 +279,9 @@ public class MemoryAdvancedHUD : MonoBehaviour, IEventListener<PingEvent>
         {
             try
             {
-                cachedActivityManager.Call("getMemoryInfo", cachedMemoryInfo);
-                long totalPssKB = cachedMemoryInfo.Get<long>("totalPss"); // 真實 RAM 占用
+                using (var debug = new AndroidJavaClass("android.os.Debug"))
+                    debug.CallStatic("getMemoryInfo", cachedMemoryInfo);
+                long totalPssKB = cachedMemoryInfo.Call<int>("getTotalPss"); // 真實 RAM 占用
                 // The value is treated as KB. Example: 1,536,000 KB gives 1500 MB, which equals
                 // the default threshold.
                 appMB = totalPssKB / 1024f;

@@ -99,6 +99,11 @@ namespace BaseService
             }
         }
 
+        void OnDestroy()
+        {
+            _powerManager?.Dispose();
+        }
+
         void Update()
         {
             _accumTime += Time.unscaledDeltaTime;

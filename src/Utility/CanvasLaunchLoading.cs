@@ -47,6 +47,8 @@ namespace Utility
         private Text _txtVersion;
         /// <summary>版本號背景文字元件</summary>
         private Text _txtVersionBack;
+        /// <summary>延遲隱藏的世代號：再次顯示時遞增，讓尚在等待的隱藏失效</summary>
+        private int _hideGen;
         #endregion
 
         #region 事件處理
@@ -218,6 +220,7 @@ namespace Utility
 
         private void ShowCanvasLoading()
         {
+            _hideGen++;
             ShowCanvas();
             SetTipText(TipDefault);
             RefreshVersionText();
@@ -245,11 +248,14 @@ namespace Utility
         /// <returns>非同步任務</returns>
         private async UniTaskVoid Hide()
         {
+            var gen = ++_hideGen;
             try
             {
                 // If the destroy token cancels the wait, control goes to the
                 // OperationCanceledException branch and the canvas is left as it is.
                 await UniTask.Delay(TransitionDelayMs, cancellationToken: SafeGetDestroyToken());
+                // A ShowCanvas during the delay keeps the canvas shown.
+                if (gen != _hideGen) return;
 
                 HideCanvas();
                 // The tip is turned off after hiding, so the next DownloadTip event has to

@@ -253,7 +253,7 @@ namespace Utility
             var spineGfx = GetComponentInChildren<SkeletonGraphic>(true);
             if (spineGfx == null) return;
 
-            float sx = Screen.width / DesignWidth;              // 等比放大倍率（由 1080 設計寬度換算）
+            float sx = Mathf.Max(1f, Screen.width / DesignWidth);              // 等比放大倍率（由 1080 設計寬度換算）
             spineGfx.transform.localScale = new Vector3(sx, sx, 1f);
             // The logo uses the same factor so it keeps its size relative to the background.
             if (_rectLogo != null)

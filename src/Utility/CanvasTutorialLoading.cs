@@ -95,6 +95,8 @@ namespace Utility
         private GameObject _imgTutorialBgB;
         /// <summary>長提示文字</summary>
         private GameObject _txtLongTitle;
+        /// <summary>延遲隱藏的世代號：再次顯示時遞增，讓尚在等待的隱藏失效</summary>
+        private int _hideGen;
         #endregion
 
         #region 事件處理
@@ -152,6 +154,10 @@ namespace Utility
             string tip = MonoSingleton<LocalizationMGR>.Inst.GetLocalizedString(LocKeyTip);
             if (_txtTip != null && !string.IsNullOrEmpty(tip))
                 _txtTip.text = tip;
+            // Hide turns the tip off, so every show turns it back on.
+            if (_txtTip != null)
+                _txtTip.gameObject.SetActive(true);
+            _hideGen++;
             base.ShowCanvas();
         }
         #endregion
@@ -401,8 +407,11 @@ namespace Utility
         /// <returns>非同步任務</returns>
         private async Task Hide()
         {
+            var gen = ++_hideGen;
             // Uses the same 300 ms constant as the nickname transition delay.
-            await UniTask.Delay(NickNameTransitionDelayMs);
+            await UniTask.Delay(NickNameTransitionDelayMs, cancellationToken: this.GetCancellationTokenOnDestroy());
+            // A show during the delay keeps the canvas shown.
+            if (gen != _hideGen) return;
             this.HideCanvas();
             // Also hides the loop canvas that ShowCanvasLoading raised.
             CavLoadingEvent.Trigger(CavLoadingEventType.HideLoop);

@@ -67,7 +67,7 @@ namespace Utility
 
                 // The range includes both ends. Start 3 and end 6 gives 3, 4, 5, 6; when end is
                 // below start, only the start is sent.
-                for (int idIndex = 0; idIndex < inputEnd; ++idIndex)
+                for (int idIndex = 0; idIndex <= inputEnd - inputStart; ++idIndex)
                 {
                   if ((inputStart + i) > inputEnd)
                     break;

@@ -29,6 +29,8 @@ namespace Utility
         /// </summary>
         public void Play()
         {
+            // 先停掉上一輪的無限循環，避免兩個序列搶同一組字
+            _waveSequence?.Kill();
             // 创建波浪动画序列
             _waveSequence = DOTween.Sequence();
 
