@@ -100,7 +100,7 @@ namespace QUAMEDOR
                 {
                     CacheData.Inst.ClubRaceGroupBattleStarted = true;
                 }
-                if (info.TableInit.FriendInviterAccount != "")
+                if (info.TableInit != null && info.TableInit.FriendInviterAccount != "")
                 {
                     GameData.Inst.IsFriendPK = true;
                 }
@@ -111,11 +111,11 @@ namespace QUAMEDOR
 
                 // Chapter keys override the packet's match type. A main chapter key wins over a
                 // character chapter key.
-                if (info.TableInit.ChapterMainKey != "")
+                if (info.TableInit != null && info.TableInit.ChapterMainKey != "")
                 {
                     CacheData.Inst.SetCardGameType((int)CardGameTypeEnum.MainlandPk);
                 }
-                else if (info.TableInit.ChapterCharacterKey != "")
+                else if (info.TableInit != null && info.TableInit.ChapterCharacterKey != "")
                 {
                     CacheData.Inst.SetCardGameType((int)CardGameTypeEnum.CharacterStoryPk);
                 }

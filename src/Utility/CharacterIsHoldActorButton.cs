@@ -30,6 +30,7 @@ namespace Utility
 
         public override void OnPointerDown(PointerEventData eventData)
         {
+            base.OnPointerDown(eventData);
             _isHold = false;
             if (OnHoldCallback != null)
             {
@@ -40,9 +41,11 @@ namespace Utility
 
         public override void OnPointerUp(PointerEventData eventData)
         {
+            base.OnPointerUp(eventData);
             DailyMissionProgressEvent.Trigger(DailyMissionProgressType.CloseTip);
-            // The click is judged 0.5 s after release. A release at 2.8 s still lets the hold fire
-            // at 3.0 s, and the click at 3.3 s is then dropped.
+            // A release before the hold delay cancels the hold. The click is judged 0.5 s after
+            // release.
+            CancelInvoke(InvokeHoldCheck);
             Invoke(InvokeClickCallback, ClickDelaySeconds);
         }
 

@@ -162,7 +162,7 @@ namespace Utility
 
         /// <summary>
         /// Scales in a fresh visual at each index in changeCardIdxList that holds a card. An empty
-        /// list calls back at once and returns.
+        /// list, or one whose indices all hold no card, calls back at once.
         /// </summary>
         public void ChangeNormalCardAni(List<CardInfo> cardList, GameObject TargetPool, List<int> changeCardIdxList, Action callback = null)
         {
@@ -235,11 +235,16 @@ namespace Utility
                     }
                 }
             }
+            if (openCardList.Count == 0)
+            {
+                isPlaySkillCreateCard = false;
+                callback?.Invoke();
+            }
         }
 
         /// <summary>
         /// Scales in cards at slots that were empty in originalList, or at every filled slot when
-        /// originalList is empty. Equal lists call back at once.
+        /// originalList is empty. Equal lists, or lists with no such slot, call back at once.
         /// </summary>
         public void CreateNormalCardAni(List<CardInfo> cardList, List<CardInfo> originalList, GameObject TargetPool, Action callback = null)
         {
@@ -310,12 +315,17 @@ namespace Utility
                     }
                 }
             }
+            if (openCardList.Count == 0)
+            {
+                isPlaySkillCreateCard = false;
+                callback?.Invoke();
+            }
         }
 
         /// <summary>
         /// Drops new cards from _startPosY into slots that were empty in originalList: a fall that
         /// overshoots the slot, then a rebound up onto it. The callback runs after the last card
-        /// lands.
+        /// lands, or at once when no card drops.
         /// </summary>
         public void PlayCreateCardAni(List<CardInfo> cardList, List<CardInfo> originalList, GameObject TargetPool, Action callback = null)
         {
@@ -466,6 +476,12 @@ namespace Utility
                                                     innerScale.OnComplete.RemoveAllListeners();
                                                 ReturnObject(cardItem.transform);
                                                 targetPool.CloseOneCard(actor.index);
+                                                // The emptied slot still counts as landed, so the last card calls back.
+                                                if (openCardList.Count == 1)
+                                                {
+                                                    callback?.Invoke();
+                                                }
+                                                openCardList.Remove(actor.index);
                                             }
                                         }
                                         catch (System.Exception exception)
@@ -486,6 +502,11 @@ namespace Utility
                         }
                     }
                 }
+            }
+            if (openCardList.Count == 0)
+            {
+                isPlayCreateCard = false;
+                callback?.Invoke();
             }
         }
 
@@ -516,9 +537,8 @@ namespace Utility
 
                 targetPool.CloseOneCard(isMoveCardList[index]);
                 int idx = cardList.FindIndex(data => data != null && data.PosID == MoveCardList[index]);
-                // A source slot of 0 is only closed; no moving visual is spawned for it. The same
-                // happens when no card in cardList has the target PosID.
-                if (isMoveCardList[index] != 0 && idx > -1)
+                // When no card in cardList has the target PosID, the source slot is only closed.
+                if (isMoveCardList[index] >= 0 && idx > -1)
                 {
                     GameObject cardItem = GetObject();
                     DOTween.Kill(cardItem.transform);

@@ -213,10 +213,13 @@ namespace Utility
 			{
 			case (int)ECardGameType.EGT_ORIGINAL:
 				img_Info_rank_bar.sprite = sprite_defaultScore;
+				// The default sprites fill the bar like rank sprites, also after a club badge.
+				img_Info_rank_bar.preserveAspect = false;
 				break;
 			case (int)ECardGameType.EGT_NORMAL:
 			case (int)ECardGameType.EGT_TOURNAMENT_NORMAL:
 				img_Info_rank_bar.sprite = sprite_defaultRank;
+				img_Info_rank_bar.preserveAspect = false;
 				break;
 			}
 

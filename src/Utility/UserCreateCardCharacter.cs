@@ -317,6 +317,12 @@ namespace Utility
                         }
                     }
                 }
+                // 沒有卡片放大時不會有完成回呼，直接結束
+                if (openCardList.Count == 0)
+                {
+                    isPlaySkillCreateCard = false;
+                    callback?.Invoke();
+                }
             }
         }
 
@@ -431,6 +437,12 @@ namespace Utility
                             });
                         }
                     }
+                }
+                // 沒有卡片放大時不會有完成回呼，直接結束
+                if (openCardList.Count == 0)
+                {
+                    isPlaySkillCreateCard = false;
+                    callback?.Invoke();
                 }
             }
         }
@@ -629,11 +641,26 @@ namespace Utility
                                         else
                                         {
                                             isPlayCreateCard = false;
+                                            // The slot is read before ReturnObject, which calls actor.Reset().
+                                            var actorIndex = actor.index;
                                             DOTween.Kill(cardItem.transform);
                                             scale?.ResetModule();
                                             scale?.OnComplete.RemoveAllListeners();
                                             ReturnObject(cardItem.transform);
-                                            targetPool.CloseOneCard(actor.index);
+                                            targetPool.CloseOneCard(actorIndex);
+                                            // 格位已清空的卡也算落定，最後一張照常回呼
+                                            if (openCardList.Count == 1)
+                                            {
+                                                _selectCardCharacter.OpenSelectStatus(_currentCardList);
+                                                callback?.Invoke();
+                                                if (GameData.Inst.SelectCardIndex > -1)
+                                                {
+                                                    targetPool.ResetCardColor();
+                                                    MonoSingleton<GameNormalServiceLocator>.Inst.GetService<CanvasUserCardPool>()
+                                                        .SetSameCardColor(GameData.Inst.SelectCardIndex, false);
+                                                }
+                                            }
+                                            openCardList.Remove(actorIndex);
                                         }
                                     }
                                     catch (Exception e)
@@ -652,6 +679,12 @@ namespace Utility
                             targetPool.CloseOneCard(actor.index);
                         }
                     }
+                }
+                // 沒有卡片掉落時不會有完成回呼，直接結束
+                if (openCardList.Count == 0)
+                {
+                    isPlayCreateCard = false;
+                    callback?.Invoke();
                 }
             }
         }
@@ -686,7 +719,7 @@ namespace Utility
                 // This is the index in cardList of the card whose PosID is the sort target at this
                 // position. It is -1 when no such card exists, and then no card is animated.
                 int moveIndex = cardList.FindIndex((data) => data != null && data.PosID == MoveCardList[index]);
-                if (isMoveCardList[index] != 0)
+                if (isMoveCardList[index] >= 0)
                 {
                     if (moveIndex > -1)
                     {

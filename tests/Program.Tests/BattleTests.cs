@@ -225,6 +225,10 @@ namespace ProgramTests
             // no hold outside a reset: the push goes straight out
             G.Do(() => PacketHandlerEvent.Trigger(GameNormalS2CEvent.TablePosState, live));
             Assert.Single(events, e => e.Type == GameEventType.TablePosState);
+            // a snapshot without TableInit still applies its match type
+            G.Do(() => PacketHandlerEvent.Trigger(GameNormalS2CEvent.UserReset, JObject.FromObject(new { e = 0, MatchType = 2, TableState = "TableRoundStart", TableFight = new { } })));
+            Assert.True(G.RunUntil(() => events.Count(e => e.Type == GameEventType.UserReset) == 3));
+            Assert.Equal(2, G.Do(() => CacheData.Inst.GetCardGameType()));
 
             Quit("");
             events.Clear();

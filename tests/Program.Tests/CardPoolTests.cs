@@ -168,6 +168,44 @@ namespace ProgramTests
         }
 
         [Fact]
+        public void H6_H7_EveryCardAnimationCallsBack_EmptiedAndSortedSlotsSettle()
+        {
+            int calls = 0;
+            var enemy = G.Do(() => Pool<CanvasEnemyCardPool>());
+            var e = enemy.CreateCard;
+            var et = enemy.TargetPool.gameObject;
+            G.Do(() =>
+            {
+                // nothing to scale in or drop: a change at an empty slot, a card removed
+                e.ChangeNormalCardAni(Cards(1), et, new List<int> { 6 }, () => calls++);
+                e.CreateNormalCardAni(Cards(1), Cards(1, 6), et, () => calls++);
+                e.PlayCreateCardAni(Cards(1), Cards(1, 6), et, () => calls++);
+            });
+            Assert.Equal(3, calls);
+            // a later list empties the slot of a falling card: the drop still calls back
+            G.Do(() => { e.PlayCreateCardAni(Cards(4), Cards(), et, () => calls++); e.ChangeNormalCardAni(Cards(), et, new List<int>()); });
+            G.Run(1f);
+            Assert.Equal(4, calls);
+
+            var user = G.Do(() => Pool<CanvasUserCardPool>());
+            var u = user.CreateCard;
+            var ut = user.TargetPool;
+            G.Do(() =>
+            {
+                ut.SetCard(4, Cards(4)[4]);
+                u.PlayCreateCardAni(Cards(4), Cards(), ut.gameObject, () => calls++);
+                u.ChangeNormalCardAni(Cards(), ut.gameObject, new List<int>());
+            });
+            G.Run(1f);
+            Assert.Equal(5, calls);
+            Assert.Equal(0f, G.Do(() => Alpha(ut, 4)));
+            // a sort that moves the card at slot 0 lands it on its new slot
+            G.Do(() => u.SortCardPool(new List<int> { 4 }, new List<int> { 0 }, Cards(4), ut.gameObject, () => calls++));
+            G.Run(1f);
+            Assert.Equal((6, 1f), (calls, G.Do(() => Alpha(ut, 4))));
+        }
+
+        [Fact]
         public void H6_SameAttributeHighlight_GreysOthers()
         {
             var pool = G.Do(() => Pool<CanvasUserCardPool>());
