@@ -962,7 +962,7 @@ namespace GameCharacter
 
         private void UserReset(UserResetInfo userResetInfo)
         {
-            if (userResetInfo.TableInit.Players != null)
+            if (userResetInfo.TableInit?.Players != null)
             {
                 foreach (Player player in userResetInfo.TableInit.Players)
                 {

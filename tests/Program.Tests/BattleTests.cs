@@ -225,10 +225,15 @@ namespace ProgramTests
             // no hold outside a reset: the push goes straight out
             G.Do(() => PacketHandlerEvent.Trigger(GameNormalS2CEvent.TablePosState, live));
             Assert.Single(events, e => e.Type == GameEventType.TablePosState);
-            // a snapshot without TableInit still applies its match type
+            // a snapshot without TableInit still applies its match type, and no listener throws on it
+            var thrown = new List<string>();
+            Action<string, string, LogType> onLog = (m, st, type) => { if (type == LogType.Exception) thrown.Add(m); };
+            G.Do(() => Application.logMessageReceived += onLog);
             G.Do(() => PacketHandlerEvent.Trigger(GameNormalS2CEvent.UserReset, JObject.FromObject(new { e = 0, MatchType = 2, TableState = "TableRoundStart", TableFight = new { } })));
             Assert.True(G.RunUntil(() => events.Count(e => e.Type == GameEventType.UserReset) == 3));
+            G.Do(() => Application.logMessageReceived -= onLog);
             Assert.Equal(2, G.Do(() => CacheData.Inst.GetCardGameType()));
+            Assert.Empty(thrown);
 
             Quit("");
             events.Clear();
