@@ -68,7 +68,7 @@ namespace Utility
         /// </summary>
         public AccountUpLvSet FindEnableSystemScore(string target)
         {
-            AccountUpLvSet newAccountUpLvSet = null;
+            AccountUpLvSet matchedSet = null;
             // Returns the first match in table order, or null when no row lists the target or the
             // table is not loaded.
             if (_allLevels == null)
@@ -80,12 +80,12 @@ namespace Utility
             {
                 if (item.Setting.ENABLE_SYSTEM.Contains(target))
                 {
-                    newAccountUpLvSet = item.Setting;
+                    matchedSet = item.Setting;
                     break;
                 }
             }
 
-            return newAccountUpLvSet;
+            return matchedSet;
         }
         
         /// <summary>

@@ -148,9 +148,9 @@ namespace Utility
             {
                 return keyed;
             }
-            if (row["Setting"] is JObject nested && nested[TableName] is JObject keyed2)
+            if (row["Setting"] is JObject nested && nested[TableName] is JObject nestedKeyed)
             {
-                return keyed2;
+                return nestedKeyed;
             }
             if (row["SETTING_LINE_CONFIG"] != null)
             {

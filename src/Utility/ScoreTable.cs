@@ -36,7 +36,7 @@ namespace Utility
         {
             if (_allScores == null || _allScores.Count == 0) return null;
             
-            ScoreClass lowest = null;
+            ScoreClass highest = null;
             // Returns the first row in table order whose range holds the score. SCORE_START is
             // inclusive, SCORE_END is exclusive, and -1 means no upper bound.
             foreach (var data in _allScores)
@@ -46,16 +46,16 @@ namespace Utility
                     if (data.SCORE_END == -1 || score < data.SCORE_END)
                         return data;
                 }
-                // lowest is left holding the row with the greatest SCORE_START. With rows [0,100)
+                // highest is left holding the row with the greatest SCORE_START. With rows [0,100)
                 // and [100,200), score 250 matches neither and returns the [100,200) row, while
                 // score -5 returns null.
-                if (lowest == null || data.SCORE_START > lowest.SCORE_START)
-                    lowest = data;
+                if (highest == null || data.SCORE_START > highest.SCORE_START)
+                    highest = data;
             }
             
             // 玩家 score 超出所有區間 → 回起始最高的區間
-            if (lowest != null && score >= lowest.SCORE_START)
-                return lowest;
+            if (highest != null && score >= highest.SCORE_START)
+                return highest;
             return null;
         }
         

@@ -31,8 +31,8 @@ namespace Utility
         {
             IsFromServer = false;
 
-            var obj = FindSettingObject(data);
-            if (obj == null)
+            var settingObject = FindSettingObject(data);
+            if (settingObject == null)
             {
                 Singleton<TableCheck>.Inst.CheckTableList.Add($"{TableName} _ Missing");
                 Debug.LogWarning($"[{TableName}] KeySetting 內沒有 {TableName} 區塊，改用 client 預設值");
@@ -41,7 +41,7 @@ namespace Utility
 
             // On failure IsFromServer stays false from the reset above, and no TableCheck entry is
             // added.
-            if (!TableJson.PopulateObject(obj.ToString(), _setting, TableName))
+            if (!TableJson.PopulateObject(settingObject.ToString(), _setting, TableName))
                 return; // 解析失敗：保留目前的設定，不算有資料
 
             Singleton<TableCheck>.Inst.CheckTableList.Add($"{TableName} _ True");
@@ -74,8 +74,8 @@ namespace Utility
                 return null;
             }
 
-            if (root is JObject obj)
-                return Unwrap(obj);
+            if (root is JObject whole)
+                return Unwrap(whole);
 
             // The first array row that holds the block wins, and later rows are ignored.
             if (root is JArray arr)
