@@ -56,7 +56,7 @@ namespace Utility
             JArray rows = new JArray();
             foreach (SeasonEventClass seasonEvent in Singleton<SeasonEventTable>.Inst.GetAll())
             {
-                if (seasonEvent.TEMPLATE_TYPE != "EVENT_MILESTONE")
+                if (seasonEvent.TEMPLATE_TYPE != SeasonTemplateType.EventMilestone)
                 {
                     continue;
                 }
@@ -279,7 +279,7 @@ namespace Utility
                     continue;
                 }
                 SeasonEventClass seasonEvent = Singleton<SeasonEventTable>.Inst.FindByID(row.EVENT_ID);
-                if (seasonEvent == null || seasonEvent.TEMPLATE_TYPE != "EVENT_MILESTONE")
+                if (seasonEvent == null || seasonEvent.TEMPLATE_TYPE != SeasonTemplateType.EventMilestone)
                 {
                     Debug.LogError($"[{TableName}] EVENT_ID {row.EVENT_ID} 在活動表查不到或不是 EVENT_MILESTONE");
                 }
