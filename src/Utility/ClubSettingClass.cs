@@ -143,7 +143,7 @@ namespace Utility
         public int    QUEST_MULT_DRILL        = 8;          // DRILL 任務乘數（穿透 +8 -> N -> D 分程）
         public int    EVENT_QUEST_MULT        = 100;        // 贖罪券任務 +100 D
 
-        // 2026-09-25 第六板塊：社團賽事 Club League Race
+        // 社團賽事 Club League Race
         // 現場制（跑道籤表）規格，員工 → 伺服器）
         // 盤面：每組社團人數 N = 8（`CLUB_RACE_GROUP_SIZE`），每週兩輪×兩天＝4 天賽季
         public int[][]          CLUB_RACE_PACE_M                    = new int[][] {
