@@ -4,7 +4,7 @@ namespace BaseService
 {
     public class LoadingService : BaseUIController, Utility.Event.IEventListener<BaseServiceEvent>
     {
-        float _data = 0f;
+        float _progress = 0f;
         float duration = 1f;
 
         protected override void RegisterEvent()
@@ -38,10 +38,10 @@ namespace BaseService
 
         void DoStart()
         {
-            StartCoroutine(IncrementDataOverTime(duration));
+            StartCoroutine(IncrementProgressOverTime(duration));
         }
 
-        System.Collections.IEnumerator IncrementDataOverTime(float duration)
+        System.Collections.IEnumerator IncrementProgressOverTime(float duration)
         {
             float elapsedTime = 0f;
 
@@ -50,19 +50,19 @@ namespace BaseService
                 // Lerp is taken before elapsed time advances, so the first frame shows 0 and
                 // values inside the loop stay below 1. Example: 0.5 s into a 1 s run gives 0.5,
                 // shown as "50.00" "%".
-                _data = Mathf.Lerp(0f, 1f, elapsedTime / duration);
+                _progress = Mathf.Lerp(0f, 1f, elapsedTime / duration);
                 // Scaled time, so progress follows Time.timeScale.
                 elapsedTime += Time.deltaTime; 
 
-                Utility.Singleton.MonoSingleton<Utility.BaseServiceLocator>.Inst.GetService<Utility.CanvasAuthLoading>().SetProgressbar(_data);
+                Utility.Singleton.MonoSingleton<Utility.BaseServiceLocator>.Inst.GetService<Utility.CanvasAuthLoading>().SetProgressbar(_progress);
                 // Invariant culture keeps a dot as the decimal separator under every device
                 // locale.
-                Utility.Singleton.MonoSingleton<Utility.BaseServiceLocator>.Inst.GetService<Utility.CanvasAuthLoading>().SetLoadingSize((_data * 100f).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture), "%");
+                Utility.Singleton.MonoSingleton<Utility.BaseServiceLocator>.Inst.GetService<Utility.CanvasAuthLoading>().SetLoadingSize((_progress * 100f).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture), "%");
 
                 yield return null;
             }
 
-            _data = 1f;
+            _progress = 1f;
             Utility.CavLoadingEvent.Trigger(Utility.CavLoadingEventType.LoadingFinish, 0f);
         }
     }
