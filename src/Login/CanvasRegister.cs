@@ -203,10 +203,10 @@ namespace Login
             base.InitializeUI();
 
             _character = gameObject.AddComponent<Utility.Character>();
-            var registerCarer = Utilities.Select(RootTransformCache, transform, NodeLayoutRegister);
-            var verifyCarer = Utilities.Select(RootTransformCache, transform, NodeLayoutVerify);
-            var finishCarer = Utilities.Select(RootTransformCache, transform, NodeLayoutFinish);
-            _character.AdditionalModuleList = new List<GameObject> { registerCarer, verifyCarer, finishCarer };
+            var registerLayout = Utilities.Select(RootTransformCache, transform, NodeLayoutRegister);
+            var verifyLayout = Utilities.Select(RootTransformCache, transform, NodeLayoutVerify);
+            var finishLayout = Utilities.Select(RootTransformCache, transform, NodeLayoutFinish);
+            _character.AdditionalModuleList = new List<GameObject> { registerLayout, verifyLayout, finishLayout };
             _character.Initialization();
 
             _toggleRegister = Utilities.Select(RootTransformCache, transform, NodeToggleRegister).GetComponent<Toggle>();
