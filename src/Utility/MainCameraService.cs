@@ -9,7 +9,7 @@ namespace Utility
     public class MainCameraService : MonoBehaviour
     {
         private Canvas _canvas;
-        private CanvasScaler _canvasScale;
+        private CanvasScaler _canvasScaler;
         public bool isDefault;
 
         /// <summary>
@@ -21,26 +21,26 @@ namespace Utility
             // Bound once in Awake, to whichever camera is Camera.main at that time.
             _canvas.worldCamera = Camera.main;
 
-            _canvasScale = GetComponent<CanvasScaler>();
-            _canvasScale.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
-            _canvasScale.screenMatchMode = CanvasScaler.ScreenMatchMode.Expand;
+            _canvasScaler = GetComponent<CanvasScaler>();
+            _canvasScaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
+            _canvasScaler.screenMatchMode = CanvasScaler.ScreenMatchMode.Expand;
             // isDefault forces the design resolution even on tablets.
             if (isDefault)
             {
-                _canvasScale.referenceResolution = ScreenMetrics.Design;
+                _canvasScaler.referenceResolution = ScreenMetrics.Design;
             }
             else if (ScreenMetrics.UseTabletLayoutPath && Singleton.Singleton<StaticData>.Inst.IsTablet() &&
                      !ScreenMetrics.IsAbnormalWindow)
             {
                 // Under Expand, a reference equal to the screen size gives a scale of 1, so tablet
                 // UI is laid out in native pixels.
-                _canvasScale.referenceResolution = new Vector2(Screen.width, Screen.height);
+                _canvasScaler.referenceResolution = new Vector2(Screen.width, Screen.height);
             }
             else
             {
-                _canvasScale.referenceResolution = ScreenMetrics.Design;
+                _canvasScaler.referenceResolution = ScreenMetrics.Design;
             }
-            _canvasScale.matchWidthOrHeight = 0.5f;
+            _canvasScaler.matchWidthOrHeight = 0.5f;
         }
     }
 }
