@@ -4,7 +4,7 @@ using Unity.Notifications.Android;
 
 public class FireBaseNotification : MonoBehaviour
 {
-    private string key = "QUAMEDOR";
+    private string channelId = "QUAMEDOR";
     private const string TOPIC_FUSION_PRIX = "/topics/FusionPrix";
 
     private void Start()
@@ -76,7 +76,7 @@ public class FireBaseNotification : MonoBehaviour
 
         var channel = new AndroidNotificationChannel()
         {
-            Id = key,
+            Id = channelId,
             Name = "Default Channel",
             Importance = Importance.Default,
             Description = "Generic notifications",
@@ -90,9 +90,9 @@ public class FireBaseNotification : MonoBehaviour
         notification.Title = title;
         notification.Text = text;
         notification.FireTime = System.DateTime.Now.AddSeconds(3);
-        // key is the channel id, so OnRegisterNotification must have registered that channel. The
+        // OnRegisterNotification must have registered the channelId channel. The
         // notification fires 3 seconds after local now.
-        AndroidNotificationCenter.SendNotification(notification, key);
+        AndroidNotificationCenter.SendNotification(notification, channelId);
 
     }
 
