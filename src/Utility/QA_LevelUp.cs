@@ -48,18 +48,17 @@ namespace Utility
                 idList.Add(data.CharacterID);
             }
 
-            foreach (int id in idList)
+            foreach (int characterID in idList)
             {
                 List<CharacterSkillLevelUpItem> skillArray = new List<CharacterSkillLevelUpItem>();
 
-                int characterID = id;
                 // All skill groups are scanned, so groups sharing a CharacterID are merged into
                 // one request.
-                foreach (SkillsObj objs in Singleton<CacheData>.Inst.SkillListInfo.Skills)
+                foreach (SkillsObj skillGroup in Singleton<CacheData>.Inst.SkillListInfo.Skills)
                 {
-                    if (objs.CharacterID == characterID)
+                    if (skillGroup.CharacterID == characterID)
                     {
-                        foreach (SkillsInfo info in objs.Datas)
+                        foreach (SkillsInfo info in skillGroup.Datas)
                         {
                             CharacterSkillLevelUpItem data = new CharacterSkillLevelUpItem();
                             data.SkillID = info.ID;
