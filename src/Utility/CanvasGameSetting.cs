@@ -407,8 +407,8 @@ namespace Utility
             switch (gameType)
             {
                 // Only game types 4 and 41 look up rules. Every other type hides the button.
-                case 4:
-                case 41:
+                case (int)CardGameTypeEnum.MainlandPk:
+                case (int)CardGameTypeEnum.CharacterStoryPk:
                     return SceneTable.Inst.GetRules(GameData.Inst.SceneID).Count > 0;
                 default:
                     return false;
@@ -443,7 +443,7 @@ namespace Utility
 
         private static bool IsProdReturnPveRoom(int gameType)
         {
-            bool isTargetMode = gameType == 4 || gameType == 41 || gameType == 6 || gameType == 7;
+            bool isTargetMode = gameType == (int)CardGameTypeEnum.MainlandPk || gameType == (int)CardGameTypeEnum.CharacterStoryPk || gameType == 6 || gameType == 7;
             return isTargetMode && !CacheData.Inst.IsGuideRunning;
         }
 
@@ -480,9 +480,9 @@ namespace Utility
             switch (gameType)
             {
                 case 2:
-                case 3:
-                case 4:
-                case 41:
+                case (int)CardGameTypeEnum.GroupMatch:
+                case (int)CardGameTypeEnum.MainlandPk:
+                case (int)CardGameTypeEnum.CharacterStoryPk:
                 case 6:
                 case 7:
                 case 9:
