@@ -427,10 +427,10 @@ namespace Utility
         public QuicklyLoginResponseEventType                                          Type;
         public QuicklyLoginResponseData                                               QuicklyLoginResponseData;
         static private  QuicklyLoginResponseEvent                                     s_event;
-        static public void Trigger(QuicklyLoginResponseEventType type, QuicklyLoginResponseData QuicklyLoginResponseData = null)
+        static public void Trigger(QuicklyLoginResponseEventType type, QuicklyLoginResponseData quicklyLoginResponseData = null)
         {
             s_event.Type                     = type;
-            s_event.QuicklyLoginResponseData = QuicklyLoginResponseData;
+            s_event.QuicklyLoginResponseData = quicklyLoginResponseData;
             EventMGR.SendNotify(s_event);
         }
     }
@@ -452,10 +452,10 @@ namespace Utility
         public                               SpecListResponseEventType         Type;
         public                               SpecListResponseData         SpecListResponseData;
         static private  SpecListResponseEvent                              s_event;
-        static public void Trigger(SpecListResponseEventType type, SpecListResponseData SpecListResponseData = null)
+        static public void Trigger(SpecListResponseEventType type, SpecListResponseData specListResponseData = null)
         {
             s_event.Type                     = type;
-            s_event.SpecListResponseData     = SpecListResponseData;
+            s_event.SpecListResponseData     = specListResponseData;
             EventMGR.SendNotify(s_event);
         }
     }
