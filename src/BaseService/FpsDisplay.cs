@@ -74,7 +74,7 @@ namespace BaseService
         {
             // In the editor the overlay is allowed in any environment; on a device, prod never
             // gets one.
-            if (!Application.isEditor && Utility.Singleton.Singleton<Utility.StaticData>.Inst.Environment == Utility.Environment.prod) return;
+            if (!Application.isEditor && Utility.Singleton.Singleton<Utility.StaticData>.Inst.Environment == Utility.Environment.Prd) return;
             if (!IsEnabled) return;
             if (_instance != null) return;
             var go = new GameObject("[FpsDisplay]");

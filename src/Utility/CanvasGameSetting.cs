@@ -435,7 +435,7 @@ namespace Utility
         {
             // Outside Prod the button always shows. In Prod it shows only for type 2, a friend PK,
             // or types 4/41/6/7 when no guide is running.
-            return Environment.Prod != StaticData.Inst.Environment
+            return Environment.Prd != StaticData.Inst.Environment
                    || CacheData.Inst.GetCardGameType() == 2
                    || GameData.Inst.IsFriendPK
                    || IsProdReturnPveRoom(CacheData.Inst.GetCardGameType());

@@ -21,7 +21,7 @@ namespace Utility
             {
                 Environment env = Singleton<StaticData>.Inst.Environment;
                 // Prod is always off, whatever is stored in PlayerPrefs.
-                if (env == Environment.Prod)
+                if (env == Environment.Prd)
                 {
                     return false;
                 }
