@@ -41,7 +41,7 @@ namespace QUAMEDOR
         /// <summary>
         /// Filled from the tablePosState parameter. Listeners for TablePosState read it from here.
         /// </summary>
-        public TablePosState TableLock;
+        public TablePosState TablePosState;
         public TableFrozen TableFrozen;
         public TableSkillWaittingRelease TableSkillWaittingRelease;
         public UserResetInfo UserResetInfo;
@@ -121,8 +121,7 @@ namespace QUAMEDOR
             _event.TableBoardstateInfo = tableBoardstateInfo;
             _event.TableOverTimeInfo = tableOverTimeInfo;
             _event.TableHit = tableHit;
-            // The name differs from the parameter: position state is stored as TableLock.
-            _event.TableLock = tablePosState;
+            _event.TablePosState = tablePosState;
             _event.TableFrozen = tableFrozen;
             _event.TableSkillWaittingRelease = tableSkillWaittingRelease;//技能等待發出
             _event.UserResetInfo = userResetInfo;

@@ -197,8 +197,8 @@ namespace ProgramTests
             var order = events.Where(e => e.Type == GameEventType.UserReset || e.Type == GameEventType.TablePosState).ToList();
             Assert.Equal(GameEventType.UserReset, order[0].Type);
             // the round's time left is counted again to its end; the held live push, with the server's time left, comes after it
-            var snapshot = order[1].TableLock.Players[0].PosStateInfo[0].Status[0].TimeArgs;
-            var live = order[2].TableLock.Players[0].PosStateInfo[0].Status[0].TimeArgs;
+            var snapshot = order[1].TablePosState.Players[0].PosStateInfo[0].Status[0].TimeArgs;
+            var live = order[2].TablePosState.Players[0].PosStateInfo[0].Status[0].TimeArgs;
             Assert.InRange(snapshot[1], GameServer.RoundMs - 5000, GameServer.RoundMs);
             Assert.Equal(snapshot[2], live[2]);
             Assert.InRange(live[1], GameServer.RoundMs - 5000, GameServer.RoundMs - 1);
