@@ -62,7 +62,7 @@ namespace QUAMEDOR
         async UniTaskVoid FailInviteFriend(string errString = "")
         {
             string messageCode;
-            string  desiredErrString;
+            string message;
             // Maps the sender string to a localization key. Unknown senders log a warning and fall
             // back to the room-dismissed text, so a box always appears.
             switch (errString)
@@ -83,11 +83,11 @@ namespace QUAMEDOR
                     break;
             }
             
-            desiredErrString = MonoSingleton<LocalizationMGR>.Inst.GetLocalizedString(messageCode);
-            string huileTitle = MonoSingleton<LocalizationMGR>.Inst.GetLocalizedString("8219");
-            MessageBox messageBox = MonoSingleton<BaseServiceLocator>.Inst.GetService<CanvasMessageBox>().ShowOKWindow(huileTitle, desiredErrString, false, true);
+            message = MonoSingleton<LocalizationMGR>.Inst.GetLocalizedString(messageCode);
+            string title = MonoSingleton<LocalizationMGR>.Inst.GetLocalizedString("8219");
+            MessageBox messageBox = MonoSingleton<BaseServiceLocator>.Inst.GetService<CanvasMessageBox>().ShowOKWindow(title, message, false, true);
             // Whatever reply comes back, the box is closed through a fresh service lookup.
-            var result = await messageBox.GetReplyAsync();
+            await messageBox.GetReplyAsync();
             MonoSingleton<BaseServiceLocator>.Inst.GetService<CanvasMessageBox>().Close(messageBox);
         }
         /// <summary>

@@ -56,7 +56,7 @@ namespace QUAMEDOR
         }
         async UniTaskVoid ErrorMessage(string msg)
         {
-            var result = await MonoSingleton<BaseServiceLocator>.Inst.GetService<CanvasMessageBox>().ShowOKWindowResult("", msg);
+            await MonoSingleton<BaseServiceLocator>.Inst.GetService<CanvasMessageBox>().ShowOKWindowResult("", msg);
         }
     }
 

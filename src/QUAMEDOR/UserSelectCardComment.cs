@@ -16,12 +16,12 @@ namespace QUAMEDOR
     {
         public void Process(JObject data)
         {
-            var UserSelectCard = data.ToObject<UserSelectCard>();
+            var userSelectCard = data.ToObject<UserSelectCard>();
             // IsOK is not checked. The error event carries no code or text.
-            if (UserSelectCard.e == 0 && UserSelectCard.ErrString == "")
+            if (userSelectCard.e == 0 && userSelectCard.ErrString == "")
             {
                 // The payload sits in the fourth positional slot, userSelectCard.
-                GameEvent.Trigger(GameEventType.UserSelectCard, QuitRoomType.Null, null, UserSelectCard);
+                GameEvent.Trigger(GameEventType.UserSelectCard, QuitRoomType.Null, null, userSelectCard);
             }
             else
             {

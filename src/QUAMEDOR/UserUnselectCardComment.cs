@@ -16,20 +16,20 @@ namespace QUAMEDOR
     {
         public void Process(JObject data)
         {
-            var UserUnselectCard = data.ToObject<UserUnselectCard>();
+            var userUnselectCard = data.ToObject<UserUnselectCard>();
             // IsOK is not checked.
-            if (UserUnselectCard.e == 0 && UserUnselectCard.ErrString == "")
+            if (userUnselectCard.e == 0 && userUnselectCard.ErrString == "")
             {
                 // The payload sits in the fifth positional slot, userUnselectCard.
-                GameEvent.Trigger(GameEventType.UserUnselectCard, QuitRoomType.Null, null, null, UserUnselectCard);
+                GameEvent.Trigger(GameEventType.UserUnselectCard, QuitRoomType.Null, null, null, userUnselectCard);
             }
             else
             {
                 // Code 400220 fails silently. Any other failure shows the raw code and text as a
                 // fading tip.
-                if (UserUnselectCard.e != 400220)
+                if (userUnselectCard.e != 400220)
                 {
-                    string msg = string.Format("E:{0}||ErrString:{1}", UserUnselectCard.e, UserUnselectCard.ErrString);
+                    string msg = string.Format("E:{0}||ErrString:{1}", userUnselectCard.e, userUnselectCard.ErrString);
                     TipEvent.Trigger(TipEventType.Fade, msg);
                 }
             }
