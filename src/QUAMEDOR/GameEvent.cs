@@ -2,12 +2,9 @@ using Cysharp.Threading.Tasks;
 using Public;
 using Utility;
 using Newtonsoft.Json.Linq;
-using Public;
 using Public.Tools;
-using Utility;
 using System;
 using UnityEngine;
-using Cysharp.Threading.Tasks;
 
 namespace QUAMEDOR
 {

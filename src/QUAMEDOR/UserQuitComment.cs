@@ -4,12 +4,9 @@ using Utility;
 using Utility.Localization;
 using Utility.Singleton;
 using Newtonsoft.Json.Linq;
-using Public;
 using Public.Tools;
-using Utility;
 using System;
 using UnityEngine;
-using Cysharp.Threading.Tasks;
 
 namespace QUAMEDOR
 {

@@ -3,13 +3,10 @@ using Public;
 using Utility;
 using Utility.Singleton;
 using Newtonsoft.Json.Linq;
-using Public;
 using Public.Tools;
-using Utility;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Cysharp.Threading.Tasks;
 
 namespace QUAMEDOR
 {

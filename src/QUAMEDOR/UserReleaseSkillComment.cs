@@ -3,12 +3,9 @@ using Public;
 using Utility;
 using Utility.Singleton;
 using Newtonsoft.Json.Linq;
-using Public;
 using Public.Tools;
-using Utility;
 using System;
 using UnityEngine;
-using Cysharp.Threading.Tasks;
 
 namespace QUAMEDOR
 {
