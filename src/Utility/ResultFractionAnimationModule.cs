@@ -91,7 +91,7 @@ namespace Utility
             
             Character.FindModule<CharacterFader>().ResetModule();
             // Matches InitialScale, so the next entrance starts from the same size.
-            _imgOverBackground.localScale = Vector3.one * 2.0f;
+            _imgOverBackground.localScale = Vector3.one * InitialScale;
         }
         #endregion
         

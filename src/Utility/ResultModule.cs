@@ -178,10 +178,9 @@ namespace Utility
             {
                 Singleton<BaseCreate>.Inst.CloneFastTip(() =>
                 {
-                    var tipType = (int)FastTipEventType.PassTicket;
                     // The level is read when the tip is cloned, not when this method runs.
                     var preLv = ticket.ExpLv;
-                    FastTipEvent.Trigger((FastTipEventType)tipType,
+                    FastTipEvent.Trigger(FastTipEventType.PassTicket,
                         MonoSingleton<LocalizationMGR>.Inst.GetLocalizedString(LocalizationKeyPassTicketFull) ?? "",
                         preLv, bonus);
                 });
@@ -190,9 +189,8 @@ namespace Utility
             {
                 Singleton<BaseCreate>.Inst.CloneFastTip(() =>
                 {
-                    var tipType = (int)FastTipEventType.PassTicket;
                     var preLv = ticket.ExpLv;
-                    FastTipEvent.Trigger((FastTipEventType)tipType, $"{ticket.ExpGained}/{ticket.ExpDailyMax}", preLv, bonus);
+                    FastTipEvent.Trigger(FastTipEventType.PassTicket, $"{ticket.ExpGained}/{ticket.ExpDailyMax}", preLv, bonus);
                 });
             }
         }
