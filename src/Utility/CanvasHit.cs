@@ -187,9 +187,9 @@ namespace Utility
 
         private void PlayHitSpineAnimation()
         {
-            int random = Random.Range(HIT_ANIM_INDEX_MIN, HIT_ANIM_INDEX_MAX_EXCLUSIVE);
+            int hitAnimIndex = Random.Range(HIT_ANIM_INDEX_MIN, HIT_ANIM_INDEX_MAX_EXCLUSIVE);
 
-            switch (random)
+            switch (hitAnimIndex)
             {
                 case 1:
                     SkillSpineEvent.Trigger(SkillSpineEventType.Hit, ANIM_HIT_1);
