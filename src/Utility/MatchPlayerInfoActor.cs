@@ -125,8 +125,8 @@ namespace Utility
 		public void SetNickName(string nickName)
 		{
 			// Front and back texts are kept in step so the two layers match.
-			LegacyTextSingleLine.Set(txt_name, nickName, NickNameMinFontSize);
-			LegacyTextSingleLine.Set(txt_name_back, nickName, NickNameMinFontSize);
+			LegacyTextSingleLine.Set(txt_name, nickName, NickNameFontSize);
+			LegacyTextSingleLine.Set(txt_name_back, nickName, NickNameFontSize);
 		}
 
 		public void SetGuildVisible(bool visible)
@@ -233,6 +233,6 @@ namespace Utility
 			MatchCosmeticView.Clear(txt_title, spine_matchEffect);
 		}
 
-		public const int NickNameMinFontSize = 28;
+		public const int NickNameFontSize = 28;
 	}
 }
