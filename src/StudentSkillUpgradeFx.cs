@@ -37,7 +37,7 @@ public sealed partial class StudentSkillUpgradeFx
     public const string CHANGED_VALUE_COLOR = "#6BFF8C";
 
     private const float RAPID_HOLD_SEC = 0.8f;
-    private const int FALLBACK_CAPACITY = 1;
+    private const int CLEAR_ICON_SIZE = 1;
     private const float DIM_COVER_SCALE = 3f;
     private const float EXPERIENCE_HIDE_DELAY_SEC = 1.05f;
 
@@ -501,7 +501,7 @@ public sealed partial class StudentSkillUpgradeFx
         }
 
         // Created once and shared by all instances. Apply with true drops the CPU-side copy.
-        var icon = new Texture2D(FALLBACK_CAPACITY, FALLBACK_CAPACITY, TextureFormat.RGBA32, false) { name = "SkillUpgradeFxClearIcon" };
+        var icon = new Texture2D(CLEAR_ICON_SIZE, CLEAR_ICON_SIZE, TextureFormat.RGBA32, false) { name = "SkillUpgradeFxClearIcon" };
         icon.SetPixel(0, 0, Color.clear);
         icon.Apply(false, true);
         _clearIcon = icon;
