@@ -344,16 +344,16 @@ namespace GameCharacter
                         .SetPlay(player.SkillHit.TimeArgs[0], player.SkillHit.HitResult.Count);
                     if (_hitMode == "Increase")
                     {
-                        foreach (HitResult t1 in player.SkillHit.HitResult)
+                        foreach (HitResult hitResult in player.SkillHit.HitResult)
                         {
-                            _playerIncreaseHitResult.Add(t1);
+                            _playerIncreaseHitResult.Add(hitResult);
                         }
                     }
                     else if (_hitMode == "Damage")
                     {
-                        foreach (var t1 in player.SkillHit.HitResult)
+                        foreach (var hitResult in player.SkillHit.HitResult)
                         {
-                            _playerDamageHitResult.Add(t1);
+                            _playerDamageHitResult.Add(hitResult);
                             // Status is stored per result so _playerDamageHitStatus stays
                             // index-aligned with _playerDamageHitResult.
                             _playerDamageHitStatus.Add(player.HitStatus);
@@ -364,9 +364,9 @@ namespace GameCharacter
                         // Only TmpShield mode sets _hitSkillID. ShowIncrease uses it for the tmp
                         // shield text color, and it stays 0 for plain Increase.
                         _hitSkillID = player.SkillHit.SkillID;
-                        foreach (HitResult t1 in player.SkillHit.HitResult)
+                        foreach (HitResult hitResult in player.SkillHit.HitResult)
                         {
-                            _playerIncreaseHitResult.Add(t1);
+                            _playerIncreaseHitResult.Add(hitResult);
                         }
                     }
                 }
@@ -720,7 +720,7 @@ namespace GameCharacter
             // total only when its end time is the latest one seen. For example, with history
             // {1000, 1500}, an ending hit with end time 1000 has hitIsEnd forced to false because
             // 1500 is larger. An ending hit with 1500 closes the total and empties the history.
-            if (GetEndTime(endTime))
+            if (IsNewEndTime(endTime))
             {
                 _historyTimes.Add(endTime);
                 if (_historyTimes.Max() > endTime && hitIsEnd)
@@ -734,7 +734,7 @@ namespace GameCharacter
             }
             else
             {
-                // GetEndTime returns false only when the list already holds endTime, so Max()
+                // IsNewEndTime returns false only when the list already holds endTime, so Max()
                 // cannot meet an empty list here.
                 if (_historyTimes.Max() > endTime)
                 {
@@ -821,7 +821,7 @@ namespace GameCharacter
         /// <summary>
         /// Returns true when endTime is not yet recorded, including when the list is empty.
         /// </summary>
-        private bool GetEndTime(long endTime = 0)
+        private bool IsNewEndTime(long endTime = 0)
         {
             if (_historyTimes.Count == 0)
             {
@@ -880,12 +880,12 @@ namespace GameCharacter
                     Player player = tableHit.Players[index];
                     if (player.Account == Account && player.SkillHit.HitResult.Count > 0)
                     {
-                        foreach (HitResult t in player.SkillHit.HitResult)
+                        foreach (HitResult hitResult in player.SkillHit.HitResult)
                         {
                             // The power bar follows every hit result for this fighter, whatever
                             // the mode and whether or not the hit is queued.
-                            CharacterPlayer.FindModule<EnergyBarPowerManage>().SetPower(t.BeforePowerLevel,
-                                t.BeforePowerPercent, t.AffterPowerLevel, t.AffterPowerPercent);
+                            CharacterPlayer.FindModule<EnergyBarPowerManage>().SetPower(hitResult.BeforePowerLevel,
+                                hitResult.BeforePowerPercent, hitResult.AffterPowerLevel, hitResult.AffterPowerPercent);
                         }
 
                         Log($"HitStatus:{player.HitStatus} HitMode:{player.HitMode}");
@@ -1008,10 +1008,10 @@ namespace GameCharacter
                     Player player = tableAddPower.Players[index];
                     if (player.Account == Account && player.AddResult.Count > 0)
                     {
-                        foreach (HitResult t in player.AddResult)
+                        foreach (HitResult hitResult in player.AddResult)
                         {
-                            CharacterPlayer.FindModule<EnergyBarPowerManage>().SetPower(t.BeforePowerLevel,
-                                t.BeforePowerPercent, t.AffterPowerLevel, t.AffterPowerPercent);
+                            CharacterPlayer.FindModule<EnergyBarPowerManage>().SetPower(hitResult.BeforePowerLevel,
+                                hitResult.BeforePowerPercent, hitResult.AffterPowerLevel, hitResult.AffterPowerPercent);
                         }
                     }
                 }
