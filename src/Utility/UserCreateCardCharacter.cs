@@ -341,8 +341,8 @@ namespace Utility
             List<int> openCardList = new List<int>();
             // The lists are compared element by element with CardInfo's equality. If nothing
             // differs there is nothing to drop. Without a callback, the call then does nothing.
-            var allEmpty = cardList.SequenceEqual(originalList);
-            if (allEmpty)
+            var isSame = cardList.SequenceEqual(originalList);
+            if (isSame)
             {
                 if (callback != null)
                 {
@@ -460,9 +460,9 @@ namespace Utility
             _currentCardList = cardList;
             isResetCardList = false;
             List<int> openCardList = new List<int>();
-            var allEmpty = cardList.SequenceEqual(originalList);
+            var isSame = cardList.SequenceEqual(originalList);
             isPlayCreateCard = true;
-            if (allEmpty)
+            if (isSame)
             {
                 if (callback != null)
                 {
@@ -484,7 +484,7 @@ namespace Utility
                     {
                         // Slots share columns four apart, so slot 6 falls in the column of slot 2.
                         // This needs at least 4 slot positions.
-                        int xCode = (index) % 4;
+                        int column = index % 4;
                         var cardItem = GetObject();
                         CardActor actor = cardItem.GetComponent<CardActor>();
                         CharacterScale scale =
@@ -493,7 +493,7 @@ namespace Utility
                         // at the start height.
                         DOTween.Kill(cardItem.transform);
                         cardItem.transform.SetParent(_cardAniActiveList.transform);
-                        switch (xCode)
+                        switch (column)
                         {
                             case 0:
                                 cardItem.transform.localPosition = new Vector3(_targetPoolCardPosList[0].x, _startPosY,
@@ -1026,7 +1026,7 @@ namespace Utility
                 _openCardList.Add(currentIndex);
             }
 
-            float verySlowly = Mathf.Max(dropTime, 0.01f);
+            float clampedDropTime = Mathf.Max(dropTime, 0.01f);
 
             int idx = currentIndex;
             Transform targetTransform = TargetPool.transform;
@@ -1050,30 +1050,28 @@ namespace Utility
                 cardItem.transform.localScale = new Vector3(0, 0, 0);
             }
 
-            float verySlowly2 = Mathf.Max(verySlowly, 0.01f);
-
             // 計算動畫參數：掉落段（目前 y → 目標下方）+ 回彈段（→ 目標 y）
-            float sameFallTime = verySlowly2;          // 掉落時長，續接時依此覆蓋
+            float fallTime = clampedDropTime;          // 掉落時長，續接時依此覆蓋
             float reboundDuration = Mathf.Max(ReboundTime, 0.01f);// 回彈時長，續接時依此覆蓋
-            bool sameStartJump = false;                // 是否跳過掉落段
+            bool skipFall = false;                     // 是否跳過掉落段
             bool ignoreTimeScale = true;
-            float sameBaseFallTime = verySlowly;       // 原始掉落時間（DropState 初始化用）
+            float baseFallTime = clampedDropTime;      // 原始掉落時間（DropState 初始化用）
             // Average speed = distance / time, with the distance floored at 1 so the speed is
             // never 0. For example, 720 units in 0.5 s gives 1440.
-            float sameBaseAvgSpeed = Mathf.Max(cardItem.transform.localPosition.y - targetY, 1f) / verySlowly; // 原始掉落平均速度
+            float baseAvgSpeed = Mathf.Max(cardItem.transform.localPosition.y - targetY, 1f) / clampedDropTime; // 原始掉落平均速度
 
             if (cont != null)
             {
                 // A continued card keeps the first drop's time, speed and rebound length. Repeated
                 // reorders therefore do not drift from the original motion.
-                sameBaseFallTime = Mathf.Max(cont.BaseFallTime, 0.01f);
-                sameBaseAvgSpeed = cont.BaseAvgSpeed;
+                baseFallTime = Mathf.Max(cont.BaseFallTime, 0.01f);
+                baseAvgSpeed = cont.BaseAvgSpeed;
                 ignoreTimeScale = cont.IgnoreTimeScale;
                 reboundDuration = Mathf.Max(cont.ReboundTime, 0.01f);
                 if (cont.IsRebounding && cont.IsSameTarget)
                 {
                     // 回彈中且目標相同：不重播掉落，只播完剩餘回彈
-                    sameStartJump = true;
+                    skipFall = true;
                     // Only the rest of the rebound is played, from the card's current position.
                     reboundDuration = Mathf.Max(cont.ReboundRemainTime, 0.01f);
                 }
@@ -1087,7 +1085,7 @@ namespace Utility
                     // then the rebound.
                     if (dropDistance <= 0)
                     {
-                        sameFallTime = 0.01f;
+                        fallTime = 0.01f;
                     }
                     else if (baseSpeed > 0.01f)
                     {
@@ -1095,29 +1093,29 @@ namespace Utility
                         // 2·d/v, so the continued drop starts at the speed the interrupted one
                         // had. For example, d = 300 at 1440 units per second gives about 0.417 s.
                         // The clamp keeps it between 0.01 s and the first drop's duration.
-                        sameFallTime = Mathf.Clamp(2f * dropDistance / baseSpeed, 0.01f, sameBaseFallTime);
+                        fallTime = Mathf.Clamp(2f * dropDistance / baseSpeed, 0.01f, baseFallTime);
                     }
                     else
                     {
-                        sameFallTime = sameBaseFallTime;
+                        fallTime = baseFallTime;
                     }
                 }
             }
 
             var dropState = new DropState
             {
-                FallDistance = !sameStartJump ? cardItem.transform.localPosition.y - targetY : 0,
-                FallTime = !sameStartJump ? sameFallTime : 0,
+                FallDistance = !skipFall ? cardItem.transform.localPosition.y - targetY : 0,
+                FallTime = !skipFall ? fallTime : 0,
                 ReboundTime = reboundDuration,
-                BaseFallTime = sameBaseFallTime,
-                BaseAvgSpeed = sameBaseAvgSpeed,
+                BaseFallTime = baseFallTime,
+                BaseAvgSpeed = baseAvgSpeed,
                 IgnoreTimeScale = ignoreTimeScale
             };
 
             // The sequence targets the card transform. Every DOTween.Kill(transform) in this
             // class, including the ones in GetObject and ReturnObject, also stops it without
             // running OnComplete.
-            var sameSeq = DOTween.Sequence()
+            var dropSeq = DOTween.Sequence()
                 .SetTarget(cardItem.transform)
                 .SetAutoKill(true)
                 .SetUpdate(UpdateType.Normal, ignoreTimeScale)
@@ -1125,18 +1123,18 @@ namespace Utility
                 .SetEase(Ease.Linear);
 
             // 掉落段
-            if (!sameStartJump)
+            if (!skipFall)
             {
-                sameSeq.Append(cardItem.transform.DOLocalMove(new Vector3(targetCard.localPosition.x, targetY), sameFallTime)
+                dropSeq.Append(cardItem.transform.DOLocalMove(new Vector3(targetCard.localPosition.x, targetY), fallTime)
                     .SetEase(Ease.OutQuad));
             }
 
             // 回彈段
-            sameSeq.Append(cardItem.transform.DOLocalMove(
+            dropSeq.Append(cardItem.transform.DOLocalMove(
                 new Vector3(targetCard.localPosition.x, targetOriginalY),
                 reboundDuration
             ).SetEase(Ease.OutQuad));
-            sameSeq.OnComplete(() =>
+            dropSeq.OnComplete(() =>
             {
                 // After ResetCardList, completions that still arrive change no slot and fire no
                 // callback.
@@ -1178,13 +1176,13 @@ namespace Utility
             }).OnKill(() => { });
 
             // The sequence is stored so that a reorder can read its elapsed time.
-            dropState.Tween = sameSeq;
+            dropState.Tween = dropSeq;
 
             // Registering the state marks this card as still dropping. A later SortCardPool can
             // then pick it up in ContinueDroppingCards. ReturnObject removes the entry again.
             _dropStateMap[cardItem.transform] = dropState;
 
-            sameSeq.Play();
+            dropSeq.Play();
         }
 
         /// <summary>
@@ -1268,11 +1266,11 @@ namespace Utility
         /// <returns></returns>
         private GameObject GetObject()
         {
-            var obj = _cardItemPool.Spawn().gameObject;
+            var cardItem = _cardItemPool.Spawn().gameObject;
             // Cards taken from the pool may still carry tweens from an earlier use, so those are
             // stopped before reuse.
-            DOTween.Kill(obj.transform);
-            return obj;
+            DOTween.Kill(cardItem.transform);
+            return cardItem;
         }
 
         /// <summary>
