@@ -336,7 +336,7 @@ namespace Utility
 
             bool isSame = cardList.SequenceEqual(originalList);
             isPlayCreateCard = true;
-            if (isSame == true)
+            if (isSame)
             {
                 if (callback != null)
                 {
@@ -385,7 +385,7 @@ namespace Utility
                         CheckHide(cardList[i].PosID, actor);
                         // The floor of 0.01 keeps the tween from having zero duration and keeps
                         // the speed division below finite.
-                        float t = Mathf.Max(Mathf.Max(GameData.Inst.dropDuration[0], 0.01f), 0.01f);
+                        float dropTime = Mathf.Max(GameData.Inst.dropDuration[0], 0.01f);
                         actor.index = i;
                         openCardList.Add(i);
 
@@ -394,26 +394,25 @@ namespace Utility
                         // The card overshoots exceedY below its slot, then the rebound tween
                         // brings it back up to the slot.
                         float yEnd = localPosY - exceedY;
-                        float yOver = _startPosY - yEnd;
+                        float fallDistance = _startPosY - yEnd;
                         if (_currentCardList[actor.index] != null)
                         {
                             {
-                                float riseTime = t;
                                 float reboundTime = Mathf.Max(ReboundTime, 0.01f);
-                                float dropAvgSpeed = Mathf.Max(yOver, 1f) / t;
+                                float dropAvgSpeed = Mathf.Max(fallDistance, 1f) / dropTime;
                                 DropState newState = new DropState
                                 {
-                                    FallDistance = yOver,
-                                    FallTime     = riseTime,
+                                    FallDistance = fallDistance,
+                                    FallTime     = dropTime,
                                     ReboundTime  = reboundTime,
-                                    BaseFallTime = t,
+                                    BaseFallTime = dropTime,
                                     BaseAvgSpeed = dropAvgSpeed,
                                     IgnoreTimeScale = false,  // createCard 吃 TimeScale，時間凍結期間應跟著凍結
                                 };
                                 // Registering the state marks this card as in flight, so a sort
                                 // arriving mid-drop can resume it instead of restarting it.
                                 _dropStateMap[cardItem.transform] = newState;
-                                newState.Tween = cardItem.transform.DOLocalMoveY(yEnd, t, false)
+                                newState.Tween = cardItem.transform.DOLocalMoveY(yEnd, dropTime, false)
                                     .SetEase(Ease.OutQuad)
                                     .OnComplete(() =>
                                     {
@@ -843,24 +842,24 @@ namespace Utility
             {
                 CheckHide(cardList[currentIndex].PosID, actor);
             }
-            float t = selectDropTime;
+            float dropTime = selectDropTime;
             // This writes the shared field, so later PlayCreateCardAni drops rebound for this
             // duration as well.
             ReboundTime = GameData.Inst.selectDoneDropTime[1];
             if (isCardCreating)
             {
-                t = Mathf.Max(GameData.Inst.dropDuration[0], 0.01f);
+                dropTime = Mathf.Max(GameData.Inst.dropDuration[0], 0.01f);
                 ReboundTime = Mathf.Max(GameData.Inst.dropDuration[1], 0.01f);
             }
             // 同一 index 不能重複 Add，否則 OnComplete 的 _openCardList.Count == 1 判定永不成立。
             if (!_openCardList.Contains(currentIndex))
                 _openCardList.Add(currentIndex);
-            float ToValue = Mathf.Max(t, 0.01f);
+            float clampedDropTime = Mathf.Max(dropTime, 0.01f);
             if (currentIndex >= 0 && currentIndex < TargetPool.transform.childCount)
             {
                 Transform posTarget = TargetPool.transform.GetChild(currentIndex);
                 float targetPosY = posTarget.localPosition.y;
-                float exceedY2 = targetPosY - this.exceedY;
+                float dipY = targetPosY - exceedY;
                 DOTween.Kill(cardItem.transform);
 
                 if (_currentCardList[currentIndex] != null)
@@ -883,18 +882,18 @@ namespace Utility
 
                 // 接續模式（cont != null）：依 IsRebounding / IsSameTarget 決定落體或只做回彈段，
                 // 並沿用記錄到的 Base 速度，讓落體/回彈視覺銜接連續一致。
-                float effectiveFallTime = ToValue;
+                float effectiveFallTime = clampedDropTime;
                 float effectiveReboundTime = Mathf.Max(ReboundTime, 0.01f);
                 bool hasFall = true;
                 // Fresh sort drops run on unscaled time. A resumed drop keeps the time-scale
                 // setting of the drop it replaces.
                 bool effectiveIgnoreTimeScale = true;
-                float effectiveBaseFallTime = ToValue;
+                float effectiveBaseFallTime = clampedDropTime;
                 // This is the average fall speed for a fresh drop. For example, startY 760 and a
-                // slot at y -100 give exceedY2 -115 and a distance of 875. Over 0.5 s that is 1750
+                // slot at y -100 give dipY -115 and a distance of 875. Over 0.5 s that is 1750
                 // per second. The 1-unit floor keeps the speed positive when the card already sits
                 // at or below the target.
-                float effectiveBaseAvgSpeed = Mathf.Max(startY - exceedY2, 1f) / ToValue;
+                float effectiveBaseAvgSpeed = Mathf.Max(startY - dipY, 1f) / clampedDropTime;
                 if (cont != null)
                 {
                     effectiveBaseFallTime = Mathf.Max(cont.BaseFallTime, 0.01f);
@@ -910,7 +909,7 @@ namespace Utility
                     else
                     {
                         // 落體段 → 落體秒數 = 2 * 總落體距離 / 續接速度，上限為 Base 落體秒數
-                        float totalFallDistance = startY - exceedY2;
+                        float totalFallDistance = startY - dipY;
                         // A card that was rebounding but now has a new target has no falling speed
                         // left. It restarts at the recorded average speed instead.
                         float continueSpeed = cont.IsRebounding ? cont.BaseAvgSpeed : cont.Speed;
@@ -938,7 +937,7 @@ namespace Utility
 
                 DropState newState = new DropState
                 {
-                    FallDistance    = hasFall ? (startY - exceedY2) : 0f,
+                    FallDistance    = hasFall ? (startY - dipY) : 0f,
                     FallTime        = hasFall ? effectiveFallTime : 0f,
                     ReboundTime     = effectiveReboundTime,
                     BaseFallTime    = effectiveBaseFallTime,
@@ -958,7 +957,7 @@ namespace Utility
                 if (hasFall)
                 {
                     seq.Append(cardItem.transform
-                        .DOLocalMove(new Vector3(posTarget.localPosition.x, exceedY2, 0f), effectiveFallTime, false)
+                        .DOLocalMove(new Vector3(posTarget.localPosition.x, dipY, 0f), effectiveFallTime, false)
                         .SetEase(Ease.OutQuad));
                 }
 
