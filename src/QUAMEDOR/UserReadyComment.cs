@@ -3,13 +3,10 @@ using Public;
 using Utility;
 using Utility.Singleton;
 using Newtonsoft.Json.Linq;
-using Public;
 using Public.Tools;
-using Utility;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Cysharp.Threading.Tasks;
 
 namespace QUAMEDOR
 {
@@ -56,7 +53,7 @@ namespace QUAMEDOR
         }
         async UniTaskVoid ErrorMessage(string msg)
         {
-            var result = await MonoSingleton<BaseServiceLocator>.Inst.GetService<CanvasMessageBox>().ShowOKWindowResult("", msg);
+            await MonoSingleton<BaseServiceLocator>.Inst.GetService<CanvasMessageBox>().ShowOKWindowResult("", msg);
         }
     }
 
