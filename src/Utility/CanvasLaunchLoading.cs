@@ -116,13 +116,13 @@ namespace Utility
         /// <summary>
         /// 設置載入進度條的進度
         /// </summary>
-        /// <param name="val">進度值（0.0-1.0）</param>
+        /// <param name="progress">進度值（0.0-1.0）</param>
         /// <returns>void</returns>
-        public void SetProgressbar(float val)
+        public void SetProgressbar(float progress)
         {
             // ShowCanvas hides the bar icon, so every progress update shows it again.
             _imgBar.gameObject.SetActive(true);
-            _imgLoadingProgressBar.fillAmount = val;
+            _imgLoadingProgressBar.fillAmount = progress;
             // Called on every progress tick, which is why RefreshVersionText returns early when
             // the label is unchanged.
             RefreshVersionText();
@@ -139,7 +139,7 @@ namespace Utility
             // Parsing uses the invariant culture so "12.5" reads the same on devices whose locale
             // uses a comma decimal separator. Only values above 100 are capped, so "123.4" shows
             // as "100.00%". A string that does not parse is shown unchanged.
-            if (float.TryParse(size, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float val) && val > 100f)
+            if (float.TryParse(size, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float percent) && percent > 100f)
             {
                 size = "100.00";
             }
