@@ -97,14 +97,14 @@ namespace Utility
             // If there is no localization manager, the language is treated as not English.
             bool isEnglish = loc != null && loc.CurrentImageSuffix == "_en";
 
-            Sprite remote = RemoteLogo.GetCached(isEnglish);
+            Sprite logo = RemoteLogo.GetCached(isEnglish);
             // The local sprites are used only when the localization manager exists. Otherwise,
             // with no cached remote logo, the current sprite is left as it is.
-            if (remote == null && loc != null)
-                remote = isEnglish ? _logoEn : _logoDefault;
+            if (logo == null && loc != null)
+                logo = isEnglish ? _logoEn : _logoDefault;
 
-            if (remote != null)
-                _imgLogo.sprite = remote;
+            if (logo != null)
+                _imgLogo.sprite = logo;
         }
 
         private async UniTaskVoid ApplyRemoteLogoAsync()
@@ -253,11 +253,11 @@ namespace Utility
             var spineGfx = GetComponentInChildren<SkeletonGraphic>(true);
             if (spineGfx == null) return;
 
-            float sx = Mathf.Max(1f, Screen.width / DesignWidth);              // 等比放大倍率（由 1080 設計寬度換算）
-            spineGfx.transform.localScale = new Vector3(sx, sx, 1f);
+            float scale = Mathf.Max(1f, Screen.width / DesignWidth);              // 等比放大倍率（由 1080 設計寬度換算）
+            spineGfx.transform.localScale = new Vector3(scale, scale, 1f);
             // The logo uses the same factor so it keeps its size relative to the background.
             if (_rectLogo != null)
-                _rectLogo.localScale = new Vector3(sx, sx, 1f);
+                _rectLogo.localScale = new Vector3(scale, scale, 1f);
         }
         #endregion
     }
