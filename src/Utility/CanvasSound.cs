@@ -378,9 +378,9 @@ namespace Utility
         /// <summary>
         /// 播放指定的背景音，取代目前的背景音軌。
         /// </summary>
-        private void SetGameBGM(ClipInfo click)
+        private void SetGameBGM(ClipInfo clipInfo)
         {
-            if (!click.IsNull())
+            if (!clipInfo.IsNull())
             {
                 // 離開大廳輪播狀態。
                 _isLobbyMusic = false;
@@ -392,13 +392,13 @@ namespace Utility
                 }
 
                 SoundMGRPlayOptions options = SoundMGRPlayOptions.DefaultMusic;
-                options.ID = click.ID;
+                options.ID = clipInfo.ID;
                 options.Persistent = true;
                 options.Loop = true;
 
                 if (_currentAudioSourceBGM == null)
                 {
-                    _currentAudioSourceBGM = SoundMGR.Inst.PlaySound(click.Clip, options);
+                    _currentAudioSourceBGM = SoundMGR.Inst.PlaySound(clipInfo.Clip, options);
                 }
 
                 SyncBgmMuteWithStore();
@@ -847,18 +847,18 @@ namespace Utility
             // this lookup.
             if (!_currentSoundListSFX.IsNull())
             {
-                ClipInfo click = _currentSoundListSFX.ReadData(id);
-                if (!click.IsNull())
+                ClipInfo entry = _currentSoundListSFX.ReadData(id);
+                if (!entry.IsNull())
                 {
                     // A one-shot on a new source skips the options and plays on the Sfx track.
                     if (newAudioSource && stateType == SoundStateType.PlayOneShot)
                     {
-                        SoundMGR.Inst.PlayOneShotSfx(click.Clip, SoundMGR.SoundManagerTracks.Sfx);
+                        SoundMGR.Inst.PlayOneShotSfx(entry.Clip, SoundMGR.SoundManagerTracks.Sfx);
                     }
                     else
                     {
                         SoundMGRPlayOptions options = SoundMGRPlayOptions.DefaultSfx;
-                        options.ID = click.ID;
+                        options.ID = entry.ID;
                         options.Loop = loop;
                         // Only these two ids request a separate audio source.
                         options.NewAudioSource = (id == "line_up") || (id == "line_up02");
@@ -866,22 +866,22 @@ namespace Utility
                         switch (stateType)
                         {
                             case SoundStateType.Play:
-                                AudioSource sp = SoundMGR.Inst.PlaySound(click.Clip, options);
+                                AudioSource sp = SoundMGR.Inst.PlaySound(entry.Clip, options);
                                 SoundMGR.Inst.DisableSound(sp);
                                 break;
                             case SoundStateType.PlayOneShot:
-                                SoundMGR.Inst.PlaySound(click.Clip, options);
+                                SoundMGR.Inst.PlaySound(entry.Clip, options);
                                 break;
                             case SoundStateType.StopDelay:
-                                AudioSource s = SoundMGR.Inst.PlaySound(click.Clip, options);
+                                AudioSource s = SoundMGR.Inst.PlaySound(entry.Clip, options);
                                 SoundMGR.Inst.StopSound(s);
                                 break;
                             case SoundStateType.Pause:
-                                AudioSource p = SoundMGR.Inst.PlaySound(click.Clip, options);
+                                AudioSource p = SoundMGR.Inst.PlaySound(entry.Clip, options);
                                 SoundMGR.Inst.PauseSound(p);
                                 break;
                             case SoundStateType.Resume:
-                                AudioSource r = SoundMGR.Inst.PlaySound(click.Clip, options);
+                                AudioSource r = SoundMGR.Inst.PlaySound(entry.Clip, options);
                                 SoundMGR.Inst.ResumeSound(r);
                                 break;
                         }
@@ -920,38 +920,38 @@ namespace Utility
             
             if (!_currentSoundListUI.IsNull())
             {
-                ClipInfo click = _currentSoundListUI.ReadData(id);
-                if (!click.IsNull())
+                ClipInfo entry = _currentSoundListUI.ReadData(id);
+                if (!entry.IsNull())
                 {
                     if (newAudioSource && stateType == SoundStateType.PlayOneShot)
                     {
-                        SoundMGR.Inst.PlayOneShotSfx(click.Clip, SoundMGR.SoundManagerTracks.UI);
+                        SoundMGR.Inst.PlayOneShotSfx(entry.Clip, SoundMGR.SoundManagerTracks.UI);
                     }
                     else
                     {
                         var options = SoundMGRPlayOptions.DefaultUI;
-                        options.ID = click.ID;
+                        options.ID = entry.ID;
                         options.Loop = loop;
 
                         switch (stateType)
                         {
                             case SoundStateType.Play:
-                                AudioSource sp = SoundMGR.Inst.PlaySound(click.Clip, options);
+                                AudioSource sp = SoundMGR.Inst.PlaySound(entry.Clip, options);
                                 SoundMGR.Inst.DisableSound(sp);
                                 break;
                             case SoundStateType.PlayOneShot:
-                                SoundMGR.Inst.PlaySound(click.Clip, options);
+                                SoundMGR.Inst.PlaySound(entry.Clip, options);
                                 break;
                             case SoundStateType.StopDelay:
-                                AudioSource s = SoundMGR.Inst.PlaySound(click.Clip, options);
+                                AudioSource s = SoundMGR.Inst.PlaySound(entry.Clip, options);
                                 SoundMGR.Inst.StopSound(s);
                                 break;
                             case SoundStateType.Pause:
-                                AudioSource p = SoundMGR.Inst.PlaySound(click.Clip, options);
+                                AudioSource p = SoundMGR.Inst.PlaySound(entry.Clip, options);
                                 SoundMGR.Inst.PauseSound(p);
                                 break;
                             case SoundStateType.Resume:
-                                AudioSource r = SoundMGR.Inst.PlaySound(click.Clip, options);
+                                AudioSource r = SoundMGR.Inst.PlaySound(entry.Clip, options);
                                 SoundMGR.Inst.ResumeSound(r);
                                 break;
                         }
