@@ -41,14 +41,14 @@ namespace Utility
                 if (_texts[i] == null) continue;
 
                 // 重置位置
-                var t = _texts[i].rectTransform;
+                var letterRect = _texts[i].rectTransform;
                 // Resets to the baseline so every play starts from y = 0.
-                t.anchoredPosition = new Vector2(t.anchoredPosition.x, 0);
+                letterRect.anchoredPosition = new Vector2(letterRect.anchoredPosition.x, 0);
 
                 // 创建单个字母的序列
                 var charSequence = DOTween.Sequence();
-                charSequence.Append(t.DOAnchorPosY(_amplitude, _upDuration).SetEase(Ease.OutQuad))
-                    .Append(t.DOAnchorPosY(0, _downDuration).SetEase(Ease.InQuad))
+                charSequence.Append(letterRect.DOAnchorPosY(_amplitude, _upDuration).SetEase(Ease.OutQuad))
+                    .Append(letterRect.DOAnchorPosY(0, _downDuration).SetEase(Ease.InQuad))
                     .SetDelay(i * _delayBetweenChars); // 添加延迟实现波浪效果
 
                 // 将字母动画加入主序列
