@@ -65,7 +65,7 @@ namespace Utility
                     ShowCanvasLoading();
                     // The bar icon stays hidden until a DownloadTip or SetProgressbar event turns
                     // it back on.
-                    _imgBar.gameObject.SetActive(false);
+                    _imgBar.SetActive(false);
                     // BGM starts only when the sender asks for it, so a repeated ShowCanvas does
                     // not restart the music.
                     if (events.IsPlayingAudio)
@@ -75,7 +75,7 @@ namespace Utility
                 case LaunchLoadingEventType.DownloadTip:
                     // A download tip also shows the bar icon, so the bar is visible even before
                     // the first progress value arrives.
-                    _imgBar.gameObject.SetActive(true);
+                    _imgBar.SetActive(true);
                     SetTipText(TipDownload);
                     _txtTip.gameObject.SetActive(true);
                     break;
@@ -121,7 +121,7 @@ namespace Utility
         public void SetProgressbar(float progress)
         {
             // ShowCanvas hides the bar icon, so every progress update shows it again.
-            _imgBar.gameObject.SetActive(true);
+            _imgBar.SetActive(true);
             _imgLoadingProgressBar.fillAmount = progress;
             // Called on every progress tick, which is why RefreshVersionText returns early when
             // the label is unchanged.

@@ -246,7 +246,7 @@ namespace Utility
                 _spineLoadingGame.gameObject.SetActive(false);
                 _spineNickNameBgStart.SetActive(true);
                 _spineLoading.gameObject.SetActive(true);
-                _imgBar.gameObject.SetActive(false);
+                _imgBar.SetActive(false);
 
                 // 顯示遊戲畫面
                 ShowCanvasLoading(isLoop: false);
