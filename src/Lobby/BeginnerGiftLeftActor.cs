@@ -78,8 +78,8 @@ namespace Lobby
 
         public void SwitchTab(int index)
         {
-            bool isFirst = index == 0;
-            bool isFeatured = index == 1;
+            bool isFirst = index == BeginnerGiftSectionIndex.FirstRecharge;
+            bool isFeatured = index == BeginnerGiftSectionIndex.Featured;
 
             // Sprite keys become "limited_time_pack_<key>_on_base" / "_off_icon" and so on.
             SetTabLayers(_imgFirstRecharge, "first", isFirst);
@@ -90,11 +90,11 @@ namespace Lobby
 
             // A character tab is selected when its SectionIndex equals index, so indices 0 and 1
             // never select one.
-            foreach (var cb in _characterButtons)
+            foreach (var button in _characterButtons)
             {
-                var img = cb.Img;
-                int section = cb.SectionIndex;
-                int charId = cb.CharacterId;
+                var img = button.Img;
+                int section = button.SectionIndex;
+                int charId = button.CharacterId;
                 bool isOn = section == index;
                 SetTabLayers(img, GetCharacterSpriteKey(charId), isOn);
                 ApplySelectedOffset(img, isOn);
@@ -112,10 +112,10 @@ namespace Lobby
         /// </summary>
         public void SetCharacterTabs(List<BeginnerGiftCharacterSection> sections, Func<int, string> nameResolver)
         {
-            foreach (var cb in _characterButtons)
+            foreach (var button in _characterButtons)
             {
-                var root = cb.Root;
-                var img = cb.Img;
+                var root = button.Root;
+                var img = button.Img;
 
                 // Stop the bounce before destroying, so no tween keeps driving a destroyed rect.
                 KillTabBounce(img);
@@ -385,7 +385,7 @@ namespace Lobby
 
             // 0.4 s with linear ease, so the bounce shape comes entirely from the keyframe tables.
             // SetLink kills the tween if the tab is destroyed.
-            var tween = DOVirtual.Float(0f, 1f, 0.4f, progress =>
+            var tween = DOVirtual.Float(0f, 1f, BeginnerGiftConst.TabBounceDuration, progress =>
             {
                 float offsetX = EvaluateTabBounceOffset(progress);
                 tab.anchoredPosition = new Vector2(restX + offsetX, restY);
@@ -485,7 +485,7 @@ namespace Lobby
 
             KillTabBounce(tab);
             // Selected tabs sit 12 units to the right. Others sit at the origin.
-            tab.anchoredPosition = new Vector2(isOn ? 12f : 0f, 0f);
+            tab.anchoredPosition = new Vector2(isOn ? BeginnerGiftConst.TabSelectedOffsetX : 0f, 0f);
         }
 
         private static string GetCharacterSpriteKey(int characterId)

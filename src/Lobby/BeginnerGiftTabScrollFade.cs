@@ -9,7 +9,7 @@ namespace Lobby
     [RequireComponent(typeof(ScrollRect), typeof(RectMask2D))]
     public class BeginnerGiftTabScrollFade : MonoBehaviour
     {
-        [SerializeField] private int _fadeHeight = 56;
+        [SerializeField] private int _fadeHeight = BeginnerGiftConst.TabScrollFadeHeight;
 
         private ScrollRect _scrollRect;
         private RectMask2D _mask;
@@ -55,7 +55,7 @@ namespace Lobby
             // At rest the top padding is -56, pushing the soft edge entirely outside the viewport.
             // Once scrolled 56 or more it is 0, so the full fade shows. The mask also extends 96
             // units past the left edge.
-            var padding = new Vector4(-96f, 0f, 0f, -(_fadeHeight - over));
+            var padding = new Vector4(-BeginnerGiftConst.TabScrollLeftBleed, 0f, 0f, -(_fadeHeight - over));
 
             // Assign only on change, so scroll events that leave the offset clamped do not touch
             // the mask.
