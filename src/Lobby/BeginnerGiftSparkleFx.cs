@@ -176,12 +176,12 @@ namespace Lobby
 
             var fromScale = f.Slow ? 0.15f : 0.12f;
             var fromAngle = f.Slow ? -8f : 0f;
-            var slowStart = f.Slow ? 0.82f : 0.48f;
-            var slowMid = f.Slow ? 1.08f : 1.05f;
-            // Despite the names, these are alpha levels: slow stars peak at 0.28 opacity, fast
-            // ones at 0.62. Needs FadeIn < Hold < End, or a segment divides by zero.
-            var fastPeak = f.Slow ? 0.28f : 0.62f;
-            var fastEnd = f.Slow ? 0.32f : 0.68f;
+            var startScale = f.Slow ? 0.82f : 0.48f;
+            var endScale = f.Slow ? 1.08f : 1.05f;
+            // Alpha levels: slow stars peak at 0.28 opacity, fast ones at 0.62. Needs
+            // FadeIn < Hold < End, or a segment divides by zero.
+            var peakAlpha = f.Slow ? 0.28f : 0.62f;
+            var holdAlpha = f.Slow ? 0.32f : 0.68f;
 
             // progress: eased position along the keyed motion. Linear for the slow
             // keyframes, ease-out for the fast flights.
@@ -196,15 +196,15 @@ namespace Lobby
             }
             else if (c < f.FadeIn)
             {
-                alpha = Mathf.Lerp(0f, fastPeak, Ease(c / f.FadeIn, f.Slow));
+                alpha = Mathf.Lerp(0f, peakAlpha, Ease(c / f.FadeIn, f.Slow));
             }
             else if (c < f.Hold)
             {
-                alpha = Mathf.Lerp(fastPeak, fastEnd, Ease((c - f.FadeIn) / (f.Hold - f.FadeIn), f.Slow));
+                alpha = Mathf.Lerp(peakAlpha, holdAlpha, Ease((c - f.FadeIn) / (f.Hold - f.FadeIn), f.Slow));
             }
             else
             {
-                alpha = Mathf.Lerp(fastEnd, 0f, Ease((c - f.Hold) / (f.End - f.Hold), f.Slow));
+                alpha = Mathf.Lerp(holdAlpha, 0f, Ease((c - f.Hold) / (f.End - f.Hold), f.Slow));
             }
 
             var x = box.x * 0.5f + f.Dx * Cqw * progress;
@@ -218,7 +218,7 @@ namespace Lobby
             // Negated so positive table angles turn clockwise, against Unity's counter-clockwise
             // Z.
             rect.localEulerAngles = new Vector3(0, 0, -Mathf.Lerp(fromAngle, f.Angle, progress));
-            var s = Mathf.Lerp(slowStart, slowMid, progress);
+            var s = Mathf.Lerp(startScale, endScale, progress);
             rect.localScale = new Vector3(s, s, 1);
 
             SetAlpha(index, alpha);
