@@ -359,7 +359,7 @@ namespace Lobby
             t.pivot = new Vector2(0f, 0.5f);
             t.anchoredPosition = new Vector2(nameLeft, name.anchoredPosition.y);
             // Example: 160 of free space gives a badge height of about 30.
-            badge.SetHeight(space / 5.3333335f);
+            badge.SetHeight(space / TitleBadgeView.FrameAspect);
         }
 
         private void RefreshPick()

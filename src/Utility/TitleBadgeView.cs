@@ -79,13 +79,13 @@ namespace Utility
                 return string.Empty;
             }
 
-            var itemTable = Singleton.Singleton<ItemTable>.Inst.FindDataByType("TitleID", titleID.ToString());
-            if (itemTable == null || string.IsNullOrEmpty(itemTable.MESSAGE_ID))
+            var item = Singleton.Singleton<ItemTable>.Inst.FindDataByType("TitleID", titleID.ToString());
+            if (item == null || string.IsNullOrEmpty(item.MESSAGE_ID))
             {
                 return string.Empty;
             }
 
-            return Singleton.MonoSingleton<Localization.LocalizationMGR>.Inst.GetLocalizedString(itemTable.MESSAGE_ID) ?? string.Empty;
+            return Singleton.MonoSingleton<Localization.LocalizationMGR>.Inst.GetLocalizedString(item.MESSAGE_ID) ?? string.Empty;
         }
 
         public void SetHeight(float height)
