@@ -45,7 +45,7 @@ namespace Lobby {
 
         private int _characterID;
         private int _skinID;
-        private int _selectedSkinID;
+        private int _selectedSkinIndex;
         private int _returnFocusSkinID;
         private bool _isOpenSkinInfo;
         private int _currentSkinListCount;
@@ -386,13 +386,13 @@ namespace Lobby {
                 return;
             }
             var skinData = Singleton<CharacterTable>.Inst.FindDataByID(_characterID)?.CHARACTERS_SKINS;
-            if (skinData == null || _selectedSkinID < 0 || _selectedSkinID >= skinData.Count) {
+            if (skinData == null || _selectedSkinIndex < 0 || _selectedSkinIndex >= skinData.Count) {
                 return;
             }
             if (ownedMayChange && OwnedChangedOnCards(skinData)) {
-                SetSkinData(skinData.Count, _selectedSkinID);
+                SetSkinData(skinData.Count, _selectedSkinIndex);
             }
-            var result = _selection.Select(skinData, _selectedSkinID);
+            var result = _selection.Select(skinData, _selectedSkinIndex);
             if (result.IsValid) {
                 ApplySkinActionButton(result);
             }
@@ -431,7 +431,7 @@ namespace Lobby {
                     var equippedIndex = skins.IndexOf(_skinID);
                     SetSkinData(skins.Count, equippedIndex);
                     if (equippedIndex >= 0) {
-                        _selectedSkinID = equippedIndex;
+                        _selectedSkinIndex = equippedIndex;
                         var result = _selection.Select(skins, equippedIndex);
                         if (result.IsValid) {
                             ApplySelectionResult(result, skins.Count);
@@ -473,8 +473,8 @@ namespace Lobby {
                     SetSkinData(skins.Count, equippedIndex);
                     // If the equipped skin is not in the list (IndexOf gives -1), selection falls
                     // back to the first skin.
-                    _selectedSkinID = Mathf.Clamp(equippedIndex, 0, skins.Count - 1);
-                    var result = _selection.Select(skins, _selectedSkinID);
+                    _selectedSkinIndex = Mathf.Clamp(equippedIndex, 0, skins.Count - 1);
+                    var result = _selection.Select(skins, _selectedSkinIndex);
                     if (result.IsValid) {
                         ApplySelectionResult(result, skins.Count);
                     }
@@ -488,9 +488,9 @@ namespace Lobby {
                     // Re-enables the layout when the count equals the skin count minus one. For
                     // example, with 5 skins this happens on the 4th event.
                     if (cfg != null && _currentSkinListCount == cfg.CHARACTERS_SKINS.Count - 1) {
-                        var gpLayout = _skinItemList[0].transform.parent.GetComponent<HorizontalLayoutGroup>();
-                        gpLayout.enabled = true;
-                        LayoutRebuilder.ForceRebuildLayoutImmediate(gpLayout.GetComponent<RectTransform>());
+                        var cardLayout = _skinItemList[0].transform.parent.GetComponent<HorizontalLayoutGroup>();
+                        cardLayout.enabled = true;
+                        LayoutRebuilder.ForceRebuildLayoutImmediate(cardLayout.GetComponent<RectTransform>());
                     }
                     break;
                 case Utility.LobbyCharacterEventType.ReloadAppearance:
@@ -525,7 +525,7 @@ namespace Lobby {
         /// count must not exceed the character's skin list, because skinData[i] is read for each
         /// index below it. Cards past count are hidden, and data past the card count is dropped.
         /// </summary>
-        public void SetSkinData(int count, int usingID) {
+        public void SetSkinData(int count, int selectedIndex) {
             if (_tab != Utility.AppearanceTab.Skin) {
                 return;
             }
@@ -544,7 +544,7 @@ namespace Lobby {
                     _skinItemList[i].gameObject.SetActive(true);
                     _skinItemList[i].Index = i;
                     _skinItemList[i].UpdateContent(list[i]);
-                    _skinItemList[i].SelectCell(usingID == i, false);
+                    _skinItemList[i].SelectCell(selectedIndex == i, false);
                 } else {
                     _skinItemList[i].gameObject.SetActive(false);
                 }
@@ -704,7 +704,7 @@ namespace Lobby {
             if (!result.IsValid) {
                 return;
             }
-            _selectedSkinID = result.SelectedIndex;
+            _selectedSkinIndex = result.SelectedIndex;
             _returnFocusSkinID = 0;
             LobbyCharacterEvent.Trigger(Utility.LobbyCharacterEventType.TrialSkin, 0, 0, null, null, null, null, 0, result.SelectedSkinId);
             for (var i = 0; i < _skinItemList.Count; ++i) {
@@ -734,10 +734,10 @@ namespace Lobby {
                 return;
             }
             var skins = cfg.CHARACTERS_SKINS;
-            if (_selectedSkinID < 0 || _selectedSkinID >= skins.Count) {
+            if (_selectedSkinIndex < 0 || _selectedSkinIndex >= skins.Count) {
                 return;
             }
-            var result = _selection.Select(skins, _selectedSkinID);
+            var result = _selection.Select(skins, _selectedSkinIndex);
             if (!result.IsValid) {
                 return;
             }
@@ -868,11 +868,11 @@ namespace Lobby {
                 return;
             }
             var skins = cfg.CHARACTERS_SKINS;
-            if (_selectedSkinID < 0 || _selectedSkinID >= skins.Count) {
+            if (_selectedSkinIndex < 0 || _selectedSkinIndex >= skins.Count) {
                 return;
             }
             // Ignores a cached result that belongs to a different skin than the selected card.
-            if (!_skinResult.IsValid || _skinResult.SelectedSkinId != skins[_selectedSkinID]) {
+            if (!_skinResult.IsValid || _skinResult.SelectedSkinId != skins[_selectedSkinIndex]) {
                 return;
             }
             // An unowned skin with a buy offer goes to the ticket confirmation. Any other unowned
@@ -890,18 +890,18 @@ namespace Lobby {
                 TipEvent.Trigger(TipEventType.Fade, MonoSingleton<LocalizationMGR>.Inst.GetLocalizedString("52"));
                 return;
             }
-            if (_selection.IsEquippedByIndex(skins, _selectedSkinID)) {
+            if (_selection.IsEquippedByIndex(skins, _selectedSkinIndex)) {
                 return;
             }
-            if (!_selection.IsOwnedByIndex(skins, _selectedSkinID)) {
+            if (!_selection.IsOwnedByIndex(skins, _selectedSkinIndex)) {
                 return;
             }
             // _skinID is updated before the server answers. The button is hidden and the waiting
             // indicator shown until the reply arrives.
-            _skinID = skins[_selectedSkinID];
+            _skinID = skins[_selectedSkinIndex];
             _view.SetActionButton(false, string.Empty, true, false, false);
             WaitingEvent.Trigger(WaitingEventType.StartWaiting, false);
-            Singleton<ClientSend>.Inst.SetCharacterSkin(_characterID, skins[_selectedSkinID]);
+            Singleton<ClientSend>.Inst.SetCharacterSkin(_characterID, skins[_selectedSkinIndex]);
         }
 
         private void GoAcquire(SkinAcquireInfo acquire) {
@@ -986,7 +986,7 @@ namespace Lobby {
                 return;
             }
             var skins = cfg.CHARACTERS_SKINS;
-            if (_selectedSkinID < 0 || _selectedSkinID >= skins.Count) {
+            if (_selectedSkinIndex < 0 || _selectedSkinIndex >= skins.Count) {
                 return;
             }
             var deck = GetTryOutDeck();
@@ -999,7 +999,7 @@ namespace Lobby {
             SoundEvent.Trigger(SoundEventType.PlayButton, SceneType.Lobby, SoundStateType.Effect, "BattleButton");
             // These cache values are set before the fight opens. IsEnterSkinTryFight keeps
             // TrialSkinID from being cleared when this screen hides.
-            Singleton<CacheData>.Inst.TrialSkinID = skins[_selectedSkinID];
+            Singleton<CacheData>.Inst.TrialSkinID = skins[_selectedSkinIndex];
             Singleton<CacheData>.Inst.RecordTryFightCharacter = _characterID;
             Singleton<CacheData>.Inst.IsEnterSkinTryFight = true;
             Singleton<CacheData>.Inst.SetCardGameType(2);
@@ -1040,7 +1040,7 @@ namespace Lobby {
             if (index < 0) {
                 return;
             }
-            _selectedSkinID = index;
+            _selectedSkinIndex = index;
             for (var i = 0; i < _skinItemList.Count; ++i) {
                 _skinItemList[i].SelectCell(i == index, false);
             }
@@ -1104,7 +1104,7 @@ namespace Lobby {
             if (index < 0) {
                 return;
             }
-            _selectedSkinID = index;
+            _selectedSkinIndex = index;
             var result = _selection.Select(skins, index);
             if (result.IsValid) {
                 ApplySelectionResult(result, skins.Count);
@@ -1117,10 +1117,10 @@ namespace Lobby {
                 return;
             }
             var skins = cfg.CHARACTERS_SKINS;
-            if (_selectedSkinID < 0 || _selectedSkinID >= skins.Count) {
+            if (_selectedSkinIndex < 0 || _selectedSkinIndex >= skins.Count) {
                 return;
             }
-            if (skins[_selectedSkinID] == _skinID) {
+            if (skins[_selectedSkinIndex] == _skinID) {
                 return;
             }
             LobbyCharacterEvent.Trigger(Utility.LobbyCharacterEventType.TrialSkin, 0, 0, null, null, null, null, 0, _skinID);
