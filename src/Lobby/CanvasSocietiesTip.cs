@@ -312,19 +312,19 @@ namespace Lobby
 		//內容高度塞不進當前卡片時換下一號卡片
 		private static SocietiesPopupSize PickInfoCardSize(float needHeight, float maxHeight)
 		{
-			var size = InfoSizes.Length - 1;
+			var sizeIndex = InfoSizes.Length - 1;
 			for (var i = 0; i < InfoSizes.Length; i++)
 			{
 				if (SocietiesPopupSizeTable.Get(InfoSizes[i]).y >= needHeight)
 				{
-					size = i;
+					sizeIndex = i;
 					break;
 				}
 			}
 			//超過可用高度的卡片退回較小號
-			while (size > 0 && SocietiesPopupSizeTable.Get(InfoSizes[size]).y > maxHeight)
-				size--;
-			return InfoSizes[size];
+			while (sizeIndex > 0 && SocietiesPopupSizeTable.Get(InfoSizes[sizeIndex]).y > maxHeight)
+				sizeIndex--;
+			return InfoSizes[sizeIndex];
 		}
 
 		//卡片底圖依選到的尺寸換圖
@@ -506,7 +506,7 @@ namespace Lobby
 		//置於目標下方 (放不下改上方)；靠邊時換用偏左/偏右箭頭
 		private void PlaceNear(RectTransform target)
 		{
-			GetTargetBounds(target, out var local0, out var local1);
+			GetTargetBounds(target, out var targetMin, out var targetMax);
 			var screenArea = GetScreenArea();
 			var size = _rectTooltip.rect.size;
 			size.x = Mathf.Max(size.x, LayoutUtility.GetPreferredWidth(_rectTooltip));
@@ -515,9 +515,9 @@ namespace Lobby
 			// The bubble goes below the target, with the arrow pointing up and the pivot at the
 			// top, when it fits above the screen bottom. Otherwise it goes above the target, with
 			// the pivot at the bottom.
-			var arrowUp = local0.y - TargetGap - size.y >= screenArea.yMin;
-			var posY = arrowUp ? local0.y - TargetGap : local1.y + TargetGap;
-			var centerX = (local0.x + local1.x) * 0.5f;
+			var arrowUp = targetMin.y - TargetGap - size.y >= screenArea.yMin;
+			var posY = arrowUp ? targetMin.y - TargetGap : targetMax.y + TargetGap;
+			var centerX = (targetMin.x + targetMax.x) * 0.5f;
 			var minX = screenArea.xMin + EdgeMargin + halfWidth;
 			var maxX = screenArea.xMax - EdgeMargin - halfWidth;
 			var side = ArrowSide.Center;
