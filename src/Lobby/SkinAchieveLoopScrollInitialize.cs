@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Utility;
 using Utility.Other;
-using Object = UnityEngine.Object;
 
 namespace Lobby
 {
@@ -145,9 +144,9 @@ namespace Lobby
             // Without a header pool, a header index falls through to a card row object.
             if (IsHeaderRow(index) && _headerPool != null)
             {
-                var ownedHeader = _headerPool.Spawn();
-                ScrollFadeController.ApplyTo(_loopScrollRect.viewport, ownedHeader);
-                return ownedHeader.gameObject;
+                var header = _headerPool.Spawn();
+                ScrollFadeController.ApplyTo(_loopScrollRect.viewport, header);
+                return header.gameObject;
             }
 
             return _rowPool.Spawn().gameObject;
