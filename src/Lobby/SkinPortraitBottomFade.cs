@@ -45,10 +45,10 @@ namespace Lobby
                 VertexBuffer.Add(v);
             }
 
-            UIVertex bl = VertexBuffer[0], br = VertexBuffer[1], tr = VertexBuffer[2], tl = VertexBuffer[3];
+            UIVertex bl = VertexBuffer[0], tl = VertexBuffer[1], tr = VertexBuffer[2], br = VertexBuffer[3];
             // Vertices 0 and 1 span one vertical edge, and 3 and 2 the other. A flat or flipped
             // quad is left untouched, which also keeps t from dividing by zero.
-            float yBottom = bl.position.y, yTop = br.position.y;
+            float yBottom = bl.position.y, yTop = tl.position.y;
             if (yTop <= yBottom)
             {
                 return;
@@ -81,8 +81,8 @@ namespace Lobby
                 // dividing by zero.
                 float alpha = Mathf.Clamp01((localY - fadeEndY) / Mathf.Max(0.0001f, fadeStartY - fadeEndY));
 
-                vh.AddVert(LerpVertex(bl, br, t, alpha)); // 左邊向量: index 0 (左側)
-                vh.AddVert(LerpVertex(tl, tr, t, alpha)); // 右邊向量: index 1 (右側)
+                vh.AddVert(LerpVertex(bl, tl, t, alpha)); // 左邊向量: index 0 (左側)
+                vh.AddVert(LerpVertex(br, tr, t, alpha)); // 右邊向量: index 1 (右側)
 
                 if (i == 0)
                 {
@@ -108,21 +108,20 @@ namespace Lobby
                 return false;
             }
 
-            // Corner 0 is the viewport's bottom-left and corner 1 its top-left. So, in this
-            // graphic's local space, topY holds the viewport's bottom edge and bottomY its top
-            // edge.
+            // Corner 0 is the viewport's bottom-left and corner 1 its top-left, both taken into
+            // this graphic's local space.
             viewport.GetWorldCorners(_corners);
-            float topY = self.InverseTransformPoint(_corners[0]).y;
-            float bottomY = self.InverseTransformPoint(_corners[1]).y;
-            if (bottomY <= topY)
+            float viewportBottomY = self.InverseTransformPoint(_corners[0]).y;
+            float viewportTopY = self.InverseTransformPoint(_corners[1]).y;
+            if (viewportTopY <= viewportBottomY)
             {
                 return false;
             }
 
             // The band covers the lowest 25% of the viewport. For example, a viewport from -500 to
             // 500 gives a band from -500 to -250.
-            fadeEndY = topY;
-            fadeStartY = topY + (bottomY - topY) * FadeRatio;
+            fadeEndY = viewportBottomY;
+            fadeStartY = viewportBottomY + (viewportTopY - viewportBottomY) * FadeRatio;
             return true;
         }
 
