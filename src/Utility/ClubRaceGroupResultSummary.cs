@@ -274,20 +274,20 @@ namespace Utility
         public static string PaceLine(ClubRaceGroupResult result)
         {
             // 对手弃赛按胜，自己弃赛按负
-            string result_word;
+            string resultWord;
             // Outcome 4 and any code outside 1–6 return null. Refresh then hides the pace line.
             switch (result.Outcome)
             {
-                case 1: case 5: result_word = SocietiesRaceGroupDefine.ResultWin.Get(); break;
-                case 2: case 6: result_word = SocietiesRaceGroupDefine.ResultLose.Get(); break;
-                case 3: result_word = SocietiesRaceGroupDefine.ResultTie.Get(); break;
+                case 1: case 5: resultWord = SocietiesRaceGroupDefine.ResultWin.Get(); break;
+                case 2: case 6: resultWord = SocietiesRaceGroupDefine.ResultLose.Get(); break;
+                case 3: resultWord = SocietiesRaceGroupDefine.ResultTie.Get(); break;
                 default: return null;
             }
 
-            string pace_name = ClubRaceGroupPaceDefine.PaceName[
+            string paceName = ClubRaceGroupPaceDefine.PaceName[
                 ClubRaceGroupPaceDefine.ClampPace(result.Pace)].Get();
             return SocietiesRaceGroupDefine.ResultPaceLine.Format(
-                pace_name, result_word, SocietiesRaceGroupDefine.SignedNumber(result.MatchM));
+                paceName, resultWord, SocietiesRaceGroupDefine.SignedNumber(result.MatchM));
         }
 
         /// <summary>「名次 N」/「名次 --」（未参赛）。</summary>
@@ -333,11 +333,11 @@ namespace Utility
             Color contribColor = result.ContribDelta < 0 ? NegativeColor
                 : result.MatchM == 0 ? ValueColor : matchColor;
 
-            string pace_line = PaceLine(result);
-            _paceLine.gameObject.SetActive(pace_line != null);
-            if (pace_line != null)
+            string paceLine = PaceLine(result);
+            _paceLine.gameObject.SetActive(paceLine != null);
+            if (paceLine != null)
             {
-                _paceLine.text = pace_line;
+                _paceLine.text = paceLine;
                 // At MatchM == 0 the pace line uses ZeroColor, while the metric value below uses
                 // ValueColor.
                 _paceLine.color = matchColor;
@@ -405,12 +405,12 @@ namespace Utility
         /// </summary>
         private void ApplyLabelLayout(bool isEnglish)
         {
-            int label_size = isEnglish ? LabelFontSizeEn : LabelFontSizeZh;
+            int labelSize = isEnglish ? LabelFontSizeEn : LabelFontSizeZh;
             for (int i = 0; i < _metricLabels.Length; i++)
             {
                 float x = MetricColumnX(i);
                 float top = MetricRowTop(i);
-                _metricLabels[i].fontSize = label_size;
+                _metricLabels[i].fontSize = labelSize;
                 // Every cell is placed again on every call. This undoes an earlier split layout
                 // when the locale changes back from English.
                 Place(_metricLabels[i].rectTransform, x, -top,
@@ -419,29 +419,29 @@ namespace Utility
                       MetricWidth, MetricValueHeight);
             }
 
-            foreach (Text cell in _footLabels) cell.fontSize = label_size;
-            _metricQualifier.fontSize = label_size;
+            foreach (Text cell in _footLabels) cell.fontSize = labelSize;
+            _metricQualifier.fontSize = labelSize;
 
             Text metric = _metricLabels[SplitMetricIndex];
-            int qualifier_at = isEnglish && !string.IsNullOrEmpty(metric.text)
+            int qualifierAt = isEnglish && !string.IsNullOrEmpty(metric.text)
                 ? metric.text.IndexOf(QualifierMark, StringComparison.Ordinal) : -1;
             // The split needs a "(" after the first character. A label that starts with "(" is
             // left whole, so no empty label row is produced. For example, "Round total (club)"
             // becomes "Round total" plus "(club)".
-            bool split = qualifier_at > 0;
+            bool split = qualifierAt > 0;
             _metricQualifier.gameObject.SetActive(split);
             if (!split) return;
 
-            float split_x = MetricColumnX(SplitMetricIndex);
-            float split_top = MetricRowTop(SplitMetricIndex);
-            _metricQualifier.text = metric.text.Substring(qualifier_at).Trim();
-            metric.text = metric.text.Substring(0, qualifier_at).Trim();
-            Place(metric.rectTransform, split_x, -(split_top + SplitLabelOffset),
+            float splitX = MetricColumnX(SplitMetricIndex);
+            float splitTop = MetricRowTop(SplitMetricIndex);
+            _metricQualifier.text = metric.text.Substring(qualifierAt).Trim();
+            metric.text = metric.text.Substring(0, qualifierAt).Trim();
+            Place(metric.rectTransform, splitX, -(splitTop + SplitLabelOffset),
                   MetricWidth, SplitLabelHeight);
-            Place(_metricQualifier.rectTransform, split_x, -(split_top + SplitQualifierOffset),
+            Place(_metricQualifier.rectTransform, splitX, -(splitTop + SplitQualifierOffset),
                   MetricWidth, SplitLabelHeight);
-            Place(_metricValues[SplitMetricIndex].rectTransform, split_x,
-                  -(split_top + SplitValueOffset), MetricWidth, SplitValueHeight);
+            Place(_metricValues[SplitMetricIndex].rectTransform, splitX,
+                  -(splitTop + SplitValueOffset), MetricWidth, SplitValueHeight);
         }
         /// <summary>指标格 0,1,2,3 → 左列/右列。</summary>
         private static float MetricColumnX(int index)
@@ -460,13 +460,13 @@ namespace Utility
             // A negative count is shown as 0.
             int count = Mathf.Max(0, runsLeft);
             string number = count.ToString(CultureInfo.InvariantCulture);
-            string str = SocietiesRaceGroupDefine.RoundLeftCount.Get();
+            string format = SocietiesRaceGroupDefine.RoundLeftCount.Get();
             // Only the text from "{0}" onward is kept, and any prefix is dropped. If "{0}" is
             // missing or is the first character, the bare number is returned. For example, "Left:
             // {0} runs" with 3 gives "3 runs".
-            int insert = string.IsNullOrEmpty(str) ? -1 : str.IndexOf("{0}", StringComparison.Ordinal);
-            if (insert <= 0) return number;
-            return str.Substring(insert).Replace("{0}", number).Trim();
+            int placeholderAt = string.IsNullOrEmpty(format) ? -1 : format.IndexOf("{0}", StringComparison.Ordinal);
+            if (placeholderAt <= 0) return number;
+            return format.Substring(placeholderAt).Replace("{0}", number).Trim();
         }
 
         /// <summary>自顶向下排版备注，按实际高度设定块高并下移奖励排。</summary>
