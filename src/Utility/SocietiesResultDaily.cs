@@ -590,22 +590,22 @@ namespace Utility
     private static void SplitHpLeftText(int hpPercent, out string label, out string value)
     {
       string full = SocietiesBossDefine.HpLeftText(hpPercent, 100);
-      string println = SocietiesBossDefine.Msg(31017, string.Empty);
+      string template = SocietiesBossDefine.Msg(31017, string.Empty);
       // If the localized template contains "{0}", the label is the text before it and the value is
       // the rest with the number substituted in.
-      int placeholder = string.IsNullOrEmpty(println) ? -1 : println.IndexOf("{0}", System.StringComparison.Ordinal);
+      int placeholder = string.IsNullOrEmpty(template) ? -1 : template.IndexOf("{0}", System.StringComparison.Ordinal);
       string number = hpPercent.ToString(CultureInfo.InvariantCulture);
       if (placeholder < 0)
       {
         // Without a template, the last occurrence of the number splits the full text. For example,
         // "Remaining 35%" with 35 gives the label "Remaining" and the value "35%".
-        int number0 = full.LastIndexOf(number, System.StringComparison.Ordinal);
+        int numberAt = full.LastIndexOf(number, System.StringComparison.Ordinal);
         // The match must be past index 0. A text that starts with the number, or lacks it, keeps
         // the full text as the label and uses number + "%" as the value.
-        if (number0 > 0)
+        if (numberAt > 0)
         {
-          label = full.Substring(0, number0).Trim();
-          value = full.Substring(number0).Trim();
+          label = full.Substring(0, numberAt).Trim();
+          value = full.Substring(numberAt).Trim();
         }
         else
         {
@@ -615,8 +615,8 @@ namespace Utility
         return;
       }
 
-      label = println.Substring(0, placeholder).Trim();
-      value = println.Substring(placeholder).Replace("{0}", number).Trim();
+      label = template.Substring(0, placeholder).Trim();
+      value = template.Substring(placeholder).Replace("{0}", number).Trim();
     }
 
     /// <summary>
@@ -1238,11 +1238,10 @@ namespace Utility
 
       foreach (Text letter in _hpGaugeLetters)
       {
-        Graphic graphic = letter;
         // Letter punches are separate tweens, not part of _entrance, so they are killed here and
         // their scale restored.
-        graphic.rectTransform.DOKill();
-        graphic.rectTransform.localScale = Vector3.one;
+        letter.rectTransform.DOKill();
+        letter.rectTransform.localScale = Vector3.one;
       }
 
       _confettiBack?.Stop();
@@ -1333,14 +1332,14 @@ namespace Utility
       }
 
       _gaugeThreshold = thresholds;
-      float barInset = 551f;
+      float barEnd = 551f;
       // The unranked zone runs from the first threshold to the bar end at 551. For example, a
       // first threshold of 5000 puts the start at 554 × 0.5 = 277 with a width of 551 − 277 = 274.
       // A start past 551 gives width 0.
       float unrankedStart = GaugeWidth * ThresholdRatio(thresholds[0]);
       _hpGaugeUnrankedZone.anchoredPosition = new Vector2(unrankedStart,
         _hpGaugeUnrankedZone.anchoredPosition.y);
-      _hpGaugeUnrankedZone.sizeDelta = new Vector2(Mathf.Max(0f, barInset - unrankedStart),
+      _hpGaugeUnrankedZone.sizeDelta = new Vector2(Mathf.Max(0f, barEnd - unrankedStart),
         _hpGaugeUnrankedZone.sizeDelta.y);
 
       EnsureGaugeMarks(thresholds.Length);
