@@ -66,7 +66,7 @@ namespace Utility
         private static string TXT_DAILY_FULL       => Msg(41159, "今日已達上限");
         private static string TXT_PASS_EXP         => Msg(41160, "通行證經驗 +{0}");
         private static string TXT_PRIZE            => Msg(41458, "禮包 {0}×{1}");
-        private static string TXT_COUNT       => FallbackText.Get((string)null, "{0}／{1}", "{0}／{1}", "{0}/{1}");
+        private static string TXT_COUNT       => FallbackText.Get(null, "{0}／{1}", "{0}／{1}", "{0}/{1}");
         private static string TXT_REWARD_JOIN => FallbackText.Get("41165", "{0}、{1}", "{0}、{1}", "{0}, {1}");
 
         /// <summary>活動是否已過 END_TIME（END_TIME>0 且 now 不早於 END_TIME）。</summary>
@@ -339,8 +339,8 @@ namespace Utility
         /// <summary>任務卡「活動期間」文字：`D1｜4/11～4/14`；
         /// 活動尚未開始（D0）→ `4/11～4/14`；未設結束時間則省略結束日。</summary>
         private static string TXT_PERIOD      => FallbackText.Get("41166", "D{0}｜{1}～{2}", "D{0}｜{1}～{2}", "Day {0} | {1} - {2}");
-        private static string TXT_PERIOD_RANGE => FallbackText.Get((string)null, "{0}～{1}", "{0}～{1}", "{0} - {1}");
-        private static string TXT_PERIOD_DAY  => FallbackText.Get((string)null, "D{0}｜{1}", "D{0}｜{1}", "Day {0} | {1}");
+        private static string TXT_PERIOD_RANGE => FallbackText.Get(null, "{0}～{1}", "{0}～{1}", "{0} - {1}");
+        private static string TXT_PERIOD_DAY  => FallbackText.Get(null, "D{0}｜{1}", "D{0}｜{1}", "Day {0} | {1}");
         public static string PeriodText(int eventId, long now)
         {
             var row = SeasonEventTable.Inst.FindByID(eventId);
