@@ -380,9 +380,9 @@ namespace Lobby
                 long myDamage = 0;
                 // When the join came after the week, rows get no damage, so no tier is marked
                 // against my total.
-                bool canNote = !joinedAfterWeek && TryGetMineDamage(view, out myDamage);
+                bool hasMyDamage = !joinedAfterWeek && TryGetMineDamage(view, out myDamage);
                 _scroll.MyDamage = myDamage;
-                _scroll.HasMyDamage = canNote;
+                _scroll.HasMyDamage = hasMyDamage;
                 _scroll.TierCount = view.Tiers?.Count ?? 0;
                 _scroll.PendingSettle = view.IsCurrentWeek && !view.Settled;
                 _scroll.SetListBank(view.Tiers);
