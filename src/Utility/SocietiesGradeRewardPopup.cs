@@ -431,7 +431,7 @@ namespace Utility
             {
                 // Header columns 2..4 carry the names of difficulties 1..3.
                 SocietiesGradeRewardPopup.SetText(
-                    header.Cells[2 + tier - 1],
+                    header.Cells[SocietiesGradeRewardPopup.FirstTierColumn + tier - 1],
                     SocietiesBossDefine.DifficultyName(tier)
                 );
             }
@@ -457,7 +457,7 @@ namespace Utility
                 for (int tier = 1; tier <= 3; tier++)
                 {
                     SocietiesGradeRewardPopup.SetText(
-                        data.Cells[2 + tier - 1],
+                        data.Cells[SocietiesGradeRewardPopup.FirstTierColumn + tier - 1],
                         SocietiesGradeRewardPopup.RewardCell(matrix, tier - 1, rank)
                     );
                 }
@@ -531,7 +531,7 @@ namespace Utility
                     }
                 }
 
-                for (int col = 2; col < SocietiesGradeRewardPopup.ColumnCount; col++)
+                for (int col = SocietiesGradeRewardPopup.FirstTierColumn; col < SocietiesGradeRewardPopup.ColumnCount; col++)
                 {
                     var cell = data.Cells[col];
                     bool active = highlight && hasTier && col == tierColumn;
