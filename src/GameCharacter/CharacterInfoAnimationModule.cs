@@ -15,7 +15,7 @@ namespace GameCharacter
         public override void Initialization()
         {
             base.Initialization();
-            _txtLevel = Utilities.Select(ecr, transform, "txt_Level")?.GetComponent<Text>();
+            _txtLevel = Utilities.Select(RootTransformCache, transform, "txt_Level")?.GetComponent<Text>();
         }
 
         public void SetLevelImmediate(int level)

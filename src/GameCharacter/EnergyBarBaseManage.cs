@@ -26,10 +26,10 @@ namespace GameCharacter
         public override void Initialization()
         {
             base.Initialization();
-            _imgHP = Utilities.Select(ecr, transform, "img_HP")?.GetComponent<Image>();
-            _txtHP = Utilities.Select(ecr, transform, "txt_HP")?.GetComponent<Text>();
-            _txtShield = Utilities.Select(ecr, transform, "txt_Shield")?.GetComponent<Text>();
-            _objDead = Utilities.Select(ecr, transform, "img_Dead");
+            _imgHP = Utilities.Select(RootTransformCache, transform, "img_HP")?.GetComponent<Image>();
+            _txtHP = Utilities.Select(RootTransformCache, transform, "txt_HP")?.GetComponent<Text>();
+            _txtShield = Utilities.Select(RootTransformCache, transform, "txt_Shield")?.GetComponent<Text>();
+            _objDead = Utilities.Select(RootTransformCache, transform, "img_Dead");
         }
 
         /// <summary>

@@ -21,9 +21,9 @@ namespace GameCharacter
         public override void Initialization()
         {
             base.Initialization();
-            _imgPower = Utilities.Select(ecr, transform, "img_Power")?.GetComponent<Image>();
-            _txtPowerLevel = Utilities.Select(ecr, transform, "txt_PowerLevel")?.GetComponent<Text>();
-            _objFlashing = Utilities.Select(ecr, transform, "img_PowerFlashing");
+            _imgPower = Utilities.Select(RootTransformCache, transform, "img_Power")?.GetComponent<Image>();
+            _txtPowerLevel = Utilities.Select(RootTransformCache, transform, "txt_PowerLevel")?.GetComponent<Text>();
+            _objFlashing = Utilities.Select(RootTransformCache, transform, "img_PowerFlashing");
         }
 
         public void SetData(int level, float percent) { _level = level; _percent = percent; Refresh(); }

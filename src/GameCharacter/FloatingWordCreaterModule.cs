@@ -51,7 +51,7 @@ namespace GameCharacter
 
         private void Clone(string template, string name, string text, int hitStatus)
         {
-            GameObject source = Utilities.Select(ecr, transform, template);
+            GameObject source = Utilities.Select(RootTransformCache, transform, template);
             if (source == null) return;
             GameObject word = Instantiate(source, transform);
             word.name = name;

@@ -19,8 +19,8 @@ namespace GameCharacter
         public override void Initialization()
         {
             base.Initialization();
-            _txtName = Utilities.Select(ecr, transform, "txt_Name")?.GetComponent<Text>();
-            _txtTitle = Utilities.Select(ecr, transform, "txt_Title")?.GetComponent<Text>();
+            _txtName = Utilities.Select(RootTransformCache, transform, "txt_Name")?.GetComponent<Text>();
+            _txtTitle = Utilities.Select(RootTransformCache, transform, "txt_Title")?.GetComponent<Text>();
         }
 
         public void SetData(int characterID, string nickName, string title, string account)

@@ -18,7 +18,7 @@ namespace GameCharacter
         public override void Initialization()
         {
             base.Initialization();
-            _txtTmpShield = Utilities.Select(ecr, transform, "txt_TmpShield")?.GetComponent<Text>();
+            _txtTmpShield = Utilities.Select(RootTransformCache, transform, "txt_TmpShield")?.GetComponent<Text>();
         }
 
         public void SetTextColor(int skillID)

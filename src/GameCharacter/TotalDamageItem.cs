@@ -24,8 +24,8 @@ namespace GameCharacter
         public override void Initialization()
         {
             base.Initialization();
-            _objTotal = Utilities.Select(ecr, transform, "TotalDamage");
-            _txtTotalDamage = Utilities.Select(ecr, transform, "txt_TotalDamage")?.GetComponent<Text>();
+            _objTotal = Utilities.Select(RootTransformCache, transform, "TotalDamage");
+            _txtTotalDamage = Utilities.Select(RootTransformCache, transform, "txt_TotalDamage")?.GetComponent<Text>();
             ForceRecycle();
         }
 

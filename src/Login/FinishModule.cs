@@ -28,7 +28,7 @@ namespace Login
 
         private void InitializeUIClickEvent()
         {
-            var btnEnter = Utilities.Select(ecr, transform, NodeBtnEnterAcademy);
+            var btnEnter = Utilities.Select(RootTransformCache, transform, NodeBtnEnterAcademy);
             var clickComponent = btnEnter.AddComponent<ClickEventWithSound>();
             clickComponent.OnClickCall = OnClickEnter;
         }

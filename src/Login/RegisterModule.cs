@@ -41,11 +41,11 @@ namespace Login
         public override void Initialization()
         {
             base.Initialization();
-            _inputEmail = Utilities.Select(ecr, transform, NodeInputEmail).GetComponent<InputField>();
-            _inputPassword = Utilities.Select(ecr, transform, NodeInputPassword).GetComponent<InputField>();
-            _tipEmail = Utilities.Select(ecr, transform, NodeTipEmail).GetComponent<Text>();
-            _tipPassword = Utilities.Select(ecr, transform, NodeTipPassword).GetComponent<Text>();
-            Utilities.Select(ecr, transform, NodeBtnRegister).AddComponent<ClickEventWithSound>().OnClickCall = OnClickRegister;
+            _inputEmail = Utilities.Select(RootTransformCache, transform, NodeInputEmail).GetComponent<InputField>();
+            _inputPassword = Utilities.Select(RootTransformCache, transform, NodeInputPassword).GetComponent<InputField>();
+            _tipEmail = Utilities.Select(RootTransformCache, transform, NodeTipEmail).GetComponent<Text>();
+            _tipPassword = Utilities.Select(RootTransformCache, transform, NodeTipPassword).GetComponent<Text>();
+            Utilities.Select(RootTransformCache, transform, NodeBtnRegister).AddComponent<ClickEventWithSound>().OnClickCall = OnClickRegister;
             EventMGR.Subscribe<EmailCreateResponseEvent>(this);
         }
 

@@ -28,9 +28,9 @@ namespace Login
         public override void Initialization()
         {
             base.Initialization();
-            _inputCode = Utilities.Select(ecr, transform, NodeInputCode).GetComponent<InputField>();
-            _tipCode = Utilities.Select(ecr, transform, NodeTipCode).GetComponent<Text>();
-            Utilities.Select(ecr, transform, NodeBtnVerify).AddComponent<ClickEventWithSound>().OnClickCall = OnClickVerify;
+            _inputCode = Utilities.Select(RootTransformCache, transform, NodeInputCode).GetComponent<InputField>();
+            _tipCode = Utilities.Select(RootTransformCache, transform, NodeTipCode).GetComponent<Text>();
+            Utilities.Select(RootTransformCache, transform, NodeBtnVerify).AddComponent<ClickEventWithSound>().OnClickCall = OnClickVerify;
             EventMGR.Subscribe<EmailVerifyResponseEvent>(this);
         }
 

@@ -13,7 +13,7 @@ namespace Utility
         /// <summary>
         /// Utilities.Select 的節點快取
         /// </summary>
-        protected Dictionary<string, GameObject> ecr = new Dictionary<string, GameObject>();
+        protected Dictionary<string, GameObject> RootTransformCache = new Dictionary<string, GameObject>();
 
         protected virtual void Start()
         {

@@ -44,8 +44,8 @@ namespace Utility
         
         private void InitializeUI()
         {
-            _objTitle = Utilities.Select(ecr, transform, "obj_title").GetComponent<RectTransform>();
-            _content  = Utilities.Select(ecr, transform, "Content").GetComponent<RectTransform>();
+            _objTitle = Utilities.Select(RootTransformCache, transform, "obj_title").GetComponent<RectTransform>();
+            _content  = Utilities.Select(RootTransformCache, transform, "Content").GetComponent<RectTransform>();
         }
         private void Reset()
         {
